@@ -1,0 +1,754 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Model.DAL;
+using Dapper;
+using Model.TCMR;
+using Business.CommonBusiness.BaoCao;
+using Business.Common;
+using System.ComponentModel.DataAnnotations.Schema;
+
+
+namespace Business.Business
+{
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
+    {
+        public List<UonVanPhuNu> LayDuLieuBaoCao_UonVanPhuNu_New(TCMR_TYPE cnn, GetTcte02InputViewBO SearchParam)
+        {
+            // If no branch below matches, this stays empty and the WITH clause gets an empty
+            // COSO_TEMPT, which Oracle rejects, so callers must send XaId > 0 or CapId from 0 to
+            // 3.
+            string coSoTiemCheck = "";
+            if (SearchParam.XaId > 0)
+            {
+                // A commune is selected, so each of its facilities is its own row, and the
+                // facility's XA_ID becomes ID for matching the death reports by commune.
+                coSoTiemCheck = @"SELECT COSO_ID,
+                                TENCOSO,   
+                                XA_ID ID
+                              FROM COSOTIEMCHUNG
+                              WHERE IS_ACTIVE =0
+                              AND COSOTIEMCHUNG.XA_ID = :P_XA_ID";
+            }
+            else if (SearchParam.CapId == 3)
+            {
+                // At CapId 3 rows are per facility, limited to PHANLOAI 0 and HINHTHUC 4 within
+                // the district.
+                coSoTiemCheck = @"SELECT COSO_ID,
+                                TENCOSO,   
+                                XA_ID ID
+                              FROM COSOTIEMCHUNG
+                              WHERE IS_ACTIVE =0
+                              AND HUYEN_ID    = :P_HUYEN_ID
+                              AND TINH_ID = :P_TINH_ID
+                              AND PHANLOAI    = 0
+                              AND HINHTHUC = 4
+                                                ";
+            }
+            // Với quyền cấp huyện, cấp tỉnh (0, 1, 2)
+            else if (SearchParam.CapId == 2)
+            {
+                // At CapId 2 facilities are rolled up to their district: ID and TENCOSO come from
+                // HUYEN, so the outer query groups every facility of a district into one row.
+                coSoTiemCheck = @"SELECT a.COSO_ID,
+                                  b.TENHUYEN TENCOSO,
+                                  b.HUYEN_ID ID
+                                FROM COSOTIEMCHUNG a
+                                JOIN  HUYEN b on a.HUYEN_ID = b.HUYEN_ID
+                                WHERE 
+                                a.TINH_ID    = b.TINH_ID
+                                AND a.IS_ACTIVE  =0
+                                AND b.IS_ACTIVE          =0
+                                AND a.PHANLOAI   = 0
+                                AND b.TINH_ID            = :P_TINH_ID ";
+            }
+            else if (SearchParam.CapId == 1)
+            {
+                // At CapId 1 facilities are rolled up to province, limited to provinces of the
+                // given region.
+                coSoTiemCheck = @" SELECT a.COSO_ID,
+                                  b.TENTINH TENCOSO,
+                                  b.TINH_ID ID
+                                FROM COSOTIEMCHUNG a
+                                  JOIN TINH b on a.TINH_ID     = b.TINH_ID
+                                WHERE a.IS_ACTIVE =0
+                                AND b.IS_ACTIVE            = 0
+                                AND a.PHANLOAI    = 0
+                                AND b.VUNG_MIEN            = :P_VUNG_MIEN_ID ";
+            }
+            else if (SearchParam.CapId == 0)
+            {
+                // At CapId 0 every active province is included with no region filter.
+                coSoTiemCheck = @" SELECT a.COSO_ID,
+                                  b.TENTINH TENCOSO,
+                                  b.TINH_ID ID
+                                FROM COSOTIEMCHUNG a
+                                JOIN TINH b on a.TINH_ID     = b.TINH_ID
+                                WHERE a.IS_ACTIVE =0
+                                AND a.PHANLOAI    = 0
+                                AND b.IS_ACTIVE            = 0 ";
+
+            }
+
+            // The query is assembled in fixed order: COSO_TEMPT and Pn_Temp1 first, then exactly
+            // one of Dtql_Temp or Dtngoai_Temp, then SO_CHET, and last the outer select. Each
+            // later block names earlier ones, and every CTE text but the last ends with a comma,
+            // so a block cannot be moved or dropped without breaking the WITH list.
+            string sql = @"
+            WITH COSO_TEMPT AS
+              (" + coSoTiemCheck + @"
+              ),
+            Pn_Temp1 AS
+              (SELECT Dt.Doi_Tuong_2_Id Doi_Tuong_Id,
+                        Dt.Co_So_Id,
+                        Dt.Ngay_Sinh,
+                        :p_Nam - Extract(YEAR FROM Dt.Ngay_Sinh),
+                        Lsmt.Trang_Thai,
+                        Lsmt.Ngay_Mang_Thai,
+                        CASE
+                          WHEN ((Lsmt.Ngay_Mang_Thai) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY') - 280)
+                          AND (Lsmt.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY')+ INTERVAL '1' DAY))
+                          AND ((Lsmt.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
+                          OR (Lsmt.Ngay_Sinh_Em_Be)   IS NULL)
+                          THEN 1
+                          WHEN :p_Nam - Extract(YEAR FROM Dt.Ngay_Sinh) BETWEEN 15 AND 35
+                          THEN 2
+                          ELSE 0
+                        END Loai_Dl
+                      FROM Doi_Tuong_2 Dt
+                      JOIN Lich_Su_Mang_Thai Lsmt
+                      ON Dt.Doi_Tuong_2_Id         = Lsmt.Doi_Tuong_Id
+                      WHERE Dt.Gioi_Tinh           = 1   AND Dt.TINH_ID            = :P_TINH_ID
+                      AND EXISTS
+                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
+                        )
+                      AND Dt.Is_Active = 0
+                      AND Lsmt.Is_Active           = 0
+                      AND ((Lsmt.Ngay_Mang_Thai)  >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY')  - 280)
+                      AND (Lsmt.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY') + INTERVAL '1' DAY))
+                      AND ((Lsmt.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
+                      OR (Lsmt.Ngay_Sinh_Em_Be)   IS NULL)
+              ),
+            ";
+            // LoaiSoLieu 1 builds Dtql_Temp, doses given to women registered at a facility in
+            // scope, wherever the dose was given. Any other value builds Dtngoai_Temp, doses given
+            // at a facility in scope to women registered anywhere. The branch chosen here must
+            // match the one at the later LoaiSoLieu check, since each outer select reads only the
+            // CTE built in its own branch.
+            if (SearchParam.LoaiSoLieu == 1)
+            {
+                sql += @"
+                      Dtql_Temp AS
+                      (SELECT T2.Doi_Tuong_Id Doi_Tuong_Id,
+                        T2.Co_So_Id Coso_Dk,
+                        T1.Co_So_Id Coso_Tiem,
+                        T1.Ke_Hoach_Tiem_Id,
+                        T1.So_Mui_Uv,
+                        T2.Loai_Dl Loai_Dl
+                      FROM Lich_Su_Tiem_2 T1
+                      JOIN Pn_Temp1 T2
+                      ON T1.Doi_Tuong_Id         = T2.Doi_Tuong_Id
+                      WHERE T2.Loai_Dl          IN (1, 2)
+                      AND T1.Is_Active           = 0
+                      AND T1.So_Mui_Uv          IS NOT NULL
+                      AND T1.TRANG_THAI_MUI_TIEM = 2
+                      AND EXISTS
+                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = T2.Co_So_Id
+                        )
+                      AND T1.Ngay_Tiem >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
+                      AND T1.Ngay_Tiem  < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + INTERVAL '1' DAY
+                      ) ,
+                    ";
+
+            }
+            else
+            {
+                sql += @"
+                          Dtngoai_Temp AS
+                          (SELECT T2.Doi_Tuong_2_Id Doi_Tuong_Id,
+                            T2.Co_So_Id Coso_Dk,
+                            T1.Co_So_Id Coso_Tiem,
+                            T1.Ke_Hoach_Tiem_Id,
+                            T1.So_Mui_Uv,
+                            CASE
+                              WHEN ((T3.Ngay_Mang_Thai) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY')  - 280)
+                              AND (T3.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY') + INTERVAL '1' DAY))
+                              AND ((T3.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
+                              OR (T3.Ngay_Sinh_Em_Be)   IS NULL)
+                              THEN 1
+                              WHEN :p_Nam - Extract(YEAR FROM T2.Ngay_Sinh) BETWEEN 15 AND 35
+                              THEN 2
+                              ELSE 0
+                            END Loai_Dl
+                          FROM Lich_Su_Tiem_2 T1
+                          JOIN Doi_Tuong_2 T2
+                          ON T1.Doi_Tuong_Id = T2.Doi_Tuong_2_Id
+                          LEFT JOIN Lich_Su_Mang_Thai T3
+                          ON T2.Doi_Tuong_2_Id       = T3.Doi_Tuong_Id
+                          AND T3.Is_Active           = 0
+                          AND T2.Gioi_Tinh           = 1
+                          AND ((T3.Ngay_Mang_Thai)  >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY')  - 280)
+                          AND (T3.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY') + INTERVAL '1' DAY))
+                          AND ((T3.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
+                          OR (T3.Ngay_Sinh_Em_Be)   IS NULL)
+                          WHERE T2.Is_Active         = 0
+                          AND T2.Gioi_Tinh           = 1
+                          AND T1.Is_Active           = 0
+                          AND T1.So_Mui_Uv          IS NOT NULL
+                          AND T1.TRANG_THAI_MUI_TIEM = 2
+                          AND EXISTS
+                            (SELECT Coso_Id FROM Coso_Tempt WHERE Coso_Tempt.Coso_Id = T1.Co_So_Id
+                            )
+                          AND (T1.Ngay_Tiem) >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
+                          AND (T1.Ngay_Tiem)  < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')+ INTERVAL '1' DAY
+                          ),
+                         ";
+            }
+            // SO_CHET adds up two report sources, BC_TCMR06 detail rows and BC_TCMR05 rows with
+            // BENH_TRUYEN_NHIEM_ID 5, by the most specific area id present, commune before
+            // district before province. Each source fills only its own columns and puts zero in
+            // the others, so the outer SUM per DIA_PHUONG_ID merges them. The monthly reports are
+            // dated the 15th of their month and kept when that date falls from the 1st of the
+            // start month to the 25th of the end month. For a range 10/03/2023 to 05/06/2023,
+            // months March to June qualify. The bc.thang range check keeps the built date string a
+            // valid month.
+            sql += @"
+            SO_CHET AS (
+              SELECT x.DIA_PHUONG_ID,
+                SUM(x.CHET_SO_SINH_TONG) as CHET_SO_SINH_TONG,
+                SUM(x.CHET_SO_SINH_DIEU_TRA) as CHET_SO_SINH_DIEU_TRA,
+                SUM(x.UVSS_MAC) as UVSS_MAC,
+                SUM(x.UVSS_DIEU_TRA) as UVSS_DIEU_TRA,
+                SUM(x.UVSS_CHET) as UVSS_CHET
+
+                FROM ( 
+                SELECT NVL(NVL(bc.XA_ID,HUYEN_ID),TINH_ID) AS DIA_PHUONG_ID,
+                  COUNT(*)                                 AS CHET_SO_SINH_TONG,
+                  SUM(
+                  CASE
+                    WHEN CT.DUOC_DIEU_TRA = 1
+                    THEN 1
+                    ELSE 0
+                  END) AS CHET_SO_SINH_DIEU_TRA,
+                  0    AS UVSS_MAC,
+                  SUM(
+                  CASE
+                    WHEN CT.UON_VAN_SO_SINH = 1
+                    AND CT.DUOC_DIEU_TRA    = 1
+                    THEN 1
+                    ELSE 0
+                  END) AS UVSS_DIEU_TRA,
+                  0    AS UVSS_CHET
+                FROM BC_TCMR06_UVSS bc
+                JOIN BC_TCMR06_UVSS_CHI_TIET ct
+                ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
+                JOIN COSO_TEMPT CS
+                ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
+                WHERE (CT.NGAY_CHET)                          >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
+                AND (CT.NGAY_CHET)                             < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')+ INTERVAL '1' DAY
+                AND ct.IS_ACTIVE                               = 0
+                AND bc.TRANG_THAI                              = 1
+                AND BC.IS_ACTIVE                               = 0
+                GROUP BY NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID)
+                UNION ALL
+                SELECT NVL(NVL(bc.XA_ID,HUYEN_ID),TINH_ID)                                                            AS DIA_PHUONG_ID,
+                  0                                                                                                   AS CHET_SO_SINH_TONG,
+                  0                                                                                                   AS CHET_SO_SINH_DIEU_TRA,
+                  SUM(ct.DUOI_1T_TCDD_MAC + ct.DUOI_1T_KO_TCDD_MAC + ct.DUOI_1T_KO_TC_MAC + ct.DUOI_1T_KO_RO_MAC)     AS UVSS_MAC,
+                  0                                                                                                   AS UVSS_DIEU_TRA,
+                  SUM(ct.DUOI_1T_TCDD_CHET + ct.DUOI_1T_KO_TCDD_CHET + ct.DUOI_1T_KO_TC_CHET + ct.DUOI_1T_KO_RO_CHET) AS UVSS_CHET
+                FROM BC_TCMR05_BTN bc
+                JOIN BC_TCMR05_BTN_CHI_TIET ct
+                ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
+                JOIN COSO_TEMPT CS
+                ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
+                WHERE TO_DATE('15/'
+                  || (
+                  CASE
+                    WHEN bc.thang < 10
+                    THEN '0'
+                      || TO_CHAR(bc.thang)
+                    ELSE TO_CHAR(bc.thang)
+                  END)
+                  || '/'
+                  || TO_CHAR(bc.nam), 'dd/MM/yyyy')
+  
+                  BETWEEN 
+                  to_date('01' || SUBSTR(:p_Tu_Ngay, 3), 'dd/MM/yyyy' )
+                  and
+                  to_date('25' || SUBSTR(:p_Toi_Ngay, 3), 'dd/MM/yyyy' )
+                AND ct.IS_ACTIVE            = 0
+                AND bc.TRANG_THAI           = 1
+                AND BC.IS_ACTIVE            = 0
+                AND ct.BENH_TRUYEN_NHIEM_ID = 5
+                AND bc.thang                > 0
+                AND bc.thang                < 13
+                GROUP BY NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID)
+                ) x GROUP BY x.DIA_PHUONG_ID
+              )
+                
+          SELECT
+          X.TEN_DIA_PHUONG,
+          X.DIA_PHUONG_ID,
+          X.SO_PHU_NU_CO_THAI,
+          X.SO_PNCT_UV1_TN,
+          X.SO_PNCT_UV1,
+          X.SO_PNCT_UV2_TN,
+          X.SO_PNCT_UV2,
+          X.SO_PNCT_UV3_TN,
+          X.SO_PNCT_UV3,
+          X.SO_PNCT_UV4_TN,
+          X.SO_PNCT_UV4,
+          X.SO_PNCT_UV5_TN,
+          X.SO_PNCT_UV5,
+          X.SO_PNCT_UV2_TN_PLUS,
+          X.SO_PNCT_UV2_PLUS,
+          X.SO_PHU_NU_15_35,
+          X.SO_PN1535_UV1_TN,
+          X.SO_PN1535_UV1,
+          X.SO_PN1535_UV2_TN,
+          X.SO_PN1535_UV2,
+          X.SO_PN1535_UV3_TN,
+          X.SO_PN1535_UV3,
+          X.SO_PN1535_UV4_TN,
+          X.SO_PN1535_UV4,
+          X.SO_PN1535_UV5_TN,
+          X.SO_PN1535_UV5,
+          NVL(SO_CHET.CHET_SO_SINH_TONG,0) CHET_SO_SINH_TONG ,
+          NVL(SO_CHET.CHET_SO_SINH_DIEU_TRA,0) CHET_SO_SINH_DIEU_TRA,
+          NVL(SO_CHET.UVSS_MAC,0) UVSS_MAC,
+          NVL(SO_CHET.UVSS_DIEU_TRA, 0) UVSS_DIEU_TRA,
+          NVL(SO_CHET.UVSS_CHET,0) UVSS_CHET
+          FROM (
+            SELECT Cs.Tencoso TEN_DIA_PHUONG,
+              CS.ID DIA_PHUONG_ID ,
+              SUM(NVL(Mt_Sodt, 0)) So_Phu_Nu_Co_Thai,
+              SUM(Mt_Uv1) So_Pnct_Uv1_Tn,
+              SUM(Mt_Uv1_Ql) So_Pnct_Uv1,
+              SUM(Mt_Uv2) So_Pnct_Uv2_Tn,
+              SUM(Mt_Uv2_Ql) So_Pnct_Uv2,
+              SUM(Mt_Uv3) So_Pnct_Uv3_Tn,
+              SUM(Mt_Uv3_Ql) So_Pnct_Uv3,
+              SUM(Mt_Uv4) So_Pnct_Uv4_Tn,
+              SUM(Mt_Uv4_Ql) So_Pnct_Uv4,
+              SUM(Mt_Uv5) So_Pnct_Uv5_Tn,
+              SUM(Mt_Uv5_Ql) So_Pnct_Uv5,
+              SUM(Mt_Uv2_Plus) So_Pnct_Uv2_Tn_Plus,
+              SUM(Mt_Uv2_Ql_Plus) So_Pnct_Uv2_Plus,
+              SUM(NVL(T15_Sodt, 0)) So_Phu_Nu_15_35,
+              SUM(T15_Uv1) So_Pn1535_Uv1_Tn,
+              SUM(T15_Uv1_Ql) So_Pn1535_Uv1,
+              SUM(T15_Uv2) So_Pn1535_Uv2_Tn,
+              SUM(T15_Uv2_Ql) So_Pn1535_Uv2,
+              SUM(T15_Uv3) So_Pn1535_Uv3_Tn,
+              SUM(T15_Uv3_Ql) So_Pn1535_Uv3,
+              SUM(T15_Uv4) So_Pn1535_Uv4_Tn,
+              SUM(T15_Uv4_Ql) So_Pn1535_Uv4,
+              SUM(T15_Uv5) So_Pn1535_Uv5_Tn,
+              SUM(T15_Uv5_Ql) So_Pn1535_Uv5
+            FROM
+              (
+          ";
+            // This check must agree with the earlier LoaiSoLieu branch: Dtql_Temp exists only when
+            // the value is 1, Dtngoai_Temp only otherwise. Columns ending in _Tn count doses where
+            // the registration facility equals the facility that gave the dose; columns ending in
+            // _Ql count the same dose number at any facility. In the other branch only the _Tn
+            // columns are filled, grouped by the facility that gave the dose, and the _Ql columns
+            // are zero.
+            if (SearchParam.LoaiSoLieu == 1)
+            {
+                sql += @"
+            SELECT T1.Coso_Dk,
+                0 Mt_Sodt,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 1
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv1,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 1
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv1_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 2
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 2
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 3
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv3,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 3
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv3_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 4
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv4,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv = 4
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv4_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv >= 5
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv5,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv >= 5
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv5_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv in (2,3,4,5)
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2_Plus,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 1
+                  AND T1.So_Mui_Uv in (2,3,4,5)
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2_Ql_Plus,
+                0 T15_Sodt,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 1
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv1,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 1
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv1_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 2
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv2,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 2
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv2_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 3
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv3,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 3
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv3_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 4
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv4,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 4
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv4_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 5
+                  AND T1.Coso_Dk   = T1.Coso_Tiem
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv5,
+                COUNT(DISTINCT
+                CASE
+                  WHEN T1.Loai_Dl  = 2
+                  AND T1.So_Mui_Uv = 5
+                  THEN T1.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv5_Ql
+              FROM Dtql_Temp T1
+              WHERE T1.Loai_Dl IN (1, 2)
+              GROUP BY T1.Coso_Dk
+            ";
+            }
+            else
+            {
+                // Rows are grouped by the facility that gave the dose and renamed Coso_Dk, so they
+                // join to COSO_TEMPT as the reporting facility. The filter Coso_Dk != Coso_Tiem
+                // keeps only women registered somewhere else. Unlike the other branch, pregnant
+                // dose five here matches So_Mui_Uv = 5 exactly, not 5 or more.
+                sql += @"
+
+              SELECT t.Coso_Tiem Coso_Dk,
+                0 Mt_Sodt,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv = 1
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv1,
+                0 Mt_Uv1_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv = 2
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2,
+                0 Mt_Uv2_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv = 3
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv3,
+                0 Mt_Uv3_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv = 4
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv4,
+                0 Mt_Uv4_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv = 5
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv5,
+                0 Mt_Uv5_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 1
+                  AND t.So_Mui_Uv in (2,3,4,5)
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) Mt_Uv2_Plus,
+                0 Mt_Uv2_Ql_Plus,
+
+
+                0 T15_Sodt,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 2
+                  AND t.So_Mui_Uv = 1
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv1,
+                0 T15_Uv1_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 2
+                  AND t.So_Mui_Uv = 2
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv2,
+                0 T15_Uv2_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 2
+                  AND t.So_Mui_Uv = 3
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv3,
+                0 T15_Uv3_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 2
+                  AND t.So_Mui_Uv = 4
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv4,
+                0 T15_Uv4_Ql,
+                COUNT(DISTINCT
+                CASE
+                  WHEN t.Loai_Dl  = 2
+                  AND t.So_Mui_Uv = 5
+                  THEN t.Doi_Tuong_Id
+                  ELSE NULL
+                END) T15_Uv5,
+                0 T15_Uv5_Ql
+              FROM Dtngoai_Temp t
+              WHERE t.Loai_Dl IN (1, 2)
+              AND t.Coso_Dk   != t.Coso_Tiem
+              GROUP BY t.Coso_Tiem
+                ";
+            }
+            // Every branch of the UNION ALL must list the same 26 columns in the same order,
+            // because Oracle matches UNION branches by position, not by name. The first added
+            // branch counts active, still-followed records born in the year before the start date,
+            // one row per facility, into Mt_Sodt. For a start date in 2023 it counts births in
+            // 2022. The second added branch counts distinct women with Loai_Dl 2 into T15_Sodt.
+            sql += @"
+
+              
+              UNION ALL
+
+              SELECT 
+                dt.Co_So_Id as Coso_Dk ,
+                COUNT(*) as Mt_Sodt,
+                0 Mt_Uv1,
+                0 Mt_Uv1_Ql,
+                0 Mt_Uv2,
+                0 Mt_Uv2_Ql,
+                0 Mt_Uv3,
+                0 Mt_Uv3_Ql,
+                0 Mt_Uv4,
+                0 Mt_Uv4_Ql,
+                0 Mt_Uv5,
+                0 Mt_Uv5_Ql,
+                0 Mt_Uv2_Plus,
+                0 Mt_Uv2_Ql_Plus,
+                0 T15_Sodt,
+                0 T15_Uv1,
+                0 T15_Uv1_Ql,
+                0 T15_Uv2,
+                0 T15_Uv2_Ql,
+                0 T15_Uv3,
+                0 T15_Uv3_Ql,
+                0 T15_Uv4,
+                0 T15_Uv4_Ql,
+                0 T15_Uv5,
+                0 T15_Uv5_Ql
+                FROM DOI_TUONG_2 dt
+                WHERE dt.IS_ACTIVE = 0
+                and NVL(dt.ngung_theo_doi,0) = 0
+                AND EXISTS
+                    (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
+                    )
+                    and EXTRACT(YEAR FROM dt.NGAY_SINH) = (EXTRACT(YEAR FROM (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))) - 1)
+                    GROUP BY dt.Co_So_Id
+
+              UNION ALL
+              SELECT Co_So_Id Coso_Dk,
+                0 Mt_Sodt,
+                0 Mt_Uv1,
+                0 Mt_Uv1_Ql,
+                0 Mt_Uv2,
+                0 Mt_Uv2_Ql,
+                0 Mt_Uv3,
+                0 Mt_Uv3_Ql,
+                0 Mt_Uv4,
+                0 Mt_Uv4_Ql,
+                0 Mt_Uv5,
+                0 Mt_Uv5_Ql,
+                0 Mt_Uv2_Plus,
+                0 Mt_Uv2_Ql_Plus,
+                COUNT(DISTINCT
+                CASE
+                  WHEN Loai_Dl = 2
+                  THEN doi_tuong_id
+                  ELSE NULL
+                END) T15_Sodt,
+                0 T15_Uv1,
+                0 T15_Uv1_Ql,
+                0 T15_Uv2,
+                0 T15_Uv2_Ql,
+                0 T15_Uv3,
+                0 T15_Uv3_Ql,
+                0 T15_Uv4,
+                0 T15_Uv4_Ql,
+                0 T15_Uv5,
+                0 T15_Uv5_Ql
+              FROM Pn_Temp1
+              GROUP BY Co_So_Id
+              ) Ls,
+              Coso_Tempt Cs
+            WHERE Ls.Coso_Dk = Cs.Coso_Id
+            GROUP BY Cs.Tencoso,
+              CS.ID
+        ) x, SO_CHET
+            where x.DIA_PHUONG_ID = SO_CHET.DIA_PHUONG_ID (+)
+        ORDER BY x.TEN_DIA_PHUONG
+       ";
+
+            // Dapper binds these by name to the :p_ markers. Oracle's managed provider binds by
+            // position unless BindByName is set, so the names here must match the markers in the
+            // query. Parameters a chosen branch does not use, such as P_XA_ID at district level,
+            // are still added.
+            var param = new DynamicParameters();
+            param.Add("P_TU_NGAY", SearchParam.TuNgay);
+            param.Add("P_TOI_NGAY", SearchParam.ToiNgay);
+            param.Add("P_NAM", SearchParam.Year);
+            param.Add("P_TINH_ID", SearchParam.TinhId);
+            param.Add("P_HUYEN_ID", SearchParam.HuyenId);
+            param.Add("P_XA_ID", SearchParam.XaId);
+            param.Add("P_VUNG_MIEN_ID", SearchParam.VungMienId);
+            // The dynamic SQL and the outer aliases must keep column names equal to the
+            // UonVanPhuNu properties, because Dapper maps by name. A renamed alias leaves its
+            // property at its default value without raising an error.
+            var lst = Query<UonVanPhuNu>(sql, cnn.NIIS_VALUE, param, null, true, null, CommandType.Text).ToList();
+            // An empty result comes back as an empty list, so callers never receive null from this
+            // method.
+            if (lst != null)
+            {
+                return lst;
+            }
+            return new List<UonVanPhuNu>();
+        }
+    }
+}

@@ -1,0 +1,376 @@
+using Business.CommonBusiness;
+using Business.CommonBusiness.EHealth;
+using DAL;
+using DAL.Mongo;
+using log4net;
+using Model.MODEL;
+using Model.TCMR;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Web.Configuration;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace Business.Business
+{
+	public partial class EHealthBusiness : GenericBussiness<object>
+	{
+		/// <summary>
+		/// Builds one child's health record from local data, serializes it to XML and posts it as a
+		/// multipart file to the URL in HSSK_LIENTHONG_XML_URL. Returns true only on a success
+		/// status code. An audit entry is written with SYN_STATUS 1 on success and 0 on failure.
+		/// </summary>
+		public async Task<bool> SendForHSSK(DOI_TUONG_2 doiTuong, int userID, SYN_HSSK filter = null)
+		{
+			bool result;
+			TinhBusiness tinhBusiness = new TinhBusiness(context);
+			HuyenBusiness huyenBusiness = new HuyenBusiness(context);
+			XaBusiness xaBusiness = new XaBusiness(context);
+			ThonApBusiness thonApBusiness = new ThonApBusiness(context);
+			DanTocBusiness danTocBusiness = new DanTocBusiness(context);
+			_ = new DoiTuong2Business(context);
+			CosotiemchungBusiness cosotiemchungBusiness = new CosotiemchungBusiness(context);
+			LichSuTiem2Business lichSuTiem2Business = new LichSuTiem2Business(context);
+			VacXin2Business vacXinBusiness = new VacXin2Business(context);
+			PhanUngTiemNewBusiness phanUngTiemNewBusiness = new PhanUngTiemNewBusiness(context);
+			LichSuTiemKhangNguyenBusiness lichSuTiemKhangNguyenBusiness = new LichSuTiemKhangNguyenBusiness(context);
+			XuTriSauTiemBusiness xuTriSauTiemBusiness = new XuTriSauTiemBusiness(context);
+			SoDoCoTheBusiness soDoCoTheBusiness = new SoDoCoTheBusiness(context);
+			TINH tinh = tinhBusiness.GetTinhById((int?)doiTuong.TINH_ID);
+			HUYEN hUYENById = huyenBusiness.GetHuyenById((int?)doiTuong.HUYEN_ID);
+			XA xA = xaBusiness.GetXaById((int?)doiTuong.XA_ID);
+			if (doiTuong.THON_AP_ID.HasValue)
+			{
+				// The returned hamlet is discarded, so hamlets never appear in either address.
+				thonApBusiness.GetThonApById(doiTuong.THON_AP_ID.Value);
+			}
+			decimal? tINH_DANG_KY_ID = doiTuong.TINH_DANG_KY_ID;
+			// The registered province, district and commune IDs are read with .Value, so a null in
+			// any of them throws InvalidOperationException before anything is sent.
+			TINH tinh2 = tinhBusiness.GetTinhById((int?)(int)tINH_DANG_KY_ID.Value);
+			tINH_DANG_KY_ID = doiTuong.HUYEN_DANG_KY_ID;
+			HUYEN hUYENById2 = huyenBusiness.GetHuyenById((int?)(int)tINH_DANG_KY_ID.Value);
+			tINH_DANG_KY_ID = doiTuong.XA_DANG_KY_ID;
+			XA xA2 = xaBusiness.GetXaById((int?)(int)tINH_DANG_KY_ID.Value);
+			if (doiTuong.THON_AP_DANG_KY_ID.HasValue)
+			{
+				thonApBusiness.GetThonApById(doiTuong.THON_AP_DANG_KY_ID.Value);
+			}
+			DAN_TOC danTocById = danTocBusiness.GetDanTocById(doiTuong.DAN_TOC_ID);
+			List<LICH_SU_TIEM_2> dsLichSuTiemByDoiTuongId = lichSuTiem2Business.GetDsLichSuTiemByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
+			string text = "";
+			short? num = null;
+			short? nGUOI_CHAM_SOC = doiTuong.NGUOI_CHAM_SOC;
+			// NGUOI_CHAM_SOC selects whose phone becomes the guardian phone and which relation
+			// code is sent: 1 sends the mother's phone with code 3, 2 the father's with code 2, 3
+			// the guardian's with code 13. Any other value, or null, leaves the phone empty and
+			// the relation code unset.
+			if (nGUOI_CHAM_SOC.HasValue)
+			{
+				switch (nGUOI_CHAM_SOC.GetValueOrDefault())
+				{
+				case 1:
+					text = ((doiTuong.DIEN_THOAI_ME == null) ? "" : doiTuong.DIEN_THOAI_ME);
+					num = 3;
+					break;
+				case 2:
+					text = ((doiTuong.DIEN_THOAI_BO == null) ? "" : doiTuong.DIEN_THOAI_BO);
+					num = 2;
+					break;
+				case 3:
+					text = ((doiTuong.DIEN_THOAI_NGUOI_BAO_HO == null) ? "" : doiTuong.DIEN_THOAI_NGUOI_BAO_HO);
+					num = 13;
+					break;
+				}
+			}
+			HO_SO_SUC_KHOE obj = new HO_SO_SUC_KHOE();
+			ThongTinBenhNhan thongTinBenhNhan = new ThongTinBenhNhan();
+			thongTinBenhNhan.MA_DINH_DANH_Y_TE = doiTuong.PID;
+			thongTinBenhNhan.HO_TEN = doiTuong.HO_TEN;
+			thongTinBenhNhan.NGAY_SINH = (doiTuong.NGAY_SINH.HasValue ? doiTuong.NGAY_SINH.Value.ToString("yyyyMMdd") : "");
+			nGUOI_CHAM_SOC = doiTuong.GIOI_TINH;
+			int? num2 = ((!nGUOI_CHAM_SOC.HasValue) ? ((int?)null) : new int?((int)nGUOI_CHAM_SOC.GetValueOrDefault()));
+			// Only a GIOI_TINH of exactly 0 maps to "male"; null and every other value map to
+			// "female".
+			thongTinBenhNhan.MA_GIOI_TINH = (((num2.GetValueOrDefault() == 0) && num2.HasValue) ? "male" : "female");
+			// GIOI_TINH falls back to "0" when null, while MA_GIOI_TINH above treats null as
+			// "female". The two fields can therefore disagree for a missing value.
+			thongTinBenhNhan.GIOI_TINH = doiTuong.GIOI_TINH.GetValueOrDefault().ToString();
+			thongTinBenhNhan.MA_TINH_NOI_SINH = tinh.GSO_ID;
+			// The permanent address is built from the TINH_ID/HUYEN_ID/XA_ID lookups, and the
+			// current address below from the registered lookups. A null lookup result throws
+			// NullReferenceException here.
+			thongTinBenhNhan.DIA_CHI_THUONG_TRU = tinh.TENTINH + ", " + hUYENById.TENHUYEN + ", " + xA.TENXA;
+			thongTinBenhNhan.MA_TINH_THUONG_TRU = tinh.GSO_ID;
+			thongTinBenhNhan.TINH_THUONG_TRU = tinh.TENTINH;
+			thongTinBenhNhan.MA_HUYEN_THUONG_TRU = hUYENById.GSO_ID;
+			thongTinBenhNhan.HUYEN_THUONG_TRU = hUYENById.TENHUYEN;
+			thongTinBenhNhan.MA_XA_THUONG_TRU = xA.GSO_ID;
+			thongTinBenhNhan.XA_THUONG_TRU = xA.TENXA;
+			thongTinBenhNhan.DIA_CHI_HIEN_TAI = tinh2.TENTINH + ", " + hUYENById2.TENHUYEN + ", " + xA2.TENXA;
+			thongTinBenhNhan.MA_TINH_HIEN_TAI = tinh2.GSO_ID;
+			thongTinBenhNhan.TINH_HIEN_TAI = tinh2.TENTINH;
+			thongTinBenhNhan.MA_HUYEN_HIEN_TAI = hUYENById2.GSO_ID;
+			thongTinBenhNhan.HUYEN_HIEN_TAI = hUYENById2.TENHUYEN;
+			thongTinBenhNhan.MA_XA_HIEN_TAI = xA2.GSO_ID;
+			thongTinBenhNhan.XA_HIEN_TAI = xA2.TENXA;
+			thongTinBenhNhan.DAN_TOC = danTocById.TEN_DAN_TOC;
+			thongTinBenhNhan.HO_TEN_BO = doiTuong.TEN_BO;
+			thongTinBenhNhan.HO_TEN_ME = doiTuong.TEN_ME;
+			thongTinBenhNhan.HO_TEN_NGUOI_BAO_HO = doiTuong.TEN_NGUOI_BAO_HO;
+			thongTinBenhNhan.DIEN_THOAI_NGUOI_BAO_HO = text;
+			if (num.HasValue)
+			{
+				// MA_QUANHE_NGUOI_BAO_HO is set only when NGUOI_CHAM_SOC was 1, 2 or 3.
+				thongTinBenhNhan.MA_QUANHE_NGUOI_BAO_HO = num.Value.ToString();
+			}
+			thongTinBenhNhan.SO_CMND_NGUOI_BAO_HO = doiTuong.CMT_NGUOI_BAO_HO;
+			thongTinBenhNhan.TRANG_THAI_LIEN_THONG = "1";
+			ThongTinBenhNhan thongTinBenhNhan2 = thongTinBenhNhan;
+			nGUOI_CHAM_SOC = doiTuong.SO_MUI_UVSS_ME_TIEM;
+			thongTinBenhNhan2.SO_MUI_UV = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			ThongTinBenhNhan thongTinBenhNhan3 = thongTinBenhNhan;
+			nGUOI_CHAM_SOC = doiTuong.TRE_DUOC_BAO_VE_UVSS;
+			thongTinBenhNhan3.TRE_DUOC_BAO_VE_UVSS = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.NGAY_BVUVSS = (doiTuong.NGAY_BVUVSS.HasValue ? doiTuong.NGAY_BVUVSS.Value.ToString("yyyyMMdd") : "");
+			ThongTinBenhNhan thongTinBenhNhan4 = thongTinBenhNhan;
+			nGUOI_CHAM_SOC = doiTuong.TIEM_CHUNG_DAY_DU;
+			thongTinBenhNhan4.TIEM_CHUNG_DAY_DU = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.NGAY_TIEM_CHUNG_DAY_DU = (doiTuong.NGAY_TIEM_CHUNG_DAY_DU.HasValue ? doiTuong.NGAY_TIEM_CHUNG_DAY_DU.Value.ToString("yyyyMMdd") : "");
+			ThongTinBenhNhan thongTinBenhNhan5 = thongTinBenhNhan;
+			nGUOI_CHAM_SOC = doiTuong.DU_MUI_BAI_LIET;
+			thongTinBenhNhan5.DU_MUI_BAI_LIET = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.NGAY_DU_MUI_BAI_LIET = (doiTuong.NGAY_DU_MUI_BAI_LIET.HasValue ? doiTuong.NGAY_DU_MUI_BAI_LIET.Value.ToString("yyyyMMdd") : "");
+			List<CHI_TIET_TIEN_SU_TIEM_CHUNG> list = new List<CHI_TIET_TIEN_SU_TIEM_CHUNG>();
+			foreach (LICH_SU_TIEM_2 item in dsLichSuTiemByDoiTuongId)
+			{
+				CHI_TIET_TIEN_SU_TIEM_CHUNG chiTietTienSuTiem = new CHI_TIET_TIEN_SU_TIEM_CHUNG();
+				VacXin2Business vacXin2Business = vacXinBusiness;
+				// A null VACXIN_ID is looked up as ID 0, and LOAI_VAC_XIN below dereferences the
+				// result without a null check.
+				VACXIN_2 vacXinByID = vacXin2Business.GetVacXinByID(item.VACXIN_ID.GetValueOrDefault());
+				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG = chiTietTienSuTiem;
+				int? vACXIN_ID = item.VACXIN_ID;
+				cHI_TIET_TIEN_SU_TIEM_CHUNG.MA_VAC_XIN = vACXIN_ID.ToString();
+				chiTietTienSuTiem.TEN_VAC_XIN = vacXinBusiness.GetTenVacxinById(item.VACXIN_ID);
+				List<KHANG_NGUYEN> list2 = new List<KHANG_NGUYEN>();
+				foreach (LichSuTiemKhangNguyenBO item2 in lichSuTiemKhangNguyenBusiness.GetDsLstKnByLichSuTiemId(item.LICH_SU_TIEM_ID))
+				{
+					KHANG_NGUYEN kHANG_NGUYEN = new KHANG_NGUYEN();
+					kHANG_NGUYEN.MA = item2.KHANG_NGUYEN_ID.ToString();
+					kHANG_NGUYEN.TEN = item2.TEN_KHANG_NGUYEN;
+					KHANG_NGUYEN kHANG_NGUYEN2 = kHANG_NGUYEN;
+					nGUOI_CHAM_SOC = item.THU_TU_MUI_TIEM;
+					kHANG_NGUYEN2.STT_VGB = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+					KHANG_NGUYEN kHANG_NGUYEN3 = kHANG_NGUYEN;
+					kHANG_NGUYEN3.VGBSS_24H = item2.VGBSS_24h.ToString();
+					list2.Add(kHANG_NGUYEN);
+				}
+				chiTietTienSuTiem.MUI_TIEM_ID = item.LICH_SU_TIEM_ID.ToString();
+				chiTietTienSuTiem.DS_KHANG_NGUYEN = list2;
+				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG2 = chiTietTienSuTiem;
+				nGUOI_CHAM_SOC = item.TRANG_THAI_MUI_TIEM;
+				// A status of 0 or null is sent as code 1; any other value is sent unchanged.
+				cHI_TIET_TIEN_SU_TIEM_CHUNG2.MA_TRANG_THAI = ((!(nGUOI_CHAM_SOC.GetValueOrDefault() == 0)) ? item.TRANG_THAI_MUI_TIEM.GetValueOrDefault() : 1);
+				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG3 = chiTietTienSuTiem;
+				nGUOI_CHAM_SOC = item.TRANG_THAI_MUI_TIEM;
+				num2 = ((!nGUOI_CHAM_SOC.HasValue) ? ((int?)null) : new int?((int)nGUOI_CHAM_SOC.GetValueOrDefault()));
+				int? num3 = num2;
+				int? num4 = 2;
+				// Only status 2 is labelled as vaccinated; null and every other value get the
+				// not-vaccinated text.
+				cHI_TIET_TIEN_SU_TIEM_CHUNG3.TRANG_THAI = ((num3.GetValueOrDefault() == num4.GetValueOrDefault() && num3.HasValue == num4.HasValue) ? "Đã chủng ngừa" : "Chưa chủng ngừa");
+				chiTietTienSuTiem.LOAI_VAC_XIN = vacXinByID.TCMR.GetValueOrDefault();
+				nGUOI_CHAM_SOC = item.HINH_THUC_TIEM_CHUNG;
+				int? hinhThucTiem = nGUOI_CHAM_SOC.GetValueOrDefault();
+				// Only delivery forms 1, 2 and 3 are sent. Anything else, including a null read as
+				// 0, becomes null.
+				if (hinhThucTiem != 1 && hinhThucTiem != 2 && hinhThucTiem != 3)
+				{
+					hinhThucTiem = null;
+				}
+				chiTietTienSuTiem.HINH_THUC_TIEM = hinhThucTiem;
+				chiTietTienSuTiem.LO_VAC_XIN = item.LO_VACXIN ?? "";
+				// A missing injection date serializes as DateTime.MinValue, giving
+				// "00010101000000".
+				chiTietTienSuTiem.NGAY_CHUNG_NGUA = item.NGAY_TIEM.GetValueOrDefault().ToString("yyyyMMddHHmmss");
+				List<PHAN_UNG_SAU_TIEM> listPUSauTiemByLichSuTiemId = phanUngTiemNewBusiness.GetListPUSauTiemByLichSuTiemId(item.LICH_SU_TIEM_ID);
+				if (listPUSauTiemByLichSuTiemId != null && listPUSauTiemByLichSuTiemId.Count > 0)
+				{
+					List<PHAN_UNG_SAU_TIEM> listPhanUngCha = phanUngTiemNewBusiness.GetListPhanUngCha();
+					// The reaction code comes from the first reaction only. Its description must
+					// exist in the parent reaction list, or FirstOrDefault returns null and .MO_TA
+					// throws.
+					chiTietTienSuTiem.MA_PHAN_UNG_SAU_TIEM = GetMaPhanUngSauTiem(listPUSauTiemByLichSuTiemId.FirstOrDefault());
+					chiTietTienSuTiem.PHAN_UNG_SAU_TIEM = listPhanUngCha.Where((PHAN_UNG_SAU_TIEM o) => o.PHAN_UNG_SAU_TIEM_ID == chiTietTienSuTiem.MA_PHAN_UNG_SAU_TIEM).FirstOrDefault().MO_TA;
+					chiTietTienSuTiem.KET_QUA = new List<KET_QUA>();
+					foreach (PHAN_UNG_SAU_TIEM item3 in listPUSauTiemByLichSuTiemId)
+					{
+						KET_QUA kET_QUA = new KET_QUA();
+						kET_QUA.MA_KET_QUA = MapPhanUngSauTiemId((int)item3.PHAN_UNG_SAU_TIEM_ID).ToString();
+						kET_QUA.TEN_KET_QUA = item3.MO_TA;
+						// Reaction descriptions are joined with ", ". The trailing two characters
+						// are cut afterwards, so "A, B, " becomes "A, B". This is safe only
+						// because the list is known to be non-empty inside this branch.
+						chiTietTienSuTiem.MO_TA_KET_QUA += item3.MO_TA + ", ";
+						chiTietTienSuTiem.KET_QUA.Add(kET_QUA);
+					}
+					chiTietTienSuTiem.MO_TA_KET_QUA = chiTietTienSuTiem.MO_TA_KET_QUA.Substring(0, chiTietTienSuTiem.MO_TA_KET_QUA.Length - 2);
+				}
+				// Without CO_SO_ID, the first facility registered for the record's province,
+				// district and commune stands in. An empty match gives null, and COSO_ID below
+				// then throws.
+				COSOTIEMCHUNG cOSOTIEMCHUNG = ((!item.CO_SO_ID.HasValue) ? cosotiemchungBusiness.GetCoSoTiemByTinhHuyenXa((int?)item.TINH_DANG_KY_ID, (int?)item.HUYEN_DANG_KY_ID, (int?)item.XA_DANG_KY_ID, null, null).FirstOrDefault() : cosotiemchungBusiness.GetCoSoByCoSoID((int?)(int)item.CO_SO_ID.Value));
+				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG4 = chiTietTienSuTiem;
+				cHI_TIET_TIEN_SU_TIEM_CHUNG4.MA_NOI_TIEM = cOSOTIEMCHUNG.COSO_ID.ToString();
+				chiTietTienSuTiem.NOI_TIEM = cOSOTIEMCHUNG.TENCOSO;
+				chiTietTienSuTiem.CO_SEO = item.SEO;
+				chiTietTienSuTiem.VGBSS_24H = item.VGBSS_24H;
+				// A missing dose number is sent as 1 here, but as "0" in each antigen's STT_VGB
+				// above.
+				chiTietTienSuTiem.SO_THU_TU_MUI = (short)(item.THU_TU_MUI_TIEM ?? 1);
+				XU_TRI_SAU_TIEM xuTriSauTiemByLichSuTiemId = xuTriSauTiemBusiness.GetXuTriSauTiemByLichSuTiemId(item.LICH_SU_TIEM_ID);
+				if (xuTriSauTiemByLichSuTiemId != null)
+				{
+					chiTietTienSuTiem.XU_TRI_PHAN_UNG_SAU_TIEM = 1;
+					chiTietTienSuTiem.TIEN_SU_BENH_TAT = xuTriSauTiemByLichSuTiemId.TIEN_SU;
+					chiTietTienSuTiem.NOI_XU_TRI = xuTriSauTiemByLichSuTiemId.NOI_XU_TRI;
+					chiTietTienSuTiem.NGUOI_XU_TRI = xuTriSauTiemByLichSuTiemId.NGUOI_XU_TRI;
+					chiTietTienSuTiem.CACH_XU_TRI = xuTriSauTiemByLichSuTiemId.CACH_XU_TRI;
+					chiTietTienSuTiem.TINH_TRANG_HIEN_TAI = xuTriSauTiemByLichSuTiemId.TINH_TRANG;
+					chiTietTienSuTiem.MO_TA_TINH_TRANG = xuTriSauTiemByLichSuTiemId.MO_TA_TINH_TRANG;
+					chiTietTienSuTiem.NGAY_TU_VONG = ((!xuTriSauTiemByLichSuTiemId.NGAY_TU_VONG.HasValue) ? null : xuTriSauTiemByLichSuTiemId.NGAY_TU_VONG.GetValueOrDefault().ToString("yyyyMMddHHmmss"));
+					chiTietTienSuTiem.NGUOI_BAO_CAO = xuTriSauTiemByLichSuTiemId.NGUOI_BAO_CAO;
+					chiTietTienSuTiem.MO_TA = xuTriSauTiemByLichSuTiemId.KET_LUAN;
+				}
+				else
+				{
+					chiTietTienSuTiem.XU_TRI_PHAN_UNG_SAU_TIEM = 0;
+				}
+				list.Add(chiTietTienSuTiem);
+			}
+			SoDoCoThe result2 = new SoDoCoThe();
+			ChiTietSoDoCoThe result3 = new ChiTietSoDoCoThe();
+			SO_DO_CO_THE sODOCOTHE = soDoCoTheBusiness.GetSoDoCoTheByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
+			if (sODOCOTHE != null)
+			{
+				result3.NGAY_DO = sODOCOTHE.NGAY_DO.GetValueOrDefault().ToString("yyyyMMddHHmmss");
+				ChiTietSoDoCoThe result4 = result3;
+				// The age in months counts calendar months only, ignoring days. For example, born
+				// 2020-01-31 and measured 2020-02-01 gives (0*12)+2-1 = 1. A missing birth date
+				// counts from year 1.
+				int num9 = (sODOCOTHE.NGAY_DO.GetValueOrDefault().Year - doiTuong.NGAY_SINH.GetValueOrDefault().Year) * 12 + sODOCOTHE.NGAY_DO.GetValueOrDefault().Month - doiTuong.NGAY_SINH.GetValueOrDefault().Month;
+				result4.THANG_TUOI = num9.ToString();
+				result3.CAN_NANG = sODOCOTHE.CAN_NANG;
+				result3.DON_VI_CAN_NANG = sODOCOTHE.DON_VI_CAN_NANG;
+				result3.CHIEU_CAO = sODOCOTHE.CHIEU_CAO;
+				result3.DON_VI_CHIEU_CAO = sODOCOTHE.DON_VI_CHIEU_CAO;
+				result3.BU_SUA_ME = sODOCOTHE.BU_SUA_ME;
+				result3.UONG_VITAMIN_A = sODOCOTHE.UONG_VITAMIN_A;
+				result2.CHI_TIET_SO_DO_CO_THE = result3;
+			}
+			else
+			{
+				result2.CHI_TIET_SO_DO_CO_THE = null;
+			}
+			obj.THONG_TIN_BENH_NHAN = thongTinBenhNhan;
+			obj.TIEN_SU_TIEM_CHUNG = list;
+			obj.SO_DO_CO_THE = result2;
+			XmlDocument xmlDocument = new XmlDocument();
+			XmlSerializer serializer = new XmlSerializer(typeof(HO_SO_SUC_KHOE));
+			// This first serialization only fills xmlDocument, which is not used afterwards. The
+			// upload below serializes again into its own stream.
+			using (MemoryStream memoryStream2 = new MemoryStream())
+			{
+				serializer.Serialize(memoryStream2, obj);
+				memoryStream2.Position = 0L;
+				xmlDocument.Load(memoryStream2);
+				memoryStream2.Close();
+			}
+			using (MemoryStream xmlStream = new MemoryStream())
+			{
+				serializer.Serialize(xmlStream, obj);
+				// The stream must be rewound after serializing, or the multipart file content
+				// would be read from the end and sent empty.
+				xmlStream.Position = 0L;
+				string url = WebConfigurationManager.AppSettings["HSSK_LIENTHONG_XML_URL"];
+				new StreamContent(xmlStream);
+				// A new token is fetched for every call, and a new HttpClient is created per call.
+				string hsskNewToken = await GetToken_HSSK_New();
+				HttpClient httpClient = new HttpClient();
+				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", hsskNewToken);
+				using (MultipartFormDataContent mutipart = new MultipartFormDataContent())
+				{
+					mutipart.Add(CreateFileContent(xmlStream, doiTuong.MA_DOI_TUONG + ".xml", null));
+					HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url)
+					{
+						Content = mutipart
+					};
+					HttpResponseMessage result5 = await httpClient.SendAsync(request);
+					// Awaiting the body before closing the stream keeps the request content
+					// readable until the response has fully arrived.
+					await result5.Content.ReadAsStringAsync();
+					xmlStream.Close();
+					if (!result5.IsSuccessStatusCode)
+					{
+						try
+						{
+							string connectionString = ConfigurationManager.ConnectionStrings["TC_JOB_EHEALTH"].ConnectionString;
+							// filter.SYN_ID is read unguarded. With the default null filter this
+							// throws inside the try, so the error is logged, no audit entry is
+							// saved, and the send result still stands.
+							await new MongoDbRepository<DAL.Mongo.DONGBO_HSSK_AUDIT>(connectionString).Collection.InsertOneAsync(new DAL.Mongo.DONGBO_HSSK_AUDIT
+							{
+								SYN_DATA = doiTuong,
+								SYN_DATE = DateTime.Now,
+								SYN_USER = userID,
+								SYN_ID = filter.SYN_ID,
+								SYN_STATUS = 0,
+								SYN_FILTER = filter
+							}, null, default(System.Threading.CancellationToken));
+						}
+						catch (Exception exception)
+						{
+							log.Error(exception);
+						}
+						// The response body is read again here for the log message. Content
+						// buffered by HttpClient allows repeated reads.
+						string arg = await result5.Content.ReadAsStringAsync();
+						log.ErrorFormat("Khong the gui thong tin doi tuong {0} voi ma PID {1} sang he thong HSSK. Chi tiet: {2}", doiTuong.MA_DOI_TUONG, doiTuong.PID, arg);
+						result = false;
+					}
+					else
+					{
+						string arg2 = await result5.Content.ReadAsStringAsync();
+						log.InfoFormat("Gui thong tin doi tuong {0} voi ma PID {1} sang he thong HSSK thanh cong. Chi tiet: {2}", doiTuong.MA_DOI_TUONG, doiTuong.PID, arg2);
+						try
+						{
+							string connectionString2 = ConfigurationManager.ConnectionStrings["TC_JOB_EHEALTH"].ConnectionString;
+							await new MongoDbRepository<DAL.Mongo.DONGBO_HSSK_AUDIT>(connectionString2).Collection.InsertOneAsync(new DAL.Mongo.DONGBO_HSSK_AUDIT
+							{
+								SYN_DATA = doiTuong,
+								SYN_DATE = DateTime.Now,
+								SYN_USER = userID,
+								SYN_ID = filter.SYN_ID,
+								SYN_STATUS = 1,
+								SYN_FILTER = filter
+							}, null, default(System.Threading.CancellationToken));
+						}
+						catch (Exception exception2)
+						{
+							log.Error(exception2);
+						}
+						result = true;
+					}
+				}
+			}
+			return result;
+		}
+	}
+}

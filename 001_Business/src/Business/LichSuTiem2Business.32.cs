@@ -1,0 +1,213 @@
+using Business.CommonBusiness;
+using Business.CommonBusiness.Elasticsearch;
+using Model.TCMR;
+using Nest;
+using Nest.JsonNetSerializer;
+using Newtonsoft.Json;
+using Oracle.ManagedDataAccess.Client;
+using System;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace Business.Business
+{
+    public class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
+    {
+        public int CountVGBSS_24H(CommonBusiness.BaoCaoSearchBO searchBO, bool congDon, int diaPhuongId, int loai, int totalCount)
+        {
+
+            var connectionSettings = new ConnectionSettings(new Uri("http://es-host.example:9200"));
+            connectionSettings.DefaultIndex("dm_tre_microcovid_mivaza");
+            connectionSettings.DefaultMappingFor<DoiTuongLichSuTiemBo>(i => i.IndexName("dm_tre_microcovid_mivaza"));
+
+            var elasticClient = new Nest.ElasticClient(connectionSettings);
+            var defaultIndex = "dm_tre_microcovid_mivaza";
+            int PageSize = 1000;
+            var searchResults = elasticClient.Search<DoiTuongLichSuTiemBo>(r => r
+            .Index(defaultIndex)
+            .Type("_doc")
+            .Size(PageSize)
+            .Query(q => BuildQueryContainerLichSuTiemVGBSS_24H(q, searchBO, diaPhuongId, congDon))
+            .Aggregations(
+            agg => agg
+            .Terms("VGBSS_24H", t => t.Field(f => f.VGBSS_24H)))
+           );
+
+
+            // An empty result, or a missing aggregation, yields 0 instead of throwing on First().
+            if (searchResults.Aggregations.Terms("VGBSS_24H") != null
+              && searchResults.Aggregations.Terms("VGBSS_24H").Buckets.Count > 0)
+            {
+                // Terms buckets come back ordered by document count, highest first, so this is the
+                // count of the most frequent VGBSS_24H value rather than of any particular value.
+                // The long DocCount is narrowed to int.
+                return (int)searchResults.Aggregations.Terms("VGBSS_24H").Buckets.First().DocCount;
+            }
+
+            return 0;
+        }
+        public QueryContainer BuildQueryContainerLichSuTiemVGBSS_24H(QueryContainerDescriptor<DoiTuongLichSuTiemBo> q, BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon)
+        {
+            // The upper bound is exclusive and one day past DEN_NGAY. If DEN_NGAY is 2021-03-31
+            // 00:00, the bound is 2021-04-01 00:00, so every dose on the last day counts. A
+            // DEN_NGAY carrying a time of day shifts the cut-off by that time.
+            var toiNgay = searchBO.DEN_NGAY.AddDays(1);
+
+            // Children are included if born up to one year before the start of the period. For
+            // example, TU_NGAY 2021-03-01 gives births from 2020-03-01 onward.
+            var tuNgaySinhLayDuLieu = searchBO.TU_NGAY.AddYears(-1);
+            // Dates are converted from local time to UTC before comparison, so each bound moves by
+            // the server's UTC offset. There is no lower bound on NGAY_TIEM, so doses before
+            // TU_NGAY are counted too.
+            return q.DateRange(r => r.Field(f => f.NGAY_TIEM).LessThan(toiNgay.ToUniversalTime()))
+                &&
+                q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(tuNgaySinhLayDuLieu.ToUniversalTime()))
+                &&
+                (
+                q.Term(t => t.Field(f => f.XA_DANG_KY_ID).Value(searchBO.XA_ID))
+               ||
+               q.Term(t =>
+               t.Field(f => f.HUYEN_DANG_KY_ID).Value(searchBO.HUYEN_ID))
+               ||
+               q.Term(t =>
+               t.Field(f => f.TINH_DANG_KY_ID).Value(searchBO.TINH_ID))
+               ||
+                q.Term(t =>
+               t.Field(f => f.VUNG_MIEN_DANG_KY_ID).Value(searchBO.VUNG_MIEN_ID))
+               ||
+               q.Term(t =>
+                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+                t.Field(f => f.HUYEN_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+               t.Field(f => f.TINH_DANG_KY_ID).Value(diaPhuongId))
+                );
+        }
+
+
+
+
+        /// <summary>
+        /// This differs from the 24-hour query only in adding a lower bound on NGAY_TIEM at the
+        /// start of TU_NGAY, which limits results to doses within [TU_NGAY, DEN_NGAY + 1 day).
+        /// </summary>
+        public QueryContainer BuildQueryContainerLichSuTiemDSS(QueryContainerDescriptor<DoiTuongLichSuTiemBo> q, BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon)
+        {
+            // .Date drops the time of day, so the period starts at midnight of TU_NGAY.
+            var tuNgay = searchBO.TU_NGAY.Date;
+            var toiNgay = searchBO.DEN_NGAY.AddDays(1);
+
+            var tuNgaySinhLayDuLieu = searchBO.TU_NGAY.AddYears(-1);
+            return q.DateRange(r => r.Field(f => f.NGAY_TIEM)
+            .GreaterThanOrEquals(tuNgay.ToUniversalTime()))
+            &&
+            q.DateRange(r => r.Field(f => f.NGAY_TIEM).LessThan(toiNgay.ToUniversalTime())
+            )
+                &&
+                q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(tuNgaySinhLayDuLieu.ToUniversalTime()))
+                &&
+                (q.Term(t => t.Field(f => f.XA_DANG_KY_ID).Value(searchBO.XA_ID))
+               ||
+               q.Term(t =>
+               t.Field(f => f.HUYEN_DANG_KY_ID).Value(searchBO.HUYEN_ID))
+               ||
+               q.Term(t =>
+               t.Field(f => f.TINH_DANG_KY_ID).Value(searchBO.TINH_ID))
+               ||
+                q.Term(t =>
+               t.Field(f => f.VUNG_MIEN_DANG_KY_ID).Value(searchBO.VUNG_MIEN_ID))
+               ||
+               q.Term(t =>
+                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+                t.Field(f => f.HUYEN_DANG_KY_ID).Value(diaPhuongId))
+                ||
+               q.Term(t =>
+               t.Field(f => f.TINH_DANG_KY_ID).Value(diaPhuongId))
+                );
+        }
+
+
+
+        /// <summary>
+        /// This filters children by birth date only, from midnight of TU_NGAY up to but not
+        /// including the day after DEN_NGAY. loaiDoiTuong does not affect the query.
+        /// </summary>
+        public QueryContainer BuildQueryContainerSoTreMau03(QueryContainerDescriptor<DoiTuongBO> q, BaoCaoSearchBO searchBO, int loaiDoiTuong)
+        {
+
+            return q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(searchBO.TU_NGAY.Date.ToUniversalTime()))
+                &&
+                q.DateRange(r => r.Field(f => f.NGAY_SINH).LessThan(searchBO.DEN_NGAY.AddDays(1).ToUniversalTime()));
+
+        }
+
+        public int DemSoLuongXaTrongBangDoiTuongElasticSearch(int loaiDoiTuong, BaoCaoSearchBO searchBO, int totalCount)
+        {
+
+            var connectionSettings = new ConnectionSettings(new Uri("http://es-host.example:9200"));
+
+            connectionSettings.DefaultIndex("dm_tre_microcovid_mivaza");
+            connectionSettings.DefaultMappingFor<DoiTuongBO>(i => i.IndexName("dm_tre_microcovid_mivaza").TypeName("doi_tuong_2"));
+
+            var elasticClient = new Nest.ElasticClient(connectionSettings);
+
+            var defaultIndex = "dm_tre_microcovid_mivaza";
+
+            int PageSize = 1000;
+
+            ISearchResponse<DoiTuongBO> searchResults;
+
+            // Each value from 3 to 5 aggregates at a different registration level: commune,
+            // district or province. Each terms aggregation returns at most 100 buckets.
+            if (loaiDoiTuong == 3)
+            {
+                searchResults = elasticClient.Search<DoiTuongBO>(r => r
+            .Index(defaultIndex)
+            .Type("doi_tuong_2")
+            .Size(PageSize)
+            .Query(q => BuildQueryContainerSoTreMau03(q, searchBO, loaiDoiTuong))
+            .Aggregations(
+            agg => agg
+            .Terms("XA_DANG_KY_ID", t => t.Field(f => f.XA_DANG_KY_ID).Size(100)))
+           );
+            }
+            if (loaiDoiTuong == 4)
+            {
+                searchResults = elasticClient.Search<DoiTuongBO>(r => r
+            .Index(defaultIndex)
+            .Type("doi_tuong_2")
+            .Size(PageSize)
+            .Query(q => BuildQueryContainerSoTreMau03(q, searchBO, loaiDoiTuong))
+            .Aggregations(
+            agg => agg
+            .Terms("HUYEN_DANG_KY_ID", t => t.Field(f => f.HUYEN_DANG_KY_ID).Size(100)))
+           );
+            }
+            if (loaiDoiTuong == 5)
+            {
+                searchResults = elasticClient.Search<DoiTuongBO>(r => r
+            .Index(defaultIndex)
+            .Type("doi_tuong_2")
+            .Size(PageSize)
+            .Query(q => BuildQueryContainerSoTreMau03(q, searchBO, loaiDoiTuong))
+            .Aggregations(
+            agg => agg
+            .Terms("TINH_DANG_KY_ID", t => t.Field(f => f.TINH_DANG_KY_ID).Size(100)))
+           );
+            }
+
+            // The value passed in as totalCount is returned unchanged, whatever loaiDoiTuong is.
+            return totalCount;
+        }
+    }
+}

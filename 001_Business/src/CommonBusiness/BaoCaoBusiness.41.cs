@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Business.Business;
+using Business.CommonBusiness.DanhMucDungChung;
+using Business.CommonBusiness.QLThuThuongVacxin;
+using Business.Helper;
+using Business.Helper.QuanTriHeThong;
+using Dapper;
+using Data.MongoDb.MongoModel;
+using Elasticsearch.Net;
+using Model.Entities;
+using Model.ReportStory;
+using Utility.Factory;
+using Nest;
+using Business.CommonBusiness.Elasticsearch;
+using System.Web.UI;
+using Model.Models;
+using Utility.Factory.DanhMucDungChung;
+using Data.DataPermission;
+using Utility.Factory.ChuyenDoiBinhDangChuan;
+
+using Utility.Factory.Config;
+using ElasticSearchHelper.Interface;
+using ElasticSearchHelper.Business;
+using ElasticSearchHelper.Models;
+using Business.Helper.FHIR;
+using Data.MongoDb.Helpers;
+using Newtonsoft.Json;
+using System.Runtime.Caching;
+using Business.CommonBusiness.SSO;
+using System.Data.SqlClient;
+using Business.BusinessExtenstion.ListSort;
+using Business.CommonBusiness.NguoiBenhQuanLi;
+using Model;
+using Data.Utility.Factory;
+
+namespace Business.CommonBusiness
+{
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    {
+        /// <summary>
+        /// Returns one row per distinct vaccine, lot and expiry, with previous balance, received,
+        /// issued, used, destroyed and current remaining stock for the facility's warehouse. An
+        /// empty list means no tracked vaccine had matching transactions.
+        /// </summary>
+        public List<VacxinNhapCapPhatTonBO> LaySoLuongVacxinNhapCapPhatVaTonTheoLoElasticSearch(BaoCaoSearchBO SearchParam)
+        {
+            List<VacxinNhapCapPhatTonBO> danhsach = new List<VacxinNhapCapPhatTonBO>();
+            string index = "tc_gd";
+            string type = "giao_dich";
+            var client = GetElasticClient();
+
+            var QLVacxinBus = GetBusiness<VatTuBusiness>();
+
+            List<Model.TCMR.VAT_TU> TiemChungVacXin = new List<Model.TCMR.VAT_TU>();
+            List<int> lstloaivattu = new List<int>();
+            var khoBus = GetBusiness<KhoBusiness>();
+            // The warehouse is looked up from the facility id, and every transaction query below
+            // is limited to that warehouse.
+            var kho = khoBus.GetKhoByCoSoID(SearchParam.CO_SO_ID);
+            System.Console.WriteLine(kho.KHO_ID);
+            DynamicParameters parame = new DynamicParameters();
+            var sql = "";
+
+            parame.Add("P_TINH_ID", SearchParam.CO_SO_ID);
+            // Only items with TCMR = 1 are reported. They are ordered by STT_TCMR, and that order
+            // carries through to the final list.
+            sql = @"SELECT * FROM VAT_TU WHERE TCMR = 1 ORDER BY STT_TCMR ASC";
+            TiemChungVacXin = Query<Model.TCMR.VAT_TU>(sql, parame).ToList();
+            System.Console.WriteLine(TiemChungVacXin);
+            // Both dates must be exactly dd/MM/yyyy. ParseExact throws FormatException on any
+            // other shape, and on null it throws ArgumentNullException.
+            DateTime tuNgay = DateTime.ParseExact(SearchParam.TU_NGAY, "dd/MM/yyyy", null);
+            DateTime toiNgay = DateTime.ParseExact(SearchParam.TOI_NGAY, "dd/MM/yyyy", null);
+
+            List<decimal> lsVaxcinId = new List<decimal>();
+            foreach (var va in TiemChungVacXin)
+            {
+                lsVaxcinId.Add(va.VAT_TU_ID);
+            }
+            foreach (var vt in TiemChungVacXin)
+            {
+                // Each tracked vaccine gets its own search of the tc_gd index with type giao_dich,
+                // limited to this warehouse and the date range.
+                var oa = client.Search<GiaoDichElasticBO>(s => TruyVanGiaoDichTheoVatTu(s, index, type, kho, tuNgay, toiNgay, vt));
+                var dar = oa.Documents.ToList();
+                List<GiaoDichVatTuBO> ds = new List<GiaoDichVatTuBO>();
+                foreach (var v in dar)
+                {
+                    VacxinNhapCapPhatTonBO OBJ = new VacxinNhapCapPhatTonBO();
+                    // Each transaction line for this vaccine starts its own report row, and that
+                    // row then runs eight searches. So the same lot seen in several transactions
+                    // yields several rows, and the de-duplication at the end reduces them to one.
+                    foreach (var gdvt in v.DANH_SACH_GIAO_DICH_VAT_TU)
+                    {
+                        if (gdvt.VAT_TU_ID == vt.VAT_TU_ID)
+                        {
+
+                            OBJ.VAT_TU_ID = vt.VAT_TU_ID;
+                            OBJ.TEN_VAT_TU = vt.TEN_VAT_TU;
+                            OBJ.SO_LO = gdvt.SO_LO;
+                            OBJ.TEN_NHA_SAN_XUAT = gdvt.NHA_SAN_XUAT.TEN_NHA_SAN_XUAT;
+                            // Expiry is turned into a dd/MM/yyyy string here. Lot matching in the
+                            // queries below uses the DateTime, but the de-duplication at the end
+                            // compares this string.
+                            OBJ.HAN_DUNG = gdvt.HAN_DUNG.ToString("dd/MM/yyyy");
+                            decimal nhap = 0;
+                            decimal huy = 0;
+                            foreach (var kx in client.Search<GiaoDichElasticBO>(s => TruyVanNhapThangTruoc(s, index, type, kho, tuNgay, toiNgay, vt, gdvt)).Documents.ToList())
+                            {
+                                foreach (var da in kx.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    // A returned transaction can hold lines for other items, lots
+                                    // or expiry dates. So each line is checked again here, and
+                                    // only lines with IS_ACTIVE == 0 for this exact vaccine, lot
+                                    // and expiry are summed. The same filter is used in every sum
+                                    // below.
+                                    if (da.VAT_TU_ID == vt.VAT_TU_ID && da.IS_ACTIVE == 0 && da.SO_LO == gdvt.SO_LO && da.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        // SO_LUONG is cast to decimal, so the sums use decimal
+                                        // arithmetic.
+                                        nhap += (decimal)da.SO_LUONG;
+
+                                    }
+                                }
+                            }
+
+
+                            foreach (var da in client.Search<GiaoDichElasticBO>(s => TruyVanHuyThangTruoc(s, index, type, kho, tuNgay, toiNgay, vt, gdvt)).Documents.ToList())
+                            {
+                                foreach (var cap in da.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (cap.VAT_TU_ID == vt.VAT_TU_ID && cap.IS_ACTIVE == 0 && cap.SO_LO == gdvt.SO_LO && cap.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        huy += (decimal)cap.SO_LUONG;
+                                    }
+                                }
+                            }
+                            // Previous balance is the lot's receipts before the range minus its
+                            // destruction before the range. For example, 500 received and 20
+                            // destroyed give 480.
+                            decimal Sothangtruoc = nhap - huy;
+                            OBJ.TON_THANG_TRUOC = Sothangtruoc;
+                            decimal nhaptho = 0;
+                            decimal hds = 0;
+                            foreach (var da in client.Search<GiaoDichElasticBO>(s => TruyVanNhapHienCon(s, index, type, kho, tuNgay, toiNgay, vt, gdvt)).Documents.ToList())
+                            {
+                                foreach (var nh in da.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (nh.VAT_TU_ID == vt.VAT_TU_ID && nh.IS_ACTIVE == 0 && nh.SO_LO == gdvt.SO_LO && nh.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        nhaptho += (decimal)nh.SO_LUONG;
+
+
+                                    }
+                                }
+                            }
+
+
+                            foreach (var da in client.Search<GiaoDichElasticBO>(s => TruyVanXuatHienCon(s, index, type, kho, tuNgay, toiNgay, vt, gdvt)).Documents.ToList())
+                            {
+                                foreach (var hd in da.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (hd.VAT_TU_ID == vt.VAT_TU_ID && hd.IS_ACTIVE == 0 && hd.SO_LO == gdvt.SO_LO && hd.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        hds += (decimal)hd.SO_LUONG;
+                                    }
+                                }
+                            }
+
+
+                            // Current remaining stock is receipts minus issues for this lot, as
+                            // returned by those two queries. For example, 1,000 in and 640 out
+                            // leave 360.
+                            decimal sohiencon = nhaptho - hds;
+
+                            // This query is not narrowed by lot, so the lot and expiry filter in
+                            // the loop decides what counts as received for this lot in the range.
+                            var fu = client.Search<GiaoDichElasticBO>(s => TruyVanNhapKho(s, index, type, kho, tuNgay, toiNgay, vt)).Documents.ToList();
+
+                            decimal bs = 0;
+                            foreach (var fs in fu)
+                            {
+                                foreach (var di in fs.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (di.VAT_TU_ID == vt.VAT_TU_ID && di.IS_ACTIVE == 0 && di.SO_LO == gdvt.SO_LO && di.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        bs += (decimal)di.SO_LUONG;
+                                    }
+                                }
+
+                            }
+                            var tfy = client.Search<GiaoDichElasticBO>(s => TruyVanCapPhat(s, index, type, kho, tuNgay, toiNgay, vt)).Documents.ToList();
+
+                            decimal by = 0;
+                            foreach (var fs in tfy)
+                            {
+                                foreach (var di in fs.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (di.VAT_TU_ID == vt.VAT_TU_ID && di.IS_ACTIVE == 0 && di.SO_LO == gdvt.SO_LO && di.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        by += (decimal)di.SO_LUONG;
+                                    }
+                                }
+
+                            }
+
+                            var res = client.Search<GiaoDichElasticBO>(s => TruyVanSuDung(s, index, type, kho, tuNgay, toiNgay, vt)).Documents.ToList();
+
+                            decimal cb = 0;
+                            foreach (var fs in res)
+                            {
+                                foreach (var di in fs.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (di.VAT_TU_ID == vt.VAT_TU_ID && di.IS_ACTIVE == 0 && di.SO_LO == gdvt.SO_LO && di.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        cb += (decimal)di.SO_LUONG;
+                                    }
+                                }
+
+                            }
+
+                            var opu = client.Search<GiaoDichElasticBO>(s => TruyVanHuy(s, index, type, kho, tuNgay, toiNgay, vt)).Documents.ToList();
+                            decimal cn = 0;
+                            foreach (var fy in opu)
+                            {
+                                foreach (var fs in fy.DANH_SACH_GIAO_DICH_VAT_TU)
+                                {
+                                    if (fs.VAT_TU_ID == vt.VAT_TU_ID && fs.IS_ACTIVE == 0 && fs.SO_LO == gdvt.SO_LO && fs.HAN_DUNG == gdvt.HAN_DUNG)
+                                    {
+                                        cn += (decimal)fs.SO_LUONG;
+                                    }
+                                }
+
+                            }
+                            OBJ.NHAP_KHO = bs;
+                            OBJ.CAP_PHAT = by;
+                                OBJ.SU_DUNG = cb;
+                                OBJ.HUY = cn;
+                                OBJ.TON_THANG_TRUOC = Sothangtruoc;
+                                OBJ.SO_HIEN_CON = sohiencon;
+                                danhsach.Add(OBJ);
+
+
+                            }
+
+                    }
+                }
+                System.Console.WriteLine(danhsach);
+
+            }
+
+            List<VacxinNhapCapPhatTonBO> kq = new List<VacxinNhapCapPhatTonBO>();
+            List<int> rmv = new List<int>();
+            foreach (var item in danhsach)
+            {
+                // Entries with a null lot number are dropped from the result, not kept as a group
+                // of their own.
+                if (item.SO_LO != null)
+                {
+
+
+                    // FindIndex always returns the first entry with the same lot, vaccine and
+                    // expiry string. Its index goes into rmv, so only that first entry reaches kq
+                    // and later repeats are skipped. For example, entries 0, 3 and 7 with one key
+                    // all give index 0, so only entry 0 is kept.
+                    var count = danhsach.FindIndex(x => x.SO_LO == item.SO_LO.ToString() && x.VAT_TU_ID == item.VAT_TU_ID && x.HAN_DUNG == item.HAN_DUNG);
+
+                    if (count != -1 && !rmv.Contains(count))
+                    {
+                        kq.Add(item);
+                        rmv.Add(count);
+                    }
+                }
+            }
+            System.Console.WriteLine(kq);
+            return kq;
+        }
+    }
+}

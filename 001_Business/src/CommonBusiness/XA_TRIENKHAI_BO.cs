@@ -1,0 +1,26 @@
+using DAL;
+using DAL.Infrastructure;
+using DAL.Infrastructure.Ado;
+using DAL.Infrastructure.NiisLog;
+using DAL.Mongo;
+using DAL.Mongo.Mongo_Service;
+using MongoDB.Driver;
+
+namespace Business.CommonBusiness
+{
+    public class XA_TRIENKHAI_BO
+    {
+        /// <summary>
+        /// TINH
+        /// </summary>
+        public string TINH { get; set; }
+        /// <summary>
+        /// HUYEN
+        /// </summary>
+        public string HUYEN { get; set; }
+        /// <summary>
+        /// XA
+        /// </summary>
+        public string XA { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+
+namespace Model.TCMR
+{
+    /// <summary>
+    /// Monthly tetanus vaccination report header; CAP sets which of the area ids applies.
+    /// </summary>
+    public class BC_TCMR04_TIEM_UV
+    {
+        public decimal BAO_CAO_ID { get; set; }
+
+        public short THANG { get; set; }
+
+        public short NAM { get; set; }
+
+        public Nullable<decimal> XA_ID { get; set; }
+
+        public Nullable<decimal> HUYEN_ID { get; set; }
+
+        public Nullable<decimal> TINH_ID { get; set; }
+
+        public Nullable<short> CAP { get; set; }
+
+        public Nullable<DateTime> NGAY_TAO { get; set; }
+
+        public Nullable<DateTime> NGAY_SUA { get; set; }
+
+        public Nullable<DateTime> NGAY_GUI { get; set; }
+
+        public Nullable<decimal> NGUOI_TAO { get; set; }
+
+        public Nullable<decimal> NGUOI_SUA { get; set; }
+
+        public Nullable<decimal> NGUOI_GUI { get; set; }
+
+        /// <summary>
+        /// TRANG_THAI holds the report workflow state and pairs with the NGAY_GUI and NGUOI_GUI
+        /// fields.
+        /// </summary>
+        public Nullable<short> TRANG_THAI { get; set; }
+
+        public Nullable<short> IS_ACTIVE { get; set; }
+    }
+}

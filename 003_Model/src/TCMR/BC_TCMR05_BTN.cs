@@ -1,0 +1,41 @@
+using System;
+
+namespace Model.TCMR
+{
+    /// <summary>
+    /// Monthly infectious-disease report header, following the same area, workflow and audit layout
+    /// as the other report headers.
+    /// </summary>
+    public class BC_TCMR05_BTN
+    {
+        public decimal BAO_CAO_ID { get; set; }
+
+        public short THANG { get; set; }
+
+        public short NAM { get; set; }
+
+        public Nullable<decimal> XA_ID { get; set; }
+
+        public Nullable<decimal> HUYEN_ID { get; set; }
+
+        public Nullable<decimal> TINH_ID { get; set; }
+
+        public Nullable<short> CAP { get; set; }
+
+        public Nullable<DateTime> NGAY_TAO { get; set; }
+
+        public Nullable<DateTime> NGAY_SUA { get; set; }
+
+        public Nullable<DateTime> NGAY_GUI { get; set; }
+
+        public Nullable<decimal> NGUOI_TAO { get; set; }
+
+        public Nullable<decimal> NGUOI_SUA { get; set; }
+
+        public Nullable<decimal> NGUOI_GUI { get; set; }
+
+        public Nullable<short> TRANG_THAI { get; set; }
+
+        public Nullable<short> IS_ACTIVE { get; set; }
+    }
+}

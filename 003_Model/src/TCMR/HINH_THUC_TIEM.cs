@@ -1,0 +1,16 @@
+using System;
+
+namespace Model.TCMR
+{
+    public partial class HINH_THUC_TIEM
+    {
+        /// <summary>
+        /// The mapped property carries a "1" suffix because a member cannot have the same name as
+        /// its class.
+        /// </summary>
+        public short HINH_THUC_TIEM1 { get; set; }
+        public string MO_TA { get; set; }
+        public Nullable<decimal> IS_ACTIVE { get; set; }
+    }
+
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Data.SqlClient;
+
+namespace Model.TCMR
+{
+    public partial class KE_HOACH_TIEM_VACXIN
+    {
+        public decimal KE_HOACH_VACXIN_ID { get; set; }
+        /// <summary>
+        /// VACXIN_ID is an int here but a decimal in LICH_DAT_TIEM_VACXIN.
+        /// </summary>
+        public Nullable<int> VACXIN_ID { get; set; }
+        public Nullable<decimal> KE_HOACH_TIEM_ID { get; set; }
+        public Nullable<short> IS_ACTIVE { get; set; }
+    }
+
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Model.TCMR
+{
+    /// <summary>
+    /// Luu thong tin bi khoa IP (danh sach den)
+    /// </summary>
+    public class NIIS_IP_LOCK
+    {
+        /// <summary>
+        /// IP address
+        /// </summary>
+        public string IP_ADDRESS { get; set; }
+
+        /// <summary>
+        /// thoi gian mo khoa
+        /// </summary>
+        public Nullable<DateTime> THOI_GIAN_MO_KHOA { get; set; }   
+    }
+}

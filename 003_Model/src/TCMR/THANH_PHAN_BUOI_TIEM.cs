@@ -1,0 +1,16 @@
+namespace Model.TCMR
+{
+	using System;
+	
+	/// <summary>
+	/// Each row links one staff member to one vaccination plan with a role code.
+	/// </summary>
+	public class THANH_PHAN_BUOI_TIEM
+	{
+	    public decimal THANH_PHAN_BUOI_TIEM_ID { get; set; }
+	    public Nullable<decimal> CAN_BO_ID { get; set; }
+	    public Nullable<decimal> KE_HOACH_TIEM_ID { get; set; }
+	    public Nullable<short> VAI_TRO { get; set; }
+	    public Nullable<decimal> IS_ACTIVE { get; set; }
+	}
+}

@@ -1,0 +1,15 @@
+namespace Model.TCMR
+{
+	using System;
+	
+	/// <summary>
+	/// This is a professional qualification lookup; RESOURCE_KEY allows a localized name.
+	/// </summary>
+	public class TRINH_DO_CHUYEN_MON
+	{
+	    public short TRINH_DO_CHUYEN_MON_ID { get; set; }
+	    public string TEN_TRINH_DO { get; set; }
+	    public Nullable<short> IS_ACTIVE { get; set; }
+	    public string RESOURCE_KEY { get; set; }
+	}
+}

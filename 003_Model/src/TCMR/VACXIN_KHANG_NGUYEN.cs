@@ -1,0 +1,15 @@
+namespace Model.TCMR
+{
+	using System;
+	
+	/// <summary>
+	/// This is a many-to-many link between vaccines and antigens.
+	/// </summary>
+	public class VACXIN_KHANG_NGUYEN
+	{
+	    public int VACXIN_KHANG_NGUYEN_ID { get; set; }
+	    public int VACXIN_ID { get; set; }
+	    public short KHANG_NGUYEN_ID { get; set; }
+	    public Nullable<decimal> IS_ACTIVE { get; set; }
+	}
+}

@@ -1,0 +1,25 @@
+namespace Model.TCMR
+{
+	using System;
+	
+	/// <summary>
+	/// This is the counterpart of VAITRO_THAOTAC for the COVID permission set.
+	/// </summary>
+	public class VAITRO_THAOTAC_COVID
+	{
+	    public int VAITRO_THAOTAC_ID { get; set; }
+	    public Nullable<int> DM_THAOTAC_ID { get; set; }
+	    /// <summary>
+	    /// VAITRO_CHUCNANG_ID here refers to VAITRO_CHUCNANG_COVID.
+	    /// </summary>
+	    public Nullable<int> VAITRO_CHUCNANG_ID { get; set; }
+	    public Nullable<short> TRANGTHAI { get; set; }
+	    public Nullable<System.DateTime> NGAYTAO { get; set; }
+	    public Nullable<System.DateTime> NGAYSUA { get; set; }
+	    public string NGUOITAO { get; set; }
+	    public string NGUOISUA { get; set; }
+	    public Nullable<decimal> TIMESTAMP { get; set; }
+	
+	    public virtual DM_THAOTAC DM_THAOTAC { get; set; }
+	}
+}

@@ -1,0 +1,15 @@
+namespace Model.TCMR
+{
+	using System;
+	
+	/// <summary>
+	/// This links a supply item to a supplier; its int ids differ from the decimal id on VAT_TU.
+	/// </summary>
+	public class VAT_TU_NHA_CUNG_CAP
+	{
+	    public decimal VAT_TU_NHA_CUNG_CAP_ID { get; set; }
+	    public Nullable<int> VAT_TU_ID { get; set; }
+	    public Nullable<int> NHA_CUNG_CAP_ID { get; set; }
+	    public Nullable<short> IS_ACTIVE { get; set; }
+	}
+}

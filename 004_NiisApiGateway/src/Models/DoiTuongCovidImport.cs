@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+using System.Web;
+
+namespace NiisApiGateway.Models
+{
+    public class DoiTuongCovidImport
+    {
+    }
+}
