@@ -3,6 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 rm -rf tests/TestResults
+bash scripts/start.sh
 dotnet test tests/Niis.Tests.csproj --logger "trx;LogFileName=results.trx" "$@"
 rc=$?
 trx=tests/TestResults/results.trx
