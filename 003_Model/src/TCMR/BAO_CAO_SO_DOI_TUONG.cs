@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class BAO_CAO_SO_DOI_TUONG
     {
+        [Key]
         public decimal BAO_CAO_ID { get; set; }
 
         public Nullable<decimal> SO_TRE_DUOI_1T { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class BC_DINH_DUONG_ATTRIBUTE
     {
+        [Key]
         public decimal ATTRIBUTE_ID { get; set; }
 
         public string TEN_THUOC_TINH { get; set; }

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Model.TCMR
 {
@@ -12,8 +14,10 @@ namespace Model.TCMR
         /// Both ids are strings here although the header and attribute keys are decimals, so they
         /// must be converted to match.
         /// </summary>
+        [Key, Column(Order = 0)]
         public string BC_DINH_DUONG_ID { get; set; }
 
+        [Key, Column(Order = 1)]
         public string ATTRIBUTE_ID { get; set; }
 
         public Nullable<decimal> NUMBER_VAL { get; set; }

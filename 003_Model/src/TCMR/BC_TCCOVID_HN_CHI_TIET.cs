@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class BC_TCCOVID_HN_CHI_TIET
     {
+        [Key]
         public decimal BAO_CAO_CHI_TIET_ID { get; set; }
 
         public decimal BAO_CAO_ID { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class BC_TD_TD_PHANHOI_CHITIET
     {
+        [Key]
         public decimal BC_TD_TD_PHANHOI_CT_ID { get; set; }
 
         public Nullable<decimal> CO_SO_ID { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
         /// Primary key of the transaction; the other rows for the same transaction refer back to it
         /// through their own GIAO_DICH_ID column.
         /// </summary>
+        [Key]
         public decimal GIAO_DICH_ID { get; set; }
         public Nullable<decimal> LOAI_GIAO_DICH { get; set; }
         public string MA_GIAO_DICH { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
         /// One row per received lot; SOLONHAP_ID is the value that GIAO_DICH_VAT_TU and
         /// KHO_CHI_TIET store in their own SOLONHAP_ID column.
         /// </summary>
+        [Key]
         public decimal SOLONHAP_ID { get; set; }
         public string SO_LO { get; set; }
         public Nullable<System.DateTime> NGAY_SAN_XUAT { get; set; }

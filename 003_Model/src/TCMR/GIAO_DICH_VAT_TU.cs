@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
         /// One line per item and lot within a transaction; SO_LUONG is required, but DON_GIA may be
         /// null.
         /// </summary>
+        [Key]
         public decimal GIAO_DICH_VAT_TU_ID { get; set; }
         public decimal GIAO_DICH_ID { get; set; }
         public decimal VAT_TU_ID { get; set; }

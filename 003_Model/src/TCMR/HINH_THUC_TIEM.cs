@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
         /// The mapped property carries a "1" suffix because a member cannot have the same name as
         /// its class.
         /// </summary>
+        [Key]
         public short HINH_THUC_TIEM1 { get; set; }
         public string MO_TA { get; set; }
         public Nullable<decimal> IS_ACTIVE { get; set; }

@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class HUYEN
     {
+        [Key]
         public int HUYEN_ID { get; set; }
         public string MAHUYEN { get; set; }
         /// <summary>

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_DINH_DUONG
     {
+        [Key]
         public decimal KE_HOACH_DINH_DUONG_ID { get; set; }
         public Nullable<System.DateTime> NGAY_BAT_DAU { get; set; }
         public Nullable<decimal> CO_SO_ID { get; set; }

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_DU_TRU
     {
+        [Key]
         public decimal KE_HOACH_DU_TRU_ID { get; set; }
         public string MA_DU_TRU { get; set; }
         public Nullable<decimal> NGUOI_TAO { get; set; }

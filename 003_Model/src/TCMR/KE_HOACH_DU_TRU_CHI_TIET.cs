@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_DU_TRU_CHI_TIET
     {
+        [Key]
         public decimal KE_HOACH_DU_TRU_CHI_TIET_ID { get; set; }
         public Nullable<decimal> KE_HOACH_DU_TRU_ID { get; set; }
         public Nullable<decimal> VAT_TU_ID { get; set; }

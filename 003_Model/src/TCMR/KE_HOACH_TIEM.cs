@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_TIEM
     {
+        [Key]
         public decimal KE_HOACH_TIEM_ID { get; set; }
         public Nullable<System.DateTime> NGAY_BAT_DAU { get; set; }
         /// <summary>

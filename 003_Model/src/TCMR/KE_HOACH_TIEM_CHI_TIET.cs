@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_TIEM_CHI_TIET
     {
+        [Key]
         public decimal KE_HOACH_TIEM_CHI_TIET_ID { get; set; }
         /// <summary>
         /// THU_TU_NGAY_TIEM is the day's position within the plan's SO_NGAY_TIEM days.

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_TIEM_VACXIN
     {
+        [Key]
         public decimal KE_HOACH_VACXIN_ID { get; set; }
         /// <summary>
         /// VACXIN_ID is an int here but a decimal in LICH_DAT_TIEM_VACXIN.

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_VAC_XIN
     {
+        [Key]
         public decimal KE_HOACH_VAC_XIN_ID { get; set; }
         public Nullable<decimal> DIA_PHUONG_ID { get; set; }
         /// <summary>

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KE_HOACH_VAC_XIN_CHI_TIET
     {
+        [Key]
         public decimal KE_HOACH_VAC_XIN_CHI_TIET_ID { get; set; }
         /// <summary>
         /// This column is non-nullable, so every detail row must belong to a plan.

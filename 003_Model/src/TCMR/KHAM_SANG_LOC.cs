@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KHAM_SANG_LOC
     {
+        [Key]
         public decimal KHAM_SANG_LOC_ID { get; set; }
         public Nullable<decimal> CAN_BO_KHAM_SANG_LOC_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_ID { get; set; }

@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KHO
     {
+        [Key]
         public decimal KHO_ID { get; set; }
         public string MA_KHO { get; set; }
         public string TEN_KHO { get; set; }

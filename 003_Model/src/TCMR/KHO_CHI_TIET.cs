@@ -1,10 +1,12 @@
 using System;
 using System.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KHO_CHI_TIET
     {
+        [Key]
         public decimal KHO_CHI_TIET_ID { get; set; }
         public decimal KHO_ID { get; set; }
         /// <summary>

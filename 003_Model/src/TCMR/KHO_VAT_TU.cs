@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KHO_VAT_TU
     {
+        [Key]
         public decimal KHO_VAT_TU_ID { get; set; }
         public decimal KHO_ID { get; set; }
         public decimal VAT_TU_ID { get; set; }

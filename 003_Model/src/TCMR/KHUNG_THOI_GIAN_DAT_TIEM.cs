@@ -1,7 +1,9 @@
 namespace Model.TCMR
 {
+    using System.ComponentModel.DataAnnotations;
     public partial class KHUNG_THOI_GIAN_DAT_TIEM
     {
+        [Key]
         public decimal KHUNG_THOI_GIAN_DAT_TIEM_ID { get; set; }
         public decimal DAI_LY_ID { get; set; }
         /// <summary>

@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class KIEN_THUC
     {
+        [Key]
         public decimal KIEN_THUC_ID { get; set; }
         public string TIEU_DE { get; set; }
         public string NOI_DUNG { get; set; }

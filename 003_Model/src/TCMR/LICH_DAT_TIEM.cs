@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
         /// A booking; the vaccines booked are held in LICH_DAT_TIEM_VACXIN, keyed by
         /// LICH_DAT_TIEM_ID.
         /// </summary>
+        [Key]
         public decimal LICH_DAT_TIEM_ID { get; set; }
         public Nullable<decimal> THUE_BAO_ID { get; set; }
         public decimal DOI_TUONG_ID { get; set; }

@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class LICH_DAT_TIEM_VACXIN
     {
+        [Key]
         public decimal LICH_DAT_TIEM_VACXIN_ID { get; set; }
         public decimal LICH_DAT_TIEM_ID { get; set; }
         public decimal VACXIN_ID { get; set; }

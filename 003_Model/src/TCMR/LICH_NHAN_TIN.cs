@@ -1,9 +1,11 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
     public partial class LICH_NHAN_TIN
     {
+        [Key]
         public decimal LICH_NHAN_TIN_ID { get; set; }
         public decimal DOI_TUONG_ID { get; set; }
         public string HO_TEN { get; set; }

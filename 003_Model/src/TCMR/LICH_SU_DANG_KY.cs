@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_DANG_KY
     {
+        [Key]
         public decimal LICH_SU_DANG_KY_ID { get; set; }
         public Nullable<decimal> THUE_BAO_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_ID { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_DANG_NHAP
     {
+        [Key]
         public decimal LICH_SU_DANG_NHAP_ID { get; set; }
         public string MA_THIET_BI { get; set; }
         public string TEN_DANG_NHAP { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_GIAO_DICH
     {
+        [Key]
         public decimal LICH_SU_GIAO_DICH_ID { get; set; }
         public Nullable<decimal> GIAO_DICH_ID { get; set; }
         public Nullable<short> TRANG_THAI_GIAO_DICH_ID { get; set; }

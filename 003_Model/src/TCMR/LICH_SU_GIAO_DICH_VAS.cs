@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// Lich su giao dich VAS
         /// </summary>
+        [Key]
         public decimal LICH_SU_GIAO_DICH_VAS_ID { get; set; }
         public decimal THUE_BAO_ID { get; set; }
         public System.DateTime NGAY_GIAO_DICH { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// Lich su gop doi tuong thua
         /// </summary>
+        [Key]
         public decimal LICH_SU_GOP_DOI_TUONG_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_ID_NGUON { get; set; }
         public Nullable<decimal> DOI_TUONG_ID_DICH { get; set; }

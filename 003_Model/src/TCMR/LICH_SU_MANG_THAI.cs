@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_MANG_THAI
     {
+        [Key]
         public decimal LICH_SU_MANG_THAI_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_ID { get; set; }
         public Nullable<short> LAN_MANG_THAI { get; set; }

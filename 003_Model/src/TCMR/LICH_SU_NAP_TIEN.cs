@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_NAP_TIEN
     {
+        [Key]
         public decimal LICH_SU_NAP_TIEN_ID { get; set; }
         /// <summary>
         /// The subscriber ID is a string here, while other tables store it as a number.

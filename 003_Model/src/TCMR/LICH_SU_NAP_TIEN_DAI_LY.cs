@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_NAP_TIEN_DAI_LY
     {
+        [Key]
         public decimal LICH_SU_NAP_TIEN_DAI_LY_ID { get; set; }
         public Nullable<decimal> DAI_LY_ID { get; set; }
         public System.DateTime NGAY_NAP { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_PHAN_UNG_SAU_TIEM
     {
+        [Key]
         public decimal LICH_SU_PHAN_UNG_SAU_TIEM_ID { get; set; }
         public Nullable<short> PHAN_UNG_ID { get; set; }
         public Nullable<decimal> THEO_DOI_SAU_TIEM_ID { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_TIEM_CV_SYNC_HSSK
     {
+        [Key]
         public decimal LICH_SU_TIEM_2_ID { get; set; }
         public decimal DOI_TUONG_2_ID { get; set; }
         public decimal CO_SO_ID { get; set; }

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Model.TCMR
 {
@@ -7,7 +9,9 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_TIEM_SYNC
     {
+        [Key, Column(Order = 0)]
         public decimal DOI_TUONG_ID { get; set; }
+        [Key, Column(Order = 1)]
         public DateTime ACTION_TIME { get; set; }
         public Nullable<short> ACTION_TYPE { get; set; }
         //0 create, 1 update, 2 delete

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LOAI_DOI_TUONG
     {
+        [Key]
         public short LOAI_DOI_TUONG_ID { get; set; }
         public string TEN_LOAI_DOI_TUONG { get; set; }
         public string MO_TA { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LOAI_GIAO_DICH
     {
+        [Key]
         public decimal LOAI_GIAO_DICH_ID { get; set; }
         public string MA_LOAI_GIAO_DICH { get; set; }
         public string TEN_LOAI_GIAO_DICH { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LOAI_TIN_NHAN
     {
+        [Key]
         public decimal LOAI_TIN_NHAN_ID { get; set; }
         public string MO_TA { get; set; }
         public Nullable<decimal> NGUOI_TAO { get; set; }

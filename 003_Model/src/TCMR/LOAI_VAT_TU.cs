@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LOAI_VAT_TU
     {
+        [Key]
         public decimal LOAI_VAT_TU_ID { get; set; }
         public string MA_LOAI_VAT_TU { get; set; }
         public string TEN_LOAI_TU { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class LOG_TIN_NHAN
     {
+        [Key]
         public decimal LOG_TIN_NHAN_ID { get; set; }
         public decimal DOI_TUONG_ID { get; set; }
         public Nullable<short> LOAI_TIN_NHAN { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_DOISOAT_VTPAY
     {
+        [Key]
         public decimal LS_DOISOAT_VTPAY_ID { get; set; }
         public string TEN_FILE { get; set; }
         public string FILE_URL { get; set; }

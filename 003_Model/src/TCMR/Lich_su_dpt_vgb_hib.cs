@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// The primary key is named with a trailing 1, and that name is used as it stands.
         /// </summary>
+        [Key]
         public decimal LICH_SU_DPT_VGB_HIB1 { get; set; }
         public decimal DOI_TUONG_ID { get; set; }
         public decimal LICH_SU_TIEM_ID { get; set; }

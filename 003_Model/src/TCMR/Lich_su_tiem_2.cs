@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 /// <summary>
 /// Model phan anh Bang Lich_su_tiem
@@ -12,6 +13,7 @@ namespace Model.TCMR
     public class LICH_SU_TIEM_2
     {
 
+        [Key]
         public decimal LICH_SU_TIEM_ID { get; set; } //1 - LICH_SU_TIEM_ID
 
         public Nullable<DateTime> NGAY_TIEM { get; set; } //2 - NGAY_TIEM

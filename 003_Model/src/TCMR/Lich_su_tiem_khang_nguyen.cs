@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Model.TCMR
 {
@@ -7,6 +9,7 @@ namespace Model.TCMR
     /// </summary>
     public class LICH_SU_TIEM_KHANG_NGUYEN
     {
+        [Key, Column(Order = 1)]
         public decimal KHANG_NGUYEN_ID { get; set; } //1 - KHANG_NGUYEN_ID
 
         /// <summary>
@@ -15,6 +18,7 @@ namespace Model.TCMR
         /// </summary>
         public Nullable<byte> STT { get; set; } //2 - STT
 
+        [Key, Column(Order = 0)]
         public decimal LICH_SU_TIEM_ID { get; set; } //3 - LICH_SU_TIEM_ID
 
         public decimal DOI_TUONG_ID { get; set; } //5 - DOI_TUONG_ID

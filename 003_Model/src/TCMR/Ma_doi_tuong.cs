@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class MA_DOI_TUONG
     {
+        [Key]
         public string MA_DOI_TUONG_MAX { get; set; }
         public int XA_ID { get; set; }
         public short NAM { get; set; }

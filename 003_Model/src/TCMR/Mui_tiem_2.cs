@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     public class MUI_TIEM_2
     {
 
+        [Key]
         public int MUI_TIEM_ID { get; set; } //1 - MUI_TIEM_ID
 
         public string TEN_MUI_TIEM { get; set; } //2 - TEN_MUI_TIEM

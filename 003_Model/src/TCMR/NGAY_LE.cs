@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class NGAY_LE
     {
+        [Key]
         public decimal NGAY_LE_ID { get; set; }
         public decimal DAI_LY_ID { get; set; }
         public System.DateTime NGAY { get; set; }

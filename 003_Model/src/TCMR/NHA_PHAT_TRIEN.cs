@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -8,6 +9,7 @@ namespace Model.TCMR
     public class NHA_PHAT_TRIEN
     {
 
+        [Key]
         public decimal NHA_PHAT_TRIEN_ID { get; set; } //1 - NHA_PHAT_TRIEN_ID
 
         public string TEN_CONG_TY { get; set; } //2 - TEN_CONG_TY

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// IP address
         /// </summary>
+        [Key]
         public string IP_ADDRESS { get; set; }
 
         /// <summary>

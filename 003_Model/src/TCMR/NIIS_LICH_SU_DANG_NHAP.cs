@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// ID
         /// </summary>
+        [Key]
         public decimal NIIS_LICH_SU_DANG_NHAP_ID { get; set; }
 
         /// <summary>

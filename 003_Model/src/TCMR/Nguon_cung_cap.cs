@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -10,6 +11,7 @@ namespace Model.TCMR
         /// <summary>
         /// Nguồn cung cấp tttm
         /// </summary>
+        [Key]
         public short NGUON_CUNG_CAP_ID { get; set; }
         public string TEN_NGUON_CUNG_CAP { get; set; }
         public Nullable<decimal> NGUOI_TAO { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class NHA_CUNG_CAP
     {
+        [Key]
         public int NHA_CUNG_CAP_ID { get; set; }
         public string TEN_NHA_CUNG_CAP { get; set; }
         public Nullable<decimal> NGUOI_TAO { get; set; }

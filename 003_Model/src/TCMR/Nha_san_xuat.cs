@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class NHA_SAN_XUAT
     {
+        [Key]
         public decimal NHA_SAN_XUAT_ID { get; set; } //1 - NHA_SAN_XUAT_ID
 
         public string TEN_NHA_SAN_XUAT { get; set; } //2 - TEN_NHA_SAN_XUAT

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Model.TCMR
 {
@@ -11,10 +13,12 @@ namespace Model.TCMR
          * ID phac do khang nguyen
          * Kế thừa KHANG_NGUYEN_ID từ bảng khang nguyên
          */
+        [Key, Column(Order = 0)]
         public decimal PHAC_DO_ID { get; set; } //1 - PHAC_DO_ID
         /**
          * ID loai khang nguyen
          */
+        [Key, Column(Order = 1)]
         public short KHANG_NGUYEN_ID { get; set; } //2 - KHANG_NGUYEN_ID
         /**
          * Ten mui tiem(DPT)(DPT-VGB-HIB)

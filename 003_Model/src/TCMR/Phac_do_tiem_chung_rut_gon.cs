@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -11,6 +12,7 @@ namespace Model.TCMR
          * ID phac do
          * Bằng PHAC_DO_ID trong bảng PHAN_KHANG_NGUYEN
          */
+        [Key]
         public decimal PHAC_DO_ID { get; set; } //1 - PHAC_DO_ID
 
         /**

@@ -1,10 +1,12 @@
 namespace Model.TCMR
 {
+    using System.ComponentModel.DataAnnotations;
     /// <summary>
     /// Phan anh bang Phan_ung_sau_tiem
     /// </summary>
     public class PHAN_UNG_SAU_TIEM
     {
+        [Key]
         public decimal PHAN_UNG_SAU_TIEM_ID { get; set; } //1 - PHAN_UNG_SAU_TIEM_ID
 
         public string MO_TA { get; set; } //2 - MO_TA

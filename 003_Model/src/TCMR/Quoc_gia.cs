@@ -1,11 +1,13 @@
 namespace Model.TCMR
 {
+    using System.ComponentModel.DataAnnotations;
     /// <summary>
     /// Phan anh bang Quoc_gia
     /// Tcmr
     /// </summary>
     public class QUOC_GIA
     {
+        [Key]
         public short QUOC_GIA_ID { get; set; } //1 - QUOC_GIA_ID
 
         public string TEN_QUOC_GIA { get; set; } //2 - TEN_QUOC_GIA

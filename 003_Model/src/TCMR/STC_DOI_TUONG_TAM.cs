@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key, held as decimal like every key in these records; THUE_BAO_ID and the other
         /// id fields hold values of this same type, so comparisons need no conversion.
         /// </summary>
+        [Key]
         public decimal STC_DOI_TUONG_TAM_ID { get; set; }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace Model.TCMR
         /// <summary>
         /// Dia chi IP
         /// </summary>
+        [Key]
         public string IP_ADDRESS { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. NGAY_GUI and DA_DOC are nullable, so a notice can exist before it is sent
         /// or read; a null means that step has not happened.
         /// </summary>
+        [Key]
         public decimal STC_THONG_BAO_ID { get; set; }
 
         /// <summary>

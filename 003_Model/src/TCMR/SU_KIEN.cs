@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. Both start and end times are nullable and no check ties them, so an event
         /// may have an end before its start or no dates at all.
         /// </summary>
+        [Key]
         public decimal SU_KIEN_ID { get; set; }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace Model.TCMR
         /// <summary>
         /// Khóa chính
         /// </summary>
+        [Key]
         public decimal SYSTEM_PARAMETER_ID { get; set; }
         /// <summary>
         /// Tên của cấu hình

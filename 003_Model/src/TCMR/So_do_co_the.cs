@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
     /// </summary>
     public class SO_DO_CO_THE
     {
+        [Key]
         public decimal SO_DO_CO_THE_ID { get; set; } //1 - SO_DO_CO_THE_ID
 
         /// <summary>

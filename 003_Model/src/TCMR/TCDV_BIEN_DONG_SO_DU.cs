@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. NGAY_TAO and NGUOI_TAO are strings here, unlike the DateTime and decimal
         /// used in TCMR_BIEN_DONG_SO_DU, so values must be converted when copying between the two.
         /// </summary>
+        [Key]
         public decimal TCDV_BIEN_DONG_SO_DU_ID { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. Locality id, level and service id are all nullable, so a row may leave any
         /// of them unset.
         /// </summary>
+        [Key]
         public decimal TCDV_CAU_HINH_DICH_VU_ID { get; set; }
 
         public Nullable<decimal> DIA_PHUONG_ID { get; set; }

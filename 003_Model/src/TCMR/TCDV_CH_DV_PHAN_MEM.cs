@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. This mirrors TCDV_CAU_HINH_DICH_VU but points to a software service through
         /// DICH_VU_PHAN_MEM_ID rather than DICH_VU_ID.
         /// </summary>
+        [Key]
         public decimal TCDV_CH_DV_PHAN_MEM_ID { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key of the agent; other records refer to it through DAI_LY_ID, DAI_LY_CHUYEN_ID
         /// and DAI_LY_NHAN_ID.
         /// </summary>
+        [Key]
         public decimal DAI_LY_ID { get; set; }
         /// <summary>
         /// Not nullable, so every agent row must name a facility; 0 is stored when none is set.

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. The facility, agent and service are all nullable, so a registration row can
         /// be saved before they are known.
         /// </summary>
+        [Key]
         public decimal TCDV_DANG_KY_PHAN_MEM_ID { get; set; }
 
         /// <summary>

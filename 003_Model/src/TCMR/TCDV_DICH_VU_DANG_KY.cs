@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. Start, expiry and renewal dates are all nullable, so an open-ended
         /// registration is possible.
         /// </summary>
+        [Key]
         public decimal DICH_VU_DANG_KY_ID { get; set; }
 
         /// <summary>

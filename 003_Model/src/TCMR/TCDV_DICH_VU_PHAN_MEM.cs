@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// <summary>
         /// Primary key.
         /// </summary>
+        [Key]
         public decimal TCDV_DICH_VU_PHAN_MEM_ID { get; set; }
 
         /// <summary>

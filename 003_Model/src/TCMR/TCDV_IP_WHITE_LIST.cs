@@ -13,6 +13,7 @@ namespace Model.TCMR
         /// Primary key. IP is free text, so the format used to match it against a request address
         /// must stay the same as the stored one.
         /// </summary>
+        [Key]
         public decimal TCDV_IP_WHITE_LIST_ID { get; set; }
 
         /// <summary>

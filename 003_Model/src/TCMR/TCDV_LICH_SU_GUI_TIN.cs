@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. SO_TIEN is a string while the other amounts in these records are decimal,
         /// so it must be parsed before summing.
         /// </summary>
+        [Key]
         public decimal LICH_SU_GUI_TIN_ID { get; set; }
 
         /// <summary>

@@ -13,6 +13,7 @@ namespace Model.TCMR
         /// <summary>
         /// Primary key.
         /// </summary>
+        [Key]
         public decimal LICH_SU_NAP_TIEN_ID { get; set; }
 
         /// <summary>

@@ -12,6 +12,7 @@ namespace Model.TCMR
         /// <summary>
         /// Primary key. The maximum dose count is not nullable, so every scale must set one.
         /// </summary>
+        [Key]
         public decimal TCDV_QUY_MO_PHAN_MEM_ID { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. It links back to its registration through TCDV_DANG_KY_PHAN_MEM_ID, and the
         /// registration points forward through its own TCDV_THUE_BAO_PHAN_MEM_ID.
         /// </summary>
+        [Key]
         public decimal TCDV_THUE_BAO_PHAN_MEM_ID { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// Primary key. Start and expiry dates are required here, though they are nullable on
         /// TCDV_DICH_VU_DANG_KY.
         /// </summary>
+        [Key]
         public decimal TCDV_THUE_BAO_SMS_ID { get; set; }
 
         /// <summary>

@@ -14,6 +14,7 @@ namespace Model.TCMR
         /// <summary>
         /// Primary key.
         /// </summary>
+        [Key]
         public decimal TCMR_BIEN_DONG_SO_DU_ID { get; set; }
 
         /// <summary>

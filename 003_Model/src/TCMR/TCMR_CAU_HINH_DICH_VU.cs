@@ -13,6 +13,7 @@ namespace Model.TCMR
         /// <summary>
         /// Bảng Cấu hình dịch vụ 
         /// </summary>
+        [Key]
         public decimal TCMR_CAU_HINH_DICH_VU_ID { get; set; }
 
         /// <summary>

@@ -1,9 +1,11 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	public class TCMR_MAU_TIN_NHAN
 	{
+	    [Key]
 	    public decimal TCMR_MAU_TIN_NHAN_ID { get; set; }
 	    public string NOI_DUNG { get; set; }
 	    public short LOAI_TIN_NHAN { get; set; }

@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// One row is a subscription of a subject to a service for a phone number between a start date
@@ -27,6 +28,7 @@ namespace Model.TCMR
 	    /// The surrogate key is declared after the data columns; the property order has no effect
 	    /// on how rows are mapped.
 	    /// </summary>
+	    [Key]
 	    public decimal TCMR_THUE_BAO_ID { get; set; }
 	    public Nullable<decimal> DAI_LY_ID { get; set; }
 	}

@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row records that one subject is being followed up after one vaccination plan.
 	/// </summary>
 	public class THEO_DOI_SAU_TIEM
 	{
+	    [Key]
 	    public decimal THEO_DOI_SAU_TIEM_ID { get; set; }
 	    public decimal KE_HOACH_TIEM_ID { get; set; }
 	    public decimal DOI_TUONG_ID { get; set; }

@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// CO_SO_GUI and CO_SO_NHAN are int facility ids, while most other ids in these entities are
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class THONG_BAO
 	{
+	    [Key]
 	    public decimal THONG_BAO_ID { get; set; }
 	    public string TIEU_DE { get; set; }
 	    public string NOI_DUNG { get; set; }

@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// DANH_SACH_NGUOI_NHAN holds the recipient list as one string.
 	/// </summary>
 	public class THONG_BAO_HE_THONG
 	{
+	    [Key]
 	    public decimal THONG_BAO_HE_THONG_ID { get; set; }
 	    public string NOI_DUNG { get; set; }
 	    public string DANH_SACH_NGUOI_NHAN { get; set; }

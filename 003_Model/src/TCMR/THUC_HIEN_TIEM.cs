@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Tracks the dose progress of one subject, optionally within one vaccination plan.
 	/// </summary>
 	public class THUC_HIEN_TIEM
 	{
+	    [Key]
 	    public decimal THUC_HIEN_TIEM_ID { get; set; }
 	    public decimal DOI_TUONG_ID { get; set; }
 	    public Nullable<decimal> KE_HOACH_TIEM_ID { get; set; }

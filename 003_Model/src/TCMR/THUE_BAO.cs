@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row is a subscriber login account; the password is kept together with its own salt.
 	/// </summary>
 	public class THUE_BAO
 	{
+	    [Key]
 	    public decimal THUE_BAO_ID { get; set; }
 	    public string TEN_DANG_NHAP { get; set; }
 	    public string MAT_KHAU { get; set; }

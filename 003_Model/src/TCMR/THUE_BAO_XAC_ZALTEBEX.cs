@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row is a request from a subscriber to verify one vaccine dose of a subject at a
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class THUE_BAO_XAC_ZALTEBEX
 	{
+	    [Key]
 	    public decimal XAC_ZALTEBEX_ID { get; set; }
 	    public decimal DOI_TUONG_ID { get; set; }
 	    public decimal THUE_BAO_ID { get; set; }

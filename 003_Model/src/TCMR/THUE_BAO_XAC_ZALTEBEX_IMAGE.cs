@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Holds the image URLs attached to a verification request; the link to the request is
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class THUE_BAO_XAC_ZALTEBEX_IMAGE
 	{
+	    [Key]
 	    public decimal IMAGE_ID { get; set; }
 	    public string IMAGE_URL { get; set; }
 	    public Nullable<byte> IS_ACTIVE { get; set; }

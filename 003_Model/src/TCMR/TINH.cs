@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// TINH_ID is short, so province ids cannot go above 32767.
 	/// </summary>
 	public class TINH
 	{
+	    [Key]
 	    public short TINH_ID { get; set; }
 	    public string MATINH { get; set; }
 	    public string TENTINH { get; set; }

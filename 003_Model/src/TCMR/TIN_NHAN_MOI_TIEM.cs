@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is an invitation SMS for one child, with a Vietnamese text, an English text and a
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class TIN_NHAN_MOI_TIEM
 	{
+	    [Key]
 	    public decimal TIN_NHAN_MOI_TIEM_ID { get; set; }
 	    public Nullable<decimal> DOI_TUONG_ID { get; set; }
 	    public string NOI_DUNG { get; set; }

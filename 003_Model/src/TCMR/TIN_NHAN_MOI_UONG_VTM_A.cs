@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This has the same shape as the invitation SMS but is used for vitamin A dosing, with its own
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class TIN_NHAN_MOI_UONG_VTM_A
 	{
+	    [Key]
 	    public decimal TIN_NHAN_MOI_UONG_VTM_A_ID { get; set; }
 	    public Nullable<decimal> DOI_TUONG_ID { get; set; }
 	    public string NOI_DUNG { get; set; }

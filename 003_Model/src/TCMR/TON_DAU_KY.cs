@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is an opening balance header for a warehouse as of NGAY_CHOT, which is required.
 	/// </summary>
 	public class TON_DAU_KY
 	{
+	    [Key]
 	    public decimal TON_DAU_KY_ID { get; set; }
 	    public decimal KHO_ID { get; set; }
 	    public Nullable<System.DateTime> NGAY_TAO { get; set; }

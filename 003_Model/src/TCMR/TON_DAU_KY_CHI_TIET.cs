@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row is one lot line of an opening balance, keyed by the header and by the warehouse.
 	/// </summary>
 	public class TON_DAU_KY_CHI_TIET
 	{
+	    [Key]
 	    public decimal TON_DAU_KY_CHI_TIET_ID { get; set; }
 	    public decimal KHO_ID { get; set; }
 	    public decimal TON_DAU_KY_ID { get; set; }

@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// The class is named VACXIN_2 although the file is VACXIN.cs, so code refers to it by the
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class VACXIN_2
 	{
+	    [Key]
 	    public int VACXIN_ID { get; set; }
 	    public string TEN_VACXIN { get; set; }
 	    public string TEN_THUONG_MAI { get; set; }

@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row grants one function to one role; both ids are nullable shorts.
 	/// </summary>
 	public class VAITRO_CHUCNANG
 	{
+	    [Key]
 	    public int VAITRO_CHUCNANG_ID { get; set; }
 	    public Nullable<short> DM_CHUCNANG_ID { get; set; }
 	    public Nullable<short> DM_VAITRO_ID { get; set; }

@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This has the same shape as VAITRO_CHUCNANG but holds a separate permission set, so the two
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class VAITRO_CHUCNANG_COVID
 	{
+	    [Key]
 	    public int VAITRO_CHUCNANG_ID { get; set; }
 	    public Nullable<short> DM_CHUCNANG_ID { get; set; }
 	    public Nullable<short> DM_VAITRO_ID { get; set; }

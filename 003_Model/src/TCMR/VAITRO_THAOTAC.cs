@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// Each row grants one operation under a role-function grant row.
 	/// </summary>
 	public class VAITRO_THAOTAC
 	{
+	    [Key]
 	    public int VAITRO_THAOTAC_ID { get; set; }
 	    public Nullable<int> DM_THAOTAC_ID { get; set; }
 	    /// <summary>

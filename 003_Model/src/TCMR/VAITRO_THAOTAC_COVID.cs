@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is the counterpart of VAITRO_THAOTAC for the COVID permission set.
 	/// </summary>
 	public class VAITRO_THAOTAC_COVID
 	{
+	    [Key]
 	    public int VAITRO_THAOTAC_ID { get; set; }
 	    public Nullable<int> DM_THAOTAC_ID { get; set; }
 	    /// <summary>

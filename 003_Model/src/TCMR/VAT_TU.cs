@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is the supply item master; the conversion quantity relates the base unit to the
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class VAT_TU
 	{
+	    [Key]
 	    public decimal VAT_TU_ID { get; set; }
 	    public decimal LOAI_VAT_TU_ID { get; set; }
 	    public string TEN_VAT_TU { get; set; }

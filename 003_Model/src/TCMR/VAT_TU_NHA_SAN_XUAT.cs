@@ -1,6 +1,7 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This gives unit and conversion data for each manufacturer of an item, overriding the values
@@ -8,6 +9,7 @@ namespace Model.TCMR
 	/// </summary>
 	public class VAT_TU_NHA_SAN_XUAT
 	{
+	    [Key]
 	    public int VAT_TU_NHA_SAN_XUAT_ID { get; set; }
 	    public Nullable<int> VAT_TU_ID { get; set; }
 	    public Nullable<int> NHA_SAN_XUAT_ID { get; set; }

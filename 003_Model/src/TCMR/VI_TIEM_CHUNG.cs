@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is a wallet balance per subscriber; IS_ACTIVE is required here.
 	/// </summary>
 	public class VI_TIEM_CHUNG
 	{
+	    [Key]
 	    public decimal VI_TIEM_CHUNG_ID { get; set; }
 	    public decimal THUE_BAO_ID { get; set; }
 	    public decimal SO_TIEN { get; set; }

@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This is a commune; HUYEN_ID is required, unlike the nullable parent links elsewhere.
 	/// </summary>
 	public class XA
 	{
+	    [Key]
 	    public int XA_ID { get; set; }
 	    public string MAXA { get; set; }
 	    public int HUYEN_ID { get; set; }

@@ -1,12 +1,14 @@
 namespace Model.TCMR
 {
 	using System;
+	using System.ComponentModel.DataAnnotations;
 	
 	/// <summary>
 	/// This records the treatment of an adverse reaction, linked to a follow-up row.
 	/// </summary>
 	public class XU_TRI_SAU_TIEM
 	{
+	    [Key]
 	    public decimal XU_TRI_ID { get; set; }
 	    public string NOI_XU_TRI_KHAC { get; set; }
 	    public string NGUOI_XU_TRI { get; set; }

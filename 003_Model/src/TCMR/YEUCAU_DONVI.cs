@@ -1,5 +1,6 @@
 namespace Model.TCMR
 {
+    using System.ComponentModel.DataAnnotations;
     /// <summary>
     /// Entity class with only auto-properties and no validation; every column except the key is a
     /// reference or Nullable type, so any of them may be null when a row is loaded or created.
@@ -9,6 +10,7 @@ namespace Model.TCMR
 	/// <summary>
 	/// Key is decimal, as are the user, unit, status and location references.
 	/// </summary>
+	[Key]
 	public decimal YEUCAU_DONVI_ID { get; set; }
 	public string MA_YEU_CAU { get; set; }
 	public string TIEU_DE { get; set; }

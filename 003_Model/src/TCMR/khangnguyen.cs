@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.DataAnnotations;
 
 namespace Model.TCMR
 {
@@ -7,6 +8,7 @@ namespace Model.TCMR
         /// <summary>
         /// The antigen id is a short, unlike most ids here.
         /// </summary>
+        [Key]
         public short KHANGNGUYEN_ID { get; set; }
         public string TENKHANGNGUYEN { get; set; }
         public string CHUTHICH { get; set; }

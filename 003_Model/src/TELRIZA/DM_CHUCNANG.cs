@@ -1,7 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_CHUCNANG
     {
@@ -18,6 +19,7 @@ namespace Model.TELRIZA
         /// <summary>
         /// Key is a short, so identifiers stay within -32768 to 32767.
         /// </summary>
+        [Key]
         public short DM_CHUCNANG_ID { get; set; }
         public string MA_CHUCNANG { get; set; }
         public string TEN_CHUCNANG { get; set; }

@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_DONVI
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// The key is a string, so lookups must match the stored text exactly, including case and
         /// padding.
         /// </summary>
+        [Key]
         public string DON_VI_ID { get; set; }
         public string TEN_DON_VI { get; set; }
         public string CAP_TD { get; set; }

@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_NGHENGHIEP
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// NHOM is a decimal, so group values may carry a fractional part when read from the
         /// column.
         /// </summary>
+        [Key]
         public long DM_NGHENGHIEP_ID { get; set; }
         public Nullable<decimal> NHOM { get; set; }
         public string NOIDUNG_RUTGON { get; set; }

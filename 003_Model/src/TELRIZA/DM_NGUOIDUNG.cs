@@ -1,7 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_NGUOIDUNG
     {
@@ -18,6 +19,7 @@ namespace Model.TELRIZA
         /// The key is decimal while role and facility references are short and int, so joins across
         /// these types need explicit conversion.
         /// </summary>
+        [Key]
         public decimal DM_NGUOIDUNG_ID { get; set; }
         public string TENDANGNHAP { get; set; }
         /// <summary>

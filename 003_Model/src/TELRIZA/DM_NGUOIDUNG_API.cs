@@ -1,6 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
     
     public partial class DM_NGUOIDUNG_API
     {
@@ -8,6 +10,7 @@ namespace Model.TELRIZA
         /// Only the two modified-by values are nullable, so an insert must set the creator, the
         /// creation date and the active flag.
         /// </summary>
+        [Key]
         public int NGUOIDUNG_API_ID { get; set; }
         public int API_ID { get; set; }
         /// <summary>
@@ -21,6 +24,7 @@ namespace Model.TELRIZA
         public Nullable<decimal> NGUOISUA { get; set; }
     
         public virtual DM_API DM_API { get; set; }
+        [ForeignKey("NGUOIDUNG_ID")]
         public virtual DM_NGUOIDUNG DM_NGUOIDUNG { get; set; }
     }
 }

@@ -1,7 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_NHOM_API
     {
@@ -14,6 +15,7 @@ namespace Model.TELRIZA
             this.DM_API = new HashSet<DM_API>();
         }
     
+        [Key]
         public int NHOM_ID { get; set; }
         public string TEN_NHOM { get; set; }
         /// <summary>

@@ -1,7 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_THAOTAC
     {
@@ -18,6 +19,7 @@ namespace Model.TELRIZA
         /// The key is an int, but DM_CHUCNANG_ID below is a nullable short, matching the function
         /// key it refers to.
         /// </summary>
+        [Key]
         public int DM_THAOTAC_ID { get; set; }
         public string THAOTAC { get; set; }
         public string TEN_THAOTAC { get; set; }

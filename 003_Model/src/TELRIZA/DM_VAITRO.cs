@@ -1,7 +1,8 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DM_VAITRO
     {
@@ -17,6 +18,7 @@ namespace Model.TELRIZA
         /// <summary>
         /// Short key, matching the nullable DM_VAITRO_ID held on user accounts.
         /// </summary>
+        [Key]
         public short DM_VAITRO_ID { get; set; }
         public string MA_VAITRO { get; set; }
         public string TEN_VAITRO { get; set; }

@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DOI_TUONG_2
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// Region ids for the current address are required, but the registration-address ids are
         /// nullable decimals, so the two address sets use different types.
         /// </summary>
+        [Key]
         public decimal DOI_TUONG_2_ID { get; set; }
         public string MA_DOI_TUONG { get; set; }
         public string HO_TEN { get; set; }

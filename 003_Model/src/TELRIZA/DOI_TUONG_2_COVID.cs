@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DOI_TUONG_2_COVID
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// The key keeps the DOI_TUONG_2_ID name, so code mapping the two person classes can match
         /// rows by the same name.
         /// </summary>
+        [Key]
         public decimal DOI_TUONG_2_ID { get; set; }
         public string MA_DOI_TUONG { get; set; }
         public string HO_TEN { get; set; }

@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DOI_TUONG_NGAY_TIEM
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// Every field except the key is nullable, so an appointment row may lack a person or a
         /// date.
         /// </summary>
+        [Key]
         public decimal DOI_TUONG_NGAY_TIEM_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_2_ID { get; set; }
         public Nullable<System.DateTime> NGAY_TIEM { get; set; }

@@ -1,6 +1,7 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DOI_TUONG_THEO_DOI
     {
@@ -8,6 +9,7 @@ namespace Model.TELRIZA
         /// One person may have several follower rows, and HIEN_THI_MAC_DINH marks the default among
         /// them.
         /// </summary>
+        [Key]
         public decimal DOI_TUONG_THEO_DOI_ID { get; set; }
         public Nullable<decimal> DOI_TUONG_ID { get; set; }
         public Nullable<decimal> THUE_BAO_ID { get; set; }

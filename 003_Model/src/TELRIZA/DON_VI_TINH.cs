@@ -1,12 +1,14 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class DON_VI_TINH
     {
         /// <summary>
         /// Short key, and the code and type are set separately from the description.
         /// </summary>
+        [Key]
         public short DON_VI_TINH_ID { get; set; }
         public string MA_DON_VI_TINH { get; set; }
         public string MO_TA { get; set; }

@@ -1,9 +1,11 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
+    using System.ComponentModel.DataAnnotations;
     
     public partial class EHEALTH_CAU_HINH_DONG_BO
     {
+        [Key]
         public decimal EHEALTH_CAU_HINH_DONG_BO_ID { get; set; }
         public Nullable<decimal> DIA_PHUONG_ID { get; set; }
         /// <summary>

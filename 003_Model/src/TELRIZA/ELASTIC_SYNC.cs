@@ -1,4 +1,4 @@
-namespace Model.TELRIZA
+namespace Model.TCMR
 {
     using System;
     
