@@ -7,31 +7,8 @@ using Dapper;
 
 namespace Business.CommonHelper
 {
-    public class CommonConvert
+    public class CommonConvert : NiisCore.Common.CommonConvert
     {
-        /// <summary>
-        /// Strips accents by decomposing and dropping combining marks; throws on null input.
-        /// </summary>
-        public static string ConvertToUnSign(string s)
-        {
-            var temp = s.Normalize(NormalizationForm.FormD);
-            var sb = new StringBuilder();
-            foreach (var t in temp)
-            {
-                var uc = CharUnicodeInfo.GetUnicodeCategory(t);
-                if (uc != UnicodeCategory.NonSpacingMark)
-                {
-                    sb.Append(t);
-                }
-            }
-            // Đ and đ are not decomposable letters, so they need explicit replacement after the
-            // mark removal.
-            sb = sb.Replace('Đ', 'D');
-            sb = sb.Replace('đ', 'd');
-            // Returns decomposed form; ConvertVN returns composed form instead.
-            return (sb.ToString()).Normalize(NormalizationForm.FormD);
-        }
-
         public static decimal GetTimestampSecond()
         {
              // Milliseconds since 1970-01-01 local time, despite the method name.

@@ -87,19 +87,42 @@ namespace NiisCore.SmsVasService
     
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="smsRequestResponse", WrapperNamespace="http://smsws/xsd", IsWrapped=true)]
+    public class smsRequestResponse
+    {
+        
+        /// <remarks/>
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://smsws/xsd", Order=0)]
+        public string @return;
+        
+        public smsRequestResponse()
+        {
+        }
+        
+        public smsRequestResponse(string @return)
+        {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://smsws/xsd", ConfigurationName="SmsVasService.smswsPortType")]
     public interface smswsPortType
     {
         
         /// <remarks/>
         [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Rpc, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
-        [return: System.ServiceModel.MessageParameterAttribute(Name="return", Namespace="http://smsws/xsd")]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="return")]
         smsRequestResponse smsRequest(smsRequestRequest request);
         
         /// <remarks/>
         [System.ServiceModel.OperationContractAttribute(Action="", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute(Style=System.ServiceModel.OperationFormatStyle.Rpc, SupportFaults=true, Use=System.ServiceModel.OperationFormatUse.Literal)]
-        [return: System.ServiceModel.MessageParameterAttribute(Name="return", Namespace="http://smsws/xsd")]
+        [return: System.ServiceModel.MessageParameterAttribute(Name="return")]
         System.Threading.Tasks.Task<smsRequestResponse> smsRequestAsync(smsRequestRequest request);
     }
     

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace ApiGateway.FwCore
+namespace NiisCore.Security
 {
     public class Crypto
     {

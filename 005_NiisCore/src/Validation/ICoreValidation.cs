@@ -1,0 +1,9 @@
+namespace NiisCore.Validation
+{
+    public interface ICoreValidation
+    {
+        bool Validate(string input);
+
+        short DetectNetwork(string phoneNumber);
+    }
+}
