@@ -16,6 +16,6 @@ namespace DAL.Mongo.TinNhan
         /// The provider's top-up result is embedded whole, so the document follows that type's
         /// shape.
         /// </summary>
-        public LoaderObject.TopupLoaderResult TOP_UP_RESULT { get; set; }      
+        public Payment.Utility.Object.LoaderObject.TopupLoaderResult TOP_UP_RESULT { get; set; }      
     }
 }
