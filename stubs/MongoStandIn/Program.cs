@@ -1,7 +1,7 @@
 // Stand-in for a MongoDB server, written from the project's callers (002_DALMongo's
 // MongoDbRepository<T> and the business classes, through the real MongoDB.Driver 2.30). It speaks
 // the wire protocol over an in-memory store: OP_QUERY for the driver's first handshake, OP_MSG for
-// the rest (hello, buildInfo, ping, insert, find, count, update, delete). A find answers in one
+// the rest (hello heartbeats, insert, find, count, update, delete). A find answers in one
 // batch, so the driver never needs getMore/killCursors; no session timeout is announced, so it
 // sends no lsid/endSessions. Nothing is kept on disk. Usage: mono MongoStandIn.exe [port]
 using MongoDB.Bson;
@@ -124,10 +124,6 @@ namespace MongoStandIn
                         { "maxBsonObjectSize", 16 * 1024 * 1024 }, { "maxMessageSizeBytes", 48000000 }, { "maxWriteBatchSize", 100000 },
                         { "localTime", DateTime.UtcNow }, { "connectionId", Interlocked.Increment(ref nextId) }, { "minWireVersion", 0 }, { "maxWireVersion", 17 }, { "readOnly", false }, { "ok", 1.0 }
                     };
-                case "buildinfo":
-                    return new BsonDocument { { "version", "6.0.0" }, { "versionArray", new BsonArray { 6, 0, 0, 0 } }, { "maxBsonObjectSize", 16 * 1024 * 1024 }, { "ok", 1.0 } };
-                case "ping":
-                    return new BsonDocument("ok", 1.0);
                 case "insert":
                     return Insert(Collection(ns), cmd["documents"].AsBsonArray, cmd.GetValue("ordered", true).ToBoolean(), ns);
                 case "find":
