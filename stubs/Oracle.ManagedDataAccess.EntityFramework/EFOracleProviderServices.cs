@@ -34,14 +34,15 @@ namespace Oracle.ManagedDataAccess.EntityFramework
         }
     }
 
-    /// <summary>The SQL Server generator writes Edm.Concat as '+', which MariaDB adds as numbers: call CONCAT() instead.</summary>
+    /// <summary>The SQL Server generator writes Edm.Concat as '+', which MariaDB adds as numbers: call CONCAT() instead
+    /// (under a name of its own: a function named CONCAT is written as '+' again).</summary>
     sealed class ConcatRewriter : DefaultExpressionVisitor
     {
         public override DbExpression Visit(DbFunctionExpression e)
         {
             if (e.Function.NamespaceName != "Edm" || e.Function.Name != "Concat") return base.Visit(e);
             var args = e.Arguments.Select(a => a.Accept(this)).ToArray();
-            var concat = EdmFunction.Create("CONCAT", "SqlServer", DataSpace.SSpace, new EdmFunctionPayload
+            var concat = EdmFunction.Create("ORA_CONCAT", "SqlServer", DataSpace.SSpace, new EdmFunctionPayload
             {
                 StoreFunctionName = "CONCAT", IsBuiltIn = true, IsComposable = true,
                 Parameters = args.Select((a, i) => FunctionParameter.Create("p" + i, a.ResultType.EdmType, ParameterMode.In)).ToArray(),

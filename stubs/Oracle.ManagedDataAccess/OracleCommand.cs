@@ -10,7 +10,7 @@ using MySqlConnector;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public sealed class OracleCommand : DbCommand
+    public sealed class OracleCommand : DbCommand, ICloneable
     {
         readonly OracleParameterCollection _params = new OracleParameterCollection();
 
@@ -36,6 +36,14 @@ namespace Oracle.ManagedDataAccess.Client
         public override void Cancel() { }
         public override void Prepare() { }
         protected override DbParameter CreateDbParameter() => new OracleParameter();
+
+        /// <summary>EF keeps one command per query plan and runs clones of it.</summary>
+        public object Clone()
+        {
+            var c = new OracleCommand(CommandText, Connection) { CommandType = CommandType, CommandTimeout = CommandTimeout, BindByName = BindByName, Transaction = Transaction };
+            foreach (OracleParameter p in _params) c._params.Add(p.Clone());
+            return c;
+        }
 
         MySqlCommand Build(int row = -1)
         {

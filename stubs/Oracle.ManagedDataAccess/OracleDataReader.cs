@@ -16,7 +16,8 @@ namespace Oracle.ManagedDataAccess.Client
         internal OracleDataReader(MySqlDataReader r, MySqlCommand cmd) { _r = r; _cmd = cmd; }
 
         static bool IsNumber(Type t) { var c = Type.GetTypeCode(t); return c >= TypeCode.SByte && c <= TypeCode.Double; }
-        internal static object Number(object v) => v != null && IsNumber(v.GetType()) ? Convert.ToDecimal(v, CultureInfo.InvariantCulture) : v;
+        // an Oracle NUMBER carries no fixed scale: 5 reads back as 5, not as DECIMAL(38,8)'s 5.00000000
+        internal static object Number(object v) => v is decimal d ? d / 1.000000000000000000000000000000000m : v != null && IsNumber(v.GetType()) ? Convert.ToDecimal(v, CultureInfo.InvariantCulture) : v;
 
         public override object GetValue(int i) => Number(_r.GetValue(i));
         public override Type GetFieldType(int i) { var t = _r.GetFieldType(i); return IsNumber(t) ? typeof(decimal) : t; }
@@ -26,7 +27,7 @@ namespace Oracle.ManagedDataAccess.Client
         public override short GetInt16(int i) => Convert.ToInt16(_r.GetValue(i));
         public override int GetInt32(int i) => Convert.ToInt32(_r.GetValue(i));
         public override long GetInt64(int i) => Convert.ToInt64(_r.GetValue(i));
-        public override decimal GetDecimal(int i) => Convert.ToDecimal(_r.GetValue(i));
+        public override decimal GetDecimal(int i) => (decimal)Number(Convert.ToDecimal(_r.GetValue(i)));
         public override double GetDouble(int i) => Convert.ToDouble(_r.GetValue(i));
         public override float GetFloat(int i) => Convert.ToSingle(_r.GetValue(i));
         public override DateTime GetDateTime(int i) => _r.GetDateTime(i);

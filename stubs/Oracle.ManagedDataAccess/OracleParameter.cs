@@ -29,6 +29,7 @@ namespace Oracle.ManagedDataAccess.Client
         public override bool SourceColumnNullMapping { get; set; }
         public override object Value { get; set; }
         public override void ResetDbType() { DbType = DbType.String; }
+        internal OracleParameter Clone() => (OracleParameter)MemberwiseClone();
         internal string BareName => (ParameterName ?? "").TrimStart(':', '@');
 
         /// <summary>row >= 0 takes that element of an array-bound Value. Oracle stores '' as NULL, so an empty string binds as NULL.</summary>
