@@ -2,13 +2,17 @@
 // into 003_Model/src/TCMR and the tables of db/schema.sql from the same store model.
 // Run: dotnet build db/edmxgen && mono db/edmxgen/bin/Debug/net48/EdmxGen.exe .
 using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity.ModelConfiguration.Conventions;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -22,6 +26,10 @@ static class Program
         mb.HasDefaultSchema("TCMR");
         // Oracle NUMBER keys and references stay whole numbers; other NUMBERs keep their digits
         mb.Properties<decimal>().Configure(c => { if (c.ClrPropertyInfo.Name.EndsWith("ID")) c.HasPrecision(18, 0); else c.HasPrecision(38, 8); });
+        // a single numeric key that the code never sets is numbered by the database (Oracle: a trigger), so EF reads it back
+        var code = string.Concat(new[] { "001_Business", "004_NiisApiGateway" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)).Select(File.ReadAllText));
+        mb.Properties().Where(p => SingleNumericKey(p)).Configure(c => c.HasDatabaseGeneratedOption(
+            Regex.IsMatch(code, @"\b" + c.ClrPropertyInfo.Name + @"\s*=[^=]") ? DatabaseGeneratedOption.None : DatabaseGeneratedOption.Identity));
         foreach (var p in typeof(Model.TCMR.Entities).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)))
             mb.RegisterEntityType(p.PropertyType.GetGenericArguments()[0]);
         var model = mb.Build(new DbProviderInfo("Oracle.ManagedDataAccess.Client", "2008"));
@@ -48,6 +56,15 @@ static class Program
             ddl.Append("  PRIMARY KEY (").Append(string.Join(", ", keys)).Append(")\n);\n");
         }
         File.WriteAllText(Path.Combine(root, "db/schema.sql"), ddl.ToString());
+    }
+
+    static bool SingleNumericKey(PropertyInfo p)
+    {
+        var all = p.DeclaringType.GetProperties();
+        var keys = all.Where(x => x.IsDefined(typeof(KeyAttribute))).ToList();
+        if (keys.Count == 0) keys = all.Where(x => x.Name.Equals("ID", StringComparison.OrdinalIgnoreCase) || x.Name.Equals(p.DeclaringType.Name + "ID", StringComparison.OrdinalIgnoreCase)).ToList();
+        var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+        return keys.Count == 1 && keys[0] == p && (t == typeof(decimal) || t == typeof(int) || t == typeof(long) || t == typeof(short));
     }
 
     // SQL Server store type -> MariaDB column type. A single numeric key numbers itself (Oracle: sequence + trigger).

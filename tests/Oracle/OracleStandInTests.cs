@@ -64,6 +64,17 @@ public class OracleStandInTests
             Assert.Equal("moi@niis.vn", row.EMAIL);
             Assert.Equal(6.5m, row.TIMESTAMP);
         }
+        // a key the code leaves at 0 is numbered by the database and read back (LichSuDangNhapBusiness.Save returns it)
+        var first = new LICH_SU_DANG_NHAP { TEN_DANG_NHAP = "nv", THOI_GIAN_DANG_NHAP = DateTime.Now };
+        var second = new LICH_SU_DANG_NHAP { TEN_DANG_NHAP = "nv", THOI_GIAN_DANG_NHAP = DateTime.Now };
+        using (var db = new Entities())
+        {
+            db.LICH_SU_DANG_NHAP.Add(first);
+            db.LICH_SU_DANG_NHAP.Add(second);
+            db.SaveChanges();
+        }
+        Assert.True(first.LICH_SU_DANG_NHAP_ID > 0);
+        Assert.NotEqual(first.LICH_SU_DANG_NHAP_ID, second.LICH_SU_DANG_NHAP_ID);
     }
 
     [Fact]
