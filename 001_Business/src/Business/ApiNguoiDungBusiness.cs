@@ -1,6 +1,6 @@
 using Business.CommonBusiness.API;
 using Business.CommonHelper;
-using Business.CommonHelper.Constant;
+using static Business.CommonHelper.Constant;
 using DAL.Repository;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
