@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Z.EntityFramework.Extensions;
 
 namespace Business.Business
 {

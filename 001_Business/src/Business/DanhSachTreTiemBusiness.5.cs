@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Business.Common;
 using System.Data;
-using NativeExcel;
 using Model.Dictionary;
 using Newtonsoft.Json;
 using System.Data.SqlClient;

@@ -31,7 +31,6 @@ using Z.EntityFramework.Plus;
 using static Model.Dapper.OracleParam.TCMR;
 using Utility.Common.Constant;
 using Utility.Common;
-using Z.EntityFramework.Extensions;
 using Business.CommonBusiness;
 
 namespace Business.Business

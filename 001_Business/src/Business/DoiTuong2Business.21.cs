@@ -16,7 +16,6 @@ using Model.TCMR;
 using Nest;
 using Payment.Utility;
 using EntityState = System.Data.Entity.EntityState;
-using Org.BouncyCastle.Utilities;
 
 namespace Business.Business
 {

@@ -14,7 +14,6 @@ using Business.CommonBusiness.Elasticsearch;
 using Utility;
 using Business.CommonBusiness;
 using Business.CommonBusiness.DuLieuTrungVaThieu.NoiDung;
-using Dapper.Contrib.Extensions;
 using Dapper;
 using static Business.CommonHelper.ConstantLog;
 using Elasticsearch.Net;

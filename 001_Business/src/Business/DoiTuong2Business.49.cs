@@ -344,7 +344,6 @@ namespace Business.Business
             // with a fixed tie-break among women born on the same day.
             var searchResult = conn.Search<Business.CommonBusiness.Elasticsearch.DoiTuongBO>(query =>
                  query.Index(defaultIndex)
-                 .Type("doi_tuong_2")
                  .Size(PageSize)
                  .Scroll("2m")
                  .Query(q =>

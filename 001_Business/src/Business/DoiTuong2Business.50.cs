@@ -16,7 +16,6 @@ using Model.Models;
 using Model.ModelsModel.CommonModel.API;
 using Business.CommonBusiness.API;
 using Business.CommonBusiness.API_TB;
-using Z.BulkOperations;
 using Model.ModelsModel.RISSql;
 using Business.CommonBusiness.API_HSSK;
 using Model.ModelsMongo;

@@ -1,7 +1,6 @@
 using DAL.Mongo;
 using Model.Models;
 using Model.StoreProcedure;
-using Ninject;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +17,6 @@ using Model.SO;
 using Model;
 using static QueryString.BusinessControls.Objects.Accounts.QueryAccount;
 using Utils.Extensions;
-using HL7.Fhir.Utility;
 using Model.Models.TCMR;
 using Newtonsoft.Json.Linq;
 using DAL;

@@ -1,5 +1,4 @@
 using Business.Base;
-using Common.Logging;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
 using Utility;

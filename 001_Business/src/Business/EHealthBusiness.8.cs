@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Dapper;
 using Model.TCMR;
-using EntityFramework.Extensions;
 using Model.DAO;
 using System.Linq;
 using System.Text;

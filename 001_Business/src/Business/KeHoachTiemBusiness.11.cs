@@ -13,7 +13,6 @@ using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
-using Z.BulkOperations;
 using Newtonsoft.Json;
 using Model.TCMR.KeHoachTiem;
 

@@ -16,18 +16,18 @@ namespace Business.Business
             // 00:00. ParseExact throws if either date is not in dd/MM/yyyy form, and the calling
             // methods turn that into an empty report.
             DateTime toiNgay = DateTime.ParseExact(searchBO.TOI_NGAY, "dd/MM/yyyy", null).AddDays(1);
-            Nest.QueryContainer result = query.DateRange(x => x.From(tuNgay).To(toiNgay));
+            Nest.QueryContainer result = query.DateRange(x => x.GreaterThanOrEquals(tuNgay).LessThanOrEquals(toiNgay));
             if (congDon)
             {
                 // In cumulative mode, NGAY_CAP_NHAT must also fall inside the same date window.
-                result = result & query.DateRange(x => x.Field(fl => fl.NGAY_CAP_NHAT).From(tuNgay).To(toiNgay));
+                result = result & query.DateRange(x => x.Field(fl => fl.NGAY_CAP_NHAT).GreaterThanOrEquals(tuNgay).LessThanOrEquals(toiNgay));
             }
 
             // The birth-date window opens on 1 January of the year before the start date. For
             // example, TU_NGAY 15/03/2024 gives 01/01/2023. The window closes at the same bound as
             // the record dates.
             DateTime tuNgaySinhLayDuLieu = new DateTime(tuNgay.Year - 1, 1, 1);
-            result = result & query.DateRange(x => x.Field(fl => fl.NGAY_SINH).From(tuNgaySinhLayDuLieu).To(toiNgay));
+            result = result & query.DateRange(x => x.Field(fl => fl.NGAY_SINH).GreaterThanOrEquals(tuNgaySinhLayDuLieu).LessThanOrEquals(toiNgay));
 
 
             // Only documents whose flag under this configured field name is the string "0" are

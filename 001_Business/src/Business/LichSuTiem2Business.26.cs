@@ -36,7 +36,7 @@ namespace Business.Business
                 {
                     return BuildQueryContainerLichSuTiemPhanUngSauTiemMau0203(query, searchBO, diaPhuongId, loaiCoSo, congDon);
                 })
-                .Aggregations(a => a.Terms("PHAN_UNG_CHA_ID", tm => tm.Script("doc['PHAN_UNG_CHA_ID'].value").Size(1000).Order(TermsOrder.TermDescending).Terms("THEO_DOI_SAU_TIEM_ID", tmd2 => tmd2.Script("doc['THEO_DOI_SAU_TIEM_ID'].value").Size(50000).MinimumDocumentCount(1)))));
+                .Aggregations(a => a.Terms("PHAN_UNG_CHA_ID", tm => tm.Script("doc['PHAN_UNG_CHA_ID'].value").Size(1000).Order(TermsOrder.KeyDescending).Terms("THEO_DOI_SAU_TIEM_ID", tmd2 => tmd2.Script("doc['THEO_DOI_SAU_TIEM_ID'].value").Size(50000).MinimumDocumentCount(1)))));
                 var resultBO = new TCTEMau02TCMR();
                 foreach (var dichBenhBucket in response.Aggregations.Terms("PHAN_UNG_CHA_ID").Buckets)
                 {

@@ -312,7 +312,7 @@ namespace Business.Business
                             .Aggregations(aa1 => aa1
                                 .Terms("KHANG_NGUYEN_ID", st => st
                                     .Field(f => f.NGAY_TIEM.First().KHANG_NGUYEN.First().KHANG_NGUYEN_ID)
-                                    .Order(TermsOrder.TermAscending)
+                                    .Order(TermsOrder.KeyAscending)
                                     .Size(5000)
                                     .Aggregations(ag => ag
                                         .Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN", st1 => st1
@@ -382,7 +382,7 @@ namespace Business.Business
                     .Aggregations(aa => aa
                         .Terms("VGBSS_24H", st => st
                             .Field(f => f.VGBSS_24H)
-                            .Order(TermsOrder.TermAscending)
+                            .Order(TermsOrder.KeyAscending)
                             .Size(5000))));
 
                 KetQuaTiemVGBBO retVal = new KetQuaTiemVGBBO();

@@ -14,7 +14,6 @@ using Business.CommonBusiness.Service;
 using Business.CommonBusiness.Utility;
 using System.Web.Configuration;
 using Newtonsoft.Json;
-using NativeExcel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
 using log4net;

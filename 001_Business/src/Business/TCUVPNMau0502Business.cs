@@ -23,7 +23,6 @@ using Business.CommonObject;
 using Business.Common.GenericTypeMapper.Common;
 using Business.CommonBusiness.BaoCao;
 using Business.Common.Export;
-using NativeExcel;
 using System.Globalization;
 using ModelTCMR = Model.TCMR;
 

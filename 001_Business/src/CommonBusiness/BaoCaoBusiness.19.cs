@@ -3,7 +3,6 @@ using System.Linq;
 using Business.Business;
 using Model;
 using Oracle.ManagedDataAccess.Client;
-using NativeExcel;
 
 namespace Business.CommonBusiness
 {

@@ -6,7 +6,6 @@ using Dapper;
 using DAL.DTO;
 using Model;
 using Model.TCMR;
-using NativeExcel;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -12,7 +12,6 @@ using System.Linq;
 using Model.Conts;
 using Utility;
 using log4net;
-using NativeExcel;
 using AutoMapper;
 using DAL.Mongo;
 using MongoDB.Bson;

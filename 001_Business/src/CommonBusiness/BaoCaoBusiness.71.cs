@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Dapper;
-using Z.Dapper.Plus;
 
 using System.Transactions;
 using DAL.DKThongKe;

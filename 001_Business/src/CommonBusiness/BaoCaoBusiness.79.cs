@@ -24,7 +24,6 @@ using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
 using NPOI.XSSF.Util;
-using Org.BouncyCastle.Ocsp;
 using Project.Language.Lang;
 using PublishService;
 using System;

@@ -21,7 +21,6 @@ using Model.ObjectMapper.Common.ElasticsearchMapper;
 using Business.Business;
 using Business.CommonBusiness.MongoDb;
 using Nest.JsonNetSerializer;
-using NativeExcel;
 using Model.Object;
 using Model.Object.Growth;
 using Model.Object.Medicine;

@@ -16,7 +16,6 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
-using OracleInternal.ServiceObjects;
 using Payment.Utility;
 using System;
 using System.Collections.Generic;

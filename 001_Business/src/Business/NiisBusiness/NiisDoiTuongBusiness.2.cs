@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Business.CommonBusiness.ModelsDm;
 using Business.Business.NiisBusiness;
 using NpoiHelper;
-using NativeExcel;
 using Personal_Vietnamese_Vaccine_Record.DTO;
 using Newtonsoft.Json;
 using Personal_Vietnamese_Vaccine_Record.Models;

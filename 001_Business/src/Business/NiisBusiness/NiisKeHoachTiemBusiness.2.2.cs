@@ -10,7 +10,6 @@ using DAL.NiisDbContext;
 using DAL.Nuti;
 using Model.TCMR;
 using Model.VTTT;
-using NativeExcel;
 using Newtonsoft.Json;
 using Payment.Utility;
 using System;
