@@ -7,7 +7,6 @@ using Business.DTO;
 using System.Data;
 using Business.CommonBusiness.API;
 using Business.CommonBusiness.NiisBO;
-using Business.Business.AdminMaster;
 
 namespace Business.Business
 {

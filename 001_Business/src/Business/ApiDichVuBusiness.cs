@@ -1,11 +1,9 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.API;
-using Business.HAM;
 using DAL.Repository;
 using Dapper;
 using Model.TCMR;
 using Payment.Utility;
-using Payment.Utility.Permissions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.API;
-using Business.HAM;
 using Dapper;
 using Model.TCMR;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Dapper;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using Payment.Utility;
-using Payment.Utility.Permissions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -4,15 +4,12 @@ using System.Data.Entity.Core.Objects;
 using System.Linq;
 using System.Text;
 using Oracle.ManagedDataAccess;
-using Utility.Extention;
 using DAL.Repository;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
-using Utility.Configuration;
 using Business.CommonBusiness.API;
 using Newtonsoft.Json;
 using static Utility.Constants;
-using Utility;
 using AutoMapper;
 using System.Data.Entity;
 

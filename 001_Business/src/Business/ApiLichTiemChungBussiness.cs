@@ -1,4 +1,3 @@
-using Business.Common;
 using Business.CommonBusiness.API;
 using Dapper;
 using System;

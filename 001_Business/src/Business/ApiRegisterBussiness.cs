@@ -1,7 +1,6 @@
 using Model.TCMR;
 using System.Collections.Generic;
 using Oracle.ManagedDataAccess.Client;
-using Business.Ultility;
 using System.Data.Entity;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using System;
 using DAL.Repository;
-using Model.Models;
 using Model.TCMR;
 using Newtonsoft.Json;
 using Model;

@@ -5,7 +5,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Text;
 using Oracle.ManagedDataAccess.Client;
-using Model.Common;
 
 namespace Business.Business
 {

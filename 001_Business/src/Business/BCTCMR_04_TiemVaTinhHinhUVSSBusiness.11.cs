@@ -4,17 +4,11 @@ using System.Linq;
 using System.Web;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
-using Model.Models;
-using DAL.DataAccess;
 using Model;
-using DAL.QueryBuilder;
 using System.Data;
 using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using Dapper;
-using Model.ModelReport;
-using Model.ModelCustom;
-using Model.Common;
 namespace Business.Business
 {
     public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>

@@ -1,4 +1,3 @@
-using DAL.BCTCMRNewb;
 using Dapper;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Model.DAL;
 using Dapper;
 using Model.TCMR;
 using Business.CommonBusiness.BaoCao;
-using Business.Common;
 using System.ComponentModel.DataAnnotations.Schema;
 
 

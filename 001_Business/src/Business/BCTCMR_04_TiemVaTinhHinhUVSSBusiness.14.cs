@@ -4,8 +4,6 @@ using Dapper;
 using DAL;
 using Model;
 using Model.TCMR;
-using Model.TCMR.BaoCao;
-using NiisCore.Dapper;
 using Payment.Utility;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using Business.Common;
-using Business.Common.GiamSat;
 using Business.CommonBusiness;
 using Dapper;
 using Newtonsoft.Json;

@@ -1,7 +1,4 @@
-using Model.Models;
-using Model.Models;
 using System;
-using Model.EntityFramework;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text;

@@ -1,6 +1,4 @@
 using Business.CommonBusiness;
-using Business.Municipal;
-using Model.Municipal;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
@@ -8,7 +6,6 @@ using System.Linq;
 using Dapper;
 using System.Data.Common;
 using Model.TCMR;
-using Model.Category;
 
 namespace Business.Business
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using Business.Business;
 using Business.CommonBusiness;
 using DAL;
-using DAL.DTO;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

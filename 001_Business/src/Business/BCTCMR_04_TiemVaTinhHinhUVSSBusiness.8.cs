@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Model.Common;
-using Model.Mongo;
-using Model.ModelAPI;
 using DAL.Mongo;
 using DAL;
-using Utility;
 using MongoDB.Driver;
 using MongoDB.Bson;
 using Dapper;
 using Business.CommonBusiness;
-using Utility.Configuration;
 
 namespace Business.Business
 {

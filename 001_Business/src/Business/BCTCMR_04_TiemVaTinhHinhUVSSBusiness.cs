@@ -1,7 +1,5 @@
 using AutoMapper;
-using Business.BaseBusiness;
 using Business.CommonBusiness;
-using DAL.DKT;
 using DAL.Repository;
 using log4net;
 using Model.TCMR;
@@ -10,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Utility;
 
 namespace Business.Business
 {

@@ -7,6 +7,7 @@ using Business.CommonBusiness;
 using DAL.Repository;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Dapper;
-using Business.Common;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCaoCovid;
 using Model.TCMR;

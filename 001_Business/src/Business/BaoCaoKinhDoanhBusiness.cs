@@ -3,7 +3,6 @@ using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
-using SolteRen.Utility;
 namespace Business.Business
 {
     /// <summary>

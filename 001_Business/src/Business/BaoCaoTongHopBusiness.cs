@@ -11,7 +11,6 @@ using DAL.Repository;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Newtonsoft.Json;
-using Oracle.ManagedDataAccess.Types;
 
 namespace Business.Business
 {

@@ -1,4 +1,3 @@
-using Business.BaseBusiness;
 using Business.Business;
 using Business.CommonBusiness;
 using DAL;

@@ -1,4 +1,3 @@
-using Business.BaseBusiness;
 using Business.CommonBusiness;
 using DAL.Repository;
 using Model;

@@ -1,4 +1,3 @@
-using Business.BaseBusiness;
 using DAL.Repository;
 using Model;
 using Model.TCMR;

@@ -1,6 +1,5 @@
 using Model.TCMR;
 using Business.CommonBusiness;
-using Business.CommonMessage;
 
 namespace Business.Business
 {

@@ -1,11 +1,8 @@
 using System;
 using Dapper;
-using Model.TMCV;
-using Model.MODEL.CRM;
 using Model.TCMR;
 using Business.CommonBusiness;
 using System.Collections.Generic;
-using DAL.MyDatabases;
 using System.Linq;
 using System.Text;
 

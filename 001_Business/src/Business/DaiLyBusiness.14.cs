@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.DTO;
-using Business.UnitOfWork;
 using Dapper;
 using System;
 using System.Collections.Generic;

@@ -5,10 +5,6 @@ using System.Text;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;
-using Business.Lib;
-using Model.MongoDb;
-using Model.ViewModel;
-using Business.CommonBusinesss;
 using Newtonsoft.Json;
 using log4net;
 namespace Business.Business

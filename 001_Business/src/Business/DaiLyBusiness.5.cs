@@ -1,9 +1,6 @@
-using Business.Common;
 using Business.CommonBusiness;
-using Common;
 using Dapper;
 using Model;
-using Model.Common;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

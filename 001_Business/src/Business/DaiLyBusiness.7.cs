@@ -4,18 +4,10 @@ using System.Text;
 using Dapper;
 
 using Model;
-using Model.Constant;
 using Model.TCMR;
-using Model.ACL;
 using Business.CommonBusiness;
-using Model.WarehouseIO;
-using Model.SCHEDULER;
 using System.Data;
-using Model.DTO;
-using Model.EntityInput;
 using System.Net.Sockets;
-using Model.OBJ;
-using Model.BDK;
 
 namespace Business.Business
 {

@@ -1,5 +1,4 @@
 using DAL;
-using Model.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;

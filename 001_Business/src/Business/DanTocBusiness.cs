@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using DAL.Repository;
 using Model.TCMR;
-using Business.Base;
 using Dapper;
 
 namespace Business.Business

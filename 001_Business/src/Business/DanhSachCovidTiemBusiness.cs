@@ -18,7 +18,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using System.Threading.Tasks;
-using Business.CommonClass;
 
 namespace Business.Business
 {

@@ -6,7 +6,6 @@ using Business.CommonBusiness.MongoDB;
 using Dapper;
 using Model.TCMR;
 using System.Data.Common;
-using Business.Common;
 using Payment.Utility;
 using Newtonsoft.Json.Linq;
 

@@ -1,6 +1,5 @@
 using Business.CommonBusiness.MongoDB;
 using Business.CommonHelper;
-using DataAccess;
 using Model.TCMR;
 using NiisCore;
 using NiisCore.Validation;

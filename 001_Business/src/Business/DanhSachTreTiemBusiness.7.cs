@@ -1,6 +1,5 @@
 using Business.CommonBusiness.MongoDB;
 using Model;
-using Model.Dto;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

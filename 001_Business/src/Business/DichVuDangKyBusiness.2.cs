@@ -1,10 +1,7 @@
 using Business.CommonBusiness;
-using DAL.Handler;
-using DAL.Utilities;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using Model;
-using Model.Moph;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Business.Business.DichVuTinNhan;
 using Business.CommonBusiness;
 using Business.CommonBusiness.DichVuTinNhan;
 using Business.CommonBusiness.MongoDB;
-using Business.CommonBusiness.Utilities;
 using Business.CommonHelper;
 using Business.Exceptions;
 using Model.TCMR;

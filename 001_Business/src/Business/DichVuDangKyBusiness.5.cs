@@ -1,7 +1,6 @@
 using Business.CommonBusiness;
 using Business.CommonHelper;
 using Dapper;
-using Model.HDSD;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

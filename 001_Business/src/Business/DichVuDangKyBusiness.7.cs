@@ -1,5 +1,4 @@
 using Business.CommonBusiness;
-using Business.CommonBusiness.Common;
 using Business.CommonBusiness.DichVuTinNhan;
 using System;
 using System.Collections.Generic;
@@ -14,12 +13,9 @@ using System.Text;
 using System.Data.SqlTypes;
 using System.Transactions;
 using Business.CommonHelper;
-using Model.QLThuocVacXin;
 using Newtonsoft.Json;
 using MONGOMODEL = DAL.Mongo;
-using Model.Common;
 using Business.Business.DichVuTinNhan;
-using Model.DichVus;
 using System.Xml.Serialization;
 using Dapper;
 namespace Business.Business

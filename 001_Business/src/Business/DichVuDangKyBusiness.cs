@@ -1,7 +1,6 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.API;
 using Dapper;
-using DAL.MongoDBContext;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

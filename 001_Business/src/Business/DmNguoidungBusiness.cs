@@ -6,7 +6,6 @@ using Business.Exceptions;
 using Dapper;
 using DAL.Repository;
 using NiisCore.Common;
-using NiisCore.Email;
 using Oracle.ManagedDataAccess.Client;
 using log4net;
 using Model.TCMR;

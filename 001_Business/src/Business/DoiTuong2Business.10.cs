@@ -3,7 +3,6 @@ using System.Linq;
 using System.Transactions;
 using Dapper;
 using DAL;
-using Business.Common;
 using Business.CommonBusiness;
 using System.Data.Entity;
 using MongoDB.Driver;

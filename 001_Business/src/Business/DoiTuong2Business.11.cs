@@ -4,7 +4,6 @@ using Model.TCMR;
 using System.Collections.Generic;
 using System.Linq;
 using Oracle.ManagedDataAccess.Client;
-using TCMR.Business.CommonBusiness;
 
 namespace Business.Business
 {

@@ -1,6 +1,5 @@
 #region Using
 
-using Business.Common;
 using Business.CommonBusiness;
 using Dapper;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using Business.CommonBusiness;
 using Dapper;
-using DAL.DTO;
-using Entity;
 using MongoDB.Bson.Serialization;
 using Newtonsoft.Json;
 using NPOI.SS.UserModel;
@@ -14,7 +12,6 @@ using System.Linq;
 using System.Data;
 using System.Globalization;
 using System.Security.Cryptography;
-using Model.Mapper;
 using static Business.Mapper.BCTCMRNamMapper;
 using System.Data.SqlClient;
 

@@ -1,7 +1,5 @@
 using Dapper;
 using Business.CommonBusiness;
-using DAL.DKK;
-using DAL.DKK.MAP_DOI_TUONG;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
@@ -9,7 +7,6 @@ using System.Data;
 using System.Linq;
 using Model.TCMR;
 using Model;
-using Business.Common.DanhMuc;
 
 namespace Business.Business
 {

@@ -10,7 +10,6 @@ using AutoMapper;
 using Dapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Business.Business.NIIS3008;
 namespace Business.Business
 {
     public partial class DoiTuong2Business:GenericBussiness<DOI_TUONG_2>

@@ -1,36 +1,16 @@
 using Dapper;
 using Model;
-using Model.Dapper;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Model.Cache;
-using Utility.Configuration;
-using Framework.Constant;
-using Framework.Emuns;
-using Model.NiisCore;
-using Framework.Security.Entity;
 using System.Data.Entity;
-using Framework.DAL.Main;
-using Framework.Main;
-using Framework.Web;
-using Framework.BaseEntity.Interfaces;
-using Framework.BaseEntity.Implements;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
-using Utility.Object;
-using Business.VR;
-using Utility.Component;
 using System.Xml.Serialization;
-using Business.VR.DanhMucBusiness;
-using Utility;
-using Utility.SQLQueryHelper;
 using static Model.Dapper.OracleParam;
 using Z.EntityFramework.Plus;
 using static Model.Dapper.OracleParam.TCMR;
-using Utility.Common.Constant;
-using Utility.Common;
 using Business.CommonBusiness;
 
 namespace Business.Business

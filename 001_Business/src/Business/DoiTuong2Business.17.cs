@@ -2,12 +2,8 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using AutoMapper;
 using Dapper;
-using DAL.DataAccess.Common;
-using DAL.TCMR;
-using Model.Custom;
 using System.Linq;
 using Business.CommonBusiness;
-using Model.EntityFramework;
 using log4net.Plugin;
    
 namespace Business.Business

@@ -10,8 +10,6 @@ using Elasticsearch.Net;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
-using NiisCore.Library;
-using Model.Model;
 using Model.TCMR;
 using Nest;
 using Payment.Utility;

@@ -1,6 +1,5 @@
 namespace Business.Business
 {
-    using Business.CommonBusiness;
     using Dapper;
     using System;
     using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using Business.CommonBusiness;
 using Dapper;
 using DAL;
-using DAL.DTO;
-using Model.Common;
 using Model.TCMR;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Dapper;
-using Model.Common;
 using Model.TCMR;
 using Newtonsoft.Json;
 using System;

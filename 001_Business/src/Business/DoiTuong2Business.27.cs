@@ -4,9 +4,7 @@ using System.Data;
 using System.Linq;
 using Business.CommonBusiness;
 using Dapper;
-using Model.Common;
 using Model.TCMR;
-using Model.TCMR321;
 
 namespace Business.Business
 {

@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using Business.Helper;
 using Dapper;
 using Model.TCMR;
 using System;

@@ -6,7 +6,6 @@ using Business.DTO;
 using DAL;
 using Dapper;
 using Model;
-using Model.ElasticSearch;
 using Model.TCMR;
 using Nest;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
-using DAL.TCMR;
 using Model;
 using Nest;
 using Z.EntityFramework.Plus;
@@ -11,13 +10,10 @@ using Business.DTO;
 using System.Data.Entity;
 using Business.CommonHelper;
 using Business.CommonBusiness.Elasticsearch;
-using Utility;
 using Business.CommonBusiness;
-using Business.CommonBusiness.DuLieuTrungVaThieu.NoiDung;
 using Dapper;
 using static Business.CommonHelper.ConstantLog;
 using Elasticsearch.Net;
-using Business.ThongBaoErrorSystem;
 
 namespace Business.Business
 {

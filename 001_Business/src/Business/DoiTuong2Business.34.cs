@@ -2,9 +2,7 @@ using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Database.App;
 using Dapper;
-using DAL.Generic;
 using Elasticsearch.Net;
 using MongoDB.Driver;
 using Newtonsoft.Json.Linq;
@@ -17,17 +15,10 @@ using System.Data.Entity;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Model.TCMR;
-using Model.TCMR.ElasticBO;
-using Model.Import;
-using Model.TCMR.SMS;
 using DAL;
 using System.Runtime.Caching;
 using Payment.Utility;
 using System.Xml.XPath;
-using Database.Mongo;
-using Model.TCMR.DMHanhChinhQuocGia;
-using Model.TCMR.ManageInfo.DiaChi;
-using Model.TCMR.DMCoSo;
 
 namespace Business.Business
 {

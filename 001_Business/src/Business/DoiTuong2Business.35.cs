@@ -1,10 +1,8 @@
 using Oracle.ManagedDataAccess.Client;
-using Utility;
 using System;
 using Model.TCMR;
 using System.Data.OleDb;
 using System.Data;
-using Utility.Extensions;
 using System.Linq.Expressions;
 using NPOI.SS.Formula.Functions;
 using Business.CommonBusiness;

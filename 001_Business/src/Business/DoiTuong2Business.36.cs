@@ -7,13 +7,10 @@ using System.Data.Entity;
 using Dapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Model.StoreProcedure;
 using Nest;
-using Model.Utility;
 using MongoDB.Driver;
 using MongoDB.Bson;
 using DAL.Mongo;
-using NiisCore.Payment.MISA;
 
 namespace Business.Business
 {

@@ -5,10 +5,7 @@ using Nest;
 using Business.CommonBusiness;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.Constant;
 using Model;
-using Business.BusinessBase;
-using Business.CommonBusiness.CommonModel;
 
 namespace Business.Business
 {

@@ -12,7 +12,6 @@ using Business.CommonBusiness;
 using System.Configuration;
 using System.Data;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.Cast;
 
 namespace Business.Business
 {

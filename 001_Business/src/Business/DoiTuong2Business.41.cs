@@ -3,8 +3,6 @@ using Business.CommonBusiness;
 using Business.CommonHelper;
 using Dapper;
 using DAL.Mongo;
-using Model.Common;
-using Model.Validator;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using System;

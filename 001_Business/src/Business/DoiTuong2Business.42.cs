@@ -5,8 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Model;
 using Model.TCMR;
-using Message.Resources;
-using Message.Concrete;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;

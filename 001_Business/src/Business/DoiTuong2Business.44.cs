@@ -1,15 +1,11 @@
-using Business.BaseRepository;
 using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using Business.Common.Mongo;
 using DAL.Mongo;
-using DAL.TCMR;
 using Model;
 using Model.TCMR;
 using log4net;
 using System;
-using Business.CommonModel;
 using System.Globalization;
 using System.Threading.Tasks;
 

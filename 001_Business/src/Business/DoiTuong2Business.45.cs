@@ -1,6 +1,3 @@
-using DAL.DTO;
-using DAL.GenericClass;
-using DAL.Interface;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

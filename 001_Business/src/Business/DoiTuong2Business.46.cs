@@ -1,8 +1,6 @@
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using DAL.TCMR;
 using Dapper;
-using Model.SP;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -9,7 +9,6 @@ using Business;
 using Business.CommonBusiness;
 using Nest;
 using System.Configuration;
-using Business.BusinessHelper;
 using System.Linq;
 using Business.CommonBusiness.Elasticsearch;
 using System.Text.RegularExpressions;

@@ -2,11 +2,9 @@ using System;
 using Business.CommonHelper;
 using log4net;
 using Model.TCMR;
-using Business.DataAccess;
 using System.Linq;
 using Dapper;
 
-using DAL.TCMR;
 
 using AutoMapper;
 using Oracle.ManagedDataAccess.Client;

@@ -1,20 +1,13 @@
 using Business.CommonBusiness;
-using DAL.Generic;
 using DAL.Mongo;
 using Dapper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
-using Model.TCMR.GeneratedModel.TCMR;
-using Model.XCKSTBMR;
-using Model.XCKSTBMR.GeneratedModel;
 using System.Text;
 using System.Data;
-using Model.MR;
-using Model.MR.GeneratedModel.MR;
 using MongoDB.Bson;
-using DanhMuc.Utils;
 
 namespace Business.Business
 {

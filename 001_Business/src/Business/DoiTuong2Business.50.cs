@@ -12,15 +12,9 @@ using System.Web.Script.Serialization;
 using System.Data.Entity.Validation;
 using System.Text;
 using Z.EntityFramework.Plus;
-using Model.Models;
-using Model.ModelsModel.CommonModel.API;
 using Business.CommonBusiness.API;
 using Business.CommonBusiness.API_TB;
-using Model.ModelsModel.RISSql;
-using Business.CommonBusiness.API_HSSK;
-using Model.ModelsMongo;
 using DAL.Mongo;
-using Model.Models_CSDL_Full;
 
 namespace Business.Business
 {

@@ -1,10 +1,8 @@
 using Business.CommonBusiness.API_TB;
 using Business.CommonHelper;
 using Model.TCMR;
-using Model.TCMR.ReportModel;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
 using Business.CommonBusiness;
-using Business.Common;
 using NiisCore;
 using AutoMapper;
 using NPOI.SS.Util;

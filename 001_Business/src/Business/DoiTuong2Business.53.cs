@@ -1,6 +1,4 @@
 using DAL.Mongo;
-using Model.Models;
-using Model.StoreProcedure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,19 +10,12 @@ using System.Data.SqlClient;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Entity;
-using Utils;
-using Model.SO;
 using Model;
 using static QueryString.BusinessControls.Objects.Accounts.QueryAccount;
-using Utils.Extensions;
-using Model.Models.TCMR;
 using Newtonsoft.Json.Linq;
 using DAL;
 using static Model.StoreProcedure.CommonStore;
-using Utils.StringUtils;
-using Comon;
 using System.Web.Hosting;
-using Utils.JWTUtils;
 using Business.CommonBusiness;
 namespace Business.Business
 {

@@ -1,17 +1,11 @@
-using Business.Common;
 using Business.CommonBusiness;
-using Business.DataConvertHelpler;
-using Business.Validation;
 using Dapper;
-using JobFactory.Jobs.ImportMemberReportTask;
-using Model.Common;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Globalization;
 using System.Linq;
-using DAL.TCMR.jk.jkconstant;
 namespace Business.Business
 {
     public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>

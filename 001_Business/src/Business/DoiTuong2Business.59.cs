@@ -1,15 +1,12 @@
-using Business.BaseBusiness;
 using Business.CommonBusiness;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Common;
 using Model.TCMR;
 using Dapper;
 using System.Data;
 using Newtonsoft.Json.Linq;
 using System.Web;
-using HSSK.Business.Business;
 using System.Globalization;
 
 namespace Business.Business

@@ -2,13 +2,10 @@ using System.Linq;
 using Model.TCMR;
 using Dapper;
 using System.Collections.Generic;
-using DAL.DAO;
 using EF = DAL.Models;
 using Model;
-using DAL.Models.TCMR;
 using System.Web.UI;
 using Newtonsoft.Json;
-using Model.BCYT;
 using Business.CommonBusiness;
 
 namespace Business.Business

@@ -1,11 +1,7 @@
-using Business.Business.BC;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Dapper;
 using DAL.Mongo;
-using Model.DM;
-using Model.Page;
-using Model.Result;
 using Model.TCMR;
 using MongoDB.Bson;
 using MongoDB.Driver;

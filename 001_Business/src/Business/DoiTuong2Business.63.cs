@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Business.CommonBusiness;
-using Business.Common;
 using System.Linq;
-using Base.Logging;
 using Dapper;
 using Model.TCMR;
 

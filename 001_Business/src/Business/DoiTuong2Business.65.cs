@@ -1,10 +1,8 @@
 using Business.CommonHelper;
-using Model.EF.AccountModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Model.EF;
 using Model;
 using Model.TCMR;
 using Business.CommonBusiness;

@@ -1,9 +1,7 @@
 using AutoMapper;
-using Business.Business.Categogy;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
-using DAL.EF;
 using Elasticsearch.Net;
 using Model.TCMR;
 using Nest;

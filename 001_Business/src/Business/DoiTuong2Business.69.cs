@@ -1,13 +1,10 @@
 using System;
 using Payment.Utility;
-using Model.DAO;
-using Model.DAO.Custom;
 using Model;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using OracleDbType = Oracle.ManagedDataAccess.Client.OracleDbType;
 using Business.CommonBusiness;
-using DAL.NIIS;
 using Model.TCMR;
 using Nest;
 using System.Threading.Tasks;

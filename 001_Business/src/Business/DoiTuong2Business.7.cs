@@ -2,10 +2,9 @@ using AutoMapper;
 using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
-using Model.Models;
 using Business.CommonBusiness;
-using Business.ElasticsearchBO;
 using Dapper;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

@@ -1,7 +1,5 @@
-using Business.Base;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
-using Utility;
 
 namespace Business.Business
 {

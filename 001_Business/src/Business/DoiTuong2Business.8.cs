@@ -1,11 +1,6 @@
 using AutoMapper;
 using Business.CommonBusiness;
-using Business.Utility;
 using Dapper;
-using DAL.DataAccess;
-using DAL.DTO;
-using Model.Common;
-using Model.Dapper;
 using Model.TCMR;
 using NPOI.SS.Formula.Functions;
 using Oracle.ManagedDataAccess.Client;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Business.CommonBusiness;
-using DAL.DTO;
-using DAL.TCMR;
 using Dapper;
 using Model.TCMR;
 

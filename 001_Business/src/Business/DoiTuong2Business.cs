@@ -11,6 +11,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Transactions;
 using Business.CommonBusiness;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Model.TCMR;
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using Business.Business.DichVuTiem;
 using Dapper;
 
 namespace Business.Business

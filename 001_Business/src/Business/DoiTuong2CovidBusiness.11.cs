@@ -2,7 +2,6 @@ using Dapper;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
 using Model.TCMR;
-using Model.ESM;
 
 namespace Business.Business
 {

@@ -2,7 +2,6 @@ using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonHelper;
 using DAL.Mongo;
-using DAL.Mongo.Constant;
 using Model.TCMR;
 using MongoDB.Driver;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using AutoMapper;
 using Business.CommonBusiness;
 using Business.DTO;
 using Dapper;
-using DAL.DKCovid;
 using log4net;
 using Model;
 using Model.TCMR;

@@ -2,7 +2,6 @@ using AutoMapper;
 using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.FHIRAPI;
 using Business.CommonHelper;
 using Business.DTO;
 using Dapper;

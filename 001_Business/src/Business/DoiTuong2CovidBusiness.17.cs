@@ -1,8 +1,6 @@
 using Business.CommonBusiness;
 using DAL.Mongo;
 using Dapper;
-using Model.TELRIZA;
-using NiisCore.Business;
 using System;
 using System.Collections.Generic;
 using System.Linq;

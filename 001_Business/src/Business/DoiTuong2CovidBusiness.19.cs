@@ -1,8 +1,6 @@
 using DAL;
-using DAL.DAO;
 using Dapper;
 using Model;
-using Model.Data;
 using Model.TCMR;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;

@@ -1,10 +1,8 @@
 using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using Business.FHIR;
 using DAL.Mongo;
 using log4net.Appender;
-using Model.Tmp;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using Nest;

@@ -7,18 +7,13 @@ using DAL;
 
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
-using Model.TCMR.OutputModel;
 using Business.CommonBusiness;
-using Business.CommonBusiness.ConvertClass;
 using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Formatting;
-using Business.CommonBusiness.KsbpNetwork;
-using Business.CommonBusiness.QlbhNetwork;
 using Business.CommonBusiness.NiisBO;
 using MongoDB.Driver;
 using DAL.Mongo;
-using Business.CommonBusiness.QlbhBo;
 
 namespace Business.Business
 {

@@ -1,18 +1,10 @@
 using AutoMapper;
 using Dapper;
-using Model.QuanLy;
-using DLL.TCMR;
-using Model.Dapper.TCMR;
 using Model.TCMR;
-using IxveTra.Manager.BaseManager;
-using IxveTra.Manager.SystemManager;
-using IxveTra.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Model;
-using Model.DanhMuc;
-using Model.Dapper;
 using Business.CommonBusiness;
 using System.Data.OleDb;
 

@@ -1,28 +1,22 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using Model.EF.TCMR;
 using Model.TCMR;
-using Model.Base;
 using AutoMapper;
 using DAL;
 using DAL.Mongo;
 using NiisCore;
-using Business.Business.Common;
 using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Nest;
 using Dapper;
 using Business;
-using Business.Common;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
 using Elasticsearch.Net;
 using CommonHelper = Business.CommonHelper;
 using CommonModel = Model.CommonModel;
-using Model.EF;
-using Business.Business.QLTT;
 using System.Data;
 
 namespace Business.Business

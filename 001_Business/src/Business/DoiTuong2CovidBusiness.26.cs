@@ -1,6 +1,5 @@
 using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
-using CommonModel;
 using DAL.Mongo;
 using DAL.Repository;
 using Model;

@@ -4,7 +4,6 @@ using Model;
 using System.Net.Http;
 using Business.CommonHelper;
 using Business.CommonBusiness;
-using Model.XuatDuLieu;
 using System.Globalization;
 
 namespace Business.Business

@@ -1,6 +1,5 @@
 using Dapper;
 using Model.TCMR;
-using Model.Z119;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
-using DAL.Context;
 using System.Linq.Expressions;
 using Business.CommonHelper;
 

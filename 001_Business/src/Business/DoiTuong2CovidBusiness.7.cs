@@ -1,8 +1,6 @@
-using Model.Entity;
 using Model.TCMR;
 using Business.CommonHelper;
 using Business.DTO;
-using DAL.Maps;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
@@ -13,16 +11,11 @@ using System.Transactions;
 using Dapper;
 using System.Data.SqlClient;
 using DAL;
-using DAL.Interface;
-using System.Linq.Dynamic;
-using Model.EntityOutSide;
 using Business.CommonBusiness;
-using Business.CommonBusiness.MapperGiayMoi;
 using System.Text.RegularExpressions;
 using Business.CommonBusiness.Elasticsearch;
 using Nest;
 using System.Configuration;
-using Business.CommonBusiness.GetApiExternal.INBSApi;
 using AutoMapper;
 
 namespace Business.Business

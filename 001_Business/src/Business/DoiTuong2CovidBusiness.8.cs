@@ -5,8 +5,6 @@ using System.Web;
 using Model.TCMR.Entities;
 using Business.CommonBusiness;
 using Model;
-using Service.ViewModels.Dungchung;
-using DAL.Elasticsearch;
 using Nest;
 using Business.CommonBusiness.Elasticsearch;
 namespace Business.Business

@@ -1,17 +1,10 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using DAL.Elasticsearch;
-using Model.Caching;
-using Model.Common;
-using Model.Dapper;
-using Model.Object;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using Model.Message;
-using Model.Message.HeThongTinTiem;
 using Model.TCMR;
 using Dapper;
 using System.Data.Common;

@@ -1,5 +1,4 @@
 using Business.CommonBusiness;
-using DAL.Infrastructure;
 using DAL.Repository;
 using Dapper;
 using Model.TCMR;

@@ -1,6 +1,5 @@
 using DAL;
 using DAL.Repository;
-using Model.Common;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -13,7 +12,6 @@ using System.Data.Common;
 using System.Threading.Tasks;
 using Business.CommonBusiness.DanhMuc;
 using System.Text;
-using Business.Common;
 
 namespace Business.Business
 {

@@ -3,7 +3,6 @@ using Business.CommonBusiness.EHealth;
 using DAL;
 using DAL.Mongo;
 using log4net;
-using Model.MODEL;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using DAL;
-using DAL.ESign;
 using Model.TCMR;
 using Newtonsoft.Json;
 using System.Security.Cryptography;

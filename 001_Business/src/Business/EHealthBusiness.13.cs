@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.EHealth;
-using DAL.TCMR;
 using Model.TCMR;
 using Newtonsoft.Json;
 using System;

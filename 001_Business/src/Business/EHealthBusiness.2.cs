@@ -9,8 +9,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Model;
-using Model.EDMX;
-using Model.Custom;
 using DAL;
 using System.Threading.Tasks;
 using System.Xml.Serialization;

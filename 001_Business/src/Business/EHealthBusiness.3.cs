@@ -2,9 +2,6 @@ using Business.CommonBusiness;
 using Business.CommonBusiness.EHealth;
 using Dapper;
 using DAL.Mongo;
-using Model.Db.TCMR;
-using Model.MongoAudit;
-using Model.Output.TCMR;
 using Model.TCMR;
 using MongoDB.Driver;
 using Newtonsoft.Json;
@@ -24,7 +21,6 @@ using System.Web.Configuration;
 using System.Web.Script.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
-using TCMR.Business.API;
 
 
 namespace Business.Business

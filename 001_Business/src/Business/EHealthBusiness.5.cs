@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml;
 using Model.TCMR;
-using DAL.TCMR;
 using Business.CommonBusiness.EHealth;
 using System.Xml.Serialization;
 using System.Web.Configuration;

@@ -1,6 +1,3 @@
-using Model.Common;
-using Model.HSSK;
-using Model.HSSK.EHealth;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -13,11 +10,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using Model;
 using Model.TCMR;
-using Model.TCMR.XmlObject;
 using DAL.Mongo;
 using Hl7.Fhir.Model;
-using Model.Entity;
-using Model.Entity.BaseTable;
 using static Business.Utils;
 
 namespace Business.Business

@@ -13,12 +13,10 @@ using Newtonsoft.Json;
 using System.Web.Security;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
-using Model.Dtos;
 using log4net;
 using DAL.Mongo;
 using MongoDB.Driver;
 using MongoDB.Bson.Serialization.Attributes;
-using Model.Common.Sarima;
 using Hl7.Fhir.Serialization;
 using Hl7.Fhir.Model;
 

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Business.Business.KhoVatTu;
-using Business.Business.Xa;
 using Business.CommonBusiness;
 using Business.CommonBusiness.EHealth;
 using Business.CommonBusiness.KhoVatTu;

@@ -72,9 +72,18 @@ namespace Business.Business
             return entity;
         }
 
-        public void Delete(object id)
+        /// <summary>
+        /// Takes the entity itself or its key.
+        /// </summary>
+        public virtual void Delete(object model)
         {
-            repository.Delete(repository.Find(id));
+            repository.Delete(model as T ?? repository.Find(model));
+        }
+
+        public virtual void DeleteAll(List<T> entities)
+        {
+            foreach (var entity in entities)
+                Delete(entity);
         }
 
         public void DeleteBy(Expression<Func<T, bool>> predicate)
@@ -85,6 +94,15 @@ namespace Business.Business
 
         public void Save()
         {
+            repository.Save();
+        }
+
+        /// <summary>
+        /// Writes back one existing row at once, whether or not this context loaded it.
+        /// </summary>
+        public void Save(T entity)
+        {
+            repository.Update(entity);
             repository.Save();
         }
 
@@ -109,6 +127,21 @@ namespace Business.Business
             return new OracleConnection(ConfigurationManager.ConnectionStrings["DapperContext"].ConnectionString);
         }
 
+        public IDbConnection GetDbConnection(string connectionString)
+        {
+            return new OracleConnection(connectionString);
+        }
+
+        /// <summary>
+        /// The overloads taking connectionStr run on that connection string (a report's
+        /// TCMR_TYPE.NIIS_VALUE); null means the default one, which is also where a call passing
+        /// null for param lands.
+        /// </summary>
+        IDbConnection Connect(string connectionStr)
+        {
+            return connectionStr == null ? GetDbConnection() : GetDbConnection(connectionStr);
+        }
+
         /// <summary>
         /// Each helper opens a connection for the one statement and closes it before returning;
         /// Query must therefore stay buffered (its default), so every row is read before that.
@@ -125,7 +158,13 @@ namespace Business.Business
         public IEnumerable<K> Query<K>(string cmdText, object param = null, IDbTransaction transaction = null,
             bool buffered = true, int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
-            using (var connection = GetDbConnection())
+            return Query<K>(cmdText, null, param, transaction, buffered, commandTimeout, commandType);
+        }
+
+        public IEnumerable<K> Query<K>(string cmdText, string connectionStr, object param = null, IDbTransaction transaction = null,
+            bool buffered = true, int? commandTimeout = null, CommandType? commandType = CommandType.Text)
+        {
+            using (var connection = Connect(connectionStr))
             {
                 return connection.Query<K>(cmdText, param, transaction, buffered, commandTimeout, commandType);
             }
@@ -134,16 +173,28 @@ namespace Business.Business
         public K QueryFirst<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
-            using (var connection = GetDbConnection())
+            return QueryFirst<K>(sql, null, param, transaction, commandTimeout, commandType);
+        }
+
+        public K QueryFirst<K>(string sql, string connectionStr, object param = null, IDbTransaction transaction = null,
+            int? commandTimeout = null, CommandType? commandType = CommandType.Text)
+        {
+            using (var connection = Connect(connectionStr))
             {
                 return connection.QueryFirst<K>(sql, param, transaction, commandTimeout, commandType);
             }
         }
 
-        public async Task<IEnumerable<K>> QueryAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
+        public Task<IEnumerable<K>> QueryAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
-            using (var connection = GetDbConnection())
+            return QueryAsync<K>(sql, null, param, transaction, commandTimeout, commandType);
+        }
+
+        public async Task<IEnumerable<K>> QueryAsync<K>(string sql, string connectionStr, object param = null, IDbTransaction transaction = null,
+            int? commandTimeout = null, CommandType? commandType = CommandType.Text)
+        {
+            using (var connection = Connect(connectionStr))
             {
                 return await connection.QueryAsync<K>(sql, param, transaction, commandTimeout, commandType);
             }

@@ -1,4 +1,3 @@
-using Model.Object;
 using Model.TCMR;
 using DAL.Repository;
 using System.Collections.Generic;

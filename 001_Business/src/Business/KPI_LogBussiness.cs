@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.API;
-using Business.CommonBusiness.Model;
 using Business.DTO;
 using Dapper;
 using DAL;

@@ -3,18 +3,12 @@ using Business.Business;
 using Dapper;
 using Business.CommonBusiness;
 using Model;
-using Model.DomainModel;
-using Model.Map;
 using Model.TCMR;
-using Model.TCMR.SDK;
-using Model.ViewModels.BaoCao;
-using NiisCore.DataStore;
 using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
-using Model.TCMR.KeHoachTiem;
 
 
 namespace Business.Business

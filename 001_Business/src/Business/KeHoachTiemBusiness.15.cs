@@ -1,7 +1,5 @@
 using Business.CommonBusiness;
 using Dapper;
-using DbConstants;
-using Model.Dapper;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -9,7 +9,6 @@ namespace Business.Business
     using NiisCore.Common;
     using DAL;
     using Model;
-    using Business.CommonBusiness;
     using global::CommonBO;
 
     public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>

@@ -2,16 +2,12 @@ using Business.CommonBusiness;
 using Dapper;
 using DAL;
 using Model;
-using Model.BCCT;
 using Model.TCMR;
-using Model.TCMR.En;
-using Model.ViewModels;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Business.Helper;
 
 namespace Business.Business
 {

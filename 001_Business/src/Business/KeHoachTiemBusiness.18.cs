@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.ViewModels;
 using System.Data;
 using Dapper;
 using Model.TCMR;

@@ -1,7 +1,6 @@
 using Business.CommonBusiness;
 using Dapper;
 using Model.TCMR;
-using Model.TCMR.TaoKeHoachTiem;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

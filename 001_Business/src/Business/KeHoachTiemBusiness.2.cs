@@ -13,7 +13,6 @@ using Int16 = System.Int16;
 using Int32 = System.Int32;
 using Decimal = System.Decimal;
 using System.Linq.Expressions;
-using Model.Core;
 using Business.CommonBusiness;
 
 namespace Business.Business

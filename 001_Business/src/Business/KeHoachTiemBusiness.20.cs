@@ -5,14 +5,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Transactions;
-using Model.EntityFramework;
-using Model.GS_HNI;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Entity;
 using Dapper;
-using Model.Dictionary;
 using Model.TCMR;
-using Model.KHTC;
 
 namespace Business.Business
 {

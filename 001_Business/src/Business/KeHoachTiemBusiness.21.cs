@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using DAL;
-using DAL.Utils;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

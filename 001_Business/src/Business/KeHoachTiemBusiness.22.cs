@@ -1,9 +1,6 @@
-using Business.Base;
-using Business.Common;
 using Business.CommonBusiness;
 using Dapper;
 using Model.TCMR;
-using Model.TCMR.DTO;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

@@ -12,14 +12,12 @@ using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;
 using Business.Exceptions;
-using Business.Common;
 using Business.Business;
 using System.Web;
 using System.Net.Http;
 using DAL;
 using System.Transactions;
 using log4net;
-using Business.Exceptions.KeHoachTiemBusinessException;
 using System.Data.Common;
 
 namespace Business.Business

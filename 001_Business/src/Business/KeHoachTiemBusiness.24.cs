@@ -1,8 +1,6 @@
 using Business.CommonBusiness;
 using Dapper;
-using DAL.Common;
 using DAL.Mongo;
-using Model.Common;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -5,12 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Model.TCMR;
 using System.Data.Entity;
-using Model.BaoCaoNXD;
-using Model.Message;
-using Model.PortalAPI;
-using Log4NetLogger;
 using Business.CommonBusiness;
-using Model.ReportResultModel.BaoCao.TCMR;
 
 namespace Business.Business
 {

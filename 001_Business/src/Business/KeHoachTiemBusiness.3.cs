@@ -6,15 +6,9 @@ using System.Data;
 using Dapper;
 using System.Linq;
 using Model.TCMR;
-using Business.Business.MongoDb;
 using NiisCore;
-using BussinessCommon.ServiceClient;
-using MIVAZACommon;
-using MIVAZACommon.Helper;
-using Model.DTO;
 using AutoMapper;
 using DAL;
-using Model.Sync;
 
 namespace Business.Business
 {

@@ -4,13 +4,7 @@ using System.Web;
 using Dapper;
 using Model.TCMR;
 using Business.CommonBusiness;
-using NiisCommon;
 using DAL;
-using Model.TCMR.DSQuanLyDoiTuongTiem;
-using Model.DanhMuc;
-using DAL.Mongo.Utilities;
-using Business.Business.CommonBusiness;
-using Model.Sign;
 
 namespace Business.Business
 {

@@ -1,5 +1,3 @@
-using Business.Base;
-using Business.Common;
 using Business.CommonBusiness;
 using Business.CommonBusiness.QuanTri;
 using Dapper;

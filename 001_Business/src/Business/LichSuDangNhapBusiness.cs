@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Business.CommonHelper;
-using Business.FhirResources;
 using DAL;
 using DAL.Repository;
 using Model.TCMR;

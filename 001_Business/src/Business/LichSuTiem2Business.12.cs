@@ -1,4 +1,3 @@
-using Business.BaseBusiness;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;

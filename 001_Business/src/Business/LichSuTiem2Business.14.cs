@@ -4,7 +4,6 @@ using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
 using Dapper;
-using Model.Dictionary;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using Model.TCMR;
-using Model.Interface;
-using DAL.DAO;
 using DAL;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
@@ -21,10 +19,8 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 using System.Configuration;
-using Model.TCMR.BaoCao;
 using Dapper;
 using Nest;
-using Business.CommonBusiness.Elasticsearch.Dapper;
 
 
 namespace Business.Business

@@ -2,7 +2,6 @@ using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
-using Model.HelperModel;
 using Model.TCMR;
 using Nest;
 using System;

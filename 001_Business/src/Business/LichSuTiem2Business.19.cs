@@ -2,6 +2,7 @@ using Model.TCMR;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

@@ -1,7 +1,5 @@
 using Business.Business.Elasticsearch;
-using Business.Utility;
 using Dapper;
-using DAL.Context;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

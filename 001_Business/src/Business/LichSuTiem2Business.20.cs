@@ -2,27 +2,15 @@ using AutoMapper;
 using AutoMapper.Configuration;
 using AutoMapper.QueryableExtensions;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.Services;
-using Business.CommonBusiness.Utilities;
-using Business.NiisServices;
-using Model.Cache;
-using Business.Utilities;
 using DAL;
-using Model.Dictionary;
-using Model.GSPCustom;
-using Model.GSP;
-using Model.ModelSearch;
 using System;
 using System.Data.Common;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
-using Business.CommonBusiness.Object.Statistic;
-using Model.NiisException;
 using Elasticsearch.Net;
 using Nest;
 using Business.CommonBusiness;
-using Business.CommonBusiness.Object.Category;
 
 namespace Business.Business
 {

@@ -8,18 +8,9 @@ using System.Linq;
 using System.Web;
 using Business.CommonBusiness;
 using Business.CommonHelper;
-using Utils;
-using Main.Helper;
 using Model;
-using Model.Helpers;
 using Model.TCMR;
-using Business.CommonBusiness.SMS;
-using Model.Entity;
-using NiisCore.Business;
-using DAL.DAO;
 using AutoMapper;
-using Model.Bo;
-using Model.ViewModels;
 using System.IO;
 using Newtonsoft.Json;
 using NiisCore;
@@ -31,7 +22,6 @@ using System.Linq.Expressions;
 using Z.EntityFramework.Plus;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
-using DAL.Validation;
 
 namespace Business.Business {
     public class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2> {

@@ -1,5 +1,4 @@
 using Dapper;
-using Model.Dapper;
 using System;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;

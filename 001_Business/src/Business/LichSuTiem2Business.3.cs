@@ -4,7 +4,6 @@ using AutoMapper;
 using Dapper;
 using global::Business.Business.Elasticsearch;
 using log4net;
-using Model.Dapper;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
-using Business.NIIS_MIVAZA.VaccinationHistory.DisplayVaccinationHistory;
 using DAL;
 using Model.TCMR;
 using Nest;

@@ -5,19 +5,10 @@ using System.Linq.Expressions;
 using System.Text;
 using System.Data;
 
-using ManagerWork;
 
 using Model;
-using Model.ModelBO;
-using Model.ModelDAO;
-using Model.EntityFramework;
 using System.Data.SqlClient;
 
-using Model.ViewModel.Dmdc;
-using Model.Dmdc;
-using MongoRepository;
-using Model.ModelBO.TCMR;
-using Model.Dmhc;
 using Nest;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;

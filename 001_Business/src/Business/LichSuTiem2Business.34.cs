@@ -7,12 +7,7 @@ using Model.TCMR;
 using System.Linq;
 using DAL;
 using System.Threading.Tasks;
-using console.dao.DAL.TCMRDAL.NghiepVu;
 using Nest;
-using Business.Business.Utilities;
-using Repositories.CommonRepository;
-using Model_EF.Common;
-using Business.CommonBusiness.Dmdc;
 
 namespace Business.Business
 {

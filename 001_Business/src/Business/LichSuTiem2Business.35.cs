@@ -1,15 +1,11 @@
-using Business.BaoCaoSearchEngineBussiness;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.LoggerHelper;
 using Dapper;
 using DAL;
 using log4net;
-using Model.ViewModel.BaoCaoSuDung;
 using Newtonsoft.Json;
 using Nest;
 using Oracle.ManagedDataAccess.Client;
-using ProductionLibrary.TCMR.SynchMappingField;
 using System;
 using System.Linq;
 using Z.EntityFramework.Plus;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using Business.CommonBusiness;
-using Business.CommonBusiness.bcTCMR;
 using Business.CommonBusiness.Elasticsearch;
-using Business.Utility;
 using Model.TCMR;
 using MongoDB.Driver;
 using Nest;

@@ -5,9 +5,7 @@ using System.Linq.Expressions;
 using Nest;
 using Newtonsoft.Json;
 using Business.CommonBusiness.Elasticsearch;
-using Model.CommonModel.Elasticsearch;
 using Model.TCMR;
-using Model.CatalogModel;
 using System.Globalization;
 
 namespace Business.Business

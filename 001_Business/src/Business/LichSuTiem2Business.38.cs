@@ -1,24 +1,19 @@
 using DAL;
 using DAL.Mongo;
-using DAL.Mongo.Mongo;
 using Elasticsearch.Net;
 using Model;
-using Model.Common;
-using Model.Common.ErrorCodeReports;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Business.Common;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using Nest;
-using Model.BaoCaoTCMR;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Model.BaoCao;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

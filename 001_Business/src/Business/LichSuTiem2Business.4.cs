@@ -1,11 +1,7 @@
 using AutoMapper;
 using Business.Business.Elasticsearch;
-using Business.Model.TCMR;
-using Business.Utility;
 using Dapper;
 using Model.TCMR;
-using Model.TCMR.Common;
-using Model.TCMR.Search;
 using Nest;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;

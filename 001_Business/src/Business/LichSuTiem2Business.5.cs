@@ -1,24 +1,12 @@
 using AutoMapper;
-using Business.Business.BotPayment;
-using Business.Business.BotPayment.BotThuNgan.Bus;
-using Business.Business.TCMR;
-using Business.Common;
-using Business.ConnectToYTTB.Seedl;
 using Business.CommonBusiness;
-using Business.Utility;
 using Dapper;
-using DAL.Infrastructure;
 using DAL.Repository;
 using log4net;
 using MongoDB.Driver;
-using Model.Bo;
-using Model.MongoModel;
 using Model.TCMR;
-using Model.ViewModel.ThongTinTiem;
-using Model.config;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
-using Payment.Utility.EncriptionProvider;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -26,8 +14,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using Model.BaoCaoCovid;
-using Business.ConnectToYTTB;
 
 namespace Business.Business
 {

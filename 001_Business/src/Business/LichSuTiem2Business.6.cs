@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Model.EF.MauChanThuong;
 using DAL;
 using Business.CommonBusiness;
 using Oracle.ManagedDataAccess.Client;

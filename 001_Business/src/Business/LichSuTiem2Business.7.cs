@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Model.TCMR;
-using Model.TCMR.ConvertObject;
-using DAL.DAO;
 using Oracle.ManagedDataAccess.Client;
 using Newtonsoft.Json;
 using Business.CommonBusiness;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using Model.CustomModels;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;

@@ -1,11 +1,9 @@
-using Model.ModelView;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Validation;
 using System.Linq;
 using System.Text;
 using Model;
-using SOLDENIX.Business.Expression;
 using System.Linq.Expressions;
 using Dapper;
 using Business.CommonBusiness;

@@ -1,12 +1,8 @@
 using Model;
 using Model.TCMR;
-using Model.HSSK;
 using Business;
-using Model.DAO.Common;
-using Business.Common;
 using Business.CommonBusiness;
 using DAL;
-using DAL.HSSK;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -15,7 +11,6 @@ using System.Linq.Expressions;
 using System.Dynamic;
 using System.Data;
 using Dapper;
-using Business.Utils;
 using System.Threading.Tasks;
 
 namespace Business.Business

@@ -1,13 +1,11 @@
 using Business.CommonBusiness.DichVuVAS;
 using Model.TCMR;
-using Model.NIIS;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Dapper;
 using System;
-using Model.Dao;
 using static Dapper.SqlMapper;
 using System.Threading.Tasks;
 using Business.DTO;

@@ -1,12 +1,7 @@
 using Business.Business.DichVuTinNhan;
 using Business.CommonBusiness.MongoDB;
-using Business.RedisProvider;
-using Business.Service;
-using Business.Service.DichVuTinNhan;
 using DAL.Mongo;
 using DAL.Mongo.TinNhan;
-using Model.Entity;
-using Model.TCMR.DichVuTinNhan;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
 using SqlTool;

@@ -1,14 +1,11 @@
 using Dapper;
 using DAL;
-using DAL.DKK;
 using DAL.Repository;
 using Model.TCMR;
 using Newtonsoft.Json;
-using Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using Business.CDOFNorrodor;
 using Business.CommonBusiness;
 using Oracle.ManagedDataAccess.Client;
 namespace Business.Business

@@ -1,4 +1,3 @@
-using Utilities;
 using DAL;
 using DAL.Repository;
 using Model.TCMR;

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Business.CommonBusiness;
-using Business.CommonBusiness.Models;
 using System;
 using DAL.Repository;
 using Model.TCMR;
-using DAL.Model;
-using Model.ModelExt;
 using DAL;
 using Business.DTO;
 using Dapper;

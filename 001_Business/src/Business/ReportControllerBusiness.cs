@@ -1,11 +1,8 @@
-using Business.CommonBusiness.Models;
 using DAL.Repository;
 using Model.TCMR;
-using Model.ModelExt;
 using DAL;
 using Dapper;
 using DAL.Mongo;
-using Utils;
 
 namespace Business.Business
 {

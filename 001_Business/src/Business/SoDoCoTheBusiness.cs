@@ -1,4 +1,3 @@
-using Business.Base;
 using Business.CommonBusiness;
 using Business.DTO;
 using Dapper;

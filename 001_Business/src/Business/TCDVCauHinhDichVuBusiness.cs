@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Business.CommonBusiness.DichVuTCDV;
 using Business.DTO;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 
 namespace Business.Business
 {

@@ -1,4 +1,3 @@
-using Business.Base;
 using DAL.Repository;
 using Model.TCMR;
 using System.Linq.Expressions;

@@ -1,10 +1,8 @@
-using Business.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.OleDb;
 using System.Data;
-using Business.Common.GenericTypeMapper;
 
 using System.ServiceModel;
 using log4net;
@@ -15,14 +13,8 @@ using Oracle.ManagedDataAccess.Client;
 using Dapper;
 using System.Configuration;
 using Business.CommonBusiness;
-using Business.CommonBusiness.TCBD;
-using Business.CommonObject.TCBD;
 using BusinessTCMR = Business.CommonBusiness.TCMR;
-using Business.CommonObject.TCMR;
-using Business.CommonObject;
-using Business.Common.GenericTypeMapper.Common;
 using Business.CommonBusiness.BaoCao;
-using Business.Common.Export;
 using System.Globalization;
 using ModelTCMR = Model.TCMR;
 

@@ -1,7 +1,3 @@
-using Business.Base;
-using Business.Caching;
-using Business.Caching.Base;
-using Business.EF.Hepatitis;
 using Dapper;
 using Model.TCMR;
 using System;

@@ -1,4 +1,3 @@
-using Business.Common;
 using Business.NiisSmsGateway;
 using DAL.Mongo;
 using Payment.Utility;

@@ -1,8 +1,6 @@
 using Business.Business;
-using Business.Business.LichSuTiem.BaoCao.BaoCaoTiemPhong;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Model.Dto;
 using Model.TCMR;
 using Nest;
 

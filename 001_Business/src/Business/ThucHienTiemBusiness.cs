@@ -1,7 +1,4 @@
-using Business.Common;
-using Common;
 using DAL.Repository;
-using Model.TELRIZA;
 using System;
 using System.Collections.Generic;
 using System.Data;

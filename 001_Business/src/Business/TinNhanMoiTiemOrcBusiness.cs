@@ -1,7 +1,6 @@
 using Dapper;
 using DAL;
 using Model.TCMR;
-using Model.TCMR.danhmuc;
 using Oracle.ManagedDataAccess.Client;
 using SqlTool;
 using System;

@@ -1,14 +1,10 @@
 using DAL.Repository;
-using Model.Models;
 using Model.TCMR;
-using Model.ViewModel;
 using System;
 using System.Data;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
-using Oracle.ManagedDataAccess.Types;
-using DAL.Resource;
 using Z.EntityFramework.Plus;
 
 namespace Business.Business

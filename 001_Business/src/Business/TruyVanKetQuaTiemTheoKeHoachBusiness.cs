@@ -1,6 +1,5 @@
 using Dapper;
 using Model.TCMR;
-using Model.Utility;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

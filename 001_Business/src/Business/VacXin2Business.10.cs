@@ -1,29 +1,17 @@
-using Caching;
-using Common;
-using Common.Infrastructure;
-using DAL.TCMR;
 using log4net;
-using Model.Entity;
-using Model.ModelView;
-using Model.QLDA;
 using Model.TCMR;
-using Model.TCMR.ChiDinhTiemBoSung;
 using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Text;
-using Models.DbQLDA;
 using System.Data;
 using System.Data.Entity.Infrastructure;
 using System.Data.Common;
 using Business.CommonBusiness;
 using log4net.Core;
-using Model.Core;
 using System.DirectoryServices.AccountManagement;
 using AutoMapper;
-using Model.TCMR.ExportExcel;
-using Model.Mapping;
 
 namespace Business.Business
 {

@@ -4,11 +4,8 @@ namespace Business.Business
     using global::Business.CommonBusiness;
     using global::Business.CommonBusiness.NghiepVuKho.TruyVanVacXin;
     using DAL;
-    using DAL.QuanLy;
     using Model;
-    using Model.ModelSearch;
     using Model.TCMR;
-    using OracleDatabase;
     using System;
     using System.Collections.Generic;
     using System.Data.Entity;

@@ -5,7 +5,6 @@ using Model;
 using System.Data.Entity;
 using Business.CommonBusiness;
 using System.Data.SqlClient;
-using Payment.Utility.DTO;
 using System.Data;
 using System.Linq.Expressions;
 

@@ -1,7 +1,6 @@
 using Business.Business;
 using Business.CommonBusiness;
 using Model;
-using Model.Common;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

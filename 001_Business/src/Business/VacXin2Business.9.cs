@@ -5,7 +5,6 @@ namespace Business.Business
     using System.Collections.Generic;
     using System.Linq;
     using System.Web;
-    using Business.CommonBusiness;
     using Model.TCMR;
     using Oracle.ManagedDataAccess.Client;
     using System.Text;

@@ -3,6 +3,7 @@ using DAL.Repository;
 using Model.TCMR;
 using System.Collections.Generic;
 using System.Linq;
+using Business.CommonHelper;
 
 namespace Business.Business
 {

@@ -1,7 +1,6 @@
 using Dapper;
 using Business.CommonBusiness;
 using DAL.Repository;
-using Model.Common;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;
@@ -9,8 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DbType = System.Data.DbType;
-using Model.Payment;
-using Log4Net.Common;
 using System.Data.Entity;
 using Business.DTO;
 

@@ -1,9 +1,6 @@
 using AutoMapper;
-using Business.ModelBusiness;
 using DAL.Repository;
 using Model;
-using Model.DTO;
-using Model.DTO.Request;
 using Model.TCMR;
 using System.Collections.Generic;
 using System.Data;

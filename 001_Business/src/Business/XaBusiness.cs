@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Business.CommonBusiness;
 using DAL.Repository;
 using Dapper;
-using Model.ChamSoc;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 

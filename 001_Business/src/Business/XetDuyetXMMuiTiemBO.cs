@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Oracle.ManagedDataAccess.Client;
-using Model.Utility;
 using Model.TCMR;
 using log4net;
-using Model.XacZaltebexMui;
-using Model.Images;
 
 namespace Business.Business
 {

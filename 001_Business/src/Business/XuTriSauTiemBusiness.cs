@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 using Model;
 using Model.TCMR;
-using Model.ModelView;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Collections.Generic;

@@ -1,7 +1,4 @@
 using Business.Business;
-using Business.Utilities;
-using Model.Models;
-using Model.ReportModels;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,11 @@
 using Business.Business;
 using Model;
-using Model.Object;
-using Model.ResultSearch;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
-using DAL.Context;
 using System.Data.Entity.Validation;
-using NiisCore.Utility;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Common;
 

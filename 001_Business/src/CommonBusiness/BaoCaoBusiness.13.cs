@@ -1,21 +1,11 @@
 using Business.Business;
-using Business.Common;
 using Dapper;
-using Model.AppParam;
-using Model.Entities;
-using Model.Entities.CBTiem;
-using Model.Entities.Common;
-using Model.Entities.Kho;
-using Model.Entities.QuanTriHeThong;
-using Model.Object;
 using Newtonsoft.Json;
-using NiisCore.CoreHub;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Model.Entities.TBD;
 
 namespace Business.CommonBusiness
 {

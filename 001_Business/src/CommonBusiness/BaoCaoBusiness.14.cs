@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Model.Cache;
-using Model.Entities;
 
-using Utility;
-using Utility.Configuration;
 using Business.Business;
-using DAL.DKK;
 using DAL;
 
 
 using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
 using AutoMapper;
-using Model.Common;
 using Dapper;
 using System.Data;
 using Model;

@@ -1,6 +1,4 @@
 using Business.Business;
-using DAL.DTO;
-using Model.BO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;

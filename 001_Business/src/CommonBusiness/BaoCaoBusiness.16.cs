@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Linq.Expressions;
 using Business.Business;
-using Model.ModelBO;
-using Model.ModelDAO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oracle.ManagedDataAccess.Client;

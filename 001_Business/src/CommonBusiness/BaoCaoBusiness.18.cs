@@ -6,7 +6,6 @@ using System.Transactions;
 using System.Web.Security;
 using System.DirectoryServices.Protocols;
 using log4net;
-using Business.Util;
 using Oracle.ManagedDataAccess.Client;
 
 namespace Business.CommonBusiness

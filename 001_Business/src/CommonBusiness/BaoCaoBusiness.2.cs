@@ -1,6 +1,5 @@
 using Business.Business;
 using DAL;
-using DAL.V3.Repository;
 using Dapper;
 using Microsoft.CSharp.RuntimeBinder;
 using Model;

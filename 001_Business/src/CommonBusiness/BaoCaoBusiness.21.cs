@@ -1,18 +1,7 @@
-using Models;
-using DAL.DTO;
 using System.Web;
-using Model.Dao;
-using DAL.Common;
-using OracleDB;
-using Model.Models;
 using System.Dynamic;
 using Business.Business;
-using DAL.KXNCovid19;
-using DAL.KXNCovid19.Dao;
-using DAL.KXNCovid19.DTO;
 using Oracle.ManagedDataAccess.Client;
-using Business.KXNCovid19.Business;
-using Business.KXNCovid19.CommonBusiness;
 
 namespace Business.CommonBusiness
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Models;
 using Model;
-using PMS.Utilities.Implements;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Entity;
 using Business.Business;

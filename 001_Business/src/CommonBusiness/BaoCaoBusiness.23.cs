@@ -5,16 +5,8 @@ using System.Linq;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
-using ServiceHttp.Common;
-using Model.BaoCao;
 using Microsoft.SqlServer.Server;
-using CoreLibrary.Common.Caching;
-using DAL.Mongo.ElasticsearchStack;
 using Nest;
-using CoreLibrary.Util.Elasticsearch.Connector;
-using CoreLibrary.Util.Elasticsearch.Query.Elasticsearch;
-using CoreLibrary.Util.Elasticsearch.Query.ElasticSearch;
-using Model.BaoCaoModel;
 
 namespace Business.CommonBusiness
 {

@@ -1,14 +1,8 @@
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
-using Business.DesignPattern.Common;
 using DAL;
-using DAL.DbUtility;
 using Dapper;
 using Model;
-using Model.Dapper.Report.KeHoachVaThucHienTiemChung;
-using Model.ModelCustom;
-using Model.ModelExcel.BaoCaoKeHoachTiemChung;
-using Model.Partial;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
@@ -21,7 +15,6 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
-using DAL.Elastic;
 using AutoMapper;
 
 namespace Business.CommonBusiness

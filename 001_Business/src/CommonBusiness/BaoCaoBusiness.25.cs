@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Model.Dapper;
 using System.Data;
 using Dapper;
 using System.Linq;
-using Model.EntityFramework;
 using Business.Business;
 using Oracle.ManagedDataAccess.Client;
-using Model.ModelMapping;
-using Business.CommonBusiness.Logging;
-using Model.Elasticsearch;
 using Business.CommonBusiness.Elasticsearch;
 using Model;
 

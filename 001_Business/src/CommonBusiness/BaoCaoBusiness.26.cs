@@ -1,8 +1,6 @@
 namespace Business.CommonBusiness {
-    using Business.Business;
     using Dapper;
     using Model;
-    using Model.Common;
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;

@@ -1,7 +1,5 @@
 using Business.Business;
-using Business.Object.Common;
 using Dapper;
-using Model.Object;
 using System;
 using System.Collections.Generic;
 using System.Linq;

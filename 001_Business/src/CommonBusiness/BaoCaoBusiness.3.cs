@@ -1,22 +1,14 @@
 using Business.Business;
-using Business.Utility.Extensions;
 using Dapper;
-using DAL.DTO;
-using Model.BO;
-using Model.EntityFramework;
-using Model.Resources;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Infrastructure.Pluralization;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
-using Model.Meveo;
 using static Business.Utility.DateService;
-using DAL.SqlHelper;
 using Z.EntityFramework.Plus;
 using log4net;
-using Model.DTO;
 
 namespace Business.CommonBusiness
 {

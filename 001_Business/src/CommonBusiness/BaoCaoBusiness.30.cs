@@ -1,9 +1,6 @@
 using Dapper;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
-using Model.Models;
-using Model.Entities;
 using DAL;
 using Business.Business;
 namespace Business.CommonBusiness

@@ -1,12 +1,9 @@
-using DAL.DTO;
 using Dapper;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using Business.Provider;
 using Model;
 using System.ServiceModel.Security;
-using Business.MongoBusiness;
 
 namespace Business.CommonBusiness
 {

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.ModelBO;
 using Dapper;
 using System.Data;
-using Model.Custom;
-using Model.Custom.Library;
-using Model.ModelView;
 using Business.Business;
 
 namespace Business.CommonBusiness

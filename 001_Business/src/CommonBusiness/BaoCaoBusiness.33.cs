@@ -2,7 +2,6 @@ using AutoMapper;
 using Business.Business;
 using Dapper;
 using Model;
-using Model.Common;
 using Model.TCMR;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.Streaming;

@@ -1,7 +1,4 @@
 using Newtonsoft.Json;
-using DAL.DAO.Common;
-using DAL.DTO.Common;
-using DAL.EntityFramework;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,7 @@
 using AutoMapper;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
-using Business.Common;
 using DAL.Repository;
-using Model.DAOModel;
-using Model.ModelBO;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;

@@ -1,9 +1,7 @@
 using AutoMapper;
-using Br.RestAPI.Common;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
-using DAL.DTO;
 using Model;
 using Model.TCMR;
 using System;

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Dapper;
 using Business.Business;
-using DataAccess;
 using Model;
 using System.Data.Entity;
-using Utility;
 using System.Globalization;
 using System.Runtime.Serialization.Json;
 

@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using Business.Business;
-using Model.Common;
 using System.Linq;
 using AutoMapper;
-using DAL.Object;
-using Model.Object;
 using System.Web;
-using Model.Mongo;
 using Model.TCMR;
 using Elasticsearch.Net;
 using Business.CommonBusiness.Elasticsearch;
 using Nest;
 using Dapper;
-using DAL.DKIPHIEU;
 
 #pragma warning disable 1591
 namespace Business.CommonBusiness

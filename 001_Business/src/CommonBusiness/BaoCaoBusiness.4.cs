@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using Model.Entity;
 using Oracle.ManagedDataAccess.Client;
-using EntityClass;
 using Dapper;
-using Model.BO;
 namespace Business.CommonBusiness
 {
     public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>

@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Business.Business;
-using Business.BusinessHelper;
-using Model.ModelBO;
 using Oracle.ManagedDataAccess.Client;
-using DAL.TCMR;
 using System.Data.SqlClient;
 using System.Data.Entity;
 

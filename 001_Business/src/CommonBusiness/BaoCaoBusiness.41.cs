@@ -2,38 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using Business.CommonBusiness.DanhMucDungChung;
-using Business.CommonBusiness.QLThuThuongVacxin;
-using Business.Helper;
-using Business.Helper.QuanTriHeThong;
 using Dapper;
-using Data.MongoDb.MongoModel;
 using Elasticsearch.Net;
-using Model.Entities;
-using Model.ReportStory;
-using Utility.Factory;
 using Nest;
 using Business.CommonBusiness.Elasticsearch;
 using System.Web.UI;
-using Model.Models;
-using Utility.Factory.DanhMucDungChung;
-using Data.DataPermission;
-using Utility.Factory.ChuyenDoiBinhDangChuan;
 
-using Utility.Factory.Config;
-using ElasticSearchHelper.Interface;
-using ElasticSearchHelper.Business;
-using ElasticSearchHelper.Models;
-using Business.Helper.FHIR;
-using Data.MongoDb.Helpers;
 using Newtonsoft.Json;
 using System.Runtime.Caching;
-using Business.CommonBusiness.SSO;
 using System.Data.SqlClient;
-using Business.BusinessExtenstion.ListSort;
-using Business.CommonBusiness.NguoiBenhQuanLi;
 using Model;
-using Data.Utility.Factory;
 
 namespace Business.CommonBusiness
 {

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Business.Business;
 using Model;
-using Model.ObjectSearch;
 using Dapper;
 using System.Linq;
 using System.Text;
 using NPOI.Util;
 using System.Globalization;
-using Model.ObjectSearch.BaoCao;
 
 namespace Business.CommonBusiness
 {

@@ -5,9 +5,6 @@ using System.Text;
 using Dapper;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
-using SOLRIFEN.COMMON;
-using SOLRIFEN.MODEL.BO;
-using SOLRIFEN.MODEL.Models;
 using NPOI.SS.Formula;
 
 namespace Business.CommonBusiness

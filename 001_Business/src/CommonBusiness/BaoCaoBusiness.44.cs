@@ -1,9 +1,7 @@
 using Business.Business;
 using DAL;
-using DAL.DKThuoc_BYT;
 using Dapper;
 using log4net;
-using Ms.Model.DuocQuocGia;
 using Business.CommonBusiness.Elasticsearch;
 using Nest;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Dapper;
-using Model.Common;
 using System.Data;
 using static Business.CommonBusiness.BaoCao;
 

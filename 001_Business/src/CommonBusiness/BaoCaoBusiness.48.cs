@@ -1,19 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DAL.DTO;
 using DAL;
 using System.Security.Cryptography;
 using Oracle.ManagedDataAccess.Client;
 using System.Data;
-using Registration;
 using Model;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Service;
-using Service.Bussiness;
 using Newtonsoft.Json;
-using DAL.Object;
 using Business.Business;
 using Dapper;
 

@@ -2,12 +2,9 @@ using Business.Business;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Dapper;
 using Dapper;
 using System.Data;
 using Model.TCMR;
-using Model.Associate;
-using Model.EPI;
 using Oracle.ManagedDataAccess.Client;
 namespace Business.CommonBusiness
 {

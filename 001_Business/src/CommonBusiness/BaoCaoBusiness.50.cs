@@ -1,8 +1,6 @@
 using Business.CommonBusiness.BaoCao;
-using Business.Utility.CachingUtility;
 using Dapper;
 using DAL;
-using Model.Core;
 using Model.TCMR;
 using Payment.Utility;
 using System;

@@ -1,11 +1,7 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
 using Dapper;
-using DataAccess;
 using Model;
-using Model.Dictionary;
-using Model.Mongo;
-using Model.ReportViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

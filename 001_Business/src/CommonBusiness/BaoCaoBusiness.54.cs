@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Model;
 using System.Text;
-using Model.ModelBO.BaoCaoBO;
 using Business.CommonBusiness.BaoCao;
 
 namespace Business.CommonBusiness

@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using DAL.DKThuoc;
-using Model.Models;
 using Dapper;
 using Business.Business;
-using Business.Entities;
-using Model.Common;
-using DAL.CommonDbContext;
-using Model.ModelSearch;
 
 using Business.CommonBusiness.BaoCao;
 using System.Xml.Serialization;

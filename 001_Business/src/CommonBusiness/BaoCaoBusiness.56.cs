@@ -1,6 +1,5 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Model.DAO;
 using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using DAL.EntityFramework;
 using Dapper;
 using Business.Business;
 using Business.CommonBusiness.BaoCao;

@@ -1,14 +1,9 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Business.Utility;
-using Business.Utility.Common;
 using Dapper;
 using log4net;
 using Model;
-using Model.Dapper;
-using Model.EntityFramework;
 using Newtonsoft.Json;
-using NpoiHelper;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using System;

@@ -7,28 +7,16 @@ using Business.Business;
 using Dapper;
 using System.Data;
 using Business.CommonBusiness.BaoCao;
-using Business.Business.CommonObject;
-using DAL.Models;
-using DAL.DTO;
-using Model.Dto;
 using Business.CommonHelper;
-using Business.Caching;
-using Business.DAO;
 using AutoMapper;
 using Newtonsoft.Json;
-using Utility.Lib;
 using System.Net.Http;
-using Business.CommonHelper.MyFilter;
 using System.Dynamic;
-using Model.BO;
 using System.Net;
 using static System.Net.WebRequestMethods;
 using System.Net.NetworkInformation;
 using System.Reflection.Emit;
-using Business.Nest.Query.BaoCao;
 using Hl7.Fhir.Model;
-using Business.CommonBusiness.CommonObjecVaccinetBO;
-using Business.CommonBusiness.BaoCao.Model;
 #endregion
 
 namespace Business.CommonBusiness

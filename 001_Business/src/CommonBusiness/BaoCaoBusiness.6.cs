@@ -4,11 +4,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
-using Common;
-using Common.PasswordUtility;
 using Oracle.ManagedDataAccess.Client;
-using Model.ModelAPI;
-using Model.ModelBO;
 using Business.Business;
 
 namespace Business.CommonBusiness

@@ -5,7 +5,6 @@ using Dapper;
 
 using log4net;
 
-using Model.Models;
 
 using System;
 using System.Collections.Generic;

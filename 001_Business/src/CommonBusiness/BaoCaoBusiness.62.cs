@@ -2,8 +2,6 @@ using AutoMapper;
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
 using Dapper;
-using DAL.DbContext;
-using Library;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using Business.MobileAndPortal;
-using Business.Model;
-using Business.Utility;
 using Dapper;
 using Model.TCMR;
 using static Dapper.SqlMapper;
-using Business.CommonBusiness.Email;
-using NiisCore2.Elastic.Logging;
-using Business.Model.Empty;
 using Business.CommonBusiness.BaoCao;
-using Model.ViewModel;
 using Newtonsoft.Json;
-using Variable.NIIS_WEBSITE;
-using Business.MobileAndPortal.Business_NC;
 
 namespace Business.CommonBusiness
 {

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using Model.Models;
 using Business.CommonBusiness.BaoCao;
 using System.Data;
 using System.Data.Entity.Validation;
 using Newtonsoft.Json.Linq;
-using Model.Models.Business;
 using Model;
 using Dapper;
 /// <summary>

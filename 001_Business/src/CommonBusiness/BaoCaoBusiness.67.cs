@@ -1,16 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Caching;
-using Business.Common;
-using Business.Common.CommonBusiness;
-using DAL.DTO;
 using Dapper;
 using log4net;
-using Model.Common;
-using Model.Common.BaoCao;
-using Model.Dapper;
 using Newtonsoft.Json;
-using Utils;
 using Business.Business;
 
 namespace Business.CommonBusiness

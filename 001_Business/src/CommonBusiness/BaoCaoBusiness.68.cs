@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Business;
-using DAL.DTO;
 using Dapper;
 using Business.CommonBusiness.BaoCao;
 using System.Globalization;

@@ -4,7 +4,6 @@ using Business.Business;
 using Dapper;
 using Business.CommonBusiness.BaoCao;
 using System.Data;
-using Model.Common.BaoCao;
 using System.Dynamic;
 
 namespace Business.CommonBusiness

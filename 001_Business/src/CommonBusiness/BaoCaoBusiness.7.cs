@@ -1,16 +1,9 @@
 using Business.Business;
 using DAL;
-using DAL.DABase;
-using Model.Entity;
-using Model.Entity.BaoCaoBo;
-using Model.InputEntity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Business.Common;
-using Model.MappingEntity;
 using System.Data.Entity;
-using Model.Common;
 using System.Data.Common;
 using Oracle.ManagedDataAccess.Client;
 

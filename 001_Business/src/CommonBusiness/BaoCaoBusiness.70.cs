@@ -1,20 +1,11 @@
 namespace Business.CommonBusiness
 {
-    using Apn.CdTest.Configuration;
     using AutoMapper;
-    using Business.CommonBusiness.BaoCao;
-    using Business.CommonBusiness.JSonModel;
-    using Business.Const;
-    using Business.Filter;
-    using Business.Kafka;
     using DAL.Mongo;
     using Dapper;
     using Hl7.Fhir.Model;
     using Model;
-    using Model.Base;
-    using Model.NCOV;
     using Model.TCMR;
-    using Model.TMDQLVB.Model;
     using Newtonsoft.Json;
     using NPOI.SS.Formula.Functions;
     using Payment.Utility;

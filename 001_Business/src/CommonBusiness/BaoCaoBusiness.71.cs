@@ -1,6 +1,5 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Model.DanhMuc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,10 +7,7 @@ using System.Web;
 using Dapper;
 
 using System.Transactions;
-using DAL.DKThongKe;
 
-using Model.DanhMuc.DanhMucKeHoachSuDung;
-using Model.DanhMuc.DanhMucDoiTuong;
 namespace Business.CommonBusiness
 {
     public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>

@@ -2,17 +2,11 @@ using Business.Business;
 using Business.CommonBusiness.BaoCao;
 using Dapper;
 using Model;
-using Model.Dapper;
-using Model.Message;
-using Model.Models;
-using Model.Models.Base;
-using Model.QuanLyThuocVacxin_BO;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Model.QuanLyThuocVacxin_BO.BaoCao;
 
 namespace Business.CommonBusiness
 {

@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Model.Models;
 using Business.Business;
-using Model.Security;
-using Model.ModelBO;
 using Model;
 using System.Data.OleDb;
 using Dapper;
 using Business.CommonBusiness.DanhMuc;
 using Newtonsoft.Json;
-using Model.Common;
 using System.Data.SqlClient;
-using Business.DuLieuVitaminA;
 using Business.CommonBusiness.BaoCao;
 
 namespace Business.CommonBusiness

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Web;
 using Dapper;
 using Business.Business;
-using Business.Common;
-using Model.Dapper.CommonObject;
 
 namespace Business.CommonBusiness
 {

@@ -1,12 +1,7 @@
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
-using DTO.WebForm;
 using log4net;
-using Model.BO;
-using Model.Entities;
-using Model.Form;
-using Model.Search;
 using System;
 using System.Collections.Generic;
 using System.Linq;

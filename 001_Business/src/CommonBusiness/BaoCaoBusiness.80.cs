@@ -1,22 +1,12 @@
 using Business.Business;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Business.FhirBussiness.Services;
-using Business.ProviceBusiness;
-using DAL.DTO;
 using System;
 using Nest;
 using System.Collections.Generic;
 using System.Linq;
-using Model.Dictionary;
 using Dapper;
-using Business.FhirBussiness;
-using DAL.Mongo.Telehealth;
-using Model.FHIRModel;
 using Nest.JsonNetSerializer;
-using Model.EntityMongo;
-using ORM.Common;
-using ORM.Elasticsearch;
 
 namespace Business.CommonBusiness
 {

@@ -1,13 +1,6 @@
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
-using Common.Global;
-using Common.Utils;
-using DAL._ConnectionFactory;
-using Misanor.Nconnect;
-using Misanor.Nconnect.ElasticSearch;
-using Misanor.Nconnect.Transaction;
 using Model;
-using Model.BaoCao;
 using Nest;
 using System;
 using System.Collections.Generic;

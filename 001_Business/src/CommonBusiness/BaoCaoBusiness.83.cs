@@ -1,27 +1,16 @@
 using System;
 using System.Collections.Generic;
-using Model.Dictionary;
 using System.Data;
 using DAL;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Nest;
-using DAL.Elasticsearch;
 using Model;
-using Model.CommonModel;
 using System.Web;
-using DAL.Helper;
-using Model.Common;
 using Newtonsoft.Json;
-using Model.DocumentModel;
-using Model.Help;
-using DAL.DocumentDAL;
-using Business.StaticCategory.KeyValue;
-using Business.Utility.Common;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
 using log4net;
-using Business.Elastic;
 
 namespace Business.CommonBusiness
 {

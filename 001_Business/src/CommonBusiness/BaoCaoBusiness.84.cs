@@ -4,7 +4,6 @@ using Model;
 using DAL;
 using Dapper;
 using Business.CommonBusiness.BaoCao;
-using Model.Object;
 
 namespace Business.CommonBusiness
 {

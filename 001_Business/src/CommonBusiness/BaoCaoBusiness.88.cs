@@ -1,5 +1,4 @@
 using Business.CommonBusiness.BaoCao;
-using DAL.KCB;
 using Nest;
 using System;
 using System.Collections.Generic;
@@ -9,22 +8,14 @@ using System.Dynamic;
 using System.Data;
 using DAL;
 using Business.Business;
-using Model.KCB;
 using Dapper;
-using Model.Entity;
-using Model.Dictionary;
 using Model;
-using CdcCore.Cache;
 using log4net;
 using Newtonsoft.Json;
-using CdcCore.Utilities;
 using Newtonsoft.Json.Linq;
-using DAL.CommonDapper;
 using System.Data.Entity;
 using System.Data.Entity.Core.Objects;
-using CdcCore.Utilities.Helpers;
 using Payment.Utility;
-using Model.BaoCao;
 using Hl7.Fhir.Model;
 
 namespace Business.CommonBusiness

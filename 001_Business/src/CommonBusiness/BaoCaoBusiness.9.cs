@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Business.Constant;
 using MongoDB.Bson.Serialization;
 using System.Data.SqlClient;
 using DAL.Mongo;

@@ -1,5 +1,4 @@
 using Business.Business;
-using Model.Model;
 using Dapper;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,6 @@
 using Business.Business;
 using Dapper;
 using DAL;
-using DAL.DAL;
-using Model.Cache_Utils;
-using Model.DAO;
-using Model.Others;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;

@@ -1,22 +1,12 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Business.CommonBusiness.BaoCao_v4_dayphu;
-using Business.CommonBusiness.BaoCao_v4_TieuChiCD;
-using Business.CommonBusiness.BaoCao_v4_TieuChiKhacPhuc;
-using Business.CommonBusiness.BaoCaoLamSang;
-using Business.CommonBusiness.BaoCaoUVSS;
-using Business.NiisBusiness;
-using Business.Util;
 using Dapper;
 using Model;
-using Model.Dapper;
-using Model.ThongKeBaoCao;
 using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Utils;
 using Business.CommonBusiness;
 
 namespace Business.CommonBusiness

@@ -1,11 +1,8 @@
 using Business.CommonBusiness.Elasticsearch;
-using DAL.DKham;
-using DAL.Infrastructure;
 using DAL.Mongo;
 using Elasticsearch.Net;
 using log4net;
 using Microsoft.CSharp.RuntimeBinder;
-using Model.FilterBO.Data;
 using Model.TCMR;
 using Nest;
 using Newtonsoft.Json;

@@ -1,5 +1,3 @@
-using Business.Common;
-using Business.Rabbit;
 using DAL;
 using DAL.Mongo;
 using Elasticsearch.Net;
@@ -10,11 +8,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Xml.Serialization;
-using DAL.TCVNACCS;
 using MongoDB.Driver;
-using DAL.EntityFramework;
 using MongoDB.Bson;
-using Model.EntityFramework;
 using Model.TCMR;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;

@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Dapper;
-using DAL.DTO;
 using DAL.Mongo;
-using Model.Bo;
-using Model.Dto;
-using Model.EntityFramework;
-using Model.TrackCovid19;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
 using Nest;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
-using Business.CommonBusiness.Helper;
 using Business.CommonBusiness.DanhMuc;
 
 namespace Business.CommonBusiness

@@ -1,18 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using ExportData.Entities;
-using Utils;
-using DAL.DKK;
 using DAL;
-using Model.Bondary;
-using Model.Nhom8_BienNang;
-using Model.Nhom9_TaiBienNang;
 
-using Model.Nhom6_TaiBienNang;
-using Model.Nhom7_PhanUngThongThuong;
 using System.Data.SqlClient;
-using DataEntry.Common;
-using PM51.Business.Common;
 using Oracle.ManagedDataAccess.Client;
 namespace Business.CommonBusiness
 {

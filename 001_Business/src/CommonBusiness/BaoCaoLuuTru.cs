@@ -1,7 +1,4 @@
 using DAL;
-using DAL.Infrastructure;
-using DAL.Infrastructure.Ado;
-using DAL.Infrastructure.NiisLog;
 using DAL.Mongo;
 using MongoDB.Driver;
 using System.Collections.Generic;

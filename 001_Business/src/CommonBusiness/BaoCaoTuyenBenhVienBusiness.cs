@@ -1,14 +1,13 @@
 using AutoMapper;
 using Model;
-using Model.Common;
 using Model.TCMR;
-using Model.TCMR.BangDanhMuc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Data.Entity;
 using Oracle.ManagedDataAccess.Client;
+using Business.CommonHelper;
 
 namespace Business.CommonBusiness
 {

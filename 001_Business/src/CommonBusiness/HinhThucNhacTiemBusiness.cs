@@ -1,5 +1,3 @@
-using Business.Common.TCMR;
-using Business.Constant;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -1,4 +1,3 @@
-using Business.Common;
 using DAL;
 using Model;
 using System;

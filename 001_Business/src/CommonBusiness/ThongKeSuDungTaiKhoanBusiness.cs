@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DAL;
 using NPOI.HSSF.UserModel;
-using Model.Common;
 using Oracle.ManagedDataAccess.Client;
 using System.Transactions;
 using NPOI.SS.UserModel;
@@ -12,12 +11,9 @@ using NPOI.POIFS.FileSystem;
 using System.Data.OleDb;
 using System.Data.Entity;
 using NPOI.SS.Util;
-using Model.EntityFramework;
 using Model;
 using Model.TCMR;
-using Model.BaoCao;
 using Newtonsoft.Json;
-using Smartphone.Utils.Security;
 
 namespace Business.CommonBusiness
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Model.Core;
 using System.Collections.Generic;
 using Dapper;
 using Model;

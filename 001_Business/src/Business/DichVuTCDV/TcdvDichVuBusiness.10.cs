@@ -2,16 +2,11 @@ using System;
 using System.Linq;
 
 using Dapper;
-using DAL.TCDVDAO;
 
 using log4net;
 using System.Data;
-using Model.BCCS.GachThe;
-using Model.ESale;
-using Model.DAO;
 using System.Data.Common;
 using Newtonsoft.Json;
-using Business.Base;
 using Business.CommonBusiness.DichVuTCDV;
 
 namespace Business.Business.DichVuTCDV

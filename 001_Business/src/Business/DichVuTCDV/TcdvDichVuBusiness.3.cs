@@ -1,7 +1,5 @@
-using Business.BaseCustomAttributes;
 using Business.Exceptions;
 using Business.CommonBusiness.DichVuTCDV;
-using Business.Utils;
 using Dapper;
 using System;
 using System.Data;

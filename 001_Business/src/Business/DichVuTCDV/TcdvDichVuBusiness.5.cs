@@ -1,8 +1,6 @@
 using Business.CommonBusiness.DichVuTCDV;
-using Business.Core;
 using Business.Exceptions;
 using DAL;
-using DAL.TCDV;
 using Dapper;
 using Model;
 using System;

@@ -1,4 +1,3 @@
-using Business.Base;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Business.Base;
 using Business.CommonBusiness.DichVuTCDV;
 using Dapper;
 using System.Collections.Generic;

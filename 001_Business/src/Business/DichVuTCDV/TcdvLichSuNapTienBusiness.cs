@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Dapper;
 using System.Collections.Generic;
-using Business.Common.DichVuTCDV;
 using Business.DTO;
 using Business.CommonBusiness.DichVuTCDV;
 

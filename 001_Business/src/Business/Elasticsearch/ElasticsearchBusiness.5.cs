@@ -4,12 +4,10 @@ using System.Configuration;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Business.BaseBusiness;
 using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
 using Dapper;
 using Elasticsearch.Net;
-using Model.Dapper;
 using Newtonsoft.Json;
 
 namespace Business.Business.Elasticsearch

@@ -1,14 +1,10 @@
 using AutoMapper;
 using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
-using Business.CommonHelper.Utility;
 using Dapper;
 using DAL;
 using Elasticsearch.Net;
 using Model;
-using Model.Dto;
-using Model.EntityInput;
-using Model.Entityjoin;
 using Nest;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;

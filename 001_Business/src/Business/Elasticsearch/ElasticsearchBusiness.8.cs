@@ -1,4 +1,3 @@
-using Business.Common;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;

@@ -4,15 +4,12 @@ using System.Linq;
 using System.Reflection.Emit;
 using Dapper;
 using System.Data;
-using Model.Dapper;
-using Model.JqGrid;
 using System.Transactions;
 using Business.CommonBusiness;
 using Business.CommonBusiness.KhoVatTu;
 using Business.CommonHelper;
 using Oracle.ManagedDataAccess.Client;
 using Business.DTO;
-using Model.Models.SupperAdmin;
 
 namespace Business.Business.KhoVatTu
 {

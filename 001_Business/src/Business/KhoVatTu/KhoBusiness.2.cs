@@ -2,17 +2,8 @@ using System;
 using Model.TCMR;
 using Z.EntityFramework.Plus;
 using System.Linq;
-using Model.Models.PhieuGiaoNhan;
-using Model.Models.KhoVacXin;
 using System.Collections.Generic;
 using AutoMapper;
-using Model.Models.GiaoDich;
-using Model.Models.KhoVacXin.ResponseData;
-using Model.Enum;
-using Common;
-using BMVC.Utility;
-using Common.DbConfig;
-using Common.Data;
 using Dapper;
 using Business.CommonBusiness.KhoVatTu;
 

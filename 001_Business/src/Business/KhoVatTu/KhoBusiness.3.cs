@@ -3,7 +3,6 @@ using Business.CommonBusiness.KhoVatTu;
 using Dapper;
 using Model;
 using Model.TCMR;
-using Model.Utility.KhoVatTu.Output;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using Business.CommonBusiness.KhoVatTu;
 using Dapper;
-using DAL.DataAccess;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 

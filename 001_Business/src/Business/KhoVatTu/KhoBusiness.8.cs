@@ -1,15 +1,8 @@
 using AutoMapper;
-using Business.Business.ThietLapCoSoYTe;
-using Business.ChecksumService;
 using Business.CommonBusiness;
 using Business.CommonBusiness.KhoVatTu;
-using Common.Constant;
-using DAL.DAO.ChungThuCoSoTiem;
-using DAL.DAO.KhoVatTu;
-using DAL.DAO.ThietLapCoSoYTe.NguoiDung;
 using Dapper;
 using log4net;
-using Model.NativeSql.KhoVatTuBO;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;

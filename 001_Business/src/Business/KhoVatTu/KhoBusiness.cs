@@ -1,8 +1,6 @@
-using Business.Business.VacXinDichSu;
 using Business.CommonBusiness.KhoVatTu;
 using Business.CommonHelper;
 using Business.DTO;
-using DAL.Dapper;
 using DAL.Repository;
 using Model.TCMR;
 using System;

@@ -6,13 +6,11 @@ using Business.CommonBusiness.BaoCao;
 using System.Data;
 using System.Text;
 using Oracle.ManagedDataAccess.Client;
-using Model.HIS_TCMR;
 using DAL.Repository;
 using Dapper;
 using Business.DTO;
 using Business.CommonHelper;
 using System.Data.Entity;
-using Business.BusinessHelper;
 using Business.CommonBusiness.KhoVatTu;
 
 namespace Business.Business.KhoVatTu

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Business.CommonBusiness.NiisBO;
-using Model.EF;
 using Model.TCMR;
 
 namespace Business.Business.NiisBusiness

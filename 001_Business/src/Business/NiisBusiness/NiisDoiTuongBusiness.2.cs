@@ -1,28 +1,20 @@
 using AutoMapper;
 using Business.Business.Elasticsearch;
-using Business.CommonBusiness.Config;
 using Business.CommonBusiness.NiisBO;
 using Business.CommonHelper;
 using DAL.Mongo;
 using MongoDB.Driver;
 using Model.TCMR;
-using Model.VNVX;
 using Oracle.ManagedDataAccess.Client;
 using System;
 using Dapper;
 using System.Threading.Tasks;
-using Business.CommonBusiness.ModelsDm;
 using Business.Business.NiisBusiness;
-using NpoiHelper;
-using Personal_Vietnamese_Vaccine_Record.DTO;
 using Newtonsoft.Json;
-using Personal_Vietnamese_Vaccine_Record.Models;
-using Business.CommonBusiness.Model;
 using System.Globalization;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using Newtonsoft.Json.Linq;
-using Model.Enums;
 
 namespace Business.Business.NiisBusiness
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Business.CommonBusiness.NiisBO;
 using Model.TCMR;
-using DAL.TCMR;
 using Dapper;
 using Business.CommonHelper;
 using Business.DTO;

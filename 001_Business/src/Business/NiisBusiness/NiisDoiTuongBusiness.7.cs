@@ -1,4 +1,3 @@
-using DAL.DTO;
 using Dapper;
 using Nest;
 using Oracle.ManagedDataAccess.Client;
@@ -14,7 +13,6 @@ using Business.Business.Elasticsearch;
 using Business.CommonBusiness.Elasticsearch;
 using Model.TCMR;
 using DbType = System.Data.DbType;
-using Business.CommonBusiness.Utils;
 
 namespace Business.Business.NiisBusiness
 {

@@ -1,16 +1,8 @@
 using AutoMapper;
-using Business.Business.Elasticsearch.Service.DoiTuong;
-using Business.Business.MongoBusiness;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using Business.CommonBusiness.MongoBusiness;
 using Business.CommonBusiness.NiisBO;
-using Business.Utils;
 using DAL;
-using DAL.Mongo.NiisCommon;
-using DAL.Mongo.TCMR.Generic;
-using Model.Log4Net;
-using Model.MongoModel.NiisCommon;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
@@ -24,7 +16,6 @@ using System.Linq;
 using static Business.CommonBusiness.CommonEnum;
 using System.Data.Entity;
 using Model.TCMR;
-using Model.TCMR.NiisBO;
 
 namespace Business.Business.NiisBusiness
 {

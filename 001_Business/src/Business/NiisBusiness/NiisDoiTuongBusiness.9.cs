@@ -1,6 +1,5 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
-using LogicCore;
 using Model.TCMR;
 using Nest;
 

@@ -15,7 +15,6 @@ using DAL.Repository;
 using Business.CommonBusiness;
 using DAL.Mongo;
 using MongoDB.Driver;
-using Business.BO;
 
 namespace Business.Business.NiisBusiness
 {

@@ -1,15 +1,8 @@
-using Business.Business.WelsavoBusiness.Dungchung;
 using Business.CommonBusiness.KeHoachTiem;
 using Business.Exceptions;
-using Business.Utility.Extensions;
 using Dapper;
 using Model;
-using Model.Core;
-using Model.iGate;
 using Model.TCMR;
-using Model.ViewModels.Core;
-using Model.ViewModels.Core.FuncModel;
-using Model.ViewModels.Core.ParamModel;
 using Newtonsoft.Json.Linq;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -1,6 +1,4 @@
-using Business.Common;
 using Business.CommonBusiness.KeHoachTiem;
-using Business.Utility;
 using Model.TCMR;
 using Newtonsoft.Json;
 using System;

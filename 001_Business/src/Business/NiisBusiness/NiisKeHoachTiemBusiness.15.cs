@@ -1,22 +1,11 @@
 using AutoMapper;
-using Business.Business.NiisBusiness.QueryBusiness;
-using Business.Business.NiisBusiness.ValidateBusiness;
 using Business.CommonBusiness.KeHoachTiem;
-using Business.CommonBusiness.Middleware;
 using Business.CommonBusiness.NiisBO;
 using DAL;
-using DAL.DTO;
-using DAL.Query.NiisQuery;
-using ELib.ELIB_RESOURCE;
-using ELib.ELIB_TAI_LIEU;
 using Hl7.Fhir.Model;
 using Hl7.Fhir.Rest;
-using LIS.DAL.Services;
 using log4net;
 using Model;
-using Model.ELIB;
-using Model.ELIB_PERMISSION;
-using Model.KHTC;
 using Model.TCMR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -27,7 +16,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
-using Utils;
 using Z.EntityFramework.Plus;
 
 namespace Business.Business.NiisBusiness

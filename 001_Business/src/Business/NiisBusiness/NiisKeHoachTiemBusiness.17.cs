@@ -2,24 +2,17 @@ using System.Linq;
 using System;
 using Model.TCMR;
 using Business.CommonBusiness.KeHoachTiem;
-using Model.TCMR.Custom;
-using NiisMappingHelper.Config;
 using Business.CommonBusiness.NiisBO;
 using System.Data.Entity;
 using Z.EntityFramework.Plus;
 using Business.CommonBusiness;
 using System.Threading.Tasks;
 using Model;
-using Model.TCMR.Params;
-using Model.TCMR.Temp;
 using Oracle.ManagedDataAccess.Client;
-using Model.TCMR.Custom.SoSanhDuLieu;
 using System.Data;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Business.BaseCore;
 using System.Web;
-using Model.QuocGiaDto;
 
 namespace Business.Business.NiisBusiness
 {

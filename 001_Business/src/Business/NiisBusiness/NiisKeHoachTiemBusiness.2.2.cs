@@ -1,15 +1,8 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using Business.Audit;
 using Business.CommonBusiness;
-using Business.CommonBusiness.DanhSachTreNgoaiHeThong;
 using Business.CommonBusiness.KeHoachTiem;
-using DAL.DTO;
-using DAL.Mapping;
-using DAL.NiisDbContext;
-using DAL.Nuti;
 using Model.TCMR;
-using Model.VTTT;
 using Newtonsoft.Json;
 using Payment.Utility;
 using System;

@@ -1,5 +1,4 @@
 using AutoMapper;
-using Business.CommonBusiness.DibiDanhMuc;
 using Business.CommonBusiness.KeHoachTiem;
 using Dapper;
 using Model.TCMR;

@@ -1,11 +1,6 @@
-using Business.Business.KeHoachTiem;
 using Business.CommonBusiness.KeHoachTiem;
-using Business.CommonBusiness.MobileModel;
 using Business.CommonBusiness.NiisBO;
-using Business.Common.NiisCommon;
-using Business.Dto.NiisDto;
 using Business.Exceptions;
-using Common;
 using DAL.Repository;
 using Dapper;
 using Model.TCMR;
@@ -17,7 +12,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Z.EntityFramework.Plus;
-using Business.Business.NiisBusiness.EmrModel;
 
 namespace Business.Business.NiisBusiness
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Business.CommonBusiness.NiisBO;
 using Dapper;
-using LogicCore;
 using Model.TCMR;
 
 namespace Business.Business.NiisBusiness

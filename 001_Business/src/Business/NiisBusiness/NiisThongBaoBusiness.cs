@@ -1,4 +1,3 @@
-using Business.BaseBusiness;
 using Business.CommonBusiness.NiisBO;
 using Business.DTO;
 using Dapper;

@@ -13,22 +13,11 @@ using Business;
 using Business.CommonBusiness;
 using Newtonsoft.Json;
 using System.Net.Http;
-using Business.Utility;
 using Newtonsoft.Json.Linq;
-using ConsoleApp1.FPTThanhToan;
-using DataAccess.TCMR;
-using Business.Common;
-using DataAccess.Repository;
 using Business.CommonBusiness.API;
 using System.Dynamic;
 using Business.CommonHelper;
-using Business.BusinessCommon.API;
 using System.Data.Entity.SqlServer;
-using Business.Validations;
-using Business.Helper;
-using TEST.IService;
-using Business.Constant.HmacConstant;
-using NGCP_MONTH;
 using System.Security.Cryptography;
 namespace Business.Business.Portal
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Dapper;
 using System.Data;
 using Business.DTO;
-using Common;
 
 namespace Business.Business.QuanTri
 {

@@ -2,7 +2,6 @@ using DAL;
 using Model;
 using AutoMapper;
 using Business.CommonBusiness.BaoCaoCovid;
-using Model.Entities.TiemChungCovid;
 
 namespace Business.CommonBusiness.BaoCao
 {

@@ -1,8 +1,6 @@
 using AutoMapper;
 using DAL;
 using Model;
-using Model.Entities.TiemChungCovid;
-using DAL.RawSql.Covid;
 using Business.CommonBusiness.BaoCaoCovid;
 
 namespace Business.CommonBusiness.BaoCao

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using AutoMapper;
 using DAL;
 using Model;
-using Model.Entities.TiemChungCovid;
-using DAL.RawSql.Covid;
 using Business.CommonBusiness.BaoCaoCovid;
 
 namespace Business.CommonBusiness.BaoCao

@@ -4,8 +4,6 @@ using System.Linq;
 using AutoMapper;
 using DAL;
 using Model;
-using Model.Entities.TiemChungCovid;
-using DAL.RawSql.Covid;
 using Business.CommonBusiness.BaoCaoCovid;
 
 namespace Business.CommonBusiness.BaoCao

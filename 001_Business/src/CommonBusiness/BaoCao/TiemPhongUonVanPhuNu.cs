@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AutoMapper;
 using DAL;
 using Model;
-using DAL.RawSql.TiemChung;
 
 namespace Business.CommonBusiness.BaoCao
 {

@@ -1,4 +1,3 @@
-using Model.VACS;
 
 namespace Business.CommonBusiness.DanhMuc
 {

@@ -1,6 +1,4 @@
-using Model.Tcdv;
 using System;
-using Utils;
 namespace Business.CommonBusiness.DichVuTCDV
 {
     /// <summary>

@@ -1,6 +1,5 @@
 namespace Business.CommonBusiness.KhoVatTu
 {
-    using Business.DTO;
     using System.Collections.Generic;
 
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MineRo.Excel.Define;
 
 namespace MineRo.Excel.Export
 {
