@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using Elasticsearch.Net;
+using Nest;
+using Xunit;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
+
+namespace Niis.Tests.Elastic
+{
+    // The search index as the business code uses it (the stand-in in stubs/ElasticStandIn): the
+    // sync writes subjects with a low-level bulk request, searches go through a NEST client built
+    // like GenericBussiness.GetElasticClient, in the shapes of TimKiemElastic, the history delete
+    // and the VGBSS_24H count.
+    public class ElasticSearchTests
+    {
+        // Read once: under Mono the app settings can read back empty once other tests have used
+        // WCF and the EF provider in the same run.
+        static readonly Uri Server = new Uri(ConfigurationManager.AppSettings["ELASTICSEARCH_SERVER"]);
+        static readonly string DefaultIndex = ConfigurationManager.AppSettings["ELASTICSEARCH_DEFAULT_INDEX"];
+        static readonly string HistoryIndex = ConfigurationManager.AppSettings["ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX"];
+
+        static ElasticClient Client() => new ElasticClient(new ConnectionSettings(Server)
+            .DefaultIndex(DefaultIndex)
+            .DefaultFieldNameInferrer(x => x));
+
+        // As ElasticsearchBusiness pushes changed records: one bulk "index" action per document.
+        static void Sync(string index, string type, IEnumerable<(string id, object doc)> docs)
+        {
+            var low = new ElasticLowLevelClient(new ConnectionConfiguration(Server));
+            low.Indices.Delete<StringResponse>(index);
+            var body = new List<object>();
+            foreach (var (id, doc) in docs)
+            {
+                body.Add(new { index = new { _index = index, _type = type, _id = id } });
+                body.Add(doc);
+            }
+            var reply = low.Bulk<StringResponse>(PostData.MultiJson(body));
+            Assert.True(reply.Success, reply.DebugInformation);
+            Assert.DoesNotContain("\"errors\":true", reply.Body);
+        }
+
+        static DoiTuongBO Subject(decimal id, string name, DateTime born, int tinh, decimal? tinhDangKy) =>
+            new DoiTuongBO { DOI_TUONG_2_ID = id, DOI_TUONG_ID = id, HO_TEN = name, HO_TEN_EN = name.ToLowerInvariant(), NGAY_SINH = born, TINH_ID = tinh, TINH_DANG_KY_ID = tinhDangKy };
+
+        [Fact]
+        public void SubjectSearchPagesFilteredSubjectsNewestBirthFirst()
+        {
+            string index = DefaultIndex;
+            Sync(index, "doi_tuong_2", new[]
+            {
+                Subject(1, "Nguyen Van An", new DateTime(2020, 1, 5), 1, 1),
+                Subject(2, "Tran Thi Binh", new DateTime(2021, 3, 1), 2, 1),
+                Subject(3, "Le Van An", new DateTime(2021, 3, 1), 1, null),
+                Subject(4, "Pham An", new DateTime(2019, 7, 9), 1, 1),
+                Subject(5, "Vo Van An", new DateTime(2022, 2, 2), 3, 3),
+            }.Select(d => (d.DOI_TUONG_2_ID.ToString(), (object)d)));
+
+            // Province 1 at either address, born from 2020 on, "van an" as a phrase in the name.
+            var response = Client().Search<DoiTuongBO>(s => s.Index(index).Type("doi_tuong_2")
+                .From(1 * (1 - 1))
+                .Size(1)
+                .Query(q => (q.Term(f => f.TINH_ID, 1) | q.Term(f => f.TINH_DANG_KY_ID, 1))
+                    && q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(new DateTime(2020, 1, 1)))
+                    && q.MatchPhrase(m => m.Field(f => f.HO_TEN_EN).Query("van an")))
+                .Sort(o => o.Descending(f => f.NGAY_SINH).Descending(f => f.DOI_TUONG_2_ID)));
+
+            Assert.True(response.IsValid, response.DebugInformation);
+            Assert.Equal(2, response.Total);
+            Assert.Equal(new decimal[] { 3 }, response.Documents.Select(d => d.DOI_TUONG_2_ID));
+            Assert.Equal(new DateTime(2021, 3, 1), response.Documents.Single().NGAY_SINH);
+
+            var next = Client().Search<DoiTuongBO>(s => s.Index(index).From(1).Size(1)
+                .Query(q => !q.Term(f => f.TINH_ID, 2) && q.Match(m => m.Field(f => f.HO_TEN_EN).Query("an")))
+                .Sort(o => o.Descending(f => f.NGAY_SINH).Descending(f => f.DOI_TUONG_2_ID)));
+            Assert.Equal(4, next.Total);
+            Assert.Equal(new decimal[] { 3 }, next.Documents.Select(d => d.DOI_TUONG_2_ID));
+        }
+
+        [Fact]
+        public void HistoryDeleteRemovesOnlyThatSubjectsDocuments()
+        {
+            string index = HistoryIndex;
+            Sync(index, "lich_su_tiem", new[] { (10m, 7m), (11m, 7m), (12m, 8m) }
+                .Select(x => (x.Item1.ToString(), (object)new DoiTuongBO { DOI_TUONG_2_ID = x.Item1, DOI_TUONG_ID = x.Item2 })));
+            var client = Client();
+
+            // As XoaDuLieuDoiTuongLichSuTiemElastic: a match on DOI_TUONG_ID in the history index.
+            var deleted = client.DeleteByQuery<DoiTuongBO>(query => query
+                .Index(index)
+                .Type("lich_su_tiem")
+                .Query(q => q.Match(m => m.Field(f => f.DOI_TUONG_ID).Query(7m.ToString()))));
+
+            Assert.True(deleted.IsValid, deleted.DebugInformation);
+            Assert.Equal(2, deleted.Deleted);
+            var left = client.Search<DoiTuongBO>(s => s.Index(index).Query(q => q.MatchAll()));
+            Assert.Equal(new decimal[] { 12 }, left.Documents.Select(d => d.DOI_TUONG_2_ID));
+        }
+
+        [Fact]
+        public void TermsAggregationCountsTheMostFrequentValueFirst()
+        {
+            string index = HistoryIndex;
+            short?[] values = { 1, 0, 1, null, 1, 0 };
+            Sync(index, "_doc", values.Select((v, i) => (i.ToString(), (object)new Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo { VGBSS_24H = v, TINH_ID = i == 5 ? 1 : 0 })));
+
+            // The shape of CountVGBSS_24H: hits capped, one terms aggregation on VGBSS_24H.
+            var searchResults = Client().Search<Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo>(r => r
+                .Index(index)
+                .Type("_doc")
+                .Size(1000)
+                .Query(q => q.Term(t => t.Field(f => f.TINH_ID).Value(0)))
+                .Aggregations(agg => agg.Terms("VGBSS_24H", t => t.Field(f => f.VGBSS_24H))));
+
+            Assert.True(searchResults.IsValid, searchResults.DebugInformation);
+            var buckets = searchResults.Aggregations.Terms("VGBSS_24H").Buckets;
+            Assert.Equal(new[] { ("1", 3L), ("0", 1L) }, buckets.Select(b => (b.Key, b.DocCount ?? 0)));
+        }
+    }
+}
