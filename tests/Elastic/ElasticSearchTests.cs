@@ -15,11 +15,14 @@ namespace Niis.Tests.Elastic
     // and the VGBSS_24H count.
     public class ElasticSearchTests
     {
-        // Read once: under Mono the app settings can read back empty once other tests have used
-        // WCF and the EF provider in the same run.
-        static readonly Uri Server = new Uri(ConfigurationManager.AppSettings["ELASTICSEARCH_SERVER"]);
-        static readonly string DefaultIndex = ConfigurationManager.AppSettings["ELASTICSEARCH_DEFAULT_INDEX"];
-        static readonly string HistoryIndex = ConfigurationManager.AppSettings["ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX"];
+        // Read from the test's config file itself: under Mono, ConfigurationManager.AppSettings reads
+        // back empty once an EF context of the same process has loaded its model.
+        static string Setting(string key) => ConfigurationManager.OpenMappedExeConfiguration(
+            new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
+            ConfigurationUserLevel.None).AppSettings.Settings[key].Value;
+        static readonly Uri Server = new Uri(Setting("ELASTICSEARCH_SERVER"));
+        static readonly string DefaultIndex = Setting("ELASTICSEARCH_DEFAULT_INDEX");
+        static readonly string HistoryIndex = Setting("ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX");
 
         static ElasticClient Client() => new ElasticClient(new ConnectionSettings(Server)
             .DefaultIndex(DefaultIndex)
