@@ -16,7 +16,7 @@ namespace Business.CommonBusiness
     /// Report queries for the immunisation coverage forms. The generic argument is only the base
     /// type this business class is built on; the method here returns its own row type.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds a single Oracle statement from the search settings and returns one row per ID and

@@ -10,7 +10,7 @@ using Nest;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public List<TinhHinhSuDungVacxinDungCuTiemChung> LayDuLieuBaoCao_SDVXSuDungElasticSearch(BaoCaoSearchBO SearchParam)
         {

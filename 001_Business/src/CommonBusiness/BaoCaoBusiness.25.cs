@@ -10,7 +10,7 @@ using Model;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 
         /// <summary>

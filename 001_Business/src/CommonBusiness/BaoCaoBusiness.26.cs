@@ -1,4 +1,5 @@
 namespace Business.CommonBusiness {
+    using global::Business.Business;
     using Dapper;
     using Model;
     using System.Collections.Generic;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<Model.TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds the coverage report rows, one per area plus a final total row, for the level in

@@ -14,7 +14,7 @@ namespace Business.CommonBusiness
     /// <summary>
     /// Lop xu ly cac nghiep vu dung chung
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         #region So dang ky tiem chong vac xin
         /// <summary>

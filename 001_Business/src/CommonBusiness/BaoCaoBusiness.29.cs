@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 
 

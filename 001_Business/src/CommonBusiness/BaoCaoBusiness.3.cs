@@ -6,7 +6,6 @@ using System.Data.Entity.Infrastructure.Pluralization;
 using System.Linq;
 using System.Web;
 using System.Web.UI.WebControls;
-using static Business.Utility.DateService;
 using Z.EntityFramework.Plus;
 using log4net;
 

@@ -5,7 +5,7 @@ using DAL;
 using Business.Business;
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per area at the level chosen by CAP_ID, plus a last total row with id

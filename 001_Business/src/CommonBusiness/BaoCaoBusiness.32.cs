@@ -7,7 +7,7 @@ using Business.Business;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public List<TCTEMau03TCMR> LayDuLieuBaoCao_03TCMR_02_NgaySinh_New(BaoCaoSearchBO SearchParam)
         {

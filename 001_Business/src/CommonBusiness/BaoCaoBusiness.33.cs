@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 
 

@@ -14,7 +14,7 @@ using Nest;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public List<GiaoDichSoQuanLyBO> LayDuLieuSoQuanLyVacxinBKT(BaoCaoSearchBO SearchParam)
         {

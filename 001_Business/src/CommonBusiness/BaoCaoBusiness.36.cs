@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds one report entry per area (province or district), and each entry lists every TCMR

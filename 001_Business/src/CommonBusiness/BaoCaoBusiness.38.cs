@@ -10,7 +10,7 @@ using System.Runtime.Serialization.Json;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {       
         public List<SoLieuBomKimTiemBO> BaoCaoSuDungVacxin(BaoCaoSearchBO SearchParam)
         {

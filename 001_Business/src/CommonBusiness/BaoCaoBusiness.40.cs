@@ -16,7 +16,7 @@ namespace Business.CommonBusiness
     /// Report queries run as raw SQL through the inherited context rather than through the generic
     /// entity set.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per lot held by the facility's warehouses up to TOI_NGAY. The movement

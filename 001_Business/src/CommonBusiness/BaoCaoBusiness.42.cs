@@ -14,7 +14,7 @@ namespace Business.CommonBusiness
     /// This class builds the immunization stock report. The SQL is assembled as text, and its
     /// values are passed through Dapper parameters.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// baocao

@@ -10,7 +10,7 @@ namespace Business.CommonBusiness
     /// Report queries for the province-level immunisation forms. The SQL runs through the Query
     /// helper inherited from GenericBussiness.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns the district breakdown and year-to-date totals for SearchParam.TinhId between

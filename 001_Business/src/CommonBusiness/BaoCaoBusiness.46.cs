@@ -4,7 +4,7 @@ using System.Linq;
 
 using Dapper;
 using System.Data;
-using static Business.CommonBusiness.BaoCao;
+using Business.CommonBusiness.BaoCao;
 
 namespace Business.CommonBusiness
 {

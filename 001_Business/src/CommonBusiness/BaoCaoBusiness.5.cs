@@ -14,8 +14,7 @@ using MongoDB.Bson.Serialization.Attributes;
 using MongoDB.Bson.Serialization.Serializers;
 using MongoDB.Driver.Linq;
 using Elasticsearch.Net;
-using static Business.CommonBusiness.Elasticsearch;
-using static Business.CommonBusiness.ElasticsearchSearch;
+using Business.CommonBusiness.Elasticsearch;
 
 namespace Business.CommonBusiness
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using static Model.TienIch;
 using Oracle.ManagedDataAccess.Client;
 
 

@@ -10,7 +10,7 @@ namespace Business.CommonBusiness
     /// Report service that builds one Oracle query per call for the pregnant-women tetanus and
     /// newborn-death report, using Dapper parameters for all user-supplied values.
     /// </summary>
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per sub-area of the chosen level, sorted by Vietnamese name, followed by

@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 
 namespace Business.CommonBusiness
 {
-    public partial class BaoCaoBusiness : GenericBussiness<Model.Models.TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds the tetanus report rows for the vaccination sites under one parent site. It

@@ -7,7 +7,7 @@ using System.Text;
 using Dapper;
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         #region 05 KQPNCT TW và KV theo năm
         public List<TPPNCoThaiMau05KQPNCT> LayDuLieuBaoCao_05KQPNCT_TiemDuocTWKV(BaoCaoSearchBO SearchParam)

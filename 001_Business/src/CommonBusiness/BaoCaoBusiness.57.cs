@@ -13,7 +13,7 @@ namespace Business.CommonBusiness
     /// Report queries for the registry, using the base class's Query helper to run raw Oracle SQL
     /// through Dapper.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per area at the level below the most specific area id given. Each row

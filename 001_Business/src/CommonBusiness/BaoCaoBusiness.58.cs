@@ -18,7 +18,7 @@ namespace Business.CommonBusiness
     /// Report queries for the 06/BC-TCMR form. Each method builds one Oracle statement out of
     /// pieces, and the pieces have to agree with each other (see the LoaiDoiTuong notes).
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         #region bao cao 06/BC-TCMR
         /// <summary>

@@ -9,7 +9,7 @@ using Dapper;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Business.CommonBusiness.BaoCao;
-using static Model.TCMR.TCMR_TYPE;
+using Model.TCMR;
 
 namespace Business.CommonBusiness
 {

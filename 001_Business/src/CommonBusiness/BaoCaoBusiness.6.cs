@@ -9,7 +9,7 @@ using Business.Business;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public List<PL07SuDungVacxinBO> BaoCaoPL07SuDungVacxinMoRongTrongDiaBan(BaoCaoSearchBO SearchParam, string type)
         {

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace Business.CommonBusiness {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung> {
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung> {
         /// <summary>
         /// Builds one row per child, with the date of each recorded dose, for children whose doses
         /// fall inside the selected facility scope. Any exception is caught and an empty list is

@@ -12,7 +12,7 @@ using Z.EntityFramework.Plus;
 namespace Business.CommonBusiness
 {
 
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per direct child facility of SearchParam.CoSoId. Each row holds the

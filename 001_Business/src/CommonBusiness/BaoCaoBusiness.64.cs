@@ -16,7 +16,7 @@ namespace Business.CommonBusiness
     /// Report queries over vaccination units. Each public method returns one row per top-level unit
     /// in cs_temp, with children registered and doses given summed per province.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds the provincial report with the default connection. The SQL must stay the same as
@@ -354,7 +354,7 @@ namespace Business.CommonBusiness
         /// This overload is the same report, but it passes cnn.NIIS_VALUE through to Query. The SQL
         /// must be kept the same as in the overload above.
         /// </summary>
-        public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapKVTWThemNgaySinh(TCMR.TCMR_TYPE cnn, GetKetQuaTiemVGBViewBO SearchParam)
+        public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapKVTWThemNgaySinh(Model.TCMR.TCMR_TYPE cnn, GetKetQuaTiemVGBViewBO SearchParam)
         {
             try
             {

@@ -12,7 +12,7 @@ namespace Business.CommonBusiness
     /// Report queries for the childhood vaccination summary; each method builds Oracle SQL and runs
     /// it through the inherited Query helper with Dapper parameters.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per area at the chosen level, including areas with no doses or no

@@ -16,7 +16,7 @@ namespace Business.CommonBusiness
     using System.Linq;
     using System.Security.Cryptography;
     using System.Web.WebSockets;
-    using static FilterBO.QLVB.FilterBO;
+    using global::Business.CommonBusiness.BaoCao;
 
     public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {

@@ -8,7 +8,7 @@ using Business.Business;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public List<ThongKeSoLieuTiemMoiBO> ThongKeSoLieuTiem(BaoCaoSearchBO SearchParam)
         {

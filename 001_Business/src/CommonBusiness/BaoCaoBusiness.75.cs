@@ -1,6 +1,7 @@
 using AutoMapper;
 using Business.Business;
-using Business.Business.GiaoDichBusiness;
+using Business.DTO.WebForm;
+using static Business.Business.GiaoDichBusiness;
 using Business.CommonBusiness;
 using Dapper;
 using DAL;

@@ -1,4 +1,5 @@
 using Business.Business;
+using Business.DTO.WebForm;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
 using log4net;
@@ -12,7 +13,7 @@ namespace Business.CommonBusiness
     /// Report logic for vaccine and supply usage, built on GenericBussiness so it can use its Query
     /// helper.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 
         /// <summary>

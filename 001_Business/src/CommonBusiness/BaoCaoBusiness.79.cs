@@ -21,10 +21,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
 using Z.EntityFramework.Plus;
-using static Business.AdminOrgSettingsBusiness.AdminOrgSettingsBusiness;
-using static Business.BNVaccineRegistrationBusiness.BNVaccineRegistrationBusiness.MM01AND02BO;
-using static Common.Constants_Cache;
-using static DAL.DAOModel.HIS130Respons;
 
 namespace Business.CommonBusiness
 {

@@ -15,7 +15,7 @@ using Business.Business;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         #region Báo cáo tình hình sử dụng vắc xin dụng cụ TCMR tại tuyến dưới
         public List<TinhHinhSuDungVacxinDungCuTiemChung> BaoCaoTinhHinhSuDungVacxinDungCuTCMRTaiTuyenDuoi(BaoCaoSearchBO SearchParam, string type)

@@ -10,7 +10,7 @@ using Nest.JsonNetSerializer;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness
+    public partial class BaoCaoBusiness
         : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         private QueryContainer BuildQueryContainerAdvancedImportGop(QueryContainerDescriptor<GIAODICH> query, BaoCaoSearchBO SearchParam, List<string> dskho, bool BaoCaoPN = false)
         {

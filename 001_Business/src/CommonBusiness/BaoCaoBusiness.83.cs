@@ -96,7 +96,7 @@ namespace Business.CommonBusiness
 
         #region 01 - Báo cáo 01/KNTTCMR - Tiem dung cu
 
-        public List<TCTETCDD> LayDuLieuBaoCao_01KN1TTCMR_TCDD(TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
+        public List<TCTETCDD> LayDuLieuBaoCao_01KN1TTCMR_TCDD(Model.TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
         {
             string query = "SELECT AllLocation.TEN_DIA_PHUONG AS TEN_DIA_PHUONG, NVL2(DATA2.SO_TCDD,DATA2.SO_TCDD,0) AS SO_TCDD,NVL2(DATA2.SO_TIEM_DU_8MUI,DATA2.SO_TIEM_DU_8MUI,0) AS SO_TIEM_DU_8MUI ";
             query += "FROM (SELECT ";
@@ -148,7 +148,7 @@ namespace Business.CommonBusiness
 
         #region 02 - Báo cáo 01/KNTTCMR - Doi Tuong Dang Tiem
         
-        public List<BaoCaoSoDoiTuongBO> LayDuLieuBaoCao_01KN1TTCMR_SoDoiTuong(TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
+        public List<BaoCaoSoDoiTuongBO> LayDuLieuBaoCao_01KN1TTCMR_SoDoiTuong(Model.TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
         {
             // YEAR is written straight into the SQL text as the NAM column. This is safe to inline
             // only because YEAR is numeric.
@@ -198,7 +198,7 @@ namespace Business.CommonBusiness
 
         #region 03 - Báo cáo 01/KNTTCMR - BVUVSS
 
-        public List<TCTEBVUVSS> LayDuLieuBaoCao_01KN1TTCMR_BVUVSS(TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
+        public List<TCTEBVUVSS> LayDuLieuBaoCao_01KN1TTCMR_BVUVSS(Model.TCMR.TCMR_TYPE cnn, BaoCaoSearchBO SearchParam)
         {
             string query = "SELECT AllLocation.TEN_DIA_PHUONG AS TEN_DIA_PHUONG,  NVL2(DATA2.SO_TRE_DUOC_BAO_VE_UVSS,DATA2.SO_TRE_DUOC_BAO_VE_UVSS,0) AS SO_TRE_DUOC_BAO_VE_UVSS  ";
             query += "FROM (SELECT ";

@@ -5,8 +5,6 @@ using System.Web;
 using Business.Business;
 using Model;
 using Model.TCMR;
-using ChoYKien = Business.CommonBusiness.BaoCao.ChoYKien;
-using SearchBaoCaoBO = Business.CommonBusiness.BaoCao.SearchBaoCaoBO;
 using Business.CommonBusiness.BaoCao;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;

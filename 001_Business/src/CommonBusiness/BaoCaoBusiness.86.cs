@@ -12,7 +12,7 @@ namespace Business.CommonBusiness
     /// Report queries for immunization data. Each method builds one Oracle statement whose rows
     /// come from the location list, with per-location counts left-joined onto it.
     /// </summary>
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Returns one row per locality from BuildQueryAllLocations. Counts come from seven grouped

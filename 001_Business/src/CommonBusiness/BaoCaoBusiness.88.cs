@@ -20,7 +20,7 @@ using Hl7.Fhir.Model;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung> 
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung> 
     {
         public async Task<List<BaoCaoTT34BOMau2>> LayDuLieuBaoCao_TT34_Mau02_Async(BaoCaoSearchBO SearchParam)
         {

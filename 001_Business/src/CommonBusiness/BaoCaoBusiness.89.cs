@@ -12,7 +12,7 @@ using Business.CommonBusiness.BaoCao;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
 
         public async Task<List<BaoCaoTT34BOMau1>> LayDuLieuBaoCao_TT34_Mau01_Async(BaoCaoSearchBO SearchParam)

@@ -15,7 +15,7 @@ namespace Business.CommonBusiness
     /// Builds the per-vaccine usage report for facilities below the requesting one. Each call fills
     /// only one figure; the caller runs it once per figure and combines the rows.
     /// </summary>
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
 
     {
         /// <summary>

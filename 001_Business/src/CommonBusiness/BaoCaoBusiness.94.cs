@@ -18,11 +18,10 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using static Business.CommonHelper.CommonNames;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         #region Cung cap dich vu tin nhan nhac co tiem chung tu dong
         public async Task<Tuple<string, string>> DangKyDichVuVAS(string _hoten, string _ngay_sinh,

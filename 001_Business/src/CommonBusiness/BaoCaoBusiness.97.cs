@@ -17,7 +17,7 @@ using System.Security.Cryptography;
 
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         /// <summary>
         /// Builds receipt rows for one store and one item over [tuNgay, toiNgay) from the receipt

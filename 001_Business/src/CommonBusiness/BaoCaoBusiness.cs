@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 namespace Business.CommonBusiness
 {
-    public class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
+    public partial class BaoCaoBusiness : Business.GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
     {
         public BaoCaoBusiness(Model.TCMR.Entities context = null)
       : base(null)

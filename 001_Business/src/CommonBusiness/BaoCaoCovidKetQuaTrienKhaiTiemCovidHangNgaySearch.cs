@@ -2,7 +2,6 @@ using DAL;
 using DAL.Mongo;
 using MongoDB.Driver;
 using System.Collections.Generic;
-using static DAL.DbConnection.DbContext;
 
 namespace Business.CommonBusiness
 {

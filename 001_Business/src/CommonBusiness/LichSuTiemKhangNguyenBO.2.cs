@@ -6,7 +6,7 @@ namespace Business.CommonBusiness
     /// TEN_CO_SO_CAP_NHAT and STT_DPT_VGB_HIB. Per-antigen queries fill KHANG_NGUYEN_ID,
     /// TEN_KHANG_NGUYEN and STT instead, so the other group keeps its default value.
     /// </summary>
-    public class LichSuTiemKhangNguyenBO
+    public partial class LichSuTiemKhangNguyenBO
     {
         public decimal LICH_SU_TIEM_ID { get; set; }
         public string NGAY_TIEM { get; set; }

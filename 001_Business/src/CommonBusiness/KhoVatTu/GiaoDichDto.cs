@@ -1,4 +1,5 @@
 using Business.DTO;
+using Business.CommonBusiness.Elasticsearch;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
