@@ -43,4 +43,17 @@ BEGIN
   RETURN CAST(s AS DOUBLE);
 END;
 //
+-- Oracle Text CONTAINS(column, '{phrase}') as the searches call it (the stub renames the call): 100 when the
+-- text holds the phrase's words in a row, case aside, else 0
+CREATE OR REPLACE FUNCTION ORA_CONTAINS(t CLOB, q VARCHAR2) RETURN INT DETERMINISTIC AS
+  p VARCHAR2(4000);
+BEGIN
+  p := TRIM(REGEXP_REPLACE(q, '[{}]', ''));
+  IF t IS NULL OR p IS NULL THEN
+    RETURN 0;
+  END IF;
+  p := REGEXP_REPLACE(REGEXP_REPLACE(LOWER(p), '([][.^$|?*+()\\\\])', '\\\\\\1'), '\\s+', '\\\\s+');
+  RETURN CASE WHEN LOWER(t) REGEXP CONCAT('(^|\\W)', p, '($|\\W)') THEN 100 ELSE 0 END;
+END;
+//
 DELIMITER ;

@@ -27,7 +27,7 @@ namespace Oracle.ManagedDataAccess.EntityFramework
             if (tree is DbQueryCommandTree q)
                 tree = new DbQueryCommandTree(q.MetadataWorkspace, q.DataSpace, q.Query.Accept(new ConcatRewriter()), false, q.UseDatabaseNullSemantics, q.DisableFilterOverProjectionSimplificationForCustomFunctions);
             var tsql = Sql.CreateCommandDefinition(manifest, tree).CreateCommand();
-            var cmd = new OracleCommand(TSqlToMariaDb.Translate(tsql.CommandText)) { CommandType = tsql.CommandType, BindByName = true };
+            var cmd = new OracleCommand(TSqlToMariaDb.Translate(tsql.CommandText)) { CommandType = tsql.CommandType, BindByName = true, Batch = true };
             foreach (DbParameter p in tsql.Parameters)
                 cmd.Parameters.Add(new OracleParameter(p.ParameterName, p.Value) { DbType = p.DbType, Size = p.Size, IsNullable = p.IsNullable });
             return CreateCommandDefinition(cmd);

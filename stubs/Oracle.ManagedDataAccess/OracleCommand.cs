@@ -1,6 +1,7 @@
 // Stand-in for Oracle.ManagedDataAccess.Client.OracleCommand, written from the project's callers:
 // Oracle ":name" bind variables become MySqlConnector parameters, bound by position unless BindByName
-// (as ODP.NET does), and ArrayBindCount runs the statement once per array element.
+// (as ODP.NET does), and ArrayBindCount runs the statement once per array element; OracleSql rewrites
+// the Oracle constructs that MariaDB lacks.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -28,6 +29,8 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>When above 0, each parameter's Value is an array of this length and the statement runs once per element.</summary>
         public int ArrayBindCount { get; set; }
         public new OracleConnection Connection { get; set; }
+        /// <summary>Set by the EF provider for its own ';'-separated statements; Oracle runs one statement per command.</summary>
+        internal bool Batch { get; set; }
         protected override DbConnection DbConnection { get => Connection; set => Connection = (OracleConnection)value; }
         public new OracleParameterCollection Parameters => _params;
         protected override DbParameterCollection DbParameterCollection => _params;
@@ -40,7 +43,7 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>EF keeps one command per query plan and runs clones of it.</summary>
         public object Clone()
         {
-            var c = new OracleCommand(CommandText, Connection) { CommandType = CommandType, CommandTimeout = CommandTimeout, BindByName = BindByName, Transaction = Transaction };
+            var c = new OracleCommand(CommandText, Connection) { CommandType = CommandType, CommandTimeout = CommandTimeout, BindByName = BindByName, Transaction = Transaction, Batch = Batch };
             foreach (OracleParameter p in _params) c._params.Add(p.Clone());
             return c;
         }
@@ -66,6 +69,7 @@ namespace Oracle.ManagedDataAccess.Client
                 return "@__b" + (bound.Count - 1);
             });
             if (!BindByName && bound.Count < _params.Count) throw new InvalidOperationException("ORA-01036: illegal variable name/number");
+            if (CommandType == CommandType.Text) sql = OracleSql.Translate(sql, Batch);
             var c = new MySqlCommand(sql, Connection.Inner) { CommandTimeout = CommandTimeout, CommandType = CommandType };
             for (int i = 0; i < bound.Count; i++) c.Parameters.Add(bound[i].ToMySql("@__b" + i, row));
             return c;
