@@ -4,6 +4,7 @@ using Business.CommonBusiness.Elasticsearch;
 using Dapper;
 using Model;
 using Model.TCMR;
+using Nest;
 using System;
 using System.Collections.Generic;
 using System.IO;

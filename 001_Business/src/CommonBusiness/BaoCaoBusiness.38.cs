@@ -488,10 +488,10 @@ namespace Business.CommonBusiness
 
             // Grouping keeps the SQL order, so areas and their supplies come out in the order of
             // the ORDER BY. One output entry is made per area id and name pair.
-            IEnumerable<IGrouping<mp<string, string>, SuDungBomKimTiemBO>> pds = this.Query<SuDungBomKimTiemBO>(sql, dp).ToList()
-             .GroupBy(z => new mp<string, string>(z.DIA_PHUONG_ID, z.TEN_DIA_PHUONG));
+            var pds = this.Query<SuDungBomKimTiemBO>(sql, dp).ToList()
+             .GroupBy(z => new { z.DIA_PHUONG_ID, z.TEN_DIA_PHUONG });
             List<SoLieuBomKimTiemBO> results = new List<SoLieuBomKimTiemBO>();
-            foreach (IGrouping<mp<string, string>, SuDungBomKimTiemBO> p in pds)
+            foreach (var p in pds)
             {
                 SoLieuBomKimTiemBO sl = new SoLieuBomKimTiemBO();
                 sl.TEN_DIA_PHUONG = p.Key.TEN_DIA_PHUONG;

@@ -255,5 +255,84 @@ namespace Business.CommonBusiness
             System.Console.WriteLine(kq);
             return kq;
         }
+
+        /// <summary>
+        /// The warehouse's transactions in [tuNgay, toiNgay] on either side that hold a line of item
+        /// vt, newest first.
+        /// </summary>
+        private ISearchRequest TruyVanGiaoDichTheoVatTu(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt)
+        {
+            return s.Index(index).Type(type).Size(1000)
+                .Query(q => q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay.ToUniversalTime()).LessThanOrEquals(toiNgay.ToUniversalTime()))
+                    && q.Term(c => c.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Value(vt.VAT_TU_ID))
+                    && q.Bool(b => b.Should(bs => bs.Term(p => p.KHO_NHAP_ID, kho.KHO_ID), bs => bs.Term(p => p.KHO_XUAT_ID, kho.KHO_ID))))
+                .Sort(ss => ss.Descending(p => p.NGAY_GIAO_DICH));
+        }
+
+        // Transaction kinds: 1 to 3 bring stock into KHO_NHAP_ID; 4 allocates, 5 uses, 6 destroys,
+        // and 4 to 8 all take stock out of KHO_XUAT_ID.
+        private static readonly int[] LoaiNhap = { 1, 2, 3 };
+        private static readonly int[] LoaiXuat = { 4, 5, 6, 7, 8 };
+
+        /// <summary>
+        /// Transactions of the given kinds on one side of the warehouse (receiving when nhap) with
+        /// a line of item vt (and of lot gdvt when given), dated before denNgay, or in
+        /// [tuNgay, denNgay] when tuNgay is given.
+        /// </summary>
+        private static ISearchRequest TruyVanGiaoDich(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, bool nhap, int[] loai,
+            DateTime? tuNgay, DateTime denNgay, Model.TCMR.VAT_TU vt, GiaoDichVatTuBO gdvt)
+        {
+            return s.Index(index).Type(type).Size(100).Query(q =>
+            {
+                var ngay = tuNgay.HasValue
+                    ? q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay.Value.ToUniversalTime()).LessThanOrEquals(denNgay.ToUniversalTime()))
+                    : q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).LessThan(denNgay.ToUniversalTime()));
+                var kq = ngay
+                    && (nhap ? q.Term(p => p.KHO_NHAP_ID, kho.KHO_ID) : q.Term(p => p.KHO_XUAT_ID, kho.KHO_ID))
+                    && q.Terms(c => c.Field(p => p.LOAI_GIAO_DICH).Terms(loai))
+                    && q.Term(c => c.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Value(vt.VAT_TU_ID));
+                return gdvt == null ? kq : kq && q.Term(c => c.Field("DANH_SACH_GIAO_DICH_VAT_TU.SO_LO").Value(gdvt.SO_LO));
+            });
+        }
+
+        private ISearchRequest TruyVanNhapThangTruoc(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt, GiaoDichVatTuBO gdvt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, true, LoaiNhap, null, tuNgay, vt, gdvt);
+        }
+
+        private ISearchRequest TruyVanHuyThangTruoc(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt, GiaoDichVatTuBO gdvt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, false, new[] { 6 }, null, tuNgay, vt, gdvt);
+        }
+
+        private ISearchRequest TruyVanNhapHienCon(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt, GiaoDichVatTuBO gdvt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, true, LoaiNhap, null, toiNgay, vt, gdvt);
+        }
+
+        private ISearchRequest TruyVanXuatHienCon(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt, GiaoDichVatTuBO gdvt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, false, LoaiXuat, null, toiNgay, vt, gdvt);
+        }
+
+        private ISearchRequest TruyVanNhapKho(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, true, LoaiNhap, tuNgay, toiNgay, vt, null);
+        }
+
+        private ISearchRequest TruyVanCapPhat(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, false, new[] { 4 }, tuNgay, toiNgay, vt, null);
+        }
+
+        private ISearchRequest TruyVanSuDung(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, false, new[] { 5 }, tuNgay, toiNgay, vt, null);
+        }
+
+        private ISearchRequest TruyVanHuy(SearchDescriptor<GiaoDichElasticBO> s, string index, string type, Model.TCMR.KHO kho, DateTime tuNgay, DateTime toiNgay, Model.TCMR.VAT_TU vt)
+        {
+            return TruyVanGiaoDich(s, index, type, kho, false, new[] { 6 }, tuNgay, toiNgay, vt, null);
+        }
     }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using Oracle.ManagedDataAccess.Client;
+using static Business.CommonBusiness.ENums;
 
 
 namespace Business.CommonBusiness

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Business.Business;
 using Business.DTO.WebForm;
-using static Business.Business.GiaoDichBusiness;
 using Business.CommonBusiness;
 using Dapper;
 using DAL;

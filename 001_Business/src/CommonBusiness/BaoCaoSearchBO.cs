@@ -231,5 +231,25 @@ namespace Business.CommonBusiness
         public int LOAI_NGAY_TIEM { get; set; }
 
         public int LOAI_NGAY_SINH { get; set; }
+
+        /// <summary>
+        /// Filters of the stock-transaction searches: unit of measure, the warehouses a transfer
+        /// takes from, goes to and is received at, and the approval date range.
+        /// </summary>
+        public int LOAI_DVT { get; set; }
+        public int KHO_LAY_VAC_XIN_ID { get; set; }
+        public int KHO_CHUYEN_DEN_ID { get; set; }
+        public int KHO_CHUYEN_NHAN_DEN_ID { get; set; }
+        public string DATE_FROM { get; set; }
+        public string DATE_TO { get; set; }
+
+        /// <summary>
+        /// Range on the transaction time, as numbers, the transaction kinds to export, and the
+        /// page (from 1) of PageSize transactions to read.
+        /// </summary>
+        public long FromDate { get; set; }
+        public long ToDate { get; set; }
+        public List<int> lGDExport { get; set; }
+        public int CurrentPage { get; set; }
     }
 }

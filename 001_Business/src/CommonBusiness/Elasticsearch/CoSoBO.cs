@@ -24,6 +24,11 @@ namespace Business.CommonBusiness.Elasticsearch
         public string TENCOSO { get; set; }
         public int? XA_ID { get; set; }
         public int COSO_ID { get; set; }
+        /// <summary>
+        /// Name of the place the facility reports for, and the ids of its direct children.
+        /// </summary>
+        public string TEN_DIAPHUONG { get; set; }
+        public List<int> COSO_CON { get; set; }
     }
 
     /// <summary>
@@ -173,6 +178,10 @@ namespace Business.CommonBusiness.Elasticsearch
         public string TEN_VAT_TU { get; set; }
         public int? IS_ACTIVE { get; set; }
         public int? TCMR { get; set; }
+        /// <summary>
+        /// Vaccine or supply kind, matched against the report's LOAI_VAC_XIN.
+        /// </summary>
+        public short VACXINDUNGCU { get; set; }
     }
 
     public class NHASANXUAT
@@ -204,6 +213,17 @@ namespace Business.CommonBusiness.Elasticsearch
         /// Non-nullable, so a line read without HAN_DUNG holds DateTime.MinValue.
         /// </summary>
         public DateTime HAN_DUNG { get; set; }
+        /// <summary>
+        /// Goods details of the line as the allocation report reads them.
+        /// </summary>
+        public int LOAI_HANG_HOA_ID { get; set; }
+        public string NHOM_HANG_HOA { get; set; }
+        public string TEN_HANG_HOA { get; set; }
+        public int? HANG_SAN_XUAT_ID { get; set; }
+        public string NUOC_NHA_SAN_XUAT { get; set; }
+        public DateTime? NGAY_HET_HAN { get; set; }
+        public string HAN_BAO_QUAN_SU_DUNG { get; set; }
+        public string DON_VI { get; set; }
     }
     public class ResultLine
     {
@@ -216,6 +236,17 @@ namespace Business.CommonBusiness.Elasticsearch
         /// Non-nullable like the line's HAN_DUNG, so an unset value is DateTime.MinValue.
         /// </summary>
         public DateTime HAN_DUNG { get; set; }
+        /// <summary>
+        /// Goods details of a manufacturer line of the allocation report; NgayHetHan is dd/MM/yyyy.
+        /// </summary>
+        public int HangSanXuatID { get; set; }
+        public int LoaiHangHoaID { get; set; }
+        public string NhomHangHoa { get; set; }
+        public string SoLo { get; set; }
+        public string NgayHetHan { get; set; }
+        public string TenLoaiHangHoa { get; set; }
+        public string HanBaoQuanSuDung { get; set; }
+        public string Donvi { get; set; }
     }
     public class GIAODICH
     {
@@ -230,6 +261,7 @@ namespace Business.CommonBusiness.Elasticsearch
         public int IS_ACTIVE { get; set; }
         public List<DANHSACHGIAODICHVATTU> DANH_SACH_GIAO_DICH_VAT_TU { get; set; }
         public string type { get; set; }
+        public DateTime NGAY_PHAT_SINH { get; set; }
     }
     /// <summary>
     /// Same as GIAODICH without KHO_XUAT_ID and NHA_CUNG_CAP. Only KHO_NHAP_ID is carried.

@@ -71,6 +71,18 @@ namespace Business.CommonBusiness.Elasticsearch
 
         public int ACTION_TYPE { get; set; }
         public string type { get; set; }
+        /// <summary>
+        /// Start of the period the transaction counts in, and the request slip it answers.
+        /// </summary>
+        public DateTime NGAY_BAT_DAU { get; set; }
+        public int PHIEU_YEU_CAU_ID { get; set; }
+        /// <summary>
+        /// Time the stock movement was entered, its month as yyyyMM (THOI_GIAN.convertMONTH_YEAR),
+        /// and the vaccine and supply lines of a usage record.
+        /// </summary>
+        public DateTime THOI_GIAN_NHAP { get; set; }
+        public long THANG_NAM { get; set; }
+        public List<GiaoDichVatTuBO> DANH_SACH_VAC_XIN_VAT_TU_SO { get; set; }
     }
 
     public class GiaoDichVatTuBO
