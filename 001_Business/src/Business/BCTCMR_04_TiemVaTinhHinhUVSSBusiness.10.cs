@@ -9,7 +9,7 @@ using System.Dynamic;
 using Dapper;
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
         public List<UonVanPhuNu> LayDuLieuBaoCao_UonVanPhuNu_New(GetTcte02InputViewBO SearchParam)
         {

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 using Dapper;
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
         public List<SoTiemUonVanA23PhuNuBO> GetAllDoiTuongA23PhuNuTiemVacXinUonVan(GetTcte02InputViewBO SearchParam)  
         {

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
         public List<CommonBusiness.SoTiemUonVanA23PhuNuBO> GetAllDoiTuongA23PhuNuTiemVacXinUonVanTheoTuanThai(
             CommonBusiness.BaoCao.GetTcte02InputViewBO SearchParam)

@@ -14,7 +14,7 @@ namespace Business.Business
     /// Builds the tetanus-vaccination and neonatal-tetanus report for women, with one row per area
     /// of the level chosen in the search parameters.
     /// </summary>
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
     {
         /// <summary>
         /// SearchParam.TuNgay and ToiNgay are bound as strings and parsed in SQL as DD/MM/YYYY.

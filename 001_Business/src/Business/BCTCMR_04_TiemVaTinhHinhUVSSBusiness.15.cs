@@ -16,7 +16,7 @@ namespace Business.Business
         /// tetanus doses spread into slots 1 to 5; a woman whose rows differ in
         /// TINH_TRANG_MANG_THAI comes out as more than one row.
         /// </summary>
-        public List<SoTiemUonVanA23PhuNuBO> GetAllDoiTuongA23PhuNuTiemVacXinUonVanTheoTuanThai(Model.TCMR.TCMR_TYPE cnn, BaoCao.GetTcte02InputViewBO SearchParam)
+        public List<SoTiemUonVanA23PhuNuBO> GetAllDoiTuongA23PhuNuTiemVacXinUonVanTheoTuanThai(Model.TCMR.TCMR_TYPE cnn, CommonBusiness.BaoCao.GetTcte02InputViewBO SearchParam)
         {
             var donViQuery = "";
             // A commune id takes precedence over CapId; otherwise CapId 3, 2, 1 and 0 pick

@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
 
         /// <summary>

@@ -1,6 +1,6 @@
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
         /// <summary>
         /// Chooses the locality columns by CAP_ID: 0 or 1 uses province columns, 2 uses district

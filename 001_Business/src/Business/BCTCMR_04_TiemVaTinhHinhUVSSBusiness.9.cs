@@ -8,7 +8,7 @@ namespace Business.Business
     /// Report query for tetanus vaccination of women, plus neonatal deaths and neonatal tetanus,
     /// grouped per commune, district or province.
     /// </summary>
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {
         /// <summary>
         /// Returns one row per place in the chosen scope, ordered by place name. A place with no

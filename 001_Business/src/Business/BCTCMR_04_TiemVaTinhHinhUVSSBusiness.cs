@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
     {
         /// <summary>
         /// The base class is given no context here. The repository is built on the caller's context

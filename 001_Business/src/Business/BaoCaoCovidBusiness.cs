@@ -1601,7 +1601,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
         /// 0 for units that did not report. Rows that have no facility id are appended after them
         /// with a null COSO_ID, so entries typed in by name are still listed.
         /// </summary>
-        public List<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay> GetDSKetQuaTrienKhaiTiemCovidHangNgay(
+        public List<KetQuaTrienKhaiTiemCovidHangNgaySaveBO> GetDSKetQuaTrienKhaiTiemCovidHangNgay(
             BaoCaoCovidKetQuaTrienKhaiTiemCovidHangNgaySearch searchParams,
             COSOTIEMCHUNG coso)
         {
@@ -1797,7 +1797,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
                     and bcct.coso_id is null
                         
                     ";
-            return this.Query<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay>(sqlKetQua, parameters).ToList();
+            return this.Query<KetQuaTrienKhaiTiemCovidHangNgaySaveBO>(sqlKetQua, parameters).ToList();
 
         }
 
@@ -1807,7 +1807,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
         /// day itself is excluded. For example, 10/03 sums 1–9 March plus January and February.
         /// Rows with no facility id are always included.
         /// </summary>
-        public BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay GetCongDonKetQuaTrienKhaiTiemCovidHangNgay(
+        public KetQuaTrienKhaiTiemCovidHangNgaySaveBO GetCongDonKetQuaTrienKhaiTiemCovidHangNgay(
             BaoCaoCovidKetQuaTrienKhaiTiemCovidHangNgaySearch searchParams,
             COSOTIEMCHUNG coso)
         {
@@ -1947,7 +1947,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
                         and (((bchn.ngay < :ngay and bchn.thang = :thang) or bchn.thang < :thang) and bchn.nam = :nam and bchn.cap = :cap))
                         and (bcct.coso_id in (select id from DiaBanTemp) or bcct.coso_id is null)
                     ";
-            var data = this.Query<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay>(sqlKetQua, parameters).ToList();
+            var data = this.Query<KetQuaTrienKhaiTiemCovidHangNgaySaveBO>(sqlKetQua, parameters).ToList();
             // Always one row, because the aggregate query has no GROUP BY.
             return data.FirstOrDefault();
         }
@@ -1955,7 +1955,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
         /// The same listing as GetDSKetQuaTrienKhaiTiemCovidHangNgay, without the appended rows
         /// that have no facility id.
         /// </summary>
-        public List<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay> GetDSKetQuaTrienKhaiTiemCovidHangNgay_Tao(
+        public List<KetQuaTrienKhaiTiemCovidHangNgaySaveBO> GetDSKetQuaTrienKhaiTiemCovidHangNgay_Tao(
             BaoCaoCovidKetQuaTrienKhaiTiemCovidHangNgaySearch searchParams,
             COSOTIEMCHUNG coso)
         {
@@ -2123,7 +2123,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
                         ) bccovid on bccovid.id = db.id
                         
                     ";
-            return this.Query<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay>(sqlKetQua, parameters).ToList();
+            return this.Query<KetQuaTrienKhaiTiemCovidHangNgaySaveBO>(sqlKetQua, parameters).ToList();
 
         }
         /// <summary>
@@ -2132,7 +2132,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
         /// 3 reports, and roles 0 and 1 list provinces and read level 2 reports. Any other role
         /// leaves the area query empty.
         /// </summary>
-        public List<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay> GetTongHopKetQuaTrienKhaiTiemCovidHangNgay(
+        public List<KetQuaTrienKhaiTiemCovidHangNgaySaveBO> GetTongHopKetQuaTrienKhaiTiemCovidHangNgay(
             string THANG_BAO_CAO,
             string NGAY,
             string THANG,
@@ -2291,7 +2291,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
                         ) bccovid on bccovid.id = db.id
                         
                     ";
-            return this.Query<BC_COVID_KetQuaTrienKhaiTiemCovidHangNgay>(sqlKetQua, parameters).ToList();
+            return this.Query<KetQuaTrienKhaiTiemCovidHangNgaySaveBO>(sqlKetQua, parameters).ToList();
 
         }
 

@@ -1,5 +1,7 @@
 using Business.CommonBusiness;
 using Dapper;
+using ThongKe = Business.CommonBusiness.ThongKe;
+using TaoBaoCaoTheoNgay = Business.CommonBusiness.TaoBaoCaoTheoNgay;
 using Model;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;

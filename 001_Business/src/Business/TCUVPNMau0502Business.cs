@@ -13,7 +13,6 @@ using Oracle.ManagedDataAccess.Client;
 using Dapper;
 using System.Configuration;
 using Business.CommonBusiness;
-using BusinessTCMR = Business.CommonBusiness.TCMR;
 using Business.CommonBusiness.BaoCao;
 using System.Globalization;
 using ModelTCMR = Model.TCMR;
