@@ -3,9 +3,11 @@ using Business.CommonBusiness;
 using Business.CommonBusiness.DichVuTinNhan;
 using Business.CommonBusiness.MongoDB;
 using Business.CommonHelper;
+using static Business.CommonHelper.Constant;
 using Dapper;
 using DAL.Repository;
 using Model.TCMR;
+using TIN_NHAN_MOI_TIEM = Model.TCMR.TIN_NHAN_MOI_TIEM;
 using Nest;
 using NiisCore.Validation;
 using MongoDB.Driver;
@@ -465,10 +467,10 @@ namespace Business.Business
             // placeholder becomes an empty string.
             var soDienThoai = doiTuong.DienThoaiLienHe != null ? "(" + doiTuong.DienThoaiLienHe + ")" : "";
             MauTinNhanBusiness mauTinNhanBusiness = new MauTinNhanBusiness();
-            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (decimal)NoiDungSms.LOAI_TIN_NHAN_MOI_TIEM);
+            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (short)NoiDungSms.LOAI_TIN_NHAN_MOI_TIEM);
             if (string.IsNullOrEmpty(noiDung))
             {
-                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (decimal)NoiDungSms.LOAI_TIN_NHAN_MOI_TIEM);
+                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (short)NoiDungSms.LOAI_TIN_NHAN_MOI_TIEM);
             }
 
             // string.Replace with a null new value removes the placeholder, so missing fields
@@ -485,10 +487,10 @@ namespace Business.Business
             int mauTinNhanDefault = -1;
             var soDienThoai = doiTuong.DienThoaiLienHe != null ? "(" + doiTuong.DienThoaiLienHe + ")" : "";
             MauTinNhanBusiness mauTinNhanBusiness = new MauTinNhanBusiness();
-            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (decimal)NoiDungSms.LOAI_TIN_NHAN_MOI_UONG);
+            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (short)NoiDungSms.LOAI_TIN_NHAN_MOI_UONG);
             if (string.IsNullOrEmpty(noiDung))
             {
-                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (decimal)NoiDungSms.LOAI_TIN_NHAN_MOI_UONG);
+                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (short)NoiDungSms.LOAI_TIN_NHAN_MOI_UONG);
             }
 
             return noiDung.Replace("{HO_TEN}", doiTuong.HoTen).Replace("{DIA_DIEM}", doiTuong.DiaDiemTiem)
@@ -789,10 +791,10 @@ namespace Business.Business
             var soDienThoai = doiTuong.DienThoaiLienHe != null ? "(" + doiTuong.DienThoaiLienHe + ")" : "";
 
             MauTinNhanBusiness mauTinNhanBusiness = new MauTinNhanBusiness();
-            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (decimal)NoiDungSms.LOAI_TIN_NHAN_HUY_TIEM);
+            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (short)NoiDungSms.LOAI_TIN_NHAN_HUY_TIEM);
             if (string.IsNullOrEmpty(noiDung))
             {
-                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (decimal)NoiDungSms.LOAI_TIN_NHAN_HUY_TIEM);
+                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (short)NoiDungSms.LOAI_TIN_NHAN_HUY_TIEM);
             }
 
             // Only name, reason, date, facility and contact placeholders are filled. Other
@@ -817,10 +819,10 @@ namespace Business.Business
             var soDienThoai = doiTuong.DienThoaiLienHe != null ? "(" + doiTuong.DienThoaiLienHe + ")" : "";
 
             MauTinNhanBusiness mauTinNhanBusiness = new MauTinNhanBusiness();
-            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (decimal)NoiDungSms.LOAI_TIN_NHAN_HUY_UONG);
+            var noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(doiTuong.DaiLyID, (short)NoiDungSms.LOAI_TIN_NHAN_HUY_UONG);
             if (string.IsNullOrEmpty(noiDung))
             {
-                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (decimal)NoiDungSms.LOAI_TIN_NHAN_HUY_UONG);
+                noiDung = await mauTinNhanBusiness.GetNoiDungTheoLoaiTinNhan(mauTinNhanDefault, (short)NoiDungSms.LOAI_TIN_NHAN_HUY_UONG);
             }
 
             return noiDung.Replace("{HO_TEN}", doiTuong.HoTen).Replace("{LY_DO}", lyDoHuyLich)

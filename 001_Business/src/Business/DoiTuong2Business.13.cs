@@ -12,7 +12,6 @@ using System.Linq;
 using System.Data;
 using System.Globalization;
 using System.Security.Cryptography;
-using static Business.Mapper.BCTCMRNamMapper;
 using System.Data.SqlClient;
 
 namespace Business.Business
@@ -360,14 +359,14 @@ namespace Business.Business
                         {
                             // BCG ends up holding the LICH_SU_TIEM_ID of the first BCG dose in STT
                             // order that falls inside the period. It stays 0 when there is none.
-                            if (CheckNgay(tungay, denngay, x.NGAY_TIEM) && x.VACXIN_ID == (int)Contains.VACCINE_LAO && BCG == 0)
+                            if (CheckNgay(tungay, denngay, x.NGAY_TIEM) && x.VACXIN_ID == (int)TYPE_OF_KHANG_NGUYEN.LAO && BCG == 0)
                             {
                                 BCG = x.MUI_TIEM_ID;
                             }
                             // VGB4_PLUS holds the first hepatitis B dose with sequence above 3
                             // that falls inside the period. For example, doses with STT 4 and 5
                             // where only STT 5 is in the period give STT 5's id.
-                            if (CheckNgay(tungay, denngay, x.NGAY_TIEM) && x.VACXIN_ID == (int)Contains.VACCINE_VGB_VIEM_GAN_B && x.THU_TU_MUI_TIEM > 3 && VGB4_PLUS == 0)
+                            if (CheckNgay(tungay, denngay, x.NGAY_TIEM) && x.VACXIN_ID == (int)TYPE_OF_KHANG_NGUYEN.VGBSS_VIEM_GAN_B && x.THU_TU_MUI_TIEM > 3 && VGB4_PLUS == 0)
                             {
                                 VGB4_PLUS = x.MUI_TIEM_ID;
                             }
@@ -384,7 +383,7 @@ namespace Business.Business
                                 // column.
                                 switch (VACXIN_ID)
                                 {
-                                    case (int)Contains.VACCINE_VGB_VIEM_GAN_B:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.VGBSS_VIEM_GAN_B:
                                         // Every hepatitis B dose overwrites this column, so it
                                         // ends with the date of the last one in STT order.
                                         soTiemChung.VGBSS = item.NGAY_TIEM;
@@ -430,7 +429,7 @@ namespace Business.Business
                                             }
                                         }
                                         break;
-                                    case (int)Contains.VACCINE_LAO:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.LAO:
                                         // When an in-period BCG dose exists, only its date is
                                         // shown. Otherwise the first BCG dose in STT order is
                                         // kept, and the null check stops later ones from replacing
@@ -443,7 +442,7 @@ namespace Business.Business
                                         break;
                                     // Sequences above 3 all share the fourth column, so the last
                                     // such dose in STT order wins.
-                                    case (int)Contains.VACCINE_BACH_HAU:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.BACH_HAU:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.BACH_HAU_1 = item.NGAY_TIEM;
@@ -461,7 +460,7 @@ namespace Business.Business
                                             soTiemChung.BACH_HAU_4 = item.NGAY_TIEM;
                                         }
                                         break;
-                                    case (int)Contains.VACCINE_HO_GA:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.HO_GA:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.HO_GA_1 = item.NGAY_TIEM;
@@ -479,7 +478,7 @@ namespace Business.Business
                                             soTiemChung.HO_GA_4 = item.NGAY_TIEM;
                                         }
                                         break;
-                                    case (int)Contains.VACCINE_UON_VAN:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.UON_VAN:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.UON_VAN_1 = item.NGAY_TIEM;
@@ -499,7 +498,7 @@ namespace Business.Business
                                         break;
                                     // Hib has three columns only, so doses with sequence above 3
                                     // are not shown.
-                                    case (int)Contains.VACCINE_HIB:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.HIB:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.HIB_1 = item.NGAY_TIEM;
@@ -513,13 +512,13 @@ namespace Business.Business
                                             soTiemChung.HIB_3 = item.NGAY_TIEM;
                                         }
                                         break;
-                                    case (int)Contains.VACCINE_SOI:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.SOI:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.SOI_1 = item.NGAY_TIEM;
                                         }
                                         break;
-                                    case (int)Contains.VACCINE_VIEM_NAO_NHAT_BAN:
+                                    case (int)TYPE_OF_KHANG_NGUYEN.VIEM_NAO_NHAT_BAN:
                                         if (item.THU_TU_MUI_TIEM == 1)
                                         {
                                             soTiemChung.VNNB_1 = item.NGAY_TIEM;

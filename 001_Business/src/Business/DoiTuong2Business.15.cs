@@ -22,7 +22,7 @@ namespace Business.Business
         /// within the period. The result is unsorted across the two sources: status-only rows come
         /// first, then grouped rows in the order the dose query returned them.
         /// </summary>
-        public List<Business.CommonBusiness.SoTiemChungA2KhangNguyenBO> LayDanhSachTiemChungTreTrenDiaBan_1_XuatDS_New(TCMR_TYPE cnn, BaoCaoSearchBO searchBO, UserInfoBO userInfo)
+        public List<CommonBusiness.SoTiemChungA2KhangNguyenBO> LayDanhSachTiemChungTreTrenDiaBan_1_XuatDS_New(TCMR_TYPE cnn, BaoCaoSearchBO searchBO, UserInfoBO userInfo)
         {
 
             // TU_NGAY and TOI_NGAY must be exact "dd/MM/yyyy" strings or ParseExact throws before

@@ -8,9 +8,7 @@ using System.Data.Entity;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 using System.Xml.Serialization;
-using static Model.Dapper.OracleParam;
 using Z.EntityFramework.Plus;
-using static Model.Dapper.OracleParam.TCMR;
 using Business.CommonBusiness;
 
 namespace Business.Business

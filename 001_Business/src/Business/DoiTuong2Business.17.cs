@@ -8,7 +8,7 @@ using log4net.Plugin;
    
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<Model.TCMR.DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<Model.TCMR.DOI_TUONG_2>
     {
         
         // lay tat ca danh sach tiem chung

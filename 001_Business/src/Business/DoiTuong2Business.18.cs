@@ -8,7 +8,7 @@ using Model.TCMR;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
      
 

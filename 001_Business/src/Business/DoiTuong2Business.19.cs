@@ -10,7 +10,7 @@ using System.Linq.Expressions;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns one entry per child whose registered area and birth date match the search and

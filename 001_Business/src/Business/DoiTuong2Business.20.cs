@@ -10,7 +10,7 @@ namespace Business.Business
     /// Reads the vaccination history of DOI_TUONG_2 records and turns it into one roster row per
     /// child, with each dose date in its own column.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns children registered in the chosen area, filtered by birth date or birth year,

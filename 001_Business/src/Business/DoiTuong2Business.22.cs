@@ -1,5 +1,6 @@
 namespace Business.Business
 {
+    using CommonBusiness;
     using Dapper;
     using System;
     using System.Collections.Generic;

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         public List<SoTiemChungA2BO> LayDanhSachTiemChungTreTrenDiaBan_3_NgaySinh(BaoCaoSearchBO searchBO, UserInfoBO userInfo)
         {

@@ -11,7 +11,7 @@ namespace Business.Business
     /// Business queries over DOI_TUONG_2 that build polio dose registers. Dates are returned as
     /// 'DD/MM/YYYY' text.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Builds one row per child vaccinated in the period. OPV and IPV doses are split by

@@ -6,11 +6,10 @@ using Business.CommonHelper;
 using Dapper;
 using System.Text.RegularExpressions;
 using Model.TCMR;
-using static Business.CommonBusiness.Enums;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Appends AND clauses only, each with a leading space, and registers matching parameters

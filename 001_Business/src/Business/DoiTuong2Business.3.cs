@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
 
         /// <summary>

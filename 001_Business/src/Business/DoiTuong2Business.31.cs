@@ -1,6 +1,8 @@
 using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonHelper;
 using Business.DTO;
 using DAL;

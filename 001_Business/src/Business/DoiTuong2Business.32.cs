@@ -1,5 +1,6 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
 using Business.CommonHelper;
 using Business.DTO;
 using Dapper;
@@ -303,7 +304,7 @@ namespace Business.Business
                                                     d => d.HO_TEN,
                                                     d => d.NGAY_SINH,
                                                     d => d.GIOI_TINH,
-                                                    d => d.SO_DINH_DANH_CA_NHAN,
+                                                    d => d.MA_DINH_DANH,
                                                     d => d.SO_DIEN_THOAI,
                                                     d => d.DIA_CHI,
                                                     d => d.MA_DOI_TUONG,

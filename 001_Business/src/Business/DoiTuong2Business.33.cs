@@ -10,9 +10,10 @@ using Business.DTO;
 using System.Data.Entity;
 using Business.CommonHelper;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonBusiness;
 using Dapper;
-using static Business.CommonHelper.ConstantLog;
 using Elasticsearch.Net;
 
 namespace Business.Business

@@ -8,11 +8,10 @@ using NPOI.SS.Formula.Functions;
 using Business.CommonBusiness;
 using Dapper;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
 using Nest;
 using Nest.JsonNetSerializer;
 using Newtonsoft.Json;
-using static Business.SOMAY_PhanPhoiBusiness;
-using static Business.DoiTuongBusiness;
 using System.Data.Entity;
 
 namespace Business.Business

@@ -12,6 +12,7 @@ using Business.CommonBusiness;
 using System.Configuration;
 using System.Data;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 
 namespace Business.Business
 {
@@ -70,7 +71,7 @@ namespace Business.Business
                                 ON t.tinh_id = d.tinh_id
                                 JOIN tinh t_dk
                                 ON t_dk.tinh_id = d.tinh_dang_ky_id
-                                WHERE d.IS_ACTIVE       =" + (short)EntityEnum.IsActive.Active + @" AND d.DOI_TUONG_2_ID IN :LST_DOI_TUONG_ID  order by d.NGAY_SINH DESC ";
+                                WHERE d.IS_ACTIVE       =" + (short)IS_ACTIVE.ACTIVE + @" AND d.DOI_TUONG_2_ID IN :LST_DOI_TUONG_ID  order by d.NGAY_SINH DESC ";
             DynamicParameters param = new DynamicParameters();
             param.Add("LST_DOI_TUONG_ID", Lst_DoiTuong);
             return this.Query<DOI_TUONG_2>(queryString, param).ToList();

@@ -1,6 +1,8 @@
 using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
+using LichSuTiemKhangNguyenBO = Business.CommonBusiness.LichSuTiemKhangNguyenBO;
 using Business.CommonHelper;
 using Dapper;
 using DAL;

@@ -11,7 +11,7 @@ namespace Business.Business
     /// Report queries over DOI_TUONG_2 records and their dose history, flattened to one row per
     /// child.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns one row per child who has at least one of the listed later doses matching the

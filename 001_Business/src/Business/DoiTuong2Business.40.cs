@@ -4,6 +4,7 @@ using Business.CommonBusiness;
 using Business.CommonBusiness.EHealth;
 using Dapper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using DAL.Repository;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;

@@ -139,8 +139,8 @@ namespace Business.Business
             }
             doiTuong.GHI_CHU = doiTuongBO.GhiChu;
             doiTuong.GIOI_TINH = doiTuongBO.GioiTinh;
-            // New records start as inactive whatever the form sends.
-            doiTuong.IS_ACTIVE = GlobalStructs.IsActive.Inactive;
+            // New records start live (IS_ACTIVE 0) whatever the form sends.
+            doiTuong.IS_ACTIVE = IS_ACTIVE.ACTIVE;
             doiTuong.NGAY_TAO = DateTime.Now;
             doiTuong.NGUOI_TAO = userInfo.UserID;
 
@@ -310,7 +310,7 @@ namespace Business.Business
             }
             doiTuong.GHI_CHU = doiTuongBO.GhiChu;
             doiTuong.GIOI_TINH = doiTuongBO.GioiTinh;
-            doiTuong.IS_ACTIVE = GlobalStructs.IsActive.Inactive;
+            doiTuong.IS_ACTIVE = IS_ACTIVE.ACTIVE;
             doiTuong.NGAY_TAO = DateTime.Now;
             doiTuong.NGUOI_TAO = userInfo.UserID;
 

@@ -17,7 +17,7 @@ namespace Business.Business
     /// Business rules for DOI_TUONG_2 person records: fuzzy duplicate checks, exact duplicate
     /// checks for spreadsheet imports, and partial updates of a woman's details.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns only rows with is_active = 0 that share name, birth date, sex and registered

@@ -7,6 +7,7 @@ using Business.CommonBusiness;
 using Model.TCMR;
 using Business.CommonHelper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using MongoDB.Driver;
 using Business.Business.DichVuTinNhan;
 using System.Data.SqlClient;
@@ -20,7 +21,7 @@ namespace Business.Business
     /// Business logic for DOI_TUONG_2 records, on top of the generic repository from
     /// GenericBussiness.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Applies an edit from doiTuongBO to the stored DOI_TUONG_2 row. Each field is compared

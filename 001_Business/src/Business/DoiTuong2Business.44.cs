@@ -2,6 +2,7 @@ using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonHelper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model;
 using Model.TCMR;
 using log4net;
@@ -11,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Applies the edited subject fields from doiTuongBO to the stored DOI_TUONG_2 row. Each

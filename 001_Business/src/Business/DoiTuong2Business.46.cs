@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         public List<DoiTuongNBSBO> GetDanhsachDoiTuongByParamsRawQuery(
             string MA_TRE,

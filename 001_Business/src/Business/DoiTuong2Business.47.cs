@@ -11,6 +11,7 @@ using Nest;
 using System.Configuration;
 using System.Linq;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using System.Text.RegularExpressions;
 
 namespace Business.Business

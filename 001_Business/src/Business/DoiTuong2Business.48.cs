@@ -12,10 +12,6 @@ namespace Business.Business
 {
     public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
-        private TiepDonBusiness tiepDonBusiness;
-        private KhamSangLocBusiness khamSangLocBusiness;
-        private ThucHienTiemBusiness thucHienTiemBusiness;
-        private TheoDoiSauTiemBusiness theoDoiSauTiemBusiness;
         /// <summary>
         /// Returns true when the person already has at least one active record (IS_ACTIVE = 0) of
         /// intake, screening, injection or follow-up in the given plan. It returns false only when

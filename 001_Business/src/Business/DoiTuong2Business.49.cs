@@ -11,6 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 using System.Collections.Generic;
 
 using Business.CommonBusiness;
+using Nest;
 
 
 namespace Business.Business
@@ -340,8 +341,9 @@ namespace Business.Business
 
             // Sorting by birth date, then by ID, gives the same order as the relational query,
             // with a fixed tie-break among women born on the same day.
-            var searchResult = conn.Search<Business.CommonBusiness.Elasticsearch.DoiTuongBO>(query =>
+            var searchResult = conn.Search<CommonBusiness.Elasticsearch.DoiTuongBO>(query =>
                  query.Index(defaultIndex)
+                 .Type("doi_tuong_2")
                  .Size(PageSize)
                  .Scroll("2m")
                  .Query(q =>
@@ -361,14 +363,14 @@ namespace Business.Business
             {
                 // Every call reuses the scroll id from the first response, and each call keeps the
                 // scroll context open for another two minutes.
-                var scrollResult = conn.Scroll<Business.CommonBusiness.Elasticsearch.DoiTuongBO>("2m", searchResult.ScrollId);
+                var scrollResult = conn.Scroll<CommonBusiness.Elasticsearch.DoiTuongBO>("2m", searchResult.ScrollId);
                 docs = docs.Union(scrollResult.Documents).ToList();
             }
 
 
             // AutoMapper copies the index documents into entity objects. Fields the map does not
             // cover keep their defaults.
-            return Mapper.Map<List<Business.CommonBusiness.Elasticsearch.DoiTuongBO>, List<DOI_TUONG_2>>(docs.ToList());
+            return Mapper.Map<List<CommonBusiness.Elasticsearch.DoiTuongBO>, List<DOI_TUONG_2>>(docs.ToList());
 
         }
 

@@ -11,10 +11,8 @@ using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.Entity;
 using Model;
-using static QueryString.BusinessControls.Objects.Accounts.QueryAccount;
 using Newtonsoft.Json.Linq;
 using DAL;
-using static Model.StoreProcedure.CommonStore;
 using System.Web.Hosting;
 using Business.CommonBusiness;
 namespace Business.Business

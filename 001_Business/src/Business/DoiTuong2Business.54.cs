@@ -12,7 +12,7 @@ using System.Web;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<Model.TCMR.DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<Model.TCMR.DOI_TUONG_2>
     {
         
         //#10562

@@ -12,6 +12,7 @@ using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonHelper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Oracle.ManagedDataAccess.Client;
 using Newtonsoft.Json.Linq;
 using Elasticsearch.Net;

@@ -8,7 +8,7 @@ using System.Globalization;
 using System.Linq;
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         public List<SoTiemChungA2KhangNguyenBO> LayDanhSachTiemChungTreTrenDiaBan_1_XuatDS_New(BaoCaoSearchBO searchBO, int loaiBC = 1)
         {

@@ -11,7 +11,7 @@ using System.Globalization;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns Status 1 with the name and code of the first listed person who still has an

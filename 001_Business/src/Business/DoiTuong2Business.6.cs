@@ -2,7 +2,6 @@ using System.Linq;
 using Model.TCMR;
 using Dapper;
 using System.Collections.Generic;
-using EF = DAL.Models;
 using Model;
 using System.Web.UI;
 using Newtonsoft.Json;

@@ -6,7 +6,7 @@ using Model.TCMR;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns one entry per child, with personal, guardian and address fields, the dates of

@@ -13,7 +13,6 @@ using Dapper;
 using Model.TCMR;
 using Nest;
 using Oracle.ManagedDataAccess.Client;
-using static Business.CommonBusiness.DoiTuong2BO;
 
 
 namespace Business.Business

@@ -16,7 +16,7 @@ namespace Business.Business
     /// Business logic for DOI_TUONG_2 records. It covers building the search index from pregnancy
     /// history and the paged child-list searches against that index.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         #region ELASTICSEARCH
         /// <summary>

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonHelper;
 using Elasticsearch.Net;
 using Model.TCMR;

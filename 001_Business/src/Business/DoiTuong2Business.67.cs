@@ -1,6 +1,7 @@
 using Business;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
 using DAL;
 using Elasticsearch.Net;
 using Model;

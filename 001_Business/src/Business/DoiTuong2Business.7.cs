@@ -11,7 +11,7 @@ namespace Business.Business
     /// <summary>
     /// Builds the vaccination book rows for the children whose DOI_TUONG_2_ID values are passed in.
     /// </summary>
-    public class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business : GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns one SoTiemChungA2BONew per child, ordered by birth date with the youngest first.

@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using Dapper;
 using Hl7.Fhir.Utility;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using System.Globalization;
 
 namespace Business.Business
@@ -29,7 +30,7 @@ namespace Business.Business
         /// entries of this call. After the row is saved, the pregnancy history is reconciled and
         /// the search index is resynchronised.
         /// </summary>
-        public async Task ChinhSuaDoiTuongThoi(DoiTuongBO doiTuongBO, UserInfo userInfo, int cosoId)
+        public async Task ChinhSuaDoiTuongThoi(DoiTuongBO doiTuongBO, UserInfoBO userInfo, int cosoId)
         {
             // Lưu nhật ký	
             bool isUpdateDoiTuong = false;

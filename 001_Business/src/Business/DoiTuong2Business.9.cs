@@ -6,7 +6,7 @@ using Model.TCMR;
 
 namespace Business.Business
 {
-    public class DoiTuong2Business: GenericBussiness<DOI_TUONG_2>
+    public partial class DoiTuong2Business: GenericBussiness<DOI_TUONG_2>
     {
         /// <summary>
         /// Returns one record per matching child, with the dates of each routine vaccine dose

@@ -2,6 +2,7 @@ using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using Business.CommonHelper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model.TCMR;
 using MongoDB.Driver;
 using Newtonsoft.Json;
@@ -14,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Copies every editable field from doiTuongBO onto the stored subject. Each field that
@@ -71,7 +72,7 @@ namespace Business.Business
                     ROW_ID = doiTuong.DOI_TUONG_2_ID,
                     CHANGED_BY_ORG = userInfo.TenCoSo,
                     CHANGED_BY_USER = userInfo.Username,
-                    CHANGED_COLUMN = nameof(DOI_TUONG.NGAY_SINH),
+                    CHANGED_COLUMN = nameof(DOI_TUONG_2_COVID.NGAY_SINH),
                     CHANGED_COLUMN_DISPLAY_NAME = "Ngày sinh",
                     CHANGED_DATE = ChangeDate,
                     CHANGED_TABLE = "DOI_TUONG_2",

@@ -12,6 +12,7 @@ using Business.CommonHelper;
 using Dapper;
 using DAL;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using DAL.Repository;
 using Model.TCMR;
 using MongoDB.Bson;
@@ -66,7 +67,7 @@ namespace Business.Business
             
             // The local clinic of the registered commune is looked up; when one is found and it is
             // not the user's own facility, that clinic is notified of the new record.
-            var coSo = coSoTiemChungBusiness.GetCoSoByParams(doiTuongBO.TinhDangKyId, doiTuongBO.HuyenDangKyId, doiTuongBO.XaDangKyId, (int)Business.CommonHelper.EnumHelper.LOAI_HINH_COSOTIEMCHUNG.YTTN, null, 0);
+            var coSo = coSoTiemChungBusiness.GetCoSoByParams(doiTuongBO.TinhDangKyId, doiTuongBO.HuyenDangKyId, doiTuongBO.XaDangKyId, (int)CommonHelper.EnumHelper.LOAI_HINH_COSOTIEMCHUNG.YTTN, null, 0);
             if (coSo != null)
             {
                 doiTuong.CO_SO_ID = coSo.COSO_ID;
@@ -415,7 +416,7 @@ namespace Business.Business
             doiTuong.THON_AP_DANG_KY_ID = doiTuongBO.ThonApDangKyId;
             doiTuong.DIA_CHI_DANG_KY = doiTuongBO.DiaChiDangKyChiTiet;
 
-            var coSo = coSoTiemChungBusiness.GetCoSoByParams(doiTuongBO.TinhDangKyId, doiTuongBO.HuyenDangKyId, doiTuongBO.XaDangKyId, (int)Business.CommonHelper.EnumHelper.LOAI_HINH_COSOTIEMCHUNG.YTTN, null, 0);
+            var coSo = coSoTiemChungBusiness.GetCoSoByParams(doiTuongBO.TinhDangKyId, doiTuongBO.HuyenDangKyId, doiTuongBO.XaDangKyId, (int)CommonHelper.EnumHelper.LOAI_HINH_COSOTIEMCHUNG.YTTN, null, 0);
             if (coSo != null)
             {
                 doiTuong.CO_SO_ID = coSo.COSO_ID;

@@ -39,13 +39,13 @@ namespace Business.Business
                     QueryContainer results = query.Term(t => t.IS_ACTIVE, 0) && query.Term(t => t.MA_SO_THUE, keyword);
                     // An ID search is limited to the user's province only, not the district, so it
                     // can find people registered in other districts of that province.
-                    results = results && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TINH_ID);
+                    results = results && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TinhID);
                     return results;
                 }
                 else
                 {
-                    QueryContainer results = query.Term(t => t.IS_ACTIVE, 0) && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TINH_ID);
-                    results = results && query.Term(t => t.HUYEN_DANG_KY_ID, userInfo.HUYEN_ID);
+                    QueryContainer results = query.Term(t => t.IS_ACTIVE, 0) && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TinhID);
+                    results = results && query.Term(t => t.HUYEN_DANG_KY_ID, userInfo.HuyenID);
                     if (!string.IsNullOrWhiteSpace(keyword))
                     {
                         var keywordUnSigned = global::Business.CommonHelper.CommonConvert.ConvertToUnSign(keyword);
@@ -63,11 +63,11 @@ namespace Business.Business
             else
             {
                 // This path behaves the same as the ID search above. It also uses
-                // userInfo.TINH_ID, not tinhId.
+                // userInfo.TinhID, not tinhId.
                 if (keyword != null && (new Regex(@"\d{15,}").Match(keyword)).Success)
                 {
                     QueryContainer results = query.Term(t => t.IS_ACTIVE, 0) && query.Term(t => t.MA_SO_THUE, keyword);
-                    results = results && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TINH_ID);
+                    results = results && query.Term(t => t.TINH_DANG_KY_ID, userInfo.TinhID);
                     return results;
 
                 }

@@ -521,7 +521,7 @@ namespace Business.Business
                 connection.Open();
                 // The IS_ACTIVE = CHUA_XOA condition makes a repeated call update nothing. That
                 // returns 0, and the search re-sync below is then skipped.
-                var sql = $"UPDATE DOI_TUONG_2_COVID SET IS_ACTIVE = {(short)STATUS.DA_XOA} , NGUOI_SUA = :NguoiSua , NGAY_SUA = sysdate WHERE DOI_TUONG_2_ID = :DoiTuongID AND IS_ACTIVE = {(short)STATUS.CHUA_XOA}";
+                var sql = $"UPDATE DOI_TUONG_2_COVID SET IS_ACTIVE = {(short)IS_ACTIVE.DA_XOA} , NGUOI_SUA = :NguoiSua , NGAY_SUA = sysdate WHERE DOI_TUONG_2_ID = :DoiTuongID AND IS_ACTIVE = {(short)IS_ACTIVE.ACTIVE}";
                 var parameters = new DynamicParameters();
                 parameters.Add("NguoiSua", NguoiSua);
                 parameters.Add("DoiTuongID", DoiTuongID);
@@ -529,7 +529,7 @@ namespace Business.Business
 
                 // Vaccination history is marked deleted even when the person update changed no
                 // rows. The statements share a connection but no transaction.
-                sql = $"UPDATE LICH_SU_TIEM_2 SET IS_ACTIVE = {(short)STATUS.DA_XOA}, NGUOI_SUA = :NguoiSua, NGAY_SUA = sysdate WHERE DOI_TUONG_ID = :DoiTuongID";
+                sql = $"UPDATE LICH_SU_TIEM_2 SET IS_ACTIVE = {(short)IS_ACTIVE.DA_XOA}, NGUOI_SUA = :NguoiSua, NGAY_SUA = sysdate WHERE DOI_TUONG_ID = :DoiTuongID";
                 await connection.ExecuteAsync(sql, parameters);
 
                 // Sync rows for this person are physically deleted rather than flagged. A separate

@@ -1,13 +1,15 @@
 using Business.CommonBusiness;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Dapper;
+using Model.TCMR;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Business.Business
 {
-    public partial class DoiTuong2CovidBusiness : GenericBussiness<Model.TELRIZA.DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<Model.TCMR.DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Sets status 1 on every schedule row of this person, not just one.

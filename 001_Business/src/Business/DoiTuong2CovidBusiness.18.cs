@@ -10,10 +10,11 @@ using Oracle.ManagedDataAccess.Client;
 using System.Configuration;
 using AutoMapper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
 
         /// <summary>

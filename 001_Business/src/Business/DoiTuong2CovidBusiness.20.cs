@@ -12,12 +12,14 @@ using System.Configuration;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using Business.CommonBusiness.NiisBO;
+using DoiTuongCovidBO = Business.CommonBusiness.NiisBO.DoiTuongCovidBO;
 using MongoDB.Driver;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Maps every incoming record using the caller's details, inserts the whole batch as one

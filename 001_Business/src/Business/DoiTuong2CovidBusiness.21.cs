@@ -1,5 +1,6 @@
 using Business.CommonBusiness;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

@@ -3,6 +3,8 @@ using System.Linq;
 using DAL;
 using Model.TCMR;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonBusiness;
 using Nest;
 

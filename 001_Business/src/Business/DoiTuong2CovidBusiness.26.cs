@@ -1,6 +1,7 @@
 using Business.Business.Elasticsearch;
 using Business.CommonBusiness;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using DAL.Repository;
 using Model;
 using Model.TCMR;
@@ -19,7 +20,7 @@ namespace Business.Business
         /// Applies an edit to one person record: each changed field gets an audit row, the record
         /// is saved, pregnancy history is reconciled, and the search index is refreshed.
         /// </summary>
-        public async Task EditDoiTuongCovid(DoiTuongBO doiTuongBO, UserInfo userInfo, int cosoId)
+        public async Task EditDoiTuongCovid(DoiTuongBO doiTuongBO, UserInfoBO userInfo, int cosoId)
         {
             bool ketquathaydoi = false;
             // One timestamp is shared so that every audit row from a single edit carries the same

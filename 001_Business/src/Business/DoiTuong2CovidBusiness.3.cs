@@ -3,6 +3,7 @@ using Business.CommonBusiness;
 using Dapper;
 using DAL;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model;
 using Model.TCMR;
 using MongoDB.Driver;
@@ -13,7 +14,7 @@ using System.Data.Entity;
 using System.Globalization;
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Creates a person together with their imported past doses in one database transaction.

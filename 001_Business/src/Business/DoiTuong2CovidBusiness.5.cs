@@ -13,7 +13,7 @@ namespace Business.Business
     /// Data access for DOI_TUONG_2_COVID records, built on the generic business base for that
     /// entity.
     /// </summary>
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Returns one page of active records matching every filter that was supplied. Empty

@@ -15,7 +15,7 @@ using Business.CommonHelper;
 
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         #region Search
         /// <summary>
@@ -139,7 +139,7 @@ namespace Business.Business
         /// included. Unlike the count method, most search arguments take no part in the filter.
         /// Only MA_COSO_DUYET, the page and the dates are used.
         /// </summary>
-        public List<Business.CommonBusiness.DoiTuongNBSBO> GetDanhsachDoiTuongDatTiemByParamsRawQuery(
+        public List<CommonBusiness.DoiTuongNBSBO> GetDanhsachDoiTuongDatTiemByParamsRawQuery(
             string MA_TRE, string TEN_TRE, int? TINH_ID, int? HUYEN_ID, int? XA_ID,
                int? THON_ID, string NGAY_SINH_TU_NGAY, string NGAY_SINH_TOI_NGAY, string TEN_NGUOI_THAN, string SO_DIEN_THOAI,String MA_COSO_DUYET, int PAGE_NUMBER, int PAGE_SIZE, DateTime NgayBatDauTiem, DateTime NgayKetThuc)
         {
@@ -440,7 +440,7 @@ AND dtnt.IS_ACTIVE =  0 AND dtnt.TRANG_THAI = 0 AND  dtnt.NGAY_TIEM <= :NgayKetT
             // midnight by .Date.
             pr.Add("NgayKetThuc", NgayKetThuc.AddDays(1).AddSeconds(-1));           
             
-            var res = this.Query<Business.CommonBusiness.DoiTuongNBSBO>(sqlPagination, pr, buffered: true, commandType: CommandType.Text).ToList();
+            var res = this.Query<CommonBusiness.DoiTuongNBSBO>(sqlPagination, pr, buffered: true, commandType: CommandType.Text).ToList();
             return res;
 
         }

@@ -14,13 +14,15 @@ using DAL;
 using Business.CommonBusiness;
 using System.Text.RegularExpressions;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Nest;
 using System.Configuration;
 using AutoMapper;
 
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         /// <summary>
         /// Builds a parameterised query over active rows, and only active rows, adding one AND

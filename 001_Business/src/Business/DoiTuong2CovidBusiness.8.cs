@@ -2,14 +2,13 @@ using Model.TCMR;
 using System;
 using System.Data;
 using System.Web;
-using Model.TCMR.Entities;
 using Business.CommonBusiness;
 using Model;
 using Nest;
 using Business.CommonBusiness.Elasticsearch;
 namespace Business.Business
 {
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
         private QueryContainer BuildQueryContainerAdvanced(QueryContainerDescriptor<DoiTuongBO> query, SearchDoiTuongBO searchBO, UserInfoBO userInfo, bool BaoCaoPN = false)
         {

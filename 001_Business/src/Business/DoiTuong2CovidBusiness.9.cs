@@ -1,5 +1,7 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongCovidBO = Business.CommonBusiness.Elasticsearch.DoiTuongCovidBO;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -14,8 +14,13 @@ namespace Business.Business
     /// Business layer for DOI_TUONG_2_COVID. The lookups go through the repository's All set, and
     /// the raw queries go through Dapper via Query.
     /// </summary>
-    public class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
+    public partial class DoiTuong2CovidBusiness : GenericBussiness<DOI_TUONG_2_COVID>
     {
+        /// <summary>
+        /// Reset by the eHealth plan export before it sends a plan's subjects.
+        /// </summary>
+        public static int MaxOfSoLanTiemMui1Mui2Mui3;
+
         public DoiTuong2CovidBusiness(Entities context = null)
             : base(null)
         {
@@ -29,27 +34,27 @@ namespace Business.Business
         }
         public DOI_TUONG_2_COVID GetDoiTuongByID(decimal DoiTuongID)
         {
-            // Returns null when no row has this id with IS_ACTIVE equal to Commons.IS_ACTIVE. If
+            // Returns null when no row has this id with IS_ACTIVE equal to IS_ACTIVE.ACTIVE. If
             // more than one row qualifies, an arbitrary one is returned, since no ordering is
             // applied.
-            return All.Where(o => o.DOI_TUONG_2_ID == DoiTuongID && o.IS_ACTIVE == Commons.IS_ACTIVE).FirstOrDefault();
+            return All.Where(o => o.DOI_TUONG_2_ID == DoiTuongID && o.IS_ACTIVE == IS_ACTIVE.ACTIVE).FirstOrDefault();
         }
         public DOI_TUONG_2_COVID GetDoiTuongByMaDoiTuong(string MaDoiTuong)
         {
-            // Same rule as the lookup by id: only rows with IS_ACTIVE equal to Commons.IS_ACTIVE
+            // Same rule as the lookup by id: only rows with IS_ACTIVE equal to IS_ACTIVE.ACTIVE
             // are considered, and null means not found.
-            return All.Where(o => o.MA_DOI_TUONG == MaDoiTuong && o.IS_ACTIVE == Commons.IS_ACTIVE).FirstOrDefault();
+            return All.Where(o => o.MA_DOI_TUONG == MaDoiTuong && o.IS_ACTIVE == IS_ACTIVE.ACTIVE).FirstOrDefault();
         }
         public DOI_TUONG_2_COVID GetDoiTuongByHsskID(decimal hsskID)
         {
-            return All.Where(o => o.HSSK_ID == hsskID && o.IS_ACTIVE == Commons.IS_ACTIVE).FirstOrDefault();
+            return All.Where(o => o.HSSK_ID == hsskID && o.IS_ACTIVE == IS_ACTIVE.ACTIVE).FirstOrDefault();
         }
         /// <summary>
         /// A null TheBHYT matches no rows in SQL equality, so the result is null.
         /// </summary>
         public DOI_TUONG_2_COVID GetDoiTuongByTheBHYT(string TheBHYT)
         {
-            return All.Where(o => o.THE_BHYT == TheBHYT && o.IS_ACTIVE == Commons.IS_ACTIVE).FirstOrDefault();
+            return All.Where(o => o.THE_BHYT == TheBHYT && o.IS_ACTIVE == IS_ACTIVE.ACTIVE).FirstOrDefault();
         }
 
         /// <summary>

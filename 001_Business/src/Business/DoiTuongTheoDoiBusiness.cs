@@ -12,7 +12,7 @@ using System.Data;
 using System.Data.SqlClient;
 
 using Oracle.ManagedDataAccess.Client;
-using static Business.CommonBusiness.NiisBO;
+using Business.CommonBusiness.NiisBO;
 using Business.CommonHelper;
 using System.Runtime.Caching;
 using Business.Exceptions;

@@ -140,6 +140,12 @@ namespace Business.CommonHelper
             {
                 NOT_DELETE = 0
             }
+
+            public const short STATUS_ACTIVE = 0;
+            /// <summary>DICH_VU_DANG_KY.KHOA of a subscription that is not locked.</summary>
+            public const short KHOA_MO = 0;
+            /// <summary>DANH_SACH_TRE_TIEM.DA_MOI_TIEM of a booking not yet invited.</summary>
+            public const short TRANG_THAI_CHUA_MOI_TIEM = 0;
         }
     }
 }

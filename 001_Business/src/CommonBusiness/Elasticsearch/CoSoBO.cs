@@ -124,6 +124,18 @@ namespace Business.CommonBusiness.Elasticsearch
         public List<LichSuTiemKhangNguyenBO> LICH_SU_TIEM_KHANG_NGUYEN { get; set; }
         public List<LichSuIpvBO> LICH_SU_IPV { get; set; }
         public List<LichSuMangThaiBO> LICH_SU_MANG_THAI { get; set; }
+
+        // The fields the quick subject search (DoiTuong2Business.BuildQueryContainer) filters on.
+        public string MaDoiTuong { get; set; }
+        public decimal? NguoiTao { get; set; }
+        public short? IsActive { get; set; }
+        public string HoTenUnSigned { get; set; }
+        public string TenBoUnSigned { get; set; }
+        public string TenMeUnSigned { get; set; }
+        public string SoCmtUnSigned { get; set; }
+        public int? TinhDangKyId { get; set; }
+        public int? HuyenDangKyId { get; set; }
+        public int? XaDangKyId { get; set; }
     }
     /// <summary>
     /// Same members as KHOXUAT. The HUYEN and TINH objects sit beside HUYEN_ID and TINH_ID, and

@@ -120,5 +120,13 @@ namespace Business.CommonBusiness.Elasticsearch
         public string MA_COSO_DUYET { get; set; }
 
         public Nullable<System.DateTime> NGAY_CAP_NHAT_SDT { get; set; }
+
+        // The fields the quick COVID subject search (DoiTuong2CovidBusiness.BuildQueryContainerCovid)
+        // filters on.
+        public string MA_SO_THUE { get; set; }
+        public string HO_TEN_UNSIGNED { get; set; }
+        public string FIRST_NAME { get; set; }
+        public string LAST_NAME { get; set; }
+        public short? RemovePhoneNumber { get; set; }
     }
 }
