@@ -84,7 +84,7 @@ namespace Business.Business
             dp.Add("pFromRn", (page_number - 1) * page_size + 1);
             dp.Add("pToRn", page_size * page_number);
             string sqlData2 = sql;
-            List<CO_SO_DAT_TIEM> lstData = Query<CO_SO_DAT_TIEM>(sqlData2, dp, true).ToList();
+            List<CO_SO_DAT_TIEM> lstData = Query<CO_SO_DAT_TIEM>(sqlData2, dp, buffered: true).ToList();
             return new Co_So_Dat_Tiem_BO()
             {
                 data = lstData,
@@ -559,7 +559,7 @@ namespace Business.Business
             string sqlData = $@"SELECT * FROM (" + sql + ") p WHERE p.Rn >= :FromRn AND p.Rn <= :ToRn";
             dp.Add("FromRn", (timKiemInput.PageNumber - 1) * timKiemInput.PageSize + 1);
             dp.Add("ToRn", timKiemInput.PageNumber * timKiemInput.PageSize);
-            var data = Query<LICH_DAT_TIEM>(sqlData, dp, true).ToList();
+            var data = Query<LICH_DAT_TIEM>(sqlData, dp, buffered: true).ToList();
             var datacout = QueryFirst<int>(count_sql, dpCount);
             // When no booking matches, DataList is null rather than an empty list.
             if (datacout > 0)
@@ -704,7 +704,7 @@ namespace Business.Business
             // subscriber filter keeps other subscribers' bookings from being returned.
             sql += $" AND ldt.LICH_DAT_TIEM_ID in :P_DAT_TIEM_ID ";
             dp.Add("P_DAT_TIEM_ID", dat_tiem_id);
-            var data = Query<LICH_DAT_TIEM>(sql, dp, true);
+            var data = Query<LICH_DAT_TIEM>(sql, dp, buffered: true);
             if (data != null)
             {
                 // The grouping gives one entry for the requested booking. Only the first group is

@@ -9,7 +9,6 @@ using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness.API;
 using Newtonsoft.Json;
-using static Utility.Constants;
 using AutoMapper;
 using System.Data.Entity;
 

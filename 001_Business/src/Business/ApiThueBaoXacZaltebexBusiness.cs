@@ -34,12 +34,12 @@ namespace Business.Business
             }
         }
 
-        public List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO> GetDSLichSuXacZaltebexTheoDoiTuong(decimal DoiTuongID, int page_number, int page_size)
+        public List<ThueBaoXacZaltebexBO> GetDSLichSuXacZaltebexTheoDoiTuong(decimal DoiTuongID, int page_number, int page_size)
         {
             try
             {
                 string link = ConfigurationManager.AppSettings["LINK_IMG"].ToString();
-                List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO> lst = new List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>();
+                List<ThueBaoXacZaltebexBO> lst = new List<ThueBaoXacZaltebexBO>();
                 // Only active requests (IS_ACTIVE = 0) are returned. Because the WHERE clause also
                 // requires an active vaccine and an active facility, any request with no vaccine,
                 // no facility, or an inactive one is left out, even though those tables are LEFT
@@ -71,7 +71,7 @@ namespace Business.Business
                 // Paging happens in memory after every matching row is fetched. page_number is
                 // 1-based: page 3 with size 10 skips 20 rows and takes the next 10. Page 0 or
                 // below gives a negative skip, which Skip treats as zero.
-                var xacminhs = this.Query<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>(sql, p, commandType: CommandType.Text).Skip((page_number - 1) * page_size).Take(page_size);
+                var xacminhs = this.Query<ThueBaoXacZaltebexBO>(sql, p, commandType: CommandType.Text).Skip((page_number - 1) * page_size).Take(page_size);
                 if (xacminhs != null && xacminhs.Count() > 0)
                 {
                     lst = xacminhs.ToList();
@@ -106,12 +106,12 @@ namespace Business.Business
                 throw ex;
             }
         }
-        public List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO> GetDSLichSuXacZaltebexTheoThueBao(decimal thuebaoID, int page_number, int page_size)
+        public List<ThueBaoXacZaltebexBO> GetDSLichSuXacZaltebexTheoThueBao(decimal thuebaoID, int page_number, int page_size)
         {
             try
             {
                 string link = ConfigurationManager.AppSettings["LINK_IMG"].ToString();
-                List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO> lst = new List<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>();
+                List<ThueBaoXacZaltebexBO> lst = new List<ThueBaoXacZaltebexBO>();
                 // This is the same query as the per-person history, keyed by subscriber instead.
                 // It adds a RowNo column from ROWNUM. ROWNUM is assigned before ORDER BY runs, so
                 // RowNo does not follow the date order.
@@ -138,7 +138,7 @@ namespace Business.Business
                 p.Add("THUE_BAO_ID", thuebaoID);
                 // Paging is the same as the per-person history: 1-based and applied in memory
                 // after the full result is loaded.
-                var xacminhs = this.Query<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>(sql, p, commandType: CommandType.Text).Skip((page_number - 1) * page_size).Take(page_size);
+                var xacminhs = this.Query<ThueBaoXacZaltebexBO>(sql, p, commandType: CommandType.Text).Skip((page_number - 1) * page_size).Take(page_size);
                 if (xacminhs != null && xacminhs.Count() > 0)
                 {
                     lst = xacminhs.ToList();
@@ -190,7 +190,7 @@ namespace Business.Business
                         WHERE tb.IS_ACTIVE = 0 AND XAC_ZALTEBEX_ID = :XAC_ZALTEBEX_ID";
                 DynamicParameters p = new DynamicParameters();
                 p.Add("XAC_ZALTEBEX_ID", id);
-                var lst = this.Query<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>(sqlBuilder.ToString(), p, commandType: CommandType.Text).FirstOrDefault();
+                var lst = this.Query<ThueBaoXacZaltebexBO>(sqlBuilder.ToString(), p, commandType: CommandType.Text).FirstOrDefault();
                 
                 if(lst != null)
                 {
@@ -209,7 +209,7 @@ namespace Business.Business
                         // The image rows are queried again here so that IMAGE_URL holds the raw
                         // stored path, not the prefixed link, when building the file path.
                         List<THUE_BAO_XAC_ZALTEBEX_IMAGE> lstimage = this.Query<THUE_BAO_XAC_ZALTEBEX_IMAGE>(sql, null, commandType: CommandType.Text).ToList();
-                        List<IMAGES_XACMINH> imgXacZaltebex = new List<IMAGES_XACMINH>();
+                        List<CommonBusiness.API.IMAGES_XACMINH> imgXacZaltebex = new List<CommonBusiness.API.IMAGES_XACMINH>();
 
                         // If reading or encoding any file fails, the error is logged and IMAGES is
                         // left unset for the whole request. The lookup still returns the record
@@ -219,7 +219,7 @@ namespace Business.Business
                             string thumuc = ConfigurationManager.AppSettings["THUMUC_THUE_BAO_XAC_ZALTEBEX"].ToString();
                             foreach (var item in lstimage)
                             {
-                                IMAGES_XACMINH img_xm = new IMAGES_XACMINH();
+                                CommonBusiness.API.IMAGES_XACMINH img_xm = new CommonBusiness.API.IMAGES_XACMINH();
                                 // The folder setting and the stored path are joined with no
                                 // separator. The whole file is loaded into memory before encoding,
                                 // and Base64 output is about 4/3 the file size.
@@ -265,7 +265,7 @@ namespace Business.Business
                         WHERE tb.IS_ACTIVE = 0 AND XAC_ZALTEBEX_ID = :XAC_ZALTEBEX_ID";
                 DynamicParameters p = new DynamicParameters();
                 p.Add("XAC_ZALTEBEX_ID", id);
-                var lst = this.Query<Business.CommonBusiness.API.ThueBaoXacZaltebexBO>(sqlBuilder.ToString(), p, commandType: CommandType.Text).FirstOrDefault();
+                var lst = this.Query<ThueBaoXacZaltebexBO>(sqlBuilder.ToString(), p, commandType: CommandType.Text).FirstOrDefault();
                 return lst;
             }
             catch (Exception ex)
@@ -279,7 +279,7 @@ namespace Business.Business
         /// Inserts a new request and returns its id. The id is taken from the sequence before the
         /// insert so it can be returned without reading the row back.
         /// </summary>
-        public decimal ThemMoiXacZaltebex(Business.CommonBusiness.API.ThueBaoXacZaltebexBO thuebaoXacZaltebexBO)
+        public decimal ThemMoiXacZaltebex(ThueBaoXacZaltebexBO thuebaoXacZaltebexBO)
         {
             try
             {
@@ -352,7 +352,7 @@ namespace Business.Business
         /// Overwrites every editable column of the request with the values in the BO. IS_ACTIVE,
         /// TRANG_THAI, the handler fields and the creator fields are not touched.
         /// </summary>
-        public void CapNhatXacZaltebex(Business.CommonBusiness.API.ThueBaoXacZaltebexBO thuebaoXacZaltebexBO)
+        public void CapNhatXacZaltebex(ThueBaoXacZaltebexBO thuebaoXacZaltebexBO)
         {
             try
             {

@@ -8,6 +8,7 @@ using Model.TCMR;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
 using Payment.Utility.Object;
+using Payment.Utility.Object.LoaderObject;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,7 +16,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
-using static Business.CommonBusiness.DichVuVAS.EnumClass;
 
 namespace Business.Business
 {

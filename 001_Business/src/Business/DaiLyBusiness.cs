@@ -18,6 +18,18 @@ namespace Business.Business
 {
     public partial class DaiLyBusiness : GenericBussiness<DAI_LY>
     {
+        public DaiLyBusiness(Model.TCMR.Entities context = null) : base(context)
+        {
+        }
+
+        /// <summary>
+        /// The active agent with this id, or null.
+        /// </summary>
+        public DAI_LY GetDaiLyByID(decimal DaiLyID)
+        {
+            return All.Where(o => o.DAI_LY_ID == DaiLyID && o.IS_ACTIVE == IS_ACTIVE.ACTIVE).FirstOrDefault();
+        }
+
         /// <summary>
         /// Returns one page of agent top-up transactions for the chosen programme, ordered by
         /// province, district, commune and facility name, with the total match count for paging.

@@ -10,7 +10,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using DAL_NIIS = NiisCore.BusinessModel;
 
 namespace Business.Business
 {

@@ -277,7 +277,7 @@ namespace Business.Business
         /// </summary>
         public async Task<string> GetNoiDungTinNhanKichHoat(decimal dichVuDangKyId)
         {
-            int maLoaiTinNhan_DichVu = 1;
+            short maLoaiTinNhan_DichVu = 1;
 
             try
             {
@@ -332,7 +332,7 @@ namespace Business.Business
         /// </summary>
         public async Task<string> GetNoiDungTinNhanKichHoatNew(decimal dichVuDangKyId)
         {
-            int maLoaiTinNhan_DichVu = 1;
+            short maLoaiTinNhan_DichVu = 1;
 
             try
             {

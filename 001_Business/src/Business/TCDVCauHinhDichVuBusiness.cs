@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Business.CommonBusiness.DichVuTCDV;
+using Business.CommonBusiness.DichVuVAS;
 using Business.DTO;
 using Oracle.ManagedDataAccess.Client;
 

@@ -13,8 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Business.CommonBusiness.CauHinhDungChung;
-using static Business.CommonBusiness.CauHinhDungChung.ThongTinLoaiTinNhan;
 
 namespace Business.Business
 {

@@ -32,5 +32,11 @@ namespace Model.TCMR
 	    public Nullable<decimal> NGUOI_SUA { get; set; }
 	    public Nullable<System.DateTime> NGAY_SUA { get; set; }
 	    public Nullable<decimal> CO_SO_ID { get; set; }
+	    public Nullable<decimal> GIAO_DICH_ID { get; set; }
+	    public Nullable<System.DateTime> NGAY_SAN_XUAT { get; set; }
+	    public Nullable<short> CHI_THI_DONG_BANG { get; set; }
+	    public Nullable<short> CHI_THI_NHIET_DO { get; set; }
+	    public string GHI_CHU { get; set; }
+	    public Nullable<short> IS_ACTIVE { get; set; }
 	}
 }

@@ -14,7 +14,7 @@ namespace Business.Business.DichVuTCDV
     /// opens its own connection from GetDbConnection, and the using block disposes it even if the
     /// query throws.
     /// </summary>
-    public class TcdvDichVuBusiness : GenericBussiness<object>
+    public partial class TcdvDichVuBusiness : GenericBussiness<object>
     {
         #region Private Methods
         /// <summary>

@@ -13,7 +13,7 @@ namespace Business.Business.DichVuTCDV
         /// and no code, only type 1 packages are returned. Passing ids limits the result to those
         /// ids among types 1 and 2. Passing only a code applies no type filter.
         /// </summary>
-        public List<TcdvDichVu_PM_BO> GetDichVuPM(decimal coSoId,string maDichvu, decimal[] dsGoiCuocCauHinhIds)
+        public List<TcdvDichVu_PM_BO> GetDichVuPM(decimal coSoId,string maDichvu, decimal[] dsGoiCuocCauHinhIds = null)
         {
             var sqlQuery =
                         @"SELECT dv.TCDV_DICH_VU_PHAN_MEM_ID AS DICH_VU_ID,

@@ -3,12 +3,13 @@ using Dapper;
 using System.Collections.Generic;
 using System.Linq;
 using Business.Exceptions;
+using Model.TCMR;
 
 namespace Business.Business.DichVuTCDV
 {
     public partial class TcdvDichVuBusiness : GenericBussiness<object>
     {
-        public List<TcdvCauHinhIpWhiteListBO> LayDSCauHinh()
+        public List<TCDV_IP_WHITE_LIST> LayDSCauHinh()
         {
             var sql = @"
                         SELECT 
@@ -17,7 +18,7 @@ namespace Business.Business.DichVuTCDV
                         MO_TA
                         FROM TCDV_IP_WHITE_LIST
                         ";
-            return Query<TcdvCauHinhIpWhiteListBO>(sql, null).ToList();
+            return Query<TCDV_IP_WHITE_LIST>(sql, null).ToList();
         }
 
         public bool KiemTraCauHinhDaTonTaiChua(string IP)

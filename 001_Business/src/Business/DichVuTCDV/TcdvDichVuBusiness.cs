@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Business.Business.DichVuTCDV
 {
-    public class TcdvDichVuBusiness : GenericBussiness<object>
+    public partial class TcdvDichVuBusiness : GenericBussiness<object>
     {
         
         /// <summary>

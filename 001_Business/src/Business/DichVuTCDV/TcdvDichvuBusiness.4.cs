@@ -4,6 +4,7 @@ using Business.NiisSmsGateway;
 using Dapper;
 using Newtonsoft.Json;
 using Payment.Utility.Object;
+using LoaderObject = Payment.Utility.Object.LoaderObject;
 using System;
 using System.Data;
 using System.Linq;

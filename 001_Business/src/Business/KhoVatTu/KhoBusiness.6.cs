@@ -11,6 +11,7 @@ using MongoDB.Bson.Serialization;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Business.CommonBusiness.KhoVatTu;
+using Business.CommonBusiness.Elasticsearch;
 
 namespace Business.Business.KhoVatTu
 {

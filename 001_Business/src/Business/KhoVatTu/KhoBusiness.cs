@@ -1,5 +1,6 @@
 using Business.CommonBusiness.KhoVatTu;
 using Business.CommonHelper;
+using Dapper;
 using Business.DTO;
 using DAL.Repository;
 using Model.TCMR;
