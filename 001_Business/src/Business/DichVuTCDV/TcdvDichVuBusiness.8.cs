@@ -14,10 +14,9 @@ namespace Business.Business.DichVuTCDV
         /// including null selects SO_DU_TAI_KHOAN). Returns the new expiry as dd/MM/yyyy and puts
         /// the wallet's balance after the purchase in SO_DU_TK.
         /// </summary>
-        public string DangKyPhanMem(string userName, string userId, decimal coSoId, string MaDichVu, int SoLuong, int? LoaiVi, out decimal SO_DU_TK)
+        public string DangKyPhanMem(string userName, string userId, decimal coSoId, string MaDichVu, int SoLuong, int? LoaiVi, ref decimal SO_DU_TK)
         {
-            // The out parameter must be assigned before any throw path, so it starts at zero and
-            // keeps that value whenever the method throws.
+            // SO_DU_TK starts at zero and keeps that value whenever the method throws.
             SO_DU_TK = 0;
             string ngay_het_han = "";
             // SoLuong multiplies both the fee and the duration, so zero or a negative count would
