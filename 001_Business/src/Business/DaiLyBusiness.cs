@@ -18,7 +18,7 @@ namespace Business.Business
 {
     public partial class DaiLyBusiness : GenericBussiness<DAI_LY>
     {
-        public DaiLyBusiness(Model.TCMR.Entities context = null) : base(context)
+        public DaiLyBusiness(Entities context = null) : base(context)
         {
         }
 
