@@ -1,6 +1,6 @@
 using AutoMapper;
 using Business.Business;
-using Business.Business.GiaoDichBusiness;
+using Business.DTO.WebForm;
 using Business.CommonBusiness;
 using Dapper;
 using DAL;
