@@ -6,7 +6,6 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using log4net;
 using log4net.Config;
-using Model.Models;
 using Newtonsoft.Json;
 using StackExchange.Profiling;
 

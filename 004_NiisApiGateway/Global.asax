@@ -1,0 +1,1 @@
+<%@ Application Inherits="NiisApiGateway.Global" Language="C#" %>

@@ -1,0 +1,207 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using System.Web.Http;
+using Microsoft.Owin;
+using Microsoft.Owin.Builder;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NiisApiGateway;
+using Xunit;
+
+// The site as scripts/svc/50-site.sh starts it (nginx, fastcgi-mono-server4, Global.asax,
+// Web.config, the OWIN module, Startup): the token endpoint over HTTP. The tests read the site's
+// Web.config (Niis.Tests.csproj AppConfig).
+public class HostTests
+{
+    internal const string Site = "http://127.0.0.1:8091";
+    private static readonly HttpClient Http = new HttpClient();
+
+    private static Tuple<HttpStatusCode, JObject> PostToken(string form)
+    {
+        var response = Http.PostAsync(Site + "/oauth/token", new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
+        return Tuple.Create(response.StatusCode, JObject.Parse(response.Content.ReadAsStringAsync().Result));
+    }
+
+    [Fact]
+    public void TokenEndpoint_IssuesJwtSignedWithTheSubscriberSecret()
+    {
+        var answer = PostToken("grant_type=password&username=cb_hanoi&password=secret&client_id=42");
+        Assert.Equal(HttpStatusCode.OK, answer.Item1);
+        Assert.Equal("bearer", (string)answer.Item2["token_type"]);
+        var parts = ((string)answer.Item2["access_token"]).Split('.');
+        Assert.Equal(3, parts.Length);
+        Assert.Equal("HS256", (string)Jwt.Decode(parts[0])["alg"]);
+        Assert.Equal(Jwt.Sign(parts[0] + "." + parts[1], Jwt.Key), parts[2]);
+
+        var payload = Jwt.Decode(parts[1]);
+        Assert.Equal(Site, (string)payload["iss"]);
+        Assert.Equal(Jwt.Audience, (string)payload["aud"]);
+        Assert.InRange((long)payload["exp"] - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 86400 - 60, 86400);
+        Assert.Equal("cb_hanoi", (string)payload[ClaimTypes.Name]);
+        Assert.Equal("cb_hanoi", (string)payload["sub"]);
+        Assert.Equal("42", (string)payload["userId"]);
+    }
+
+    [Fact]
+    public void TokenEndpoint_AnswersTheOAuthError_ForNoClientIdOrAnotherGrant()
+    {
+        var noClient = PostToken("grant_type=password&username=cb_hanoi&password=secret");
+        Assert.Equal(HttpStatusCode.BadRequest, noClient.Item1);
+        Assert.Equal("invalid", (string)noClient.Item2["error"]);
+        Assert.Equal("Invalid data", (string)noClient.Item2["error_description"]);
+
+        var otherGrant = PostToken("grant_type=client_credentials&client_id=42");
+        Assert.Equal(HttpStatusCode.BadRequest, otherGrant.Item1);
+        Assert.Equal("unsupported_grant_type", (string)otherGrant.Item2["error"]);
+    }
+}
+
+// Startup's pipeline in memory with an [Authorize] action of this test: the token from
+// /oauth/token lets the request in; without it, or with one forged, expired or for another
+// audience or issuer, the answer is 401.
+public class BearerTests
+{
+    private static readonly OwinMiddleware Pipeline = Build();
+
+    private static OwinMiddleware Build()
+    {
+        Assert.NotEmpty(Jwt.Key);
+        HttpContext.Current = new HttpContext(new HttpRequest("", HostTests.Site + "/", ""), new HttpResponse(TextWriter.Null));
+        try
+        {
+            var app = new AppBuilder();
+            new Startup().Configuration(app);
+            return app.Build(new NotFound());
+        }
+        finally
+        {
+            HttpContext.Current = null;
+        }
+    }
+
+    private static OwinContext Send(string method, string path, string form = null, string bearer = null)
+    {
+        var context = new OwinContext();
+        context.Request.Method = method;
+        context.Request.Uri = new Uri(HostTests.Site + path);
+        if (form != null)
+            context.Request.Body = new MemoryStream(Encoding.UTF8.GetBytes(form));
+        if (bearer != null)
+            context.Request.Headers["Authorization"] = new[] { "Bearer " + bearer };
+        Pipeline.Invoke(context).GetAwaiter().GetResult();
+        return context;
+    }
+
+    private static string[] Token()
+    {
+        var body = Send("POST", "/oauth/token", "grant_type=password&username=cb_hanoi&password=secret&client_id=42").Response.Body;
+        return ((string)JObject.Parse(Encoding.UTF8.GetString(body.ToArray()))["access_token"]).Split('.');
+    }
+
+    private static int Status(string bearer)
+    {
+        return Send("GET", "/test/nguoi_dung", bearer: bearer).Response.StatusCode;
+    }
+
+    [Fact]
+    public void AuthorizeAction_AnswersWithTheToken_And401WithoutIt()
+    {
+        var ok = Send("GET", "/test/nguoi_dung", bearer: string.Join(".", Token()));
+        Assert.Equal(200, ok.Response.StatusCode);
+        Assert.Equal("\"cb_hanoi 42\"", Encoding.UTF8.GetString(ok.Response.Body.ToArray()));
+        Assert.Equal(401, Status(null));
+    }
+
+    [Fact]
+    public void AuthorizeAction_Refuses_ForgedExpiredOrForeignTokens()
+    {
+        var token = Token();
+        Func<string, object, byte[], string> resign = (claim, value, key) =>
+        {
+            var payload = Jwt.Decode(token[1]);
+            payload[claim] = JToken.FromObject(value);
+            var signed = token[0] + "." + Jwt.Base64Url(Encoding.UTF8.GetBytes(payload.ToString(Formatting.None)));
+            return signed + "." + Jwt.Sign(signed, key);
+        };
+
+        var changed = resign("userId", "43", Jwt.Key).Split('.');
+        Assert.Equal(200, Status(string.Join(".", changed)));
+        Assert.Equal(401, Status(changed[0] + "." + changed[1] + "." + token[2]));
+        Assert.Equal(401, Status(resign("userId", "43", Encoding.UTF8.GetBytes("a key that is not the subscriber secret"))));
+        Assert.Equal(401, Status(resign("exp", DateTimeOffset.UtcNow.AddMinutes(-10).ToUnixTimeSeconds(), Jwt.Key)));
+        Assert.Equal(401, Status(resign("aud", "another-subscriber", Jwt.Key)));
+        Assert.Equal(401, Status(resign("iss", "http://another-issuer", Jwt.Key)));
+    }
+
+    private sealed class NotFound : OwinMiddleware
+    {
+        public NotFound() : base(null)
+        {
+        }
+
+        public override System.Threading.Tasks.Task Invoke(OwinContext context)
+        {
+            context.Response.StatusCode = 404;
+            return System.Threading.Tasks.Task.FromResult(0);
+        }
+    }
+}
+
+public class BearerTestController : ApiController
+{
+    [HttpGet, Authorize, Route("test/nguoi_dung")]
+    public string NguoiDung()
+    {
+        var user = (ClaimsPrincipal)User;
+        return user.Identity.Name + " " + user.FindFirst("userId").Value;
+    }
+}
+
+internal static class Jwt
+{
+    public static readonly string Audience;
+    public static readonly byte[] Key;
+
+    static Jwt()
+    {
+        // Once started, Mono's System.Web reads settings from a hosted site's tree, which this
+        // process is not (and with HttpContext.Current set, as Startup needs, it finds none): the
+        // process keeps its own configuration system, which reads the site's Web.config.
+        RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+        typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
+            Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+        Audience = ConfigurationManager.AppSettings["as:SubscriberId"];
+        Key = Convert.FromBase64String(Base64(ConfigurationManager.AppSettings["as:SubscriberSecret"]));
+    }
+
+    private static string Base64(string base64Url)
+    {
+        var s = base64Url.Replace('-', '+').Replace('_', '/');
+        return s.PadRight(s.Length + (4 - s.Length % 4) % 4, '=');
+    }
+
+    public static JObject Decode(string part)
+    {
+        return JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Base64(part))));
+    }
+
+    public static string Base64Url(byte[] bytes)
+    {
+        return Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    }
+
+    public static string Sign(string signed, byte[] key)
+    {
+        using (var hmac = new HMACSHA256(key))
+            return Base64Url(hmac.ComputeHash(Encoding.ASCII.GetBytes(signed)));
+    }
+}
