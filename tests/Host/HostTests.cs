@@ -18,8 +18,8 @@ using NiisApiGateway;
 using Xunit;
 
 // The site as scripts/svc/50-site.sh starts it (nginx, fastcgi-mono-server4, Global.asax,
-// Web.config, the OWIN module, Startup): the token endpoint over HTTP. The tests read the site's
-// Web.config (Niis.Tests.csproj AppConfig).
+// Web.config, the OWIN module, Startup): the token endpoint over HTTP. tests/App.config holds the
+// site's token settings.
 public class HostTests
 {
     internal const string Site = "http://127.0.0.1:8091";
@@ -175,7 +175,7 @@ internal static class Jwt
     {
         // Once started, Mono's System.Web reads settings from a hosted site's tree, which this
         // process is not (and with HttpContext.Current set, as Startup needs, it finds none): the
-        // process keeps its own configuration system, which reads the site's Web.config.
+        // process keeps its own configuration system (tests/App.config).
         RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
         typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
             Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
