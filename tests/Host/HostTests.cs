@@ -8,14 +8,19 @@ using System.Runtime.CompilerServices;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using Microsoft.Owin;
 using Microsoft.Owin.Builder;
+using Model.TCMR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NiisApiGateway;
+using NiisApiGateway.Filters;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The site as scripts/svc/50-site.sh starts it (nginx, fastcgi-mono-server4, Global.asax,
 // Web.config, the OWIN module, Startup): the token endpoint over HTTP. tests/App.config holds the
@@ -65,59 +70,37 @@ public class HostTests
     }
 }
 
-// Startup's pipeline in memory with an [Authorize] action of this test: the token from
-// /oauth/token lets the request in; without it, or with one forged, expired or for another
-// audience or issuer, the answer is 401.
+// Startup's pipeline in memory with [Authorize] and [PhanQuyenApi] actions of this test: the token
+// from /oauth/token lets the request in; without it, or with one forged, expired or for another
+// audience or issuer, the answer is 401. PhanQuyenApi reads the grants in the database (MariaDB).
 public class BearerTests
 {
-    private static readonly OwinMiddleware Pipeline = Build();
+    private static readonly InMemorySite Site = new InMemorySite();
 
-    private static OwinMiddleware Build()
+    private static Tuple<int, string> Send(string method, string path, string form = null, string bearer = null)
     {
-        Assert.NotEmpty(Jwt.Key);
-        HttpContext.Current = new HttpContext(new HttpRequest("", HostTests.Site + "/", ""), new HttpResponse(TextWriter.Null));
-        try
-        {
-            var app = new AppBuilder();
-            new Startup().Configuration(app);
-            return app.Build(new NotFound());
-        }
-        finally
-        {
-            HttpContext.Current = null;
-        }
+        string body;
+        var status = Site.Send(method, path, form, bearer, out body);
+        return Tuple.Create(status, body);
     }
 
-    private static OwinContext Send(string method, string path, string form = null, string bearer = null)
+    private static string[] Token(decimal userId = 42)
     {
-        var context = new OwinContext();
-        context.Request.Method = method;
-        context.Request.Uri = new Uri(HostTests.Site + path);
-        if (form != null)
-            context.Request.Body = new MemoryStream(Encoding.UTF8.GetBytes(form));
-        if (bearer != null)
-            context.Request.Headers["Authorization"] = new[] { "Bearer " + bearer };
-        Pipeline.Invoke(context).GetAwaiter().GetResult();
-        return context;
+        var body = Send("POST", "/oauth/token", "grant_type=password&username=cb_hanoi&password=secret&client_id=" + userId).Item2;
+        return ((string)JObject.Parse(body)["access_token"]).Split('.');
     }
 
-    private static string[] Token()
+    private static int Status(string bearer, string path = "/test/nguoi_dung")
     {
-        var body = Send("POST", "/oauth/token", "grant_type=password&username=cb_hanoi&password=secret&client_id=42").Response.Body;
-        return ((string)JObject.Parse(Encoding.UTF8.GetString(body.ToArray()))["access_token"]).Split('.');
-    }
-
-    private static int Status(string bearer)
-    {
-        return Send("GET", "/test/nguoi_dung", bearer: bearer).Response.StatusCode;
+        return Send("GET", path, bearer: bearer).Item1;
     }
 
     [Fact]
     public void AuthorizeAction_AnswersWithTheToken_And401WithoutIt()
     {
         var ok = Send("GET", "/test/nguoi_dung", bearer: string.Join(".", Token()));
-        Assert.Equal(200, ok.Response.StatusCode);
-        Assert.Equal("\"cb_hanoi 42\"", Encoding.UTF8.GetString(ok.Response.Body.ToArray()));
+        Assert.Equal(200, ok.Item1);
+        Assert.Equal("\"cb_hanoi 42\"", ok.Item2);
         Assert.Equal(401, Status(null));
     }
 
@@ -142,16 +125,93 @@ public class BearerTests
         Assert.Equal(401, Status(resign("iss", "http://another-issuer", Jwt.Key)));
     }
 
+    [Fact]
+    public void PhanQuyenApiAction_NeedsApiPermission_AndAnActiveGrantOfItsRoute()
+    {
+        var user = new DM_NGUOIDUNG { DM_NGUOIDUNG_ID = DateTime.UtcNow.Ticks / 100, TENDANGNHAP = "cb_api", IS_ACTIVE = 0, PHANQUYEN_API = 1 };
+        var grant = new DM_NGUOIDUNG_API { NGUOIDUNG_ID = user.DM_NGUOIDUNG_ID, NGAY_TAO = DateTime.Now, NGUOITAO = 1,
+            DM_API = new DM_API { LINK_API = "test/phan_quyen", NGAY_TAO = DateTime.Now, DM_NHOM_API = new DM_NHOM_API { TEN_NHOM = "test", NGAY_TAO = DateTime.Now } } };
+        using (var db = new Entities())
+        {
+            db.DM_NGUOIDUNG.Add(user);
+            db.DM_NGUOIDUNG_API.Add(grant);
+            db.SaveChanges();
+        }
+        var token = string.Join(".", Token(user.DM_NGUOIDUNG_ID));
+        Assert.Equal(200, Status(token, "/test/phan_quyen"));
+        Assert.Equal(401, Status(null, "/test/phan_quyen"));
+
+        Action<Action<Entities>> change = edit =>
+        {
+            using (var db = new Entities())
+            {
+                edit(db);
+                db.SaveChanges();
+            }
+        };
+        change(db => db.DM_NGUOIDUNG_API.Find(grant.NGUOIDUNG_API_ID).IS_ACTIVE = 1);
+        var refused = Send("GET", "/test/phan_quyen", bearer: token);
+        Assert.Equal(403, refused.Item1);
+        var answer = JObject.Parse(refused.Item2);
+        Assert.Equal(403, (int)answer["code"]);
+        Assert.Equal(NiisApiGateway.Resources.NiisResources.ERROR_NOT_AUTHORIZED, (string)answer["message"]);
+
+        change(db => db.DM_NGUOIDUNG_API.Find(grant.NGUOIDUNG_API_ID).IS_ACTIVE = 0);
+        Assert.Equal(200, Status(token, "/test/phan_quyen"));
+        change(db => db.DM_NGUOIDUNG.Find(user.DM_NGUOIDUNG_ID).PHANQUYEN_API = 0);
+        Assert.Equal(403, Status(token, "/test/phan_quyen"));
+    }
+}
+
+/// <summary>
+/// Startup's pipeline in memory. Startup needs HttpContext.Current, and Mono's System.Web, once
+/// started, reads every setting from a hosted site's tree, which this process is not: it is
+/// started first and the process's own configuration (tests/App.config) put back. Mono's
+/// configuration is not safe for concurrent first reads either: the tests run one at a time.
+/// </summary>
+public class InMemorySite
+{
+    private readonly OwinMiddleware _pipeline;
+
+    public InMemorySite()
+    {
+        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+        var configSystem = typeof(ConfigurationManager).GetField("configSystem", Static);
+        var own = configSystem.GetValue(null);
+        RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+        configSystem.SetValue(null, own);
+
+        HttpContext.Current = new HttpContext(new HttpRequest("", HostTests.Site + "/", ""), new HttpResponse(TextWriter.Null));
+        var app = new AppBuilder();
+        new Startup().Configuration(app);
+        _pipeline = app.Build(new NotFound());
+        HttpContext.Current = null;
+    }
+
+    public int Send(string method, string path, string form, string bearer, out string body)
+    {
+        var context = new OwinContext();
+        context.Request.Method = method;
+        context.Request.Uri = new Uri(HostTests.Site + path);
+        if (form != null)
+            context.Request.Body = new MemoryStream(Encoding.UTF8.GetBytes(form));
+        if (bearer != null)
+            context.Request.Headers["Authorization"] = new[] { "Bearer " + bearer };
+        _pipeline.Invoke(context).GetAwaiter().GetResult();
+        body = Encoding.UTF8.GetString(context.Response.Body.ToArray());
+        return context.Response.StatusCode;
+    }
+
     private sealed class NotFound : OwinMiddleware
     {
         public NotFound() : base(null)
         {
         }
 
-        public override System.Threading.Tasks.Task Invoke(OwinContext context)
+        public override Task Invoke(OwinContext context)
         {
             context.Response.StatusCode = 404;
-            return System.Threading.Tasks.Task.FromResult(0);
+            return Task.FromResult(0);
         }
     }
 }
@@ -164,24 +224,18 @@ public class BearerTestController : ApiController
         var user = (ClaimsPrincipal)User;
         return user.Identity.Name + " " + user.FindFirst("userId").Value;
     }
+
+    [HttpGet, Authorize, PhanQuyenApi("test/phan_quyen"), Route("test/phan_quyen")]
+    public string PhanQuyen()
+    {
+        return "ok";
+    }
 }
 
 internal static class Jwt
 {
-    public static readonly string Audience;
-    public static readonly byte[] Key;
-
-    static Jwt()
-    {
-        // Once started, Mono's System.Web reads settings from a hosted site's tree, which this
-        // process is not (and with HttpContext.Current set, as Startup needs, it finds none): the
-        // process keeps its own configuration system (tests/App.config).
-        RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-        typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
-            Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-        Audience = ConfigurationManager.AppSettings["as:SubscriberId"];
-        Key = Convert.FromBase64String(Base64(ConfigurationManager.AppSettings["as:SubscriberSecret"]));
-    }
+    public static readonly string Audience = ConfigurationManager.AppSettings["as:SubscriberId"];
+    public static readonly byte[] Key = Convert.FromBase64String(Base64(ConfigurationManager.AppSettings["as:SubscriberSecret"]));
 
     private static string Base64(string base64Url)
     {
@@ -205,3 +259,4 @@ internal static class Jwt
             return Base64Url(hmac.ComputeHash(Encoding.ASCII.GetBytes(signed)));
     }
 }
+

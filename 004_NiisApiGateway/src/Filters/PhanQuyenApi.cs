@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Security.Claims;
 using System.Web.Http;
 using System.Web.Http.Controllers;
-using Business.Business;
 using Model.TCMR;
 using NiisApiGateway.Common;
 using NiisApiGateway.Resources;
@@ -34,10 +33,9 @@ namespace NiisApiGateway.Filters
             var userId = decimal.Parse(((ClaimsPrincipal)actionContext.RequestContext.Principal).FindFirst("userId").Value);
             using (var context = new Entities())
             {
-                var business = new DmNguoidungBusiness(context);
-                var nguoiDung = business.GetByUserId(userId);
-                return nguoiDung != null && nguoiDung.PHANQUYEN_API == PHANQUYEN_API_ON
-                    && business.GetApiByNguoiDungId(userId).Any(x => x.LINK_API == _linkApi);
+                return context.DM_NGUOIDUNG.Any(x => x.DM_NGUOIDUNG_ID == userId && x.PHANQUYEN_API == PHANQUYEN_API_ON)
+                    && context.DM_NGUOIDUNG_API.Any(x => x.NGUOIDUNG_ID == userId && x.IS_ACTIVE == Constant.IS_ACTIVE
+                        && x.DM_API.IS_ACTIVE == Constant.IS_ACTIVE && x.DM_API.LINK_API == _linkApi);
             }
         }
 
