@@ -20,8 +20,6 @@ using NiisApiGateway;
 using NiisApiGateway.Filters;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // The site as scripts/svc/50-site.sh starts it (nginx, fastcgi-mono-server4, Global.asax,
 // Web.config, the OWIN module, Startup): the token endpoint over HTTP. tests/App.config holds the
 // site's token settings.
@@ -163,24 +161,13 @@ public class BearerTests
     }
 }
 
-/// <summary>
-/// Startup's pipeline in memory. Startup needs HttpContext.Current, and Mono's System.Web, once
-/// started, reads every setting from a hosted site's tree, which this process is not: it is
-/// started first and the process's own configuration (tests/App.config) put back. Mono's
-/// configuration is not safe for concurrent first reads either: the tests run one at a time.
-/// </summary>
+/// <summary>Startup's pipeline in memory (Startup reads the request's address from HttpContext.Current).</summary>
 public class InMemorySite
 {
     private readonly OwinMiddleware _pipeline;
 
     public InMemorySite()
     {
-        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-        var configSystem = typeof(ConfigurationManager).GetField("configSystem", Static);
-        var own = configSystem.GetValue(null);
-        RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-        configSystem.SetValue(null, own);
-
         HttpContext.Current = new HttpContext(new HttpRequest("", HostTests.Site + "/", ""), new HttpResponse(TextWriter.Null));
         var app = new AppBuilder();
         new Startup().Configuration(app);
@@ -260,3 +247,28 @@ internal static class Jwt
     }
 }
 
+/// <summary>
+/// Mono's System.Web, once started (by HttpContext, WebConfigurationManager ...), reads every
+/// setting from a hosted site's tree, which the test process is not: it finds none (or, with
+/// HttpContext.Current set, fails). Before any test runs, it is started and the process's own
+/// configuration (tests/App.config) put back.
+/// </summary>
+internal static class TestConfiguration
+{
+    [ModuleInitializer]
+    internal static void KeepTheTestConfiguration()
+    {
+        var configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+        var own = configSystem.GetValue(null);
+        RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+        configSystem.SetValue(null, own);
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
+}

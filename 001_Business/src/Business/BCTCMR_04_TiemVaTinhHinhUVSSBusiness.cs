@@ -1,7 +1,5 @@
 using AutoMapper;
-using Business.BaseBusiness;
 using Business.CommonBusiness;
-using DAL.DKT;
 using DAL.Repository;
 using log4net;
 using Model.TCMR;
@@ -10,11 +8,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Utility;
 
 namespace Business.Business
 {
-    public class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
+    public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<BC_TCMR04_TIEM_UV>
     {
         /// <summary>
         /// The base class is given no context here. The repository is built on the caller's context

@@ -1,15 +1,11 @@
-using Business.Common;
 using Business.CommonBusiness;
-using Common;
 using Dapper;
 using Model;
-using Model.Common;
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Z.EntityFramework.Extensions;
 
 namespace Business.Business
 {

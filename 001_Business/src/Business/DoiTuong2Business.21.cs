@@ -10,13 +10,10 @@ using Elasticsearch.Net;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
-using NiisCore.Library;
-using Model.Model;
 using Model.TCMR;
 using Nest;
 using Payment.Utility;
 using EntityState = System.Data.Entity.EntityState;
-using Org.BouncyCastle.Utilities;
 
 namespace Business.Business
 {

@@ -2,11 +2,9 @@ using System;
 using Business.CommonHelper;
 using log4net;
 using Model.TCMR;
-using Business.DataAccess;
 using System.Linq;
 using Dapper;
 
-using DAL.TCMR;
 
 using AutoMapper;
 using Oracle.ManagedDataAccess.Client;
@@ -344,7 +342,6 @@ namespace Business.Business
             // with a fixed tie-break among women born on the same day.
             var searchResult = conn.Search<Business.CommonBusiness.Elasticsearch.DoiTuongBO>(query =>
                  query.Index(defaultIndex)
-                 .Type("doi_tuong_2")
                  .Size(PageSize)
                  .Scroll("2m")
                  .Query(q =>

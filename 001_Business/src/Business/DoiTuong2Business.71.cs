@@ -1,8 +1,5 @@
-using Business.Base;
-using Common.Logging;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
-using Utility;
 
 namespace Business.Business
 {

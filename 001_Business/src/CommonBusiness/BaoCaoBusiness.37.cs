@@ -1,12 +1,9 @@
 using AutoMapper;
-using Br.RestAPI.Common;
 using Business.Business;
 using Business.CommonBusiness.Elasticsearch;
 using Dapper;
-using DAL.DTO;
 using Model;
 using Model.TCMR;
-using NativeExcel;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,18 +1,13 @@
 using Business.Business;
 using Business.CommonBusiness.BaoCao;
-using Model.DanhMuc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Dapper;
-using Z.Dapper.Plus;
 
 using System.Transactions;
-using DAL.DKThongKe;
 
-using Model.DanhMuc.DanhMucKeHoachSuDung;
-using Model.DanhMuc.DanhMucDoiTuong;
 namespace Business.CommonBusiness
 {
     public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung>
