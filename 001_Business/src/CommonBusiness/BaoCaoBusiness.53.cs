@@ -7,8 +7,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using static Model.TienIch;
 using Oracle.ManagedDataAccess.Client;
+using static Business.CommonBusiness.ENums;
 
 
 namespace Business.CommonBusiness
