@@ -35,7 +35,7 @@ namespace Business.Business
         /// usable text-message subscription. The village filter uses -1 to mean "no registered
         /// village", matching the THON_AP_ID value in the result.
         /// </summary>
-        public async Task<List<Business.CommonBusiness.DoiTuongMoiTiemBO>> GetDanhSachDoiTuongMoiTiemChuaNhanTinNhan(decimal KeHoachTiemId, short ThuTuNgayTiem
+        public async Task<List<global::Business.CommonBusiness.DoiTuongMoiTiemBO>> GetDanhSachDoiTuongMoiTiemChuaNhanTinNhan(decimal KeHoachTiemId, short ThuTuNgayTiem
             , List<int> dsVacxinIds = null
             , int[] dsThonApIds = null)
         {
@@ -156,7 +156,7 @@ namespace Business.Business
             // ORDER BY must stay the last clause appended.
             sqlSelect.Append(" ORDER BY dt.HO_TEN");
 
-            return (await QueryAsync<Business.CommonBusiness.DoiTuongMoiTiemBO>(sqlSelect.ToString(), classParams, commandType: CommandType.Text)).ToList();
+            return (await QueryAsync<global::Business.CommonBusiness.DoiTuongMoiTiemBO>(sqlSelect.ToString(), classParams, commandType: CommandType.Text)).ToList();
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Business.Business
         /// subscription. A subject is listed only while it has an active invitation message with
         /// TRANG_THAI = 0 for that list row. The filters and result columns match the regular list.
         /// </summary>
-        public async Task<List<Business.CommonBusiness.DoiTuongMoiTiemBO>> Covid_GetDanhSachDoiTuongMoiTiemChuaNhanTinNhan(decimal KeHoachTiemId, short ThuTuNgayTiem
+        public async Task<List<global::Business.CommonBusiness.DoiTuongMoiTiemBO>> Covid_GetDanhSachDoiTuongMoiTiemChuaNhanTinNhan(decimal KeHoachTiemId, short ThuTuNgayTiem
            , List<int> dsVacxinIds = null
            , int[] dsThonApIds = null)
         {
@@ -259,7 +259,7 @@ namespace Business.Business
 
             sqlSelect.Append(" ORDER BY dt.HO_TEN");
 
-            return (await QueryAsync<Business.CommonBusiness.DoiTuongMoiTiemBO>(sqlSelect.ToString(), classParams, commandType: CommandType.Text)).ToList();
+            return (await QueryAsync<global::Business.CommonBusiness.DoiTuongMoiTiemBO>(sqlSelect.ToString(), classParams, commandType: CommandType.Text)).ToList();
         }
 
         /// <summary>
@@ -268,7 +268,7 @@ namespace Business.Business
         /// returned as NGAY_GIO_HEN_TIEM. Subscriptions must be active, with messages left and no
         /// expiry or a later one.
         /// </summary>
-        public List<Business.CommonBusiness.DoiTuongMoiTiemBO> GetDsDoiTuongDkdvTrongKeHoach(decimal KeHoachTiemId)
+        public List<global::Business.CommonBusiness.DoiTuongMoiTiemBO> GetDsDoiTuongDkdvTrongKeHoach(decimal KeHoachTiemId)
         {
             string sql = "select distinct dstt.danh_sach_tre_tiem_id ,\r\n" +
                 "                                    dvdk.dien_thoai_nhan_tin,  kct.ngay_du_dinh_tiem as ngay_gio_hen_tiem\r\n" +
@@ -289,7 +289,7 @@ namespace Business.Business
                 classParams.Add("keHoachTiemId", KeHoachTiemId);
                 // Buffered, so all rows are read before the connection is disposed by the using
                 // block.
-                var list = db.Query<Business.CommonBusiness.DoiTuongMoiTiemBO>(sql, classParams, buffered: true).ToList();
+                var list = db.Query<global::Business.CommonBusiness.DoiTuongMoiTiemBO>(sql, classParams, buffered: true).ToList();
                 db.Close();
                 return list;
             }

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Business.Business
 {
-    public class DanhSachTreTiemBusiness : GenericBussiness<DANH_SACH_TRE_TIEM>
+    public partial class DanhSachTreTiemBusiness : GenericBussiness<DANH_SACH_TRE_TIEM>
     {
         /// <summary>
         /// Runs the reminder pass for one facility: each entry is checked, given a message record,

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace Business.Business
 {
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
 
         public List<DanhSachThongTinTreHenTiemBO> CovidGetDanhSachDoiTuongInGiayMoiKeHoachTiem(

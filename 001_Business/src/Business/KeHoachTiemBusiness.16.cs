@@ -9,7 +9,7 @@ namespace Business.Business
     using NiisCore.Common;
     using DAL;
     using Model;
-    using global::CommonBO;
+    using global::Business.CommonBusiness;
 
     public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {

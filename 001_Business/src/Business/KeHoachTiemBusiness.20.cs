@@ -18,7 +18,7 @@ namespace Business.Business
     /// rows whose IS_ACTIVE is 0, and counts a dose as given only when
     /// LICH_SU_TIEM_2.TRANG_THAI_MUI_TIEM is 2.
     /// </summary>
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM> 
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM> 
     {
         /// <summary>
         /// Expected counts come from the plan's stored totals (TONG_SO_TRE*), per day and vaccine.

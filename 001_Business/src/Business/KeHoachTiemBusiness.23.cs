@@ -7,7 +7,6 @@ using AutoMapper;
 using System.Data;
 using System.Data.Entity;
 using System.Linq.Expressions;
-using BO = Model.TCMR.BO;
 using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;

@@ -16,7 +16,7 @@ namespace Business.Business
     /// <summary>
     /// Des  : Quản lý các chức năng liên quan kế hoạch tiêm 
     /// </summary>
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
         #region GET
 

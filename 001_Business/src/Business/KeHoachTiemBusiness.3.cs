@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Business.CommonBusiness;
+using Business.CommonBusiness.Elasticsearch;
 using MongoDB.Bson;
 using System;
 using System.Data;

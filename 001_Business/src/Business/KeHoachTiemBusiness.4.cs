@@ -4,6 +4,7 @@ using Model;
 using Model.TCMR;
 using System;
 using Business.CommonBusiness;
+using Business.CommonBusiness.Elasticsearch;
 using Dapper;
 
 namespace Business.Business

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Business.Business
 {
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
         /// <summary>
         /// Returns one row per booked child and plan detail for the invitation letter of a plan

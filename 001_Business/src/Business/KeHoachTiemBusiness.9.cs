@@ -8,7 +8,7 @@ using DAL;
 
 namespace Business.Business
 {
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
 
 

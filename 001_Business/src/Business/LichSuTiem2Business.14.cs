@@ -2,6 +2,7 @@ using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonHelper;
 using Dapper;
 using Model.TCMR;

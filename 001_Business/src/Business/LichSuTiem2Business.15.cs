@@ -7,6 +7,7 @@ using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.DanhMuc;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Newtonsoft.Json;
 using Business.CommonHelper;
 using AutoMapper;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Model.Models.BaoCaoModels;
 
 namespace Business.Business
 {

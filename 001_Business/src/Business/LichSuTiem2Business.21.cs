@@ -24,7 +24,7 @@ using MongoDB.Driver;
 
 namespace Business.Business
 {
-    public  class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
+    public partial class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
     {
         /// <summary>
         /// Returns null when no active dose has this id; the joined person, staff and facility

@@ -14,7 +14,7 @@ namespace Business.Business
     /// <summary>
     /// Adds no members of its own; all data access for LICH_SU_TIEM_2 comes from GenericBussiness.
     /// </summary>
-    public class LichSuTiem2Business: GenericBussiness<LICH_SU_TIEM_2>
+    public partial class LichSuTiem2Business: GenericBussiness<LICH_SU_TIEM_2>
     {
     }
 }

@@ -8,15 +8,17 @@ using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
+using System.Configuration;
+using Business.CommonHelper;
 
 namespace Business.Business
 {
-    public class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
+    public partial class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
     {
         public int CountVGBSS_24H(CommonBusiness.BaoCaoSearchBO searchBO, bool congDon, int diaPhuongId, int loai, int totalCount)
         {
 
-            var connectionSettings = new ConnectionSettings(new Uri("http://es-host.example:9200"));
+            var connectionSettings = new ConnectionSettings(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]));
             connectionSettings.DefaultIndex("dm_tre_microcovid_mivaza");
             connectionSettings.DefaultMappingFor<DoiTuongLichSuTiemBo>(i => i.IndexName("dm_tre_microcovid_mivaza"));
 
@@ -46,52 +48,6 @@ namespace Business.Business
 
             return 0;
         }
-        public QueryContainer BuildQueryContainerLichSuTiemVGBSS_24H(QueryContainerDescriptor<DoiTuongLichSuTiemBo> q, BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon)
-        {
-            // The upper bound is exclusive and one day past DEN_NGAY. If DEN_NGAY is 2021-03-31
-            // 00:00, the bound is 2021-04-01 00:00, so every dose on the last day counts. A
-            // DEN_NGAY carrying a time of day shifts the cut-off by that time.
-            var toiNgay = searchBO.DEN_NGAY.AddDays(1);
-
-            // Children are included if born up to one year before the start of the period. For
-            // example, TU_NGAY 2021-03-01 gives births from 2020-03-01 onward.
-            var tuNgaySinhLayDuLieu = searchBO.TU_NGAY.AddYears(-1);
-            // Dates are converted from local time to UTC before comparison, so each bound moves by
-            // the server's UTC offset. There is no lower bound on NGAY_TIEM, so doses before
-            // TU_NGAY are counted too.
-            return q.DateRange(r => r.Field(f => f.NGAY_TIEM).LessThan(toiNgay.ToUniversalTime()))
-                &&
-                q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(tuNgaySinhLayDuLieu.ToUniversalTime()))
-                &&
-                (
-                q.Term(t => t.Field(f => f.XA_DANG_KY_ID).Value(searchBO.XA_ID))
-               ||
-               q.Term(t =>
-               t.Field(f => f.HUYEN_DANG_KY_ID).Value(searchBO.HUYEN_ID))
-               ||
-               q.Term(t =>
-               t.Field(f => f.TINH_DANG_KY_ID).Value(searchBO.TINH_ID))
-               ||
-                q.Term(t =>
-               t.Field(f => f.VUNG_MIEN_DANG_KY_ID).Value(searchBO.VUNG_MIEN_ID))
-               ||
-               q.Term(t =>
-                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
-                ||
-               q.Term(t =>
-                t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId))
-                ||
-               q.Term(t =>
-                t.Field(f => f.HUYEN_DANG_KY_ID).Value(diaPhuongId))
-                ||
-               q.Term(t =>
-               t.Field(f => f.TINH_DANG_KY_ID).Value(diaPhuongId))
-                );
-        }
-
-
-
-
         /// <summary>
         /// This differs from the 24-hour query only in adding a lower bound on NGAY_TIEM at the
         /// start of TU_NGAY, which limits results to doses within [TU_NGAY, DEN_NGAY + 1 day).
@@ -99,10 +55,10 @@ namespace Business.Business
         public QueryContainer BuildQueryContainerLichSuTiemDSS(QueryContainerDescriptor<DoiTuongLichSuTiemBo> q, BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon)
         {
             // .Date drops the time of day, so the period starts at midnight of TU_NGAY.
-            var tuNgay = searchBO.TU_NGAY.Date;
-            var toiNgay = searchBO.DEN_NGAY.AddDays(1);
+            var tuNgay = searchBO.dtTU_NGAY.Date;
+            var toiNgay = searchBO.dtTOI_NGAY.AddDays(1);
 
-            var tuNgaySinhLayDuLieu = searchBO.TU_NGAY.AddYears(-1);
+            var tuNgaySinhLayDuLieu = searchBO.dtTU_NGAY.AddYears(-1);
             return q.DateRange(r => r.Field(f => f.NGAY_TIEM)
             .GreaterThanOrEquals(tuNgay.ToUniversalTime()))
             &&
@@ -138,23 +94,10 @@ namespace Business.Business
 
 
 
-        /// <summary>
-        /// This filters children by birth date only, from midnight of TU_NGAY up to but not
-        /// including the day after DEN_NGAY. loaiDoiTuong does not affect the query.
-        /// </summary>
-        public QueryContainer BuildQueryContainerSoTreMau03(QueryContainerDescriptor<DoiTuongBO> q, BaoCaoSearchBO searchBO, int loaiDoiTuong)
-        {
-
-            return q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(searchBO.TU_NGAY.Date.ToUniversalTime()))
-                &&
-                q.DateRange(r => r.Field(f => f.NGAY_SINH).LessThan(searchBO.DEN_NGAY.AddDays(1).ToUniversalTime()));
-
-        }
-
         public int DemSoLuongXaTrongBangDoiTuongElasticSearch(int loaiDoiTuong, BaoCaoSearchBO searchBO, int totalCount)
         {
 
-            var connectionSettings = new ConnectionSettings(new Uri("http://es-host.example:9200"));
+            var connectionSettings = new ConnectionSettings(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]));
 
             connectionSettings.DefaultIndex("dm_tre_microcovid_mivaza");
             connectionSettings.DefaultMappingFor<DoiTuongBO>(i => i.IndexName("dm_tre_microcovid_mivaza").TypeName("doi_tuong_2"));

@@ -13,7 +13,7 @@ namespace Business.Business
     /// <summary>
     /// Business access for LICH_SU_TIEM_2 records. Query comes from GenericBussiness.
     /// </summary>
-    public class LichSuTiem2Business : GenericBussiness<Model.TCMR.LICH_SU_TIEM_2>
+    public partial class LichSuTiem2Business : GenericBussiness<Model.TCMR.LICH_SU_TIEM_2>
     {
         public string GetThongTinDoiTuongRawQuery()
         {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using Business.CommonBusiness;
 using Oracle.ManagedDataAccess.Client;
-using static DAL.UnitOfWork;
 
 namespace Business.Business
 {

@@ -8,6 +8,7 @@ using System.Linq.Expressions;
 using System.Configuration;
 using Oracle.ManagedDataAccess.Client;
 using Business.CommonBusiness;
+using Model.TCMR;
 
 namespace Business.Business
 {

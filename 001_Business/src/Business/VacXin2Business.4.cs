@@ -14,7 +14,7 @@ namespace Business.Business
     /// Reads the VACXIN_2 table through the context inherited from
     /// GenericBussiness&lt;VACXIN_2&gt;, using the entity sets VACXIN_KHANG_NGUYEN and KHANGNGUYEN.
     /// </summary>
-    public class VacXin2Business : GenericBussiness<VACXIN_2>
+    public partial class VacXin2Business : GenericBussiness<VACXIN_2>
     {
         public List<Vacxin2BO> GetAllVacxin()
         {

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Business.Business
 {
-    public class VacXin2Business : GenericBussiness<VACXIN_2>
+    public partial class VacXin2Business : GenericBussiness<VACXIN_2>
     {
         /// <summary>
         /// Both antigen lists apply the same active filters and joins, so names and ids come from

@@ -6,6 +6,7 @@ namespace Business.Business
     using System.Linq;
     using System.Web;
     using Model.TCMR;
+    using global::Business.CommonBusiness;
     using Oracle.ManagedDataAccess.Client;
     using System.Text;
     using System.Linq.Expressions;

@@ -7,7 +7,7 @@ using Business.CommonHelper;
 
 namespace Business.Business
 {
-    public class VacXin2Business : GenericBussiness<VACXIN_2>
+    public partial class VacXin2Business : GenericBussiness<VACXIN_2>
     {
         public VacXin2Business(Entities context = null) : base(context)
         {
