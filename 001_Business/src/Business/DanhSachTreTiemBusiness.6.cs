@@ -1,4 +1,5 @@
 using Business.CommonBusiness.MongoDB;
+using TIN_NHAN_MOI_TIEM = Model.TCMR.TIN_NHAN_MOI_TIEM;
 using Business.CommonHelper;
 using Model.TCMR;
 using NiisCore;
@@ -26,7 +27,7 @@ namespace Business.Business
                     if(sms == null)
                     {
                         isNew = false;
-                        var noidung = await Covid_GetNoiDungMoiTiem(item.DanhSachTreTiemID);
+                        var noidung = await GetBusiness<DanhSachCovidTiemBusiness>().CovidGetNoiDungMoiTiem(item.DanhSachTreTiemID);
                         // A difference of zero or less days means the planned date is today or
                         // later, so only upcoming invitations are built. A null NgayDuDinhTiem
                         // throws here.
@@ -48,7 +49,7 @@ namespace Business.Business
                     else
                     {
                         isNew = true;
-                        var noidung = await Covid_GetNoiDungMoiTiem(item.DanhSachTreTiemID);
+                        var noidung = await GetBusiness<DanhSachCovidTiemBusiness>().CovidGetNoiDungMoiTiem(item.DanhSachTreTiemID);
                         if(noidung != null)
                         {
                             sms.NOI_DUNG = noidung.NoiDung;

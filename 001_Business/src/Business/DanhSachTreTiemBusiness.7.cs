@@ -1,4 +1,5 @@
 using Business.CommonBusiness.MongoDB;
+using TIN_NHAN_MOI_TIEM = Model.TCMR.TIN_NHAN_MOI_TIEM;
 using Model;
 using Model.TCMR;
 using System;
@@ -139,6 +140,20 @@ namespace Business.Business
 
                 connection.Close();
             }
+        }
+
+        /// <summary>
+        /// The invitation of one list entry: the appointment read as DanhSachCovidTiemBusiness
+        /// reads it, with the vaccination template's text. Null when the entry is not found.
+        /// </summary>
+        public async Task<ThongTinDoiTuongMoiTiem> GetNoiDungMoiTiem(decimal DanhSachTreTiemID)
+        {
+            var doiTuong = await GetBusiness<DanhSachCovidTiemBusiness>().CovidGetNoiDungMoiTiem(DanhSachTreTiemID);
+            if (doiTuong != null)
+            {
+                doiTuong.NoiDung = await GetNoiDungMoiTiem(doiTuong);
+            }
+            return doiTuong;
         }
     }
 }

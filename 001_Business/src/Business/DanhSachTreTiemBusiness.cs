@@ -11,6 +11,10 @@ namespace Business.Business
 {
     public partial class DanhSachTreTiemBusiness : GenericBussiness<DANH_SACH_TRE_TIEM>
     {
+        public DanhSachTreTiemBusiness(Entities context = null) : base(context)
+        {
+        }
+
         /// <summary>
         /// Soft-deletes every active child in every detail of the plan and removes their pending
         /// invitation messages. Failures are logged and reported only through the returned text,

@@ -1,6 +1,7 @@
 using Business.CommonBusiness;
 using Dapper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;

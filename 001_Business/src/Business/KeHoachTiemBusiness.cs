@@ -18,6 +18,10 @@ namespace Business.Business
 {
     public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
+        public KeHoachTiemBusiness(Entities context = null) : base(context)
+        {
+        }
+
         public List<KE_HOACH_TIEM> GetListKeHoachTiemByParam(string TuNgay, string DenNgay, int CoSoId)
         {
             var model = All.Where(r => r.CO_SO_ID == CoSoId && r.IS_ACTIVE == IS_ACTIVE.ACTIVE);

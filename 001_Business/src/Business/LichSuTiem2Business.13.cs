@@ -1,6 +1,7 @@
 using Business;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Elasticsearch.Net;
 using Model;
 using Model.TCMR;
@@ -155,7 +156,7 @@ namespace Business.Business
                 {
                     var response = connection.Search<DoiTuongBO>(s => s
                         .Index(defaultIndex)
-                        .Query(query => BuildQueryContainerTCMRDonVi031Elastic(query, null, searchBO, 1, loaiDoiTuong))
+                        .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
                        .Aggregations(a => a.Terms("XA_DANG_KY_ID", value => value.Field(f => f.XA_DANG_KY_ID)))
@@ -177,7 +178,7 @@ namespace Business.Business
                 {
                     var response = connection.Search<DoiTuongBO>(s => s
                         .Index(defaultIndex)
-                        .Query(query => BuildQueryContainerTCMRDonVi031Elastic(query, null, searchBO, 2, loaiDoiTuong))
+                        .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
                        .Aggregations(a => a.Terms("HUYEN_DANG_KY_ID", value => value.Field(f => f.HUYEN_DANG_KY_ID)))
@@ -196,7 +197,7 @@ namespace Business.Business
                 {
                     var response = connection.Search<DoiTuongBO>(s => s
                         .Index(defaultIndex)
-                        .Query(query => BuildQueryContainerTCMRDonVi031Elastic(query, null, searchBO, 0, loaiDoiTuong))
+                        .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
                        .Aggregations(a => a.Terms("TINH_DANG_KY_ID", value => value.Field(f => f.TINH_DANG_KY_ID)))

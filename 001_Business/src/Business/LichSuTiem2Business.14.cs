@@ -119,7 +119,7 @@ namespace Business.Business
                 if (searchBO.CAP_ID == 4 || searchBO.CAP_ID == 3)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -152,7 +152,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 2)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -178,7 +178,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 0 || searchBO.CAP_ID == 1)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -302,7 +302,7 @@ namespace Business.Business
                 if (searchBO.CAP_ID == 4 || searchBO.CAP_ID == 3)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs
@@ -329,7 +329,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 2)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs
@@ -355,7 +355,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 0 || searchBO.CAP_ID == 1)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs

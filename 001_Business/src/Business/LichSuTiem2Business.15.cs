@@ -180,7 +180,7 @@ namespace Business.Business
                 .Search<DoiTuongLichSuTiemBo>(s => s
                     .Index(defaultIndex)
                     .Size(pageSize)
-                    .Query(query => BuildQueryContainerDoiTuongLichSuTiemOPV3TheoDiaPhuongMau0201Elastic(query, searchBO, diaPhuongId, congDon)
+                    .Query(query => BuildQueryContainerLichSuTiem(query, searchBO, diaPhuongId, congDon, OPV3: true)
                     )
                     .Aggregations(aggs => aggs
                         .Terms("DOI_TUONG_ID", t => t.Field(f => f.DOI_TUONG_ID).Size(int.MaxValue))
@@ -218,7 +218,7 @@ namespace Business.Business
                 .Search<DoiTuongLichSuTiemBo>(s => s
                     .Index(defaultIndex)
                     .Size(pageSize)
-                    .Query(query => BuildQueryContainerDoiTuongLichSuTiemTheoDiaPhuongMau0201Elastic(query, searchBO, diaPhuongId, congDon)
+                    .Query(query => BuildQueryContainerLichSuTiem(query, searchBO, diaPhuongId, congDon)
                     )
                     .Aggregations(aggs => aggs
                         .Terms("VACXIN_ID", v => v

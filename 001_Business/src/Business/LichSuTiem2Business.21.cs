@@ -66,7 +66,7 @@ namespace Business.Business
         public List<LICH_SU_TIEM_2> GetListLichSuTiemByDoiTuongAndVacXin(decimal DoiTuongID, int vacXinID)
         {
             var rs = context.LICH_SU_TIEM_2.Where(lst => lst.DOI_TUONG_ID == DoiTuongID
-                                                         && lst.TRANG_THAI_MUI_TIEM == (int)TRANG_THAI_MUI_TIEM.TIEM_DU
+                                                         && lst.TRANG_THAI_MUI_TIEM == (int)UIConstant.TRANG_THAI_MUI_TIEM.DA_TIEM
                                                          && lst.VACXIN_ID == vacXinID
                                                          && lst.IS_ACTIVE == (int)DA_DONG_BO.CHUA_DONG_BO);
             // Each ToList runs the query again, so a matching result costs two database round

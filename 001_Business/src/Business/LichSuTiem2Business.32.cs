@@ -1,5 +1,6 @@
 using Business.CommonBusiness;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Model.TCMR;
 using Nest;
 using Nest.JsonNetSerializer;

@@ -17,6 +17,31 @@ namespace Business.Business
 {
     public partial class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2>
     {
+        public LichSuTiem2Business(Entities context = null) : base(context)
+        {
+        }
+
+        public LICH_SU_TIEM_2 GetLichSuTiemById(decimal lichSuTiemId)
+        {
+            return All.Where(o => o.LICH_SU_TIEM_ID == lichSuTiemId).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The tetanus doses of a woman, counted as CountSoMuiUvDaTiem counts them.
+        /// </summary>
+        public int? DemSoMuiUVPhuNuNew(decimal doiTuongId)
+        {
+            return CountSoMuiUvDaTiem(doiTuongId);
+        }
+
+        /// <summary>
+        /// The highest dose number given of the vaccine, 0 when none.
+        /// </summary>
+        public int GetMaxThuTuMuiDaTiem(decimal doiTuongId, int vacxinId)
+        {
+            return GetBusiness<VacXin2Business>().GetSoMuiDaTiem(doiTuongId, vacxinId);
+        }
+
         /// <summary>
         /// Lấy ngày dự định tiêm gần nhất của đối tượng
         /// </summary>
@@ -28,11 +53,11 @@ namespace Business.Business
             // Only active list entries joined to active plan details count; sorting by planned
             // date descending puts the latest date first.
             List<KE_HOACH_TIEM_CHI_TIET> khct = (from dstt in context.DANH_SACH_TRE_TIEM
-                                                 join khct in context.KE_HOACH_TIEM_CHI_TIET on dstt.KE_HOACH_TIEM_CHI_TIET_ID equals khct.KE_HOACH_TIEM_CHI_TIET_ID
+                                                 join kct in context.KE_HOACH_TIEM_CHI_TIET on dstt.KE_HOACH_TIEM_CHI_TIET_ID equals kct.KE_HOACH_TIEM_CHI_TIET_ID
                                                  where (dstt.DOI_TUONG_ID == _DoiTuongID
                                                  && dstt.IS_ACTIVE == (decimal)ACTIVE.NORMAL
-                                                 && khct.IS_ACTIVE == (int)ACTIVE.NORMAL)
-                                                 select khct
+                                                 && kct.IS_ACTIVE == (int)ACTIVE.NORMAL)
+                                                 select kct
                                         ).OrderByDescending(o => o.NGAY_DU_DINH_TIEM).ToList();
 
             // With no active plan the method returns null rather than throwing.

@@ -71,6 +71,19 @@ namespace Business.Business
                             .Select(vx => vx.TEN_VACXIN).ToList();
         }
 
+        public VACXIN_2 GetVacXinByID(int vacxinId)
+        {
+            return All.Where(vx => vx.VACXIN_ID == vacxinId).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The active vaccine whose diluent is the given supply item, or null.
+        /// </summary>
+        public VACXIN_2 GetVacXinByDungMoiID(decimal dungMoiId)
+        {
+            return All.Where(vx => vx.IS_ACTIVE == Constant.IS_ACTIVE && vx.DUNG_MOI_ID == dungMoiId).FirstOrDefault();
+        }
+
         public VACXIN_2 GetVacXinByMuiTiemID(decimal MuiTiemID)
         {
             // Yields null when the dose or its vaccine is not active.

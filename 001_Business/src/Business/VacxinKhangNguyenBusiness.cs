@@ -101,7 +101,7 @@ namespace Business.Business
                 // Only vaccines with exactly one antigen are kept. This costs one extra query per
                 // row, so a vaccine sharing antigens with VacXinID but also carrying others is
                 // dropped here, not in SQL.
-                if (GetSoKhangNguyenCuaVacXin((int)item.VacxinID) == 1)
+                if (GetListKhangNguyenIDinVacxinId((short)item.VacxinID).Count == 1)
                 {
                     ListVacXin.Add(item);
                 }

@@ -98,6 +98,28 @@ namespace Business.CommonBusiness.Elasticsearch
         /// Per-antigen dose order for the same vaccination, listed under this record.
         /// </summary>
         public List<LichSuTiemKhangNguyenDongBo> LICH_SU_TIEM_KHANG_NGUYEN { get; set; }
+
+        /// <summary>
+        /// Read by the report filters; the synchronisation above does not fill them.
+        /// </summary>
+        public List<LichSuTiemKhangNguyenDongBo> KHANG_NGUYENs { get; set; }
+        public Nullable<System.DateTime> NGAY_CAP_NHAT { get; set; }
+        public Nullable<int> CAP_NGUOI_TIEM_ID { get; set; }
+        public Nullable<int> CAP_GHI_NHAN_ID { get; set; }
+        public Nullable<short> IS_ACTIVE { get; set; }
+        public Nullable<short> LOAI_BAO_CAO { get; set; }
+        public Nullable<short> REFUSE_SESSION { get; set; }
+        public Nullable<short> INJECTED_SESSION { get; set; }
+        public Nullable<short> MOI_TIEM_DU_2_THANG_NAM_CDC { get; set; }
+        public Nullable<short> DA_LAY_HET_PHIEU_CUA_XA { get; set; }
+        public Nullable<short> EXPORT_MAU_02_01_TONG_HUYEN { get; set; }
+        public Nullable<short> EXPORT_MAU_02_01_TONG_XA { get; set; }
+        public Nullable<short> EXPORT_MAU_02_01_TONG_KP { get; set; }
+        public Nullable<short> EXPORT_MAU_02_01_TONG_TODAN { get; set; }
+        public Nullable<decimal> WARD_ID { get; set; }
+        public Nullable<decimal> DISTRICT_ID { get; set; }
+        public Nullable<decimal> KHOMPHO_ID { get; set; }
+        public Nullable<decimal> TODAN_ID { get; set; }
     }
 
     public class LichSuTiemKhangNguyenDongBo
@@ -106,5 +128,6 @@ namespace Business.CommonBusiness.Elasticsearch
         public Nullable<short> THU_TU_MUI_TIEM_KHANG_NGUYEN { get; set; }
         public Nullable<short> THU_TU_MUI_VGB { get; set; }
         public Nullable<short> THU_TU_MUI_VNNB { get; set; }
+        public Nullable<short> IS_ACTIVE { get; set; }
     }
 }
