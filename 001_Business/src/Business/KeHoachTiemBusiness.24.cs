@@ -1,6 +1,7 @@
 using Business.CommonBusiness;
 using Dapper;
 using DAL.Mongo;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
 using System;
@@ -16,7 +17,7 @@ namespace Business.Business
     /// <summary>
     /// Des  : Quản lý các chức năng liên quan kế hoạch tiêm 
     /// </summary>
-    public class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class KeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
         #region GET
 

@@ -2,6 +2,7 @@ using AutoMapper;
 using Business.CommonBusiness;
 using Business.CommonBusiness.BaoCao;
 using Business.CommonBusiness.Elasticsearch;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 using Business.CommonHelper;
 using Dapper;
 using Model.TCMR;
@@ -118,7 +119,7 @@ namespace Business.Business
                 if (searchBO.CAP_ID == 4 || searchBO.CAP_ID == 3)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -151,7 +152,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 2)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -177,7 +178,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 0 || searchBO.CAP_ID == 1)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreDuoi1Tuoi(query, searchBO))
                         .Aggregations(aggs => aggs
@@ -301,7 +302,7 @@ namespace Business.Business
                 if (searchBO.CAP_ID == 4 || searchBO.CAP_ID == 3)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs
@@ -328,7 +329,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 2)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs
@@ -354,7 +355,7 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == 0 || searchBO.CAP_ID == 1)
                 {
                     var diaChiFilters = client.Search<DoiTuongBO>(s => s
-                        .SearchType(Nest.SearchType.QueryThenFetch)
+                        .SearchType(global::Elasticsearch.Net.SearchType.QueryThenFetch)
                         .Size(PageSize)
                         .Query(query => BuildQueryContainerSoTreTCDD_DuBL_BaoVeUVSS(query, searchBO, loaiDuLieu, loaiBaoCao))
                         .Aggregations(aggs => aggs

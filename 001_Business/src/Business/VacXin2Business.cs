@@ -7,7 +7,7 @@ using Business.CommonHelper;
 
 namespace Business.Business
 {
-    public class VacXin2Business : GenericBussiness<VACXIN_2>
+    public partial class VacXin2Business : GenericBussiness<VACXIN_2>
     {
         public VacXin2Business(Entities context = null) : base(context)
         {
@@ -69,6 +69,19 @@ namespace Business.Business
             return context.VACXIN_2
                             .Where(vx => vx.IS_ACTIVE == Constant.IS_ACTIVE && vacxinIds.Contains(vx.VACXIN_ID))
                             .Select(vx => vx.TEN_VACXIN).ToList();
+        }
+
+        public VACXIN_2 GetVacXinByID(int vacxinId)
+        {
+            return All.Where(vx => vx.VACXIN_ID == vacxinId).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The active vaccine whose diluent is the given supply item, or null.
+        /// </summary>
+        public VACXIN_2 GetVacXinByDungMoiID(decimal dungMoiId)
+        {
+            return All.Where(vx => vx.IS_ACTIVE == Constant.IS_ACTIVE && vx.DUNG_MOI_ID == dungMoiId).FirstOrDefault();
         }
 
         public VACXIN_2 GetVacXinByMuiTiemID(decimal MuiTiemID)
