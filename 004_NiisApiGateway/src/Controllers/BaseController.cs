@@ -9,7 +9,6 @@ using System.Web.Http;
 using Business.Business;
 using Model.TCMR;
 using log4net;
-using Microsoft.Owin.Logging;
 using NiisApiGateway.Common;
 
 namespace NiisApiGateway.Controllers

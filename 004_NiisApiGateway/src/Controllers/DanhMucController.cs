@@ -6,14 +6,12 @@ using System.Web.Http;
 using NiisApiGateway.Models;
 using Business.CommonBusiness;
 using System.Web.Http.ModelBinding.Binders;
-using Business.Business.ChatCacBusiness;
 using Business.Business;
 using Model.TCMR;
 using System.Net.Http;
 using NiisApiGateway.Filters;
 using Business.Business.NiisBusiness;
 using Business.CommonBusiness.NiisBO;
-using Business.Business.ParameterBusiness;
 
 namespace NiisApiGateway.Controllers
 {

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using Business.CommonHelper;
 using NiisApiGateway.FwCore;
-using Model.NiisModel;
 
 namespace NiisApiGateway.Controllers
 {

@@ -1,8 +1,8 @@
 using Business.Business;
+using Business;
 using Business.CommonBusiness;
 using Business.CommonBusiness.Dashboard;
 using Business.CommonBusiness.NiisBO;
-using Model.Category;
 using Model.TCMR;
 using NiisApiGateway.Models;
 using NiisApiGateway.Models.Dashboard;

@@ -20,6 +20,9 @@ using Business.Business;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using NiisApiGateway.NiisJobSmsService;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
+using DoiTuongCovidBO = Business.CommonBusiness.NiisBO.DoiTuongCovidBO;
+using LichSuMangThaiBO = Business.CommonBusiness.NiisBO.LichSuMangThaiBO;
 
 namespace NiisApiGateway.Controllers
 {

@@ -13,6 +13,8 @@ using Business.DTO;
 using Business.Exceptions;
 using Model.TCMR;
 using NiisApiGateway.Filters;
+using KeHoachTiemBO = Business.CommonBusiness.NiisBO.KeHoachTiemBO;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
 
 namespace NiisApiGateway.Controllers
 {

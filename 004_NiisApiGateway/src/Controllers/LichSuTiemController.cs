@@ -1,3 +1,4 @@
+using Business.Business;
 using Business.Business.NiisBusiness;
 using Business.CommonBusiness.KeHoachTiem;
 using Business.CommonBusiness.NiisBO;

@@ -2,6 +2,7 @@ using Business;
 using Business.Business;
 using Business.Business.Bccs;
 using Business.CommonBusiness.API;
+using NguoiDung = NiisApiGateway.Models.NguoiDung;
 using Business.CommonHelper;
 using NiisApiGateway.Common;
 using NiisApiGateway.FwCore;

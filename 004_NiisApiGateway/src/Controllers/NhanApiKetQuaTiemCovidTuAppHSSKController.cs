@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Web.Http;
-using GHelper = NiisApiGateway.Common.GeneralHelper;
 
 namespace NiisApiGateway.Controllers
 {
