@@ -216,5 +216,17 @@ namespace Business.Business
 
             return base.Query<string>(sql, parameters).FirstOrDefault();
         }
+
+        /// <summary>
+        /// Live staff holding a role (THANH_PHAN_BUOI_TIEM.VAI_TRO) in a vaccination plan.
+        /// </summary>
+        public List<CAN_BO> GetCanBoByKeHoachTiemIdAndVaiTro(decimal keHoachTiemId, short vaiTro)
+        {
+            return (from tp in context.THANH_PHAN_BUOI_TIEM
+                    from cb in context.CAN_BO
+                    where tp.CAN_BO_ID == cb.CAN_BO_ID && tp.KE_HOACH_TIEM_ID == keHoachTiemId && tp.VAI_TRO == vaiTro
+                        && tp.IS_ACTIVE == Constants.IS_ACTIVE && cb.IS_ACTIVE == Constants.IS_ACTIVE
+                    select cb).ToList();
+        }
     }
 }

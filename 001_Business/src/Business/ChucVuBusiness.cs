@@ -22,9 +22,9 @@ namespace Business.Business
         /// <returns></returns>
         public List<CHUC_VU> GetAllChucVu()
         {
-            // Only titles whose IS_ACTIVE equals Globals.ACTIVE are returned; the list is empty,
+            // Only titles whose IS_ACTIVE equals Constants.IS_ACTIVE are returned; the list is empty,
             // never null, when none match.
-            var listData = context.CHUC_VU.Where(c => c.IS_ACTIVE == Globals.ACTIVE).ToList();
+            var listData = context.CHUC_VU.Where(c => c.IS_ACTIVE == Constants.IS_ACTIVE).ToList();
             return listData.ToList();
         }
     }

@@ -9,6 +9,7 @@ using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using System.Linq;
 using System.Threading.Tasks;
+using Business.CommonBusiness.DanhMuc;
 
 namespace Business.Business
 {
@@ -360,6 +361,103 @@ namespace Business.Business
                 connection.Close();
                 return result == 1;
             }
+        }
+
+        public CosotiemchungBusiness(Entities context = null) : base(context)
+        {
+        }
+
+        /// <summary>
+        /// The facility of a user account; null when the account or its facility is missing.
+        /// </summary>
+        public COSOTIEMCHUNG GetCoSoByNguoiDungID(decimal nguoiDungId)
+        {
+            return (from nd in context.DM_NGUOIDUNG
+                    join cs in context.COSOTIEMCHUNG on nd.COSO_ID equals cs.COSO_ID
+                    where nd.DM_NGUOIDUNG_ID == nguoiDungId
+                    select cs).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// An active facility by id, or null.
+        /// </summary>
+        public COSOTIEMCHUNG GetCoSoByCoSoID(decimal? coSoId)
+        {
+            return All.FirstOrDefault(o => o.COSO_ID == coSoId && o.IS_ACTIVE == Constants.ACTIVE);
+        }
+
+        /// <summary>
+        /// The first active facility of the level hinhThuc (HINHTHUC) in the area; a null argument
+        /// adds no filter.
+        /// </summary>
+        public COSOTIEMCHUNG GetCoSoByParams(int? tinhId, int? huyenId, int? xaId, int? hinhThuc, int? vungMienId = null, int? phanLoai = null)
+        {
+            return All.Where(o => o.IS_ACTIVE == Constants.ACTIVE
+                        && (tinhId == null || o.TINH_ID == tinhId) && (huyenId == null || o.HUYEN_ID == huyenId) && (xaId == null || o.XA_ID == xaId)
+                        && (hinhThuc == null || o.HINHTHUC == hinhThuc) && (vungMienId == null || o.VUNG_MIEN_ID == vungMienId)
+                        && (phanLoai == null || o.PHANLOAI == phanLoai))
+                .OrderBy(o => o.COSO_ID).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Active facilities whose name holds the keyword (any case), of type loaiCoSo (PHANLOAI;
+        /// -1 for all), numbered by name for paging.
+        /// </summary>
+        private const string SQL_TIM_KIEM_CO_SO = @"SELECT c.COSO_ID as CO_SO_ID, c.DIACHI as DIA_CHI, c.DIENTHOAI as DIEN_THOAI, c.EMAIL,
+                                    c.TENCOSO as TEN_CO_SO, c.HINHTHUC as CAP_CO_SO, c.PHANLOAI as LOAI_CO_SO,
+                                    c.TINH_ID, c.HUYEN_ID, c.XA_ID, t.TENTINH as TEN_TINH, h.TENHUYEN as TEN_HUYEN, x.TENXA as TEN_XA,
+                                    ROW_NUMBER() OVER (ORDER BY c.TENCOSO, c.COSO_ID) AS RN
+                                FROM cosotiemchung c
+                                    LEFT JOIN tinh t ON c.tinh_id = t.tinh_id
+                                    LEFT JOIN huyen h ON c.huyen_id = h.huyen_id
+                                    LEFT JOIN xa x ON c.xa_id = x.xa_id
+                                WHERE c.is_active = 0 AND LOWER(c.TENCOSO) LIKE '%' || :keyword || '%'
+                                    AND (:loaiCoSo1 = -1 OR c.PHANLOAI = :loaiCoSo2)";
+
+        public Task<List<CoSoDTO>> TimKiemCoSo(string keyword, int pageNumber, int pageSize)
+        {
+            return TimKiemCoSo(keyword, (int)CommonConstants.PHAN_LOAI_CO_SO.TAT_CA, pageNumber, pageSize);
+        }
+
+        public Task<int> TimKiemCount(string keyword)
+        {
+            return TimKiemCoSoCount(keyword, (int)CommonConstants.PHAN_LOAI_CO_SO.TAT_CA);
+        }
+
+        public Task<List<CoSoDTO>> TimKiemCoSoTiemChungNangCao(TimKiemCoSoTiemChungInput input)
+        {
+            return TimKiemCoSo(input.TuKhoa, input.LoaiCoSo, input.PageNumber, input.PageSize);
+        }
+
+        public Task<int> TimKiemCoSoTiemChungNangCaoCount(TimKiemCoSoTiemChungInput input)
+        {
+            return TimKiemCoSoCount(input.TuKhoa, input.LoaiCoSo);
+        }
+
+        /// <summary>
+        /// Pages are numbered from 1: page 2 of size 20 holds rows 21 to 40.
+        /// </summary>
+        private async Task<List<CoSoDTO>> TimKiemCoSo(string keyword, int loaiCoSo, int pageNumber, int pageSize)
+        {
+            var parameters = ThamSoTimKiemCoSo(keyword, loaiCoSo);
+            parameters.Add("fromRn", (pageNumber - 1) * pageSize + 1);
+            parameters.Add("toRn", pageNumber * pageSize);
+            var sql = "SELECT * FROM (" + SQL_TIM_KIEM_CO_SO + ") cs WHERE cs.RN >= :fromRn AND cs.RN <= :toRn ORDER BY cs.RN";
+            return (await QueryAsync<CoSoDTO>(sql, parameters)).ToList();
+        }
+
+        private async Task<int> TimKiemCoSoCount(string keyword, int loaiCoSo)
+        {
+            return (await QueryAsync<int>("SELECT COUNT(1) FROM (" + SQL_TIM_KIEM_CO_SO + ") cs", ThamSoTimKiemCoSo(keyword, loaiCoSo))).First();
+        }
+
+        private static DynamicParameters ThamSoTimKiemCoSo(string keyword, int loaiCoSo)
+        {
+            var parameters = new DynamicParameters();
+            parameters.Add("keyword", (keyword ?? "").Trim().ToLower());
+            parameters.Add("loaiCoSo1", loaiCoSo);
+            parameters.Add("loaiCoSo2", loaiCoSo);
+            return parameters;
         }
     }
 }

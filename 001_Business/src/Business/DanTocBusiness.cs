@@ -24,7 +24,7 @@ namespace Business.Business
         public List<DAN_TOC> GetDsDanToc()
         {
             // Only active ethnic groups, ordered by name for display.
-            return context.DAN_TOC.Where(d => d.IS_ACTIVE == Constanst.IS_ACTIVE).OrderBy(d => d.TEN_DAN_TOC).ToList();
+            return context.DAN_TOC.Where(d => d.IS_ACTIVE == Constants.IS_ACTIVE).OrderBy(d => d.TEN_DAN_TOC).ToList();
         }
         /// <summary>
         /// lấy 1 bản ghi dan tộc theo id
@@ -33,7 +33,7 @@ namespace Business.Business
         /// <returns></returns>
         public DAN_TOC GetDanTocById(short? danTocId)
         {
-            return context.DAN_TOC.FirstOrDefault(d => d.IS_ACTIVE == Constanst.IS_ACTIVE && d.DAN_TOC_ID == danTocId);
+            return context.DAN_TOC.FirstOrDefault(d => d.IS_ACTIVE == Constants.IS_ACTIVE && d.DAN_TOC_ID == danTocId);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Business.Business
         /// </summary>
         public List<DAN_TOC> GetAllDanToc()
         {
-            return All.Where(o => o.IS_ACTIVE.Value == Constanst.IS_ACTIVE).ToList();
+            return All.Where(o => o.IS_ACTIVE.Value == Constants.IS_ACTIVE).ToList();
         }
 
         /// <summary>

@@ -52,7 +52,8 @@ namespace Business.Business
                     throw new BusinessException("Không tạo được tài khoản VPN");
                 }
             }
-            return base.Insert(user);
+            base.Insert(user);
+            return user;
         }
 
         public DM_NGUOIDUNG Update(DM_NGUOIDUNG user, string MatKhau)
@@ -726,7 +727,7 @@ namespace Business.Business
                         x.IS_ACTIVE == 0 && x.COSO_ID == coSoEntity.COSO_ID);
                 if (taiKhoanCoSoEntity != null)
                 {
-                    var resetPasswordCode = RandomUtil.RandomString(6);
+                    var resetPasswordCode = MaHoaMatKhau.GenerateRandomString(6);
                     var resetPasswordCodeExpire = DateTime.Now.AddMinutes(5);
                     var query =
                         $"update dm_nguoidung set password_reset_code = :resetPasswordCode, password_reset_code_expire = :resetPasswordCodeExpire where dm_nguoidung_id = :userId";
@@ -806,6 +807,38 @@ namespace Business.Business
             {
                 throw new UserFriendlyException("Email không tồn tại");
             }
+        }
+
+        /// <summary>
+        /// The live account of this login name with its facility; null when there is none.
+        /// </summary>
+        public UserInfoBO GetUserInfoNew(string userName)
+        {
+            var row = (from nd in context.DM_NGUOIDUNG
+                       join cs in context.COSOTIEMCHUNG on nd.COSO_ID equals cs.COSO_ID into dsCoSo
+                       from cs in dsCoSo.DefaultIfEmpty()
+                       where nd.TENDANGNHAP == userName && nd.IS_ACTIVE == Constants.ACTIVE
+                       select new { nd, cs }).FirstOrDefault();
+            if (row == null) return null;
+            return new UserInfoBO
+            {
+                UserID = row.nd.DM_NGUOIDUNG_ID,
+                Username = row.nd.TENDANGNHAP,
+                DM_VAITRO_ID = row.nd.DM_VAITRO_ID?.ToString(),
+                RoleID = row.nd.DM_VAITRO_ID ?? 0,
+                THUAT_TOAN = row.nd.THUAT_TOAN,
+                DOI_MAT_KHAU = row.nd.DOI_MAT_KHAU,
+                CoSoTiemID = row.nd.COSO_ID,
+                MaCoSo = row.cs?.MACOSO,
+                TenCoSo = row.cs?.TENCOSO,
+                VungMienID = row.cs?.VUNG_MIEN_ID,
+                TinhID = row.cs?.TINH_ID,
+                HuyenID = row.cs?.HUYEN_ID,
+                XaID = row.cs?.XA_ID,
+                PhanLoai = row.cs?.PHANLOAI ?? 0,
+                HinhThuc = row.cs?.HINHTHUC ?? 0,
+                SO_DIEN_THOAI_CO_SO = row.cs?.DIENTHOAI
+            };
         }
     }
 }

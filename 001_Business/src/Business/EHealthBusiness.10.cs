@@ -57,7 +57,7 @@ namespace Business.Business
                 log.ErrorFormat("Gui ke hoach tiem import sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
             }
             // A null CO_SO_ID becomes 0, which is passed to the lookup as an ordinary id.
-            var coSoTiemChung = csBusi.GetById(keHoachTiem.CO_SO_ID ?? 0);
+            var coSoTiemChung = csBusi.GetCoSoByCoSoID(keHoachTiem.CO_SO_ID ?? 0);
             // Only logs: every later facility field is read with ?. and is sent as null.
             if (coSoTiemChung == null)
             {

@@ -25,7 +25,7 @@ namespace Business.Business
 		/// multipart file to the URL in HSSK_LIENTHONG_XML_URL. Returns true only on a success
 		/// status code. An audit entry is written with SYN_STATUS 1 on success and 0 on failure.
 		/// </summary>
-		public async Task<bool> SendForHSSK(DOI_TUONG_2 doiTuong, int userID, SYN_HSSK filter = null)
+		public async Task<bool> SendForHSSK(DOI_TUONG_2 doiTuong, int userID, DONGBO_HSSK_FILTER filter = null)
 		{
 			bool result;
 			TinhBusiness tinhBusiness = new TinhBusiness(context);

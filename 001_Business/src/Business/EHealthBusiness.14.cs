@@ -13,7 +13,7 @@ using Business.CommonBusiness.EHealth;
 
 namespace Business.Business
 {
-    public class EHealthBusiness : GenericBussiness<Object>
+    public partial class EHealthBusiness : GenericBussiness<Object>
     {
 
         public async Task<Boolean> TrySendDoiTuongToHssk(DOI_TUONG_2 doiTuong) {

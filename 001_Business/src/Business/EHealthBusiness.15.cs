@@ -7,7 +7,6 @@ using DAL.Mongo;
 using System.Data.Entity;
 using System.Web.Hosting;
 using Model;
-using static Business.CommonBusiness.MongoDbData.MongoCommon;
 
 namespace Business.Business
 {

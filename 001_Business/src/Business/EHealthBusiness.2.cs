@@ -123,7 +123,7 @@ namespace Business.Business
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
             }
 
-            var cosotiemchung = CoSoTiemChungBusiness.GetById((decimal)kehoachtiem.CO_SO_ID);
+            var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID((decimal)kehoachtiem.CO_SO_ID);
             if (cosotiemchung == null)
             {
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay co so tiem chung id {0}", kehoachtiem.CO_SO_ID);
@@ -181,7 +181,7 @@ namespace Business.Business
             
 
             var token = await GetToken_HSSK_New();
-            var httpClient = HttpClientHelper.HttpClientHelper.GetHttpClient(token);
+            var httpClient = new HttpClient() { DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
 
 
             var postUri = CommonBusiness.EHealth.eHealthURL.url_HSSK_taoKeHoachTiem_New;
@@ -267,7 +267,7 @@ namespace Business.Business
             if (kehoachtiem == null) {
                 log.ErrorFormat(strType + " cho ke hoach tiem sang HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
             }
-            var cosotiemchung = CoSoTiemChungBusiness.GetById(kehoachtiem.CO_SO_ID.GetValueOrDefault());
+            var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID(kehoachtiem.CO_SO_ID.GetValueOrDefault());
             if (cosotiemchung == null) {
                 log.ErrorFormat(strType + " cho ke hoach tiem sang HSSK: Khong tim thay co so tiem chung id {0}", kehoachtiem.CO_SO_ID);
             }

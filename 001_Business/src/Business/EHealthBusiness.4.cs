@@ -64,17 +64,17 @@ namespace Business.Business
             // the relation null.
             switch (doiTuong.NGUOI_CHAM_SOC)
             {
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.ME:
+                case (short)QuanHe.ME:
                     sdt = doiTuong.DIEN_THOAI_ME != null ? doiTuong.DIEN_THOAI_ME : "";
-                    qhnccId = (short)QUAN_HE_NCSC.ME;
+                    qhnccId = (short)QuanHe.ME;
                     break;
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.BO:
+                case (short)QuanHe.BO:
                     sdt = doiTuong.DIEN_THOAI_BO != null ? doiTuong.DIEN_THOAI_BO : "";
-                    qhnccId = (short)QUAN_HE_NCSC.BO;
+                    qhnccId = (short)QuanHe.BO;
                     break;
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.NGUOI_BAO_HO:
+                case (short)QuanHe.GIAM_HO_KHAC:
                     sdt = doiTuong.DIEN_THOAI_NGUOI_BAO_HO != null ? doiTuong.DIEN_THOAI_NGUOI_BAO_HO : "";
-                    qhnccId = (short)QUAN_HE_NCSC.NGUOI_KHAC;
+                    qhnccId = (short)QuanHe.GIAM_HO_KHAC;
                     break;
             }
 
@@ -244,17 +244,17 @@ namespace Business.Business
             // the relation null.
             switch (doiTuong.NGUOI_CHAM_SOC)
             {
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.ME:
+                case (short)QuanHe.ME:
                     sdt = doiTuong.DIEN_THOAI_ME != null ? doiTuong.DIEN_THOAI_ME : "";
-                    qhnccId = (short)QUAN_HE_NCSC.ME;
+                    qhnccId = (short)QuanHe.ME;
                     break;
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.BO:
+                case (short)QuanHe.BO:
                     sdt = doiTuong.DIEN_THOAI_BO != null ? doiTuong.DIEN_THOAI_BO : "";
-                    qhnccId = (short)QUAN_HE_NCSC.BO;
+                    qhnccId = (short)QuanHe.BO;
                     break;
-                case (short)GlobalStmgt.NGUOI_CHAM_SOC_CHINH.NGUOI_BAO_HO:
+                case (short)QuanHe.GIAM_HO_KHAC:
                     sdt = doiTuong.DIEN_THOAI_NGUOI_BAO_HO != null ? doiTuong.DIEN_THOAI_NGUOI_BAO_HO : "";
-                    qhnccId = (short)QUAN_HE_NCSC.NGUOI_KHAC;
+                    qhnccId = (short)QuanHe.GIAM_HO_KHAC;
                     break;
             }
 

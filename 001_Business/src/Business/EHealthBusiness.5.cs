@@ -237,7 +237,7 @@ namespace Business.Business
                                 audit.SYN_DATE = DateTime.Now;
                                 audit.SYN_USER = userID;
                                 audit.SYN_ID = filter.SYN_ID;
-                                audit.SYN_STATUS = DONGBO_HSSK_AUDIT.TRANG_THAI_SYN.THAT_BAI;
+                                audit.SYN_STATUS = (int)DongBoHSSKStatus.FAILED;
                                 audit.SYN_FILTER = filter;
                                 MongoDbRepository<DONGBO_HSSK_AUDIT> configRepoHSSK = new MongoDbRepository<DONGBO_HSSK_AUDIT>(strConnectJob);
                                 await configRepoHSSK.Collection.InsertOneAsync(audit);
@@ -265,7 +265,7 @@ namespace Business.Business
                                 audit.SYN_DATE = DateTime.Now;
                                 audit.SYN_USER = userID;
                                 audit.SYN_ID = filter.SYN_ID;
-                                audit.SYN_STATUS = DONGBO_HSSK_AUDIT.TRANG_THAI_SYN.THANH_CONG;
+                                audit.SYN_STATUS = (int)DongBoHSSKStatus.SUCCESS;
                                 audit.SYN_FILTER = filter;
 
                                 MongoDbRepository<DONGBO_HSSK_AUDIT> configRepoHSSK = new MongoDbRepository<DONGBO_HSSK_AUDIT>(strConnectJob);

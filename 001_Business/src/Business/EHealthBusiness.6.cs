@@ -12,7 +12,6 @@ using Model;
 using Model.TCMR;
 using DAL.Mongo;
 using Hl7.Fhir.Model;
-using static Business.Utils;
 
 namespace Business.Business
 {
@@ -60,26 +59,26 @@ namespace Business.Business
             switch (pustID)
             {
                 case 30:
-                    return (int)PHAN_UNG_SAU_TIEM.KHONG_PHAN_UNG;
+                    return (int)PhanUngSauTiemHSSK.KHONG_PHAN_UNG;
                 case 6:
-                    return (int)PHAN_UNG_SAU_TIEM.SOT;
+                    return (int)PhanUngSauTiemHSSK.SOT;
                 case 7:
-                    return (int)PHAN_UNG_SAU_TIEM.SUNG_TAY_DO_NONG;
+                    return (int)PhanUngSauTiemHSSK.SUNG_TAY_DO_NONG;
                 case 8:
-                    return (int)PHAN_UNG_SAU_TIEM.DAU;
+                    return (int)PhanUngSauTiemHSSK.DAU;
                 case 9:
-                    return (int)PHAN_UNG_SAU_TIEM.MET_MOI;
+                    return (int)PhanUngSauTiemHSSK.MET_MOI;
                 case 10:
-                    return (int)PHAN_UNG_SAU_TIEM.KHO_THO;
+                    return (int)PhanUngSauTiemHSSK.KHO_THO;
                 case 11:
-                    return (int)PHAN_UNG_SAU_TIEM.NGUNG_TIM_NGUNG_THO;
+                    return (int)PhanUngSauTiemHSSK.NGUNG_TIM_NGUNG_THO;
                 case 12:
-                    return (int)PHAN_UNG_SAU_TIEM.KHAC;
+                    return (int)PhanUngSauTiemHSSK.KHAC;
                 case 13:
-                    return (int)PHAN_UNG_SAU_TIEM.GIAM_TRUONG_LUC_MOT_PHAN_HOAC_HOAN_TOAN;
+                    return (int)PhanUngSauTiemHSSK.GIAM_TRUONG_LUC_MOT_PHAN_HOAC_HOAN_TOAN;
                 // Every unlisted ID, including 0 and negative values, maps to TIM_TAI_BIEN_NANG.
                 default:
-                    return (int)PHAN_UNG_SAU_TIEM.TIM_TAI_BIEN_NANG;
+                    return (int)PhanUngSauTiemHSSK.TIM_TAI_BIEN_NANG;
 
             }
         }

@@ -416,7 +416,7 @@ namespace Business.Business
                 immu.Occurrence = new FhirDateTime(item.NGAY_TIEM.GetValueOrDefault().ToString("yyyy-dd-MMThh:mm:sszzz"));
                 // CO_SO_ID must be non-null, since the cast throws otherwise, and it must resolve
                 // to a facility. Only the facility name is sent, as a display-only reference.
-                string tenCoSoTiem = cosoBusiness.GetCoSoByCoSoTiemID((int)item.CO_SO_ID).TENCOSO;
+                string tenCoSoTiem = cosoBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID).TENCOSO;
                 immu.Location = new ResourceReference("", tenCoSoTiem);
 
                 var ltKN = lichSuTiemKhangNguyenBusiness.GetDsLstKnByLichSuTiemId(item.LICH_SU_TIEM_ID);

@@ -27,7 +27,7 @@ using Newtonsoft.Json.Serialization;
 using Hl7.Fhir.Model;
 using Hl7.Fhir.Serialization;
 using Hl7.Fhir.Rest;
-using static Business.CommonBusiness.EHealth;
+using Business.CommonBusiness.EHealth;
 
 namespace Business.Business
 {

@@ -49,7 +49,7 @@ namespace Business.Business
             }
 
             // Gui ke hoach tiem
-            var coSoTiemChung = coSoTiemChungBusiness.GetById(keHoachTiem.CO_SO_ID ?? 0);
+            var coSoTiemChung = coSoTiemChungBusiness.GetCoSoByCoSoID(keHoachTiem.CO_SO_ID ?? 0);
 
             if (coSoTiemChung == null)
             {

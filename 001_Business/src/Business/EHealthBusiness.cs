@@ -20,8 +20,6 @@ using System.Text;
 using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
-using static Model.EntityHelper.TCCommon;
-using static Model.EntityHelper.ConvertEnum;
 using System.Net.Http;
 using System.Net.Http.Headers;
 

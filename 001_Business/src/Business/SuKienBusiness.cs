@@ -65,11 +65,11 @@ namespace Business.Business
             // Any other value selects a single subject and ignores ThueBaoID.
             if (DoiTuongID == -1)
             {
-                sql.Append(" JOIN DOI_TUONG_2 dt ON dt.DOI_TUONG_2_ID = sk.DOI_TUONG_ID and dt.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
-                sql.Append(" JOIN DOI_TUONG_THEO_DOI dttd ON dttd.DOI_TUONG_ID = sk.DOI_TUONG_ID and dttd.DANG_THEO_DOI = 1 and dttd.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
+                sql.Append(" JOIN DOI_TUONG_2 dt ON dt.DOI_TUONG_2_ID = sk.DOI_TUONG_ID and dt.IS_ACTIVE = " + Constants.ACTIVE);
+                sql.Append(" JOIN DOI_TUONG_THEO_DOI dttd ON dttd.DOI_TUONG_ID = sk.DOI_TUONG_ID and dttd.DANG_THEO_DOI = 1 and dttd.IS_ACTIVE = " + Constants.ACTIVE);
             }
 
-            sql.Append(" WHERE sk.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
+            sql.Append(" WHERE sk.IS_ACTIVE = " + Constants.ACTIVE);
             if (DoiTuongID != -1)
             {
                 sql.Append(" AND sk.DOI_TUONG_ID = :pDOI_TUONG_ID ");
@@ -140,11 +140,11 @@ namespace Business.Business
 
             if (DoiTuongID == -1)
             {
-                sql.Append(" JOIN DOI_TUONG_2 dt ON dt.DOI_TUONG_2_ID = sk.DOI_TUONG_ID and dt.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
-                sql.Append(" JOIN DOI_TUONG_THEO_DOI dttd ON dttd.DOI_TUONG_ID = sk.DOI_TUONG_ID and dttd.DANG_THEO_DOI = 1 and dttd.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
+                sql.Append(" JOIN DOI_TUONG_2 dt ON dt.DOI_TUONG_2_ID = sk.DOI_TUONG_ID and dt.IS_ACTIVE = " + Constants.ACTIVE);
+                sql.Append(" JOIN DOI_TUONG_THEO_DOI dttd ON dttd.DOI_TUONG_ID = sk.DOI_TUONG_ID and dttd.DANG_THEO_DOI = 1 and dttd.IS_ACTIVE = " + Constants.ACTIVE);
             }
 
-            sql.Append(" WHERE sk.IS_ACTIVE = " + (short)ENums.TrangThai.Active);
+            sql.Append(" WHERE sk.IS_ACTIVE = " + Constants.ACTIVE);
             if (DoiTuongID != -1)
             {
                 sql.Append(" AND sk.DOI_TUONG_ID = :pDOI_TUONG_ID ");

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using static Business.CommonConstants;
 
 namespace Business.Business
 {

@@ -28,7 +28,7 @@ namespace Business.Business
             // Any query error yields an empty list instead of an exception.
             try
             {
-                return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == MathHelper.STATUS_ACTIVE).OrderBy(t => t.TEN_THON_AP).ToList();
+                return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == Constants.ACTIVE).OrderBy(t => t.TEN_THON_AP).ToList();
             }
             catch (Exception)
             {
@@ -43,7 +43,7 @@ namespace Business.Business
         /// </summary>
         public THON_AP GetThonApByTen(string tenThonAp, int XA_ID)
         {
-            return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == MathHelper.STATUS_ACTIVE && o.TEN_THON_AP.ToLower().Replace("ấp", "").Trim().Equals(tenThonAp.ToLower())).FirstOrDefault();
+            return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == Constants.ACTIVE && o.TEN_THON_AP.ToLower().Replace("ấp", "").Trim().Equals(tenThonAp.ToLower())).FirstOrDefault();
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Business.Business
         /// </summary>
         public List<THON_AP> GetListThonApByTen(string tenThonAp, int XA_ID)
         {
-            return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == MathHelper.STATUS_ACTIVE && o.TEN_THON_AP.ToLower().Replace("ấp", "").Trim().Equals(tenThonAp.ToLower())).ToList();
+            return All.Where(o => o.XA_ID == XA_ID && o.IS_ACTIVE == Constants.ACTIVE && o.TEN_THON_AP.ToLower().Replace("ấp", "").Trim().Equals(tenThonAp.ToLower())).ToList();
         }
 
         public List<ThonApBO> GetListThonApByXaID(int? XA_ID = 0)
@@ -60,7 +60,7 @@ namespace Business.Business
 
             // A null or non-positive XA_ID makes the filter false, so the result is empty rather
             // than every hamlet.
-            return context.THON_AP.Where(h => h.IS_ACTIVE == MathHelper.STATUS_ACTIVE&&(XA_ID>0?h.XA_ID == XA_ID:false)).Select(h => new ThonApBO
+            return context.THON_AP.Where(h => h.IS_ACTIVE == Constants.ACTIVE&&(XA_ID>0?h.XA_ID == XA_ID:false)).Select(h => new ThonApBO
             {
 
                 THON_AP_ID = h.THON_AP_ID,
@@ -88,7 +88,7 @@ namespace Business.Business
         {
             string result = string.Empty;
             // Missing or inactive hamlets both give an empty string.
-            var thonAp = context.THON_AP.Where(t => t.THON_AP_ID == THON_AP_ID && t.IS_ACTIVE == MathHelper.STATUS_ACTIVE).FirstOrDefault();
+            var thonAp = context.THON_AP.Where(t => t.THON_AP_ID == THON_AP_ID && t.IS_ACTIVE == Constants.ACTIVE).FirstOrDefault();
             if (thonAp is null)
             {
                 return string.Empty;
@@ -102,7 +102,7 @@ namespace Business.Business
             // new active hamlet is inserted in commune xaThonAp.
             if (thonApId > 0)
             {
-                var item = await All.Where(t => t.THON_AP_ID == thonApId && t.IS_ACTIVE == MathHelper.STATUS_ACTIVE).FirstOrDefaultAsync();
+                var item = await All.Where(t => t.THON_AP_ID == thonApId && t.IS_ACTIVE == Constants.ACTIVE).FirstOrDefaultAsync();
                 item.TEN_THON_AP = tenThonAp;
                 Update(item);
                 Save();
@@ -112,7 +112,7 @@ namespace Business.Business
                 var item = new THON_AP();
                 item.TEN_THON_AP = tenThonAp;
                 item.XA_ID = xaThonAp;
-                item.IS_ACTIVE = MathHelper.STATUS_ACTIVE;
+                item.IS_ACTIVE = Constants.ACTIVE;
                 Insert(item);
                 Save();
             }

@@ -28,7 +28,7 @@ namespace Business.Business
         public Model.TCMR.TINH GetTinhById(int? TINH_ID)
         {
             // A null id matches no row, so the result is null.
-            return this.All.Where(t => t.TINH_ID == TINH_ID && t.IS_ACTIVE == (short)Business.CommonConstants.TON_TAI).FirstOrDefault();
+            return this.All.Where(t => t.TINH_ID == TINH_ID && t.IS_ACTIVE == (short)CommonConstants.TON_TAI).FirstOrDefault();
         }
         public Model.TCMR.VUNG_MIEN GetVungMienByTinhId(int tinhId)
         {
@@ -55,7 +55,7 @@ namespace Business.Business
         }
 		
 		
-		public async Task<List<TinhBO>> GetSimpleTinhByVungMien(short VungMienId)
+		public List<TinhBO> GetSimpleTinhByVungMien(short VungMienId)
         {
             using (IDbConnection connection = GetDbConnection())
             {
@@ -68,7 +68,7 @@ namespace Business.Business
                 parameters.Add("vungMienId1", VungMienId);
                 parameters.Add("vungMienId2", VungMienId);
 
-                var tinhList = await connection.QueryAsync<TinhBO>(sql, parameters);
+                var tinhList = connection.Query<TinhBO>(sql, parameters);
 
                 connection.Close();
                 return tinhList.ToList();
@@ -81,7 +81,7 @@ namespace Business.Business
             // Stored names are lowercased, stripped of "tỉnh" and "thành phố", then trimmed. The
             // argument is only lowercased, so it must already be the bare name. For example, "Tỉnh
             // Hà Nam" matches "hà nam" or "Hà Nam", but not "Tỉnh Hà Nam".
-            return this.context.TINH.Where(t => t.TENTINH.ToLower().Replace("tỉnh", "").Replace("thành phố", "").Trim().Equals(tentinh.ToLower()) && t.IS_ACTIVE == (short)Business.CommonConstants.TON_TAI).FirstOrDefault();
+            return this.context.TINH.Where(t => t.TENTINH.ToLower().Replace("tỉnh", "").Replace("thành phố", "").Trim().Equals(tentinh.ToLower()) && t.IS_ACTIVE == (short)CommonConstants.TON_TAI).FirstOrDefault();
         }
 
         public void Update(int tinhId, string tenTinh)
@@ -138,7 +138,7 @@ namespace Business.Business
         {
             // Returns an empty string when the id is missing or the province is inactive.
             string ten_tinh = string.Empty;
-            var tinh = this.context.TINH.Where(t => t.TINH_ID == TINH_ID && t.IS_ACTIVE == (short)Business.CommonConstants.TON_TAI).FirstOrDefault();
+            var tinh = this.context.TINH.Where(t => t.TINH_ID == TINH_ID && t.IS_ACTIVE == (short)CommonConstants.TON_TAI).FirstOrDefault();
             if (tinh != null)
             {
                 ten_tinh = tinh.TENTINH;
@@ -177,7 +177,7 @@ namespace Business.Business
         }
         public Model.TCMR.TINH GetTinhByGSOId(string gsoId)
         {
-            return this.context.TINH.Where(h => h.GSO_ID == gsoId && h.IS_ACTIVE == (short)Business.CommonConstants.TON_TAI).FirstOrDefault();
+            return this.context.TINH.Where(h => h.GSO_ID == gsoId && h.IS_ACTIVE == (short)CommonConstants.TON_TAI).FirstOrDefault();
         }
     }
 }

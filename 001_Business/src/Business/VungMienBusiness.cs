@@ -40,7 +40,7 @@ namespace Business.Business
             // Returns null when the province is unknown or its region is filtered out by the
             // active flag.
             return context.TINH.Join(context.VUNG_MIEN, t => t.VUNG_MIEN, v => v.VUNG_MIEN_ID, (t, v) => new { t, v })
-                .Where(h => (h.v.IS_ACTIVE == (int)Core.Common.IsActive.IS_ACTIVE) && h.t.TINH_ID == tinhId).Select(h => h.v).FirstOrDefault();
+                .Where(h => (h.v.IS_ACTIVE == Constants.IS_ACTIVE) && h.t.TINH_ID == tinhId).Select(h => h.v).FirstOrDefault();
         }
 
         #endregion

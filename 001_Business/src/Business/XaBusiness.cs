@@ -30,7 +30,7 @@ namespace Business.Business
         {
             // Passing -1 returns active communes in every district. The same value is bound twice
             // under two names, once for the -1 test and once for the district match.
-            string query = string.Format("select * from xa where (:huyenId1 = -1 OR huyen_id = :huyenId2) and is_active = {0}", (short)IS_ACTIVE.HOAT_DONG);
+            string query = string.Format("select * from xa where (:huyenId1 = -1 OR huyen_id = :huyenId2) and is_active = {0}", Constants.ACTIVE);
             var param = new List<OracleParameter>();
             param.Add(new OracleParameter("huyenId1", HuyenID));
             param.Add(new OracleParameter("huyenId2", HuyenID));
@@ -41,7 +41,7 @@ namespace Business.Business
         {
             // The tenxa column is aliased to ten_xa so it maps onto XaBO. The -1 district value
             // means all districts, as in GetByHuyen.
-            string query = string.Format("select xa_id, huyen_id, tenxa as ten_xa from xa where (:huyenId1 = -1 OR huyen_id = :huyenId2) and is_active = {0}",(short)IS_ACTIVE.HOAT_DONG);            
+            string query = string.Format("select xa_id, huyen_id, tenxa as ten_xa from xa where (:huyenId1 = -1 OR huyen_id = :huyenId2) and is_active = {0}",Constants.ACTIVE);            
             DynamicParameters param = new DynamicParameters();
             param.Add("huyenId1", HuyenID);
             param.Add("huyenId2", HuyenID);
@@ -62,7 +62,7 @@ namespace Business.Business
 
         public XA GetXaById(int? XA_ID)
         {
-            return All.FirstOrDefault(t => t.XA_ID == XA_ID && t.IS_ACTIVE == (int)IS_ACTIVE.HOAT_DONG);
+            return All.FirstOrDefault(t => t.XA_ID == XA_ID && t.IS_ACTIVE == Constants.IS_ACTIVE);
         }
 
         public XA GetXaByCoSoId(int cosoId)
@@ -80,7 +80,7 @@ namespace Business.Business
             // the stored name "Xã An Phú" becomes "an phú" and matches "An Phú".
             return context.XA
                 .Where(x => x.TENXA.ToLower().Replace("xã", "").Replace("phường", "").Replace("thị trấn", "").Replace("tt", "").Trim().Equals(tenxa.ToLower())
-                && x.HUYEN_ID == huyenId && x.IS_ACTIVE == (int)IS_ACTIVE.HOAT_DONG).FirstOrDefault();
+                && x.HUYEN_ID == huyenId && x.IS_ACTIVE == Constants.IS_ACTIVE).FirstOrDefault();
         }
 
         public string GetTenXaByXaID(int XA_ID)
@@ -90,7 +90,7 @@ namespace Business.Business
                 string result = string.Empty;
                 // Returns an empty string when no active commune has this id. It returns null only
                 // when the outer block throws.
-                var iqable = context.XA.Where(x => x.XA_ID == XA_ID && x.IS_ACTIVE == (int)CommonConstant.IS_ACTIVE.HOAT_DONG);
+                var iqable = context.XA.Where(x => x.XA_ID == XA_ID && x.IS_ACTIVE == Constants.IS_ACTIVE);
                 if (iqable != null)
                 {
                     try
@@ -122,7 +122,7 @@ namespace Business.Business
 
         public List<XA> GetXaByOrderHuyenId(int HUYEN_ID)
         {
-            return All.Where(o => o.HUYEN_ID == HUYEN_ID && o.IS_ACTIVE == (int)IS_ACTIVE.HOAT_DONG).OrderBy(o => o.TENXA).ToList();
+            return All.Where(o => o.HUYEN_ID == HUYEN_ID && o.IS_ACTIVE == Constants.IS_ACTIVE).OrderBy(o => o.TENXA).ToList();
         }
 
         public int GetCountXaByHuyenId(int huyenId)
@@ -259,7 +259,7 @@ namespace Business.Business
 
         public XA GetXaByGSOID(string gsoID)
         {
-            return context.XA.Where(h => h.GSO_ID == gsoID && h.IS_ACTIVE == (int)IS_ACTIVE.HOAT_DONG).FirstOrDefault();
+            return context.XA.Where(h => h.GSO_ID == gsoID && h.IS_ACTIVE == Constants.IS_ACTIVE).FirstOrDefault();
         }
 
         /// <summary>
@@ -296,14 +296,14 @@ namespace Business.Business
             // Only rows where the commune, its district and its province are all active are
             // returned.
             string query = "select t.tinh_id,h.huyen_id,x.xa_id ";
-            query += string.Format("from xa x,huyen h, tinh t where x.is_active = {0} and h.is_active = {1} and t.is_active = {2} and x.huyen_id = h.huyen_id and h.tinh_id = t.tinh_id", (short)IS_ACTIVE.HOAT_DONG, (short)IS_ACTIVE.HOAT_DONG, (short)IS_ACTIVE.HOAT_DONG);
+            query += string.Format("from xa x,huyen h, tinh t where x.is_active = {0} and h.is_active = {1} and t.is_active = {2} and x.huyen_id = h.huyen_id and h.tinh_id = t.tinh_id", Constants.ACTIVE, Constants.ACTIVE, Constants.ACTIVE);
             var param = new List<OracleParameter>();
             return context.Database.SqlQuery<BaoCaoSearchBO>(query, param.ToArray()).ToList();
         }
 
         public List<XA> GetAllXa()
         {
-            return All.Where(x => x.IS_ACTIVE == (int)IS_ACTIVE.HOAT_DONG).ToList();
+            return All.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE).ToList();
         }
     }
 }

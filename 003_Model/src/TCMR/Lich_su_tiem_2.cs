@@ -68,6 +68,8 @@ namespace Model.TCMR
 
         public string LO_VACXIN { get; set; } //17 - LO_VACXIN
 
+        public string DONG_VACXIN { get; set; }
+
         public Nullable<decimal> KE_HOACH_TIEM_ID { get; set; } //18 - KE_HOACH_TIEM_ID
 
         public Nullable<decimal> LOAI_DICH_VU { get; set; } //19 - LOAI_DICH_VU

@@ -67,15 +67,15 @@ namespace Business.Business.DanhMuc
 			
 			// The salt is stored beside the hash; ResetSecretKey reuses it, so it must be
 			// persisted here.
-			NhaPhatTrien.SECRET_KEY_SALT = Business.CommonHelper.MaHoaMatKhau.GenerateRandomString(6);
+			NhaPhatTrien.SECRET_KEY_SALT = MaHoaMatKhau.GenerateRandomString(6);
             // Only the SHA-256 encoding of secret plus salt is kept; the raw generated secret is
             // not kept anywhere, so callers cannot recover it from the returned object.
-            NhaPhatTrien.SECRET_KEY = Business.CommonHelper.MaHoaMatKhau.Encode_Data(HMAC.GenerateSecretKey() + NhaPhatTrien.SECRET_KEY_SALT, "sha256");
+            NhaPhatTrien.SECRET_KEY = MaHoaMatKhau.Encode_Data(HMAC.GenerateSecretKey() + NhaPhatTrien.SECRET_KEY_SALT, "sha256");
            
 		   // The _EN columns hold trimmed, lower-cased, unaccented copies that the search methods
 		   // match against. TEN_CONG_TY and TEN_PHAN_MEM must be non-null or this throws.
-		   NhaPhatTrien.TEN_CONG_TY_EN = Business.CommonHelper.CommonConvert.ConvertToUnSign(NhaPhatTrien.TEN_CONG_TY.Trim().ToLower());
-            NhaPhatTrien.TEN_PHAN_MEM_EN = Business.CommonHelper.CommonConvert.ConvertToUnSign(NhaPhatTrien.TEN_PHAN_MEM.Trim().ToLower());
+		   NhaPhatTrien.TEN_CONG_TY_EN = CommonConvert.ConvertToUnSign(NhaPhatTrien.TEN_CONG_TY.Trim().ToLower());
+            NhaPhatTrien.TEN_PHAN_MEM_EN = CommonConvert.ConvertToUnSign(NhaPhatTrien.TEN_PHAN_MEM.Trim().ToLower());
           
 
             List<OracleParameter> parameterList = new List<OracleParameter>();
@@ -202,7 +202,7 @@ namespace Business.Business.DanhMuc
 		public async Task<NHA_PHAT_TRIEN> ResetSecretKey(NHA_PHAT_TRIEN NhaPhatTrien, decimal userId)
         {
             HMACAuthencationBusiness HMAC = new HMACAuthencationBusiness();
-            NhaPhatTrien.SECRET_KEY = Business.CommonHelper.MaHoaMatKhau.Encode_Data(HMAC.GenerateSecretKey() + NhaPhatTrien.SECRET_KEY_SALT, "sha256");
+            NhaPhatTrien.SECRET_KEY = MaHoaMatKhau.Encode_Data(HMAC.GenerateSecretKey() + NhaPhatTrien.SECRET_KEY_SALT, "sha256");
             
             List<OracleParameter> parameterList = new List<OracleParameter>();
             string query = @"UPDATE NHA_PHAT_TRIEN 

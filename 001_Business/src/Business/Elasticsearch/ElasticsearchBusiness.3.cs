@@ -292,6 +292,22 @@ namespace Business.Business.Elasticsearch
             }
         }
 
+        /// <summary>
+        /// The database's clock, so a sync window does not depend on this machine's time.
+        /// </summary>
+        private async Task<DateTime> GetSysDate()
+        {
+            using (var connection = GetDbConnection())
+            {
+                return await connection.QueryFirstAsync<DateTime>("SELECT SYSDATE FROM DUAL");
+            }
+        }
+
+        private Task<DateTime> CovidGetSysDate()
+        {
+            return GetSysDate();
+        }
+
         private DateTime? CovidGetLastSync(string systemParameterName)
         {
             using (var connection = GetDbConnection())

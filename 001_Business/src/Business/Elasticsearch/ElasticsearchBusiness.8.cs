@@ -13,7 +13,7 @@ using static Business.CommonHelper.Constant;
 
 namespace Business.Business.Elasticsearch
 {
-    public class ElasticsearchBusiness : GenericBussiness<object>
+    public partial class ElasticsearchBusiness : GenericBussiness<object>
     {
         #region [Build Bulk Data]
         /// <summary>

@@ -15,6 +15,7 @@ using System.Globalization;
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
 using Newtonsoft.Json.Linq;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business.NiisBusiness
 {

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business.NiisBusiness
 {

@@ -12,6 +12,8 @@ using System.Data;
 using System.Data.Entity;
 using System.Text.RegularExpressions;
 using DateTime = System.DateTime;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
+using DoiTuongSearchBO = Business.CommonBusiness.NiisBO.DoiTuongSearchBO;
 
 namespace Business.Business.NiisBusiness
 {
@@ -26,15 +28,13 @@ namespace Business.Business.NiisBusiness
         /// <returns></returns>
         private QueryContainer BuildQueryContainerElastic(QueryContainerDescriptor<DoiTuongBO> query, DoiTuongSearchBO searchBO, decimal userId)
         {
-            // Every filter below is ANDed onto this base term, so household records are always
-            // excluded whatever else is set. The value is compared as the string "0".
-            var queryContainer = query.Term(x => x.LaHoGiaDinh, "0");
+            // Every filter below is ANDed onto this base term, so deleted records are always
+            // excluded whatever else is set, as in the database search.
+            var queryContainer = query.Term(x => x.IS_ACTIVE, 0);
 
             if (searchBO.GioiTinh != null && searchBO.GioiTinh != -1)
             {
-                // Any value other than -1 and 1, such as 0 or 2, matches records whose GioiTinh is
-                // false.
-                queryContainer &= query.Term(x => x.GioiTinh, searchBO.GioiTinh == 1 ? true : false);
+                queryContainer &= query.Term(x => x.GIOI_TINH, searchBO.GioiTinh);
             }
 
             // When LoaiDiaChi is null or 0, each set level matches either the permanent or the
@@ -47,69 +47,69 @@ namespace Business.Business.NiisBusiness
                     // Inside each level the two address fields are ORed, and the levels are ANDed.
                     // One person can therefore satisfy the province through the permanent address
                     // and the district through the temporary one.
-                    queryContainer &= (query.Term(x => x.DiaChi_VungMienId, searchBO.VungMienId) | query.Term(x => x.DiaChi_TamTru_VungMienId, searchBO.VungMienId));
+                    queryContainer &= (query.Term(x => x.VUNG_MIEN_ID, searchBO.VungMienId) | query.Term(x => x.VUNG_MIEN_DANG_KY_ID, searchBO.VungMienId));
                 }
                 if (searchBO.TinhId != null)
                 {
-                    queryContainer &= (query.Term(x => x.DiaChi_ThuongTruTinhId, searchBO.TinhId) | query.Term(x => x.DiaChi_TamTruTinhId, searchBO.TinhId));
+                    queryContainer &= (query.Term(x => x.TINH_ID, searchBO.TinhId) | query.Term(x => x.TINH_DANG_KY_ID, searchBO.TinhId));
                 }
                 if (searchBO.HuyenId != null)
                 {
-                    queryContainer &= (query.Term(x => x.DiaChi_ThuongTruHuyenId, searchBO.HuyenId) | query.Term(x => x.DiaChi_TamTruHuyenId, searchBO.HuyenId));
+                    queryContainer &= (query.Term(x => x.HUYEN_ID, searchBO.HuyenId) | query.Term(x => x.HUYEN_DANG_KY_ID, searchBO.HuyenId));
                 }
                 if (searchBO.XaId != null)
                 {
-                    queryContainer &= (query.Term(x => x.DiaChi_ThuongTruXaId, searchBO.XaId) | query.Term(x => x.DiaChi_TamTruXaId, searchBO.XaId));
+                    queryContainer &= (query.Term(x => x.XA_ID, searchBO.XaId) | query.Term(x => x.XA_DANG_KY_ID, searchBO.XaId));
                 }
                 if (searchBO.ThonApId != null)
                 {
-                    queryContainer &= (query.Term(x => x.DiaChi_ThuongTruThonApId, searchBO.ThonApId) | query.Term(x => x.DiaChi_TamTruThonApId, searchBO.ThonApId));
+                    queryContainer &= (query.Term(x => x.THON_AP_ID, searchBO.ThonApId) | query.Term(x => x.THON_AP_DANG_KY_ID, searchBO.ThonApId));
                 }
             }
             else if (searchBO.LoaiDiaChi == 1)
             {
                 if (searchBO.VungMienId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_VungMienId, searchBO.VungMienId);
+                    queryContainer &= query.Term(x => x.VUNG_MIEN_ID, searchBO.VungMienId);
                 }
                 if (searchBO.TinhId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_ThuongTruTinhId, searchBO.TinhId);
+                    queryContainer &= query.Term(x => x.TINH_ID, searchBO.TinhId);
                 }
                 if (searchBO.HuyenId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_ThuongTruHuyenId, searchBO.HuyenId);
+                    queryContainer &= query.Term(x => x.HUYEN_ID, searchBO.HuyenId);
                 }
                 if (searchBO.XaId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_ThuongTruXaId, searchBO.XaId);
+                    queryContainer &= query.Term(x => x.XA_ID, searchBO.XaId);
                 }
                 if (searchBO.ThonApId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_ThuongTruThonApId, searchBO.ThonApId);
+                    queryContainer &= query.Term(x => x.THON_AP_ID, searchBO.ThonApId);
                 }
             }
             else if (searchBO.LoaiDiaChi == 2)
             {
                 if (searchBO.VungMienId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_TamTru_VungMienId, searchBO.VungMienId);
+                    queryContainer &= query.Term(x => x.VUNG_MIEN_DANG_KY_ID, searchBO.VungMienId);
                 }
                 if (searchBO.TinhId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_TamTruTinhId, searchBO.TinhId);
+                    queryContainer &= query.Term(x => x.TINH_DANG_KY_ID, searchBO.TinhId);
                 }
                 if (searchBO.HuyenId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_TamTruHuyenId, searchBO.HuyenId);
+                    queryContainer &= query.Term(x => x.HUYEN_DANG_KY_ID, searchBO.HuyenId);
                 }
                 if (searchBO.XaId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_TamTruXaId, searchBO.XaId);
+                    queryContainer &= query.Term(x => x.XA_DANG_KY_ID, searchBO.XaId);
                 }
                 if (searchBO.ThonApId != null)
                 {
-                    queryContainer &= query.Term(x => x.DiaChi_TamTruThonApId, searchBO.ThonApId);
+                    queryContainer &= query.Term(x => x.THON_AP_DANG_KY_ID, searchBO.ThonApId);
                 }
             }
 
@@ -117,19 +117,19 @@ namespace Business.Business.NiisBusiness
             {
                 if (searchBO.DonViTao == 1)
                 {
-                    queryContainer &= query.Term(x => x.DonVi, "1");
+                    queryContainer &= query.Term(x => x.NGUOI_TAO, userId);
                 }
                 else if (searchBO.DonViTao == 2)
                 {
-                    // With DonViTao 2 the filter keeps records whose DonVi is anything but "1",
-                    // including records with no DonVi. Other DonViTao values add no filter.
-                    queryContainer &= !(query.Term(x => x.DonVi, "1"));
+                    // With DonViTao 2 the filter keeps records created by anyone but this user,
+                    // including records with no creator. Other DonViTao values add no filter.
+                    queryContainer &= !(query.Term(x => x.NGUOI_TAO, userId));
                 }
             }
 
             if (searchBO.DanTocId != null)
             {
-                queryContainer &= query.Term(x => x.DanTocId, searchBO.DanTocId);
+                queryContainer &= query.Term(x => x.DAN_TOC_ID, searchBO.DanTocId);
             }
 
             if (!string.IsNullOrEmpty(searchBO.NgaySinhTuNgay))
@@ -139,7 +139,7 @@ namespace Business.Business.NiisBusiness
                 // FormatException instead of being ignored.
                 var ngaySinhTuNgay = DateTime.ParseExact(searchBO.NgaySinhTuNgay, "dd/MM/yyyy", null);
                 // The lower bound is inclusive at midnight of the given day.
-                queryContainer &= query.DateRange(r => r.Field(fld => fld.NgaySinh).GreaterThanOrEquals(ngaySinhTuNgay));
+                queryContainer &= query.DateRange(r => r.Field(fld => fld.NGAY_SINH).GreaterThanOrEquals(ngaySinhTuNgay));
             }
 
             if (!string.IsNullOrEmpty(searchBO.NgaySinhToiNgay))
@@ -147,12 +147,12 @@ namespace Business.Business.NiisBusiness
                 var ngaySinhToiNgay = DateTime.ParseExact(searchBO.NgaySinhToiNgay, "dd/MM/yyyy", null);
                 // The upper bound is inclusive only at midnight, so if NgaySinh stores a time of
                 // day, later times on that day fall outside the range.
-                queryContainer &= query.DateRange(r => r.Field(fld => fld.NgaySinh).LessThanOrEquals(ngaySinhToiNgay));
+                queryContainer &= query.DateRange(r => r.Field(fld => fld.NGAY_SINH).LessThanOrEquals(ngaySinhToiNgay));
             }
 
             if (searchBO.NgungTheoDoi != null)
             {
-                queryContainer &= query.Term(x => x.NgungTheoDoi, searchBO.NgungTheoDoi);
+                queryContainer &= query.Term(x => x.NGUNG_THEO_DOI, searchBO.NgungTheoDoi);
             }
 
             var keyword = searchBO.Keyword;
@@ -166,11 +166,11 @@ namespace Business.Business.NiisBusiness
 
                 // The pattern is unanchored, so any run of 15 or more digits anywhere in the
                 // keyword sends the whole lowered, unsigned keyword to an exact term match on
-                // DinhDanhCaNhanGocId, and name fields are then not searched at all. For example,
+                // MA_DOI_TUONG, and name fields are then not searched at all. For example,
                 // "012345678901234" takes this branch, and so does "abc012345678901234".
                 if (regexPattern.Match(keyword).Success)
                 {
-                    queryContainer &= query.Term(x => x.DinhDanhCaNhanGocId, keyword);
+                    queryContainer &= query.Term(x => x.MA_DOI_TUONG, keyword);
                 }
                 else
                 {
@@ -179,17 +179,17 @@ namespace Business.Business.NiisBusiness
                     var keywordUnsigned = CommonConvert.ConvertToUnSign(keyword);
 
                     // search den tung tu de dam bao tinh chinh xac trong tim kiem
-                    queryContainer &= (query.MatchPhrase(x => x.Field(fld => fld.BiDanh).Query(keywordUnsigned))
-                                       | query.MatchPhrase(x => x.Field(fld => fld.BiDanhSanhPham).Query(keywordUnsigned))
-                                       | query.MatchPhrase(x => x.Field(fld => fld.BiDanhKhac).Query(keywordUnsigned))
-                                       | query.MatchPhrase(x => x.Field(fld => fld.Ho).Query(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpNgoaiNguTu).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpBiDanhHo).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpDdmId).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpHoId).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpHoTen).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpId).Value(keywordUnsigned))
-                                       | query.Term(x => x.Field(fld => fld.HoSpMaSp).Value(keywordUnsigned)));
+                    queryContainer &= (query.MatchPhrase(x => x.Field(fld => fld.HO_TEN_EN).Query(keywordUnsigned))
+                                       | query.MatchPhrase(x => x.Field(fld => fld.TEN_ME_EN).Query(keywordUnsigned))
+                                       | query.MatchPhrase(x => x.Field(fld => fld.TEN_BO_EN).Query(keywordUnsigned))
+                                       | query.MatchPhrase(x => x.Field(fld => fld.TEN_NGUOI_BAO_HO_EN).Query(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.MA_DOI_TUONG).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.MA_DINH_DANH).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.CMT_ME).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.CMT_BO).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.CMT_NGUOI_BAO_HO).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.DIEN_THOAI_ME).Value(keywordUnsigned))
+                                       | query.Term(x => x.Field(fld => fld.DIEN_THOAI_BO).Value(keywordUnsigned)));
                 }
             }
 

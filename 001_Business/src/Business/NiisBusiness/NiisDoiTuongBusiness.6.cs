@@ -8,6 +8,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
 
 namespace Business.Business.NiisBusiness
 {

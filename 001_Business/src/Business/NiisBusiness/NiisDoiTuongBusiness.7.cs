@@ -10,7 +10,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Business.CommonBusiness.NiisBO;
 using Business.Business.Elasticsearch;
-using Business.CommonBusiness.Elasticsearch;
 using Model.TCMR;
 using DbType = System.Data.DbType;
 

@@ -13,9 +13,10 @@ using Nest;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Business.CommonBusiness.CommonEnum;
 using System.Data.Entity;
 using Model.TCMR;
+using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
+using DoiTuongSearchBO = Business.CommonBusiness.NiisBO.DoiTuongSearchBO;
 
 namespace Business.Business.NiisBusiness
 {

@@ -15,10 +15,12 @@ using DAL.Repository;
 using Business.CommonBusiness;
 using DAL.Mongo;
 using MongoDB.Driver;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business.NiisBusiness
 {
-    public class NiisDoiTuongBusiness : GenericBussiness<DOI_TUONG_2>
+    public partial class NiisDoiTuongBusiness : GenericBussiness<DOI_TUONG_2>
     {
         public NiisDoiTuongBusiness() : base() { }
         public NiisDoiTuongBusiness(Entities context = null) : base()
@@ -202,7 +204,7 @@ namespace Business.Business.NiisBusiness
                 }
             }
             //Xác định cơ sở tiêm thuộc đối tượng
-            COSOTIEMCHUNG cosotiemchung = cosotiemchungBusiness.GetCoSoByParams(doiTuongBO.TAM_TRU_TINH_ID, doiTuongBO.TAM_TRU_HUYEN_ID, doiTuongBO.TAM_TRU_XA_ID, (int)EnumHelper.LOAI_COSO.TrungTamYTe, null);
+            COSOTIEMCHUNG cosotiemchung = cosotiemchungBusiness.GetCoSoByParams(doiTuongBO.TAM_TRU_TINH_ID, doiTuongBO.TAM_TRU_HUYEN_ID, doiTuongBO.TAM_TRU_XA_ID, Constants.PHAM_VI_DOI_TUONG.Xa, null);
             if (cosotiemchung != null)
             {
                 doiTuong.CO_SO_ID = cosotiemchung.COSO_ID;
@@ -222,7 +224,7 @@ namespace Business.Business.NiisBusiness
             {
                 foreach (NGUOI_CHAM_SOC nguoichamsoc in doiTuongBO.DS_NGUOI_CHAM_SOC)
                 {
-                    if (nguoichamsoc.QUAN_HE == (short)EnumHelper.LoaiQuanHe.Me)
+                    if (nguoichamsoc.QUAN_HE == (short)QuanHe.ME)
                     {
                         doiTuong.TEN_ME = FirstLetterToUpper(nguoichamsoc.HO_TEN.Trim());
                         doiTuong.TEN_ME_EN = CommonConvert.ConvertToUnSign(nguoichamsoc.HO_TEN.Trim().ToLower());
@@ -231,10 +233,10 @@ namespace Business.Business.NiisBusiness
                         doiTuong.CMT_ME = string.IsNullOrEmpty(nguoichamsoc.CMND) ? null : nguoichamsoc.CMND.Trim();
                         if (nguoichamsoc.MAC_DINH == 1)
                         {
-                            doiTuong.NGUOI_CHAM_SOC = (short)EnumHelper.LoaiQuanHe.Me;
+                            doiTuong.NGUOI_CHAM_SOC = (short)QuanHe.ME;
                         }
                     }
-                    else if (nguoichamsoc.QUAN_HE == (short)EnumHelper.LoaiQuanHe.Bo)
+                    else if (nguoichamsoc.QUAN_HE == (short)QuanHe.BO)
                     {
                         doiTuong.TEN_BO = FirstLetterToUpper(nguoichamsoc.HO_TEN.Trim());
                         doiTuong.TEN_BO_EN = CommonConvert.ConvertToUnSign(nguoichamsoc.HO_TEN.Trim().ToLower());
@@ -243,7 +245,7 @@ namespace Business.Business.NiisBusiness
                         doiTuong.CMT_BO = string.IsNullOrEmpty(nguoichamsoc.CMND) ? null : nguoichamsoc.CMND.Trim();
                         if (nguoichamsoc.MAC_DINH == 1)
                         {
-                            doiTuong.NGUOI_CHAM_SOC = (short)EnumHelper.LoaiQuanHe.Bo;
+                            doiTuong.NGUOI_CHAM_SOC = (short)QuanHe.BO;
                         }
                     }
                     else
@@ -255,7 +257,7 @@ namespace Business.Business.NiisBusiness
                         doiTuong.CMT_NGUOI_BAO_HO = string.IsNullOrEmpty(nguoichamsoc.CMND) ? null : nguoichamsoc.CMND.Trim();
                         if (nguoichamsoc.MAC_DINH == 1)
                         {
-                            doiTuong.NGUOI_CHAM_SOC = (short)EnumHelper.LoaiQuanHe.KhacBo_Me;
+                            doiTuong.NGUOI_CHAM_SOC = (short)QuanHe.GIAM_HO_KHAC;
                         }
                     }
                 }

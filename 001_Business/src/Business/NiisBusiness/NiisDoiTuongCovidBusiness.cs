@@ -11,6 +11,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
+using UserInfoBO = Business.CommonBusiness.UserInfoBO;
+using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
 
 namespace Business.Business.NiisBusiness
 {
@@ -122,7 +124,7 @@ namespace Business.Business.NiisBusiness
                                doiTuongCovidBO.TAM_TRU_TINH_ID,
                                doiTuongCovidBO.TAM_TRU_HUYEN_ID,
                                doiTuongCovidBO.TAM_TRU_XA_ID,
-                               (int?)COSO_ID.DIEM_TIEM,
+                               (int?)Constants.PHAM_VI_DOI_TUONG.Xa,
                                null, 0
                     );
             if (coSoTiem != null)
@@ -318,7 +320,7 @@ namespace Business.Business.NiisBusiness
                                doiTuongCovidBO.TAM_TRU_TINH_ID,
                                doiTuongCovidBO.TAM_TRU_HUYEN_ID,
                                doiTuongCovidBO.TAM_TRU_XA_ID,
-                               (int?)COSO_ID.DIEM_TIEM,
+                               (int?)Constants.PHAM_VI_DOI_TUONG.Xa,
                                null, 0
                     );
             // If no site matches the new registration address, the previous CO_SO_ID is kept.

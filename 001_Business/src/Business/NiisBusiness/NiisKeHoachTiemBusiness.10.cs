@@ -11,7 +11,7 @@ using System.Web.Hosting;
 
 namespace Business.Business.NiisBusiness
 {
-    public class NiisKeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class NiisKeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
         public bool ThemThongTinKhamSangLocSoSinhTaiBenhVien(KhamSangLocDto input, long userId)
         {

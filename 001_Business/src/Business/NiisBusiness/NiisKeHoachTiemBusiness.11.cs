@@ -14,7 +14,6 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Web.Hosting;
 using Z.EntityFramework.Plus;
-using static Model.CommonModel.CommonImAndExpExcel;
 
 namespace Business.Business.NiisBusiness
 {

@@ -17,6 +17,7 @@ using Nest;
 using Z.EntityFramework.Plus;
 using Business.CommonBusiness.KeHoachTiem;
 using DbType = System.Data.DbType;
+using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
 
 namespace Business.Business.NiisBusiness
 {
@@ -329,8 +330,8 @@ namespace Business.Business.NiisBusiness
         {
             // The plan id argument is not used; the session comes from the scheduled person record
             // alone, and First throws when that record is missing or inactive.
-            var danhSachTreTiemEntity = this.context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == DANG_SU_DUNG && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
-            var dsVacxin = this.context.DANH_SACH_VACXIN_TIEM.Where(x => x.IS_ACTIVE == DAL.DANG_SU_DUNG_INT && x.KE_HOACH_TIEM_CHI_TIET_ID == danhSachTreTiemEntity.KE_HOACH_TIEM_CHI_TIET_ID).ToList();
+            var danhSachTreTiemEntity = this.context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
+            var dsVacxin = this.context.DANH_SACH_VACXIN_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.KE_HOACH_TIEM_CHI_TIET_ID == danhSachTreTiemEntity.KE_HOACH_TIEM_CHI_TIET_ID).ToList();
             var result = new List<DanhSachVacxinTiemDto>();
             foreach (var item in dsVacxin)
             {
@@ -353,8 +354,8 @@ namespace Business.Business.NiisBusiness
         {
             // Throws when the scheduled person record is missing or inactive, as in
             // GetDanhSachVacxinTiem.
-            var danhSachTreTiemResult = this.context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == DAL.DANG_SU_DUNG_INT && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
-            var dsVacxin = this.context.DANH_SACH_VACXIN_TIEM.Where(x => x.IS_ACTIVE == DAL.DANG_SU_DUNG_INT && x.KE_HOACH_TIEM_CHI_TIET_ID == danhSachTreTiemResult.KE_HOACH_TIEM_CHI_TIET_ID).ToList();
+            var danhSachTreTiemResult = this.context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
+            var dsVacxin = this.context.DANH_SACH_VACXIN_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.KE_HOACH_TIEM_CHI_TIET_ID == danhSachTreTiemResult.KE_HOACH_TIEM_CHI_TIET_ID).ToList();
             List<DanhSachVacxinTiemDto> dsVacxinDto = new List<DanhSachVacxinTiemDto>();
             DanhSachVacxinTiemDto vacxinItem = new DanhSachVacxinTiemDto();
             dsVacxin.ForEach(x =>
@@ -369,7 +370,7 @@ namespace Business.Business.NiisBusiness
 
             var result = new ThucHienTiemDto
             {
-                danh_sach_vacxin = dsVacxinDto,
+                DsVacxinTiem = dsVacxinDto,
             };
             return result;
         }

@@ -5,6 +5,7 @@ using Business.CommonBusiness.NiisBO;
 using Business.Exceptions;
 using Model.TCMR;
 using Newtonsoft.Json.Linq;
+using Business.CommonHelper;
 
 namespace Business.Business.NiisBusiness
 {
@@ -30,12 +31,12 @@ namespace Business.Business.NiisBusiness
             var lichSuPhanUngTiemBusiness = GetBusiness<LichSuPhanUngTiemBusiness>();
             var xuTriSauTiemBusiness = GetBusiness<XuTriSauTiemBusiness>();
 
-            var danhSachTreTiemEntity = context.DANH_SACH_TRE_TIEM.FirstOrDefault(x => x.IS_ACTIVE == (short)ActiveNames.ACTIVE && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id);
+            var danhSachTreTiemEntity = context.DANH_SACH_TRE_TIEM.FirstOrDefault(x => x.IS_ACTIVE == Constants.ACTIVE && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id);
             if (danhSachTreTiemEntity == null) throw new UserFriendlyException("Đối tượng không nằm trong kế hoạch");
 
-            var theoDoiSauTiemEntity = context.THEO_DOI_SAU_TIEM.FirstOrDefault(x => x.IS_ACTIVE == (int)ActiveNames.ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id
+            var theoDoiSauTiemEntity = context.THEO_DOI_SAU_TIEM.FirstOrDefault(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id
                                     && x.DOI_TUONG_ID == danhSachTreTiemEntity.DOI_TUONG_ID);
-            var keHoachTiemEntity = context.KE_HOACH_TIEM.FirstOrDefault(x => x.IS_ACTIVE == (short)ActiveNames.ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id);
+            var keHoachTiemEntity = context.KE_HOACH_TIEM.FirstOrDefault(x => x.IS_ACTIVE == Constants.ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id);
             if (keHoachTiemEntity == null) throw new UserFriendlyException("Kế hoạch tiêm không tồn tại");
 
             var result = new TheoDoiSauTiemDto();
@@ -51,8 +52,8 @@ namespace Business.Business.NiisBusiness
             }
 
             var lichSuPhanUngQuery = context.LICH_SU_PHAN_UNG_SAU_TIEM
-                 .Where(x => x.IS_ACTIVE == (int)ActiveNames.ACTIVE && x.THEO_DOI_SAU_TIEM_ID == theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID);
-            var phanUngSauTiemQuery = context.PHAN_UNG_SAU_TIEM.Where(x => x.IS_ACTIVE == (int)ActiveNames.ACTIVE);
+                 .Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.THEO_DOI_SAU_TIEM_ID == theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID);
+            var phanUngSauTiemQuery = context.PHAN_UNG_SAU_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE);
             // Inner join on PHAN_UNG_ID, so history rows whose reaction id has no active
             // PHAN_UNG_SAU_TIEM entry are dropped and never counted.
             var lichSuPhanUngSauTiemEntity = lichSuPhanUngQuery.Join(phanUngSauTiemQuery,
@@ -69,13 +70,13 @@ namespace Business.Business.NiisBusiness
 
                 // The "none" and "other" ids are matched on the reaction id itself, before the
                 // parent-id checks, so they win even if they also carry a parent of 2 or 3.
-                if (firstRecord.PUST.PHAN_UNG_ID == (int)PhanUngSauTiemTypes.KHONG_CO_PHAN_UNG)
+                if (firstRecord.PUST.PHAN_UNG_ID == (int)UIConstant.PHAN_UNG_SAU_TIEM.KHONG_CO_PHAN_UNG)
                 {
-                    result.PhanUngSauTiem.LOAI_PHAN_UNG = (short)PhanUngSauTiemTypes.KHONG_CO_PHAN_UNG;
+                    result.PhanUngSauTiem.LOAI_PHAN_UNG = (short)UIConstant.PHAN_UNG_SAU_TIEM.KHONG_CO_PHAN_UNG;
                 }
-                else if (firstRecord.PUST.PHAN_UNG_ID == (int)PhanUngSauTiemTypes.PHAN_UNG_KHAC)
+                else if (firstRecord.PUST.PHAN_UNG_ID == (int)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_KHAC)
                 {
-                    result.PhanUngSauTiem.LOAI_PHAN_UNG = (short)PhanUngSauTiemTypes.PHAN_UNG_KHAC;
+                    result.PhanUngSauTiem.LOAI_PHAN_UNG = (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_KHAC;
                     result.PhanUngSauTiem.PHAN_UNG_KHAC = new PhanUngKhacBO
                     {
                         NGAY_PHAN_UNG = firstRecord.PUST.NGAY_PHAN_UNG.Value.ToString("HH:mm dd/MM/yyyy"),
@@ -133,7 +134,7 @@ namespace Business.Business.NiisBusiness
 
                     // Only the first active treatment row for this follow-up is used; no order is
                     // set, so with several rows the choice is left to the database.
-                    var xuTriSauTiemEntity = context.XU_TRI_SAU_TIEM.Where(x => x.IS_ACTIVE == (int)ActiveNames.ACTIVE && x.THEO_DOI_SAU_TIEM_ID == theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID).FirstOrDefault();
+                    var xuTriSauTiemEntity = context.XU_TRI_SAU_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.THEO_DOI_SAU_TIEM_ID == theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID).FirstOrDefault();
 
                     if (xuTriSauTiemEntity != null)
                     {
@@ -188,7 +189,7 @@ namespace Business.Business.NiisBusiness
                 // result.
                 result.PhanUngSauTiem = new PhanUngSauTiemBO
                 {
-                    LOAI_PHAN_UNG = (short)PhanUngSauTiemTypes.KHONG_CO_PHAN_UNG
+                    LOAI_PHAN_UNG = (short)UIConstant.PHAN_UNG_SAU_TIEM.KHONG_CO_PHAN_UNG
                 };
             }
 

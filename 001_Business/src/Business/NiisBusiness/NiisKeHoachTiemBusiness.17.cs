@@ -22,11 +22,11 @@ namespace Business.Business.NiisBusiness
         /// Works out the dose number of the next vaccination and writes it into thu_tu_mui_tiem on
         /// the same object it returns.
         /// </summary>
-        public async Task<DanhSachVacxinTiemDto> TinhToanMuiDaTiemTiep(DanhSachVacxinTiemDto vacxinTiem, long danh_sach_tre_tiem_id)
+        public async Task<DanhSachVacxinTiemDto> TinhToanThuTuMuiTiem(long ke_hoach_tiem_id, long danh_sach_tre_tiem_id, DanhSachVacxinTiemDto vacxinTiem)
         {
             // First() throws when no active row has this id, so the call fails rather than
             // guessing a dose.
-            var danh_sach_tre_tiem = context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == DANH_SACH_TRE_TIEM_ISACTIVE.HOAT_DONG && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
+            var danh_sach_tre_tiem = context.DANH_SACH_TRE_TIEM.Where(x => x.IS_ACTIVE == Constants.IS_ACTIVE && x.DANH_SACH_TRE_TIEM_ID == danh_sach_tre_tiem_id).First();
 
             var LichSuTiem2Business = GetBusiness<LichSuTiem2Business>();
             var DoiTuong2Business = GetBusiness<DoiTuong2Business>();

@@ -20,8 +20,8 @@ namespace Business.Business.NiisBusiness
         /// InvalidOperationException if the child list row, the plan or the facility has no active
         /// row (IS_ACTIVE == 0), because First is used for each.
         /// </summary>
-        public async Task CapNhatTrangThaiMuiTiem(ThucHienTiemDto thucHienTiemDto, long danh_sach_tre_tiem_id,
-            long ke_hoach_tiem_id, long coSoId)
+        public async Task CapNhatThongThucHienTiem(long ke_hoach_tiem_id, long danh_sach_tre_tiem_id,
+            ThucHienTiemDto thucHienTiemDto, long userId, int coSoId)
         {
             var thucHienTiemBu = GetBusiness<ThucHienTiemBusiness>();
             var danhsachtrebus = GetBusiness<DanhSachTreTiemBusiness>();

@@ -13,7 +13,6 @@ using Hl7.Fhir.Serialization;
 using log4net;
 using Model;
 using Model.TCMR;
-using ManagementResult = Business.Common.TiemChung.ManagementResult;
 using Nest;
 using Newtonsoft.Json.Linq;
 using Z.EntityFramework.Plus;
@@ -147,7 +146,7 @@ namespace Business.Business.NiisBusiness
                 // Only active staff records are matched. If the id points to an inactive or
                 // missing record, the name stays null while CanBoKhamSangLocId still holds the id.
                 // FirstOrDefault makes this a single query that returns null when nothing matches.
-                var tenCanBoKhamSangLoc = context.CAN_BO.Where(x => x.IS_ACTIVE == (short)ACTIVE.ACTIVE
+                var tenCanBoKhamSangLoc = context.CAN_BO.Where(x => x.IS_ACTIVE == Constants.ACTIVE
                                                                     && x.CAN_BO_ID ==
                                                                     khamSangLocEntity.CAN_BO_KHAM_SANG_LOC_ID)
                     .Select(x => x.TEN_CAN_BO).FirstOrDefault();
@@ -268,7 +267,7 @@ namespace Business.Business.NiisBusiness
             {
                 // The lookup runs only when an examiner id is set. An inactive or missing staff
                 // record leaves the name null while the id is still returned.
-                var tenCanBoKhamSangLoc = context.CAN_BO.Where(x => x.IS_ACTIVE == (short)ACTIVE.ACTIVE
+                var tenCanBoKhamSangLoc = context.CAN_BO.Where(x => x.IS_ACTIVE == Constants.ACTIVE
                                                                     && x.CAN_BO_ID ==
                                                                     khamSangLocEntity.CAN_BO_KHAM_SANG_LOC_ID)
                     .Select(x => x.TEN_CAN_BO).FirstOrDefault();

@@ -10,8 +10,6 @@ using Business.Exceptions;
 using Dapper;
 using Model.TCMR;
 using Oracle.ManagedDataAccess.Client;
-using BC = BaseCommon;
-using TT = Business.ConvertType;
 
 
 namespace Business.Business.NiisBusiness

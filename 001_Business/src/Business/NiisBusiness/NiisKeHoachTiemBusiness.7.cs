@@ -7,7 +7,7 @@ using System.Linq;
 namespace Business.Business.NiisBusiness
 {
 
-    public class NiisKeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
+    public partial class NiisKeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
         /// <summary>
         /// Creates or updates the screening record from the JSON in input.NoiDung. On create, it

@@ -242,12 +242,12 @@ namespace Business.Business.NiisBusiness
                     NAM_SINH = doiTuongBO.NAM_SINH_ME,
                     CMND = doiTuongBO.CMT_ME,
                     SO_DIEN_THOAI = doiTuongBO.DIEN_THOAI_ME,
-                    QUAN_HE = (short)QuanHeNguoiChamSoc.Me
+                    QUAN_HE = (short)QuanHe.ME
                 };
                 // Marks this caregiver as the default when NGUOI_CHAM_SOC names the mother
                 // relation. At most one of the three entries can be the default, and there may be
                 // none.
-                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHeNguoiChamSoc.Me)
+                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHe.ME)
                 {
                     nguoiChamSocMe.MAC_DINH = 1; //là
                 }
@@ -265,9 +265,9 @@ namespace Business.Business.NiisBusiness
                     NAM_SINH = doiTuongBO.NAM_SINH_BO,
                     CMND = doiTuongBO.CMT_BO,
                     SO_DIEN_THOAI = doiTuongBO.DIEN_THOAI_BO,
-                    QUAN_HE = (short)QuanHeNguoiChamSoc.Bo
+                    QUAN_HE = (short)QuanHe.BO
                 };
-                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHeNguoiChamSoc.Bo)
+                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHe.BO)
                 {
                     nguoiChamSocBo.MAC_DINH = 1; //là
                 }
@@ -285,9 +285,9 @@ namespace Business.Business.NiisBusiness
                     NAM_SINH = doiTuongBO.NAM_SINH_NGUOI_BAO_HO,
                     CMND = doiTuongBO.CMT_NGUOI_BAO_HO,
                     SO_DIEN_THOAI = doiTuongBO.DIEN_THOAI_NGUOI_BAO_HO,
-                    QUAN_HE = (short)QuanHeNguoiChamSoc.NguoiChamSocKhac
+                    QUAN_HE = (short)QuanHe.GIAM_HO_KHAC
                 };
-                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHeNguoiChamSoc.NguoiChamSocKhac)
+                if (doiTuongBO.NGUOI_CHAM_SOC == (int)QuanHe.GIAM_HO_KHAC)
                 {
                     nguoiChamSocKhacBaoHo.MAC_DINH = 1; //là
                 }
@@ -326,7 +326,7 @@ namespace Business.Business.NiisBusiness
         /// <param name="coSoId"></param>
         public void CapNhatThanhPhanBuoiTiem(long coSoId, long keHoachTiemId, CapNhatThanhPhanBuoiTiemInputDto thanhPhanBuoiTiem)
         {
-            var thanhPhanBuoiTiemBusiness = GetBusiness<NiisThanhPhanBuoiTiemBusiness>();
+            var thanhPhanBuoiTiemBusiness = GetBusiness<ThanhPhanBuoiTiemNewBusiness>();
             var keHoachTiemBusiness = GetBusiness<NiisKeHoachTiemBusiness>();
             var info = context.KE_HOACH_TIEM.Where(x => x.KE_HOACH_TIEM_ID == keHoachTiemId && x.CO_SO_ID == coSoId).FirstOrDefault();
 

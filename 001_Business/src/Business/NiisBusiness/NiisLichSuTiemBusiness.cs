@@ -27,13 +27,14 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
-using Utility = App.Core.Common.Utility;
 using Q = System.Linq.Queryable;
-using static Business.CommonBusiness.Common.ConstantsManager;
 using Z.EntityFramework.Plus;
 using System.Data.Entity.Core.EntityClient;
 using System.ComponentModel.DataAnnotations.Schema;
 using Business.CommonBusiness.KeHoachTiem;
+using LichSuTiemKhangNguyenBO = Business.CommonBusiness.NiisBO.LichSuTiemKhangNguyenBO;
+using KhangNguyenBO = Business.CommonBusiness.NiisBO.KhangNguyenBO;
+using Business.CommonHelper;
 
 namespace Business.Business.NiisBusiness
 {
@@ -54,11 +55,20 @@ namespace Business.Business.NiisBusiness
         /// <param name="lichSuTiemVacxinBO"></param>
         /// <param name="userId"></param>
         /// <returns></returns>
+        /// <summary>
+        /// Writes back a row this class's context has loaded.
+        /// </summary>
+        private Task UpdateAsync(LICH_SU_TIEM_2 entity)
+        {
+            context.Entry(entity).State = EntityState.Modified;
+            return context.SaveChangesAsync();
+        }
+
         public async Task<decimal> ThemLichSuTiem(LichSuTiemVacxinBO lichSuTiemVacxinBO, decimal userId)
         {
-            var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => x.MA_DOI_TUONG == lichSuTiemVacxinBO.MaDoiTuong && x.IS_ACTIVE == Constants.IS_ACTIVE);
+            var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => x.DOI_TUONG_2_ID == lichSuTiemVacxinBO.DOI_TUONG_ID && x.IS_ACTIVE == Constants.IS_ACTIVE);
             if (doiTuong == null)
-                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.MaDoiTuong + " không tồn tại hoặc đã bị xóa");
+                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.DOI_TUONG_ID + " không tồn tại hoặc đã bị xóa");
 
             // An existing record with the same person, vaccine and dose number gets its injection
             // date overwritten with the new date. A new record is still inserted afterwards, so
@@ -69,7 +79,7 @@ namespace Business.Business.NiisBusiness
                 && x.VACXIN_ID == lichSuTiemVacxinBO.VACXIN_ID
                 && x.THU_TU_MUI_TIEM == lichSuTiemVacxinBO.THU_TU_MUI_TIEM);
 
-            LichSuTiemBusiness lichSuTiemBs = GetBusiness<LichSuTiemBusiness>();
+            LichSuTiem2Business lichSuTiemBs = GetBusiness<LichSuTiem2Business>();
             LichSuPhanUngTiemBusiness lichSuPhanUngTiemBs = GetBusiness<LichSuPhanUngTiemBusiness>();
             XuTriSauTiemBusiness xuTriSauTiemBs = GetBusiness<XuTriSauTiemBusiness>();
             // NGAY_TIEM must use the format "HH:mm dd/MM/yyyy", for example "14:30 05/03/2021".
@@ -311,11 +321,11 @@ namespace Business.Business.NiisBusiness
         {
             #region Tiếp nhận đối tượng
             var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => 
-                x.MA_DOI_TUONG == lichSuTiemVacxinBO.MaDoiTuong 
+                x.DOI_TUONG_2_ID == lichSuTiemVacxinBO.DOI_TUONG_ID 
                 && x.IS_ACTIVE == Constants.IS_ACTIVE);
 
             if (doiTuong == null)
-                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.MaDoiTuong + " không tồn tại hoặc đã bị xóa");
+                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.DOI_TUONG_ID + " không tồn tại hoặc đã bị xóa");
             #endregion
 
             var lichSuTiemAdd = await context.LICH_SU_TIEM_2.FirstOrDefaultAsync(x =>
@@ -353,7 +363,7 @@ namespace Business.Business.NiisBusiness
                     NGUOI_TAO = userId,
                     NGAY_TAO = DateTime.Now,
                     THU_TU_MUI_TIEM = lichSuTiemVacxinBO.THU_TU_MUI_TIEM,
-                    TRANG_THAI_MUI_TIEM = (short)LichSuTiemTrangThai.DA_TIEM,
+                    TRANG_THAI_MUI_TIEM = (short)UIConstant.TRANG_THAI_MUI_TIEM.DA_TIEM,
                     LOAI_CO_SO_TIEM = lichSuTiemVacxinBO.LOAI_CO_SO,
                     CO_SO_ID = lichSuTiemVacxinBO.CO_SO_ID,
                     DIA_DIEM_TIEM_KHAC = lichSuTiemVacxinBO.DIA_DIEM_TIEM_KHAC,
@@ -394,7 +404,7 @@ namespace Business.Business.NiisBusiness
                 // Editing always resets the status to administered. NGUOI_TAO and NGAY_TAO are
                 // also overwritten, and NGUOI_TAO is the field that controls who may delete the
                 // record.
-                lichSuTiemAdd.TRANG_THAI_MUI_TIEM = (short)LichSuTiemTrangThai.DA_TIEM;
+                lichSuTiemAdd.TRANG_THAI_MUI_TIEM = (short)UIConstant.TRANG_THAI_MUI_TIEM.DA_TIEM;
                 lichSuTiemAdd.LOAI_CO_SO_TIEM = lichSuTiemVacxinBO.LOAI_CO_SO;
                 lichSuTiemAdd.CO_SO_ID = lichSuTiemVacxinBO.CO_SO_ID;
                 lichSuTiemAdd.DIA_DIEM_TIEM_KHAC = lichSuTiemVacxinBO.DIA_DIEM_TIEM_KHAC;
@@ -806,11 +816,11 @@ namespace Business.Business.NiisBusiness
                     // The type of the screening record decides which builder shapes the result.
                     if (khamSangLocEntity.PHAN_LOAI == (short)KhamSangLocPhanLoai.TREN_1_THANG_TUOI)
                     {
-                        return keHoachTiemBs.LayThongTinKhamSangLocTren1ThangTuoiNgoaiBenhVien(khamSangLocEntity, doiTuongEntity);
+                        return keHoachTiemBs.LayThongTinKhamSangLocTren1ThangTuoiNgoaiBenhVien(khamSangLocEntity, doiTuongEntity, null);
                     }
                     else if (khamSangLocEntity.PHAN_LOAI == (short)KhamSangLocPhanLoai.SO_SINH)
                     {
-                        return keHoachTiemBs.LayThongTinKhamSangLocSoSinhNgoaiBenhVien(khamSangLocEntity, doiTuongEntity);
+                        return keHoachTiemBs.LayThongTinKhamSangLocSoSinhNgoaiBenhVien(khamSangLocEntity, doiTuongEntity, null);
                     }
                 }
             }
@@ -941,7 +951,7 @@ namespace Business.Business.NiisBusiness
                         }
                         else
                         {
-                            var phanUngChaThongThuong = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.THONG_THUONG).ToList();
+                            var phanUngChaThongThuong = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG).ToList();
                             //Thông thường
                             if (phanUngChaThongThuong != null && phanUngChaThongThuong.Count > 0)
                             {
@@ -966,7 +976,7 @@ namespace Business.Business.NiisBusiness
                             else
                             {
                                 //Nặng
-                                var phanUngChaNang = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.NANG).ToList();
+                                var phanUngChaNang = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG).ToList();
                                 if (phanUngChaNang != null && phanUngChaNang.Count > 0)
                                 {
                                     lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 3;
@@ -1187,7 +1197,7 @@ namespace Business.Business.NiisBusiness
                             };
                         }
                         //Thông thường
-                        else if (firstItem.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.THONG_THUONG)
+                        else if (firstItem.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG)
                         {
                             lichSuTiem.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 2;
                             lichSuTiem.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG = new PhanUngThongThuongBO();
@@ -1206,7 +1216,7 @@ namespace Business.Business.NiisBusiness
                             }
                         }
                         //Nặng
-                        else if (firstItem.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.NANG)
+                        else if (firstItem.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG)
                         {
                             lichSuTiem.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 3;
                             lichSuTiem.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG = new PhanUngNangBO();

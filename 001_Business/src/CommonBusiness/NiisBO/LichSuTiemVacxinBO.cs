@@ -91,6 +91,9 @@ namespace Business.CommonBusiness.NiisBO
         [JsonProperty(PropertyName = "lo_vacxin")]
         public string LO_VACXIN { get; set; }
 
+        [JsonProperty(PropertyName = "dong_vacxin")]
+        public string DONG_VACXIN { get; set; }
+
         /// <summary>
         /// Null when no reaction was reported with this dose.
         /// </summary>
