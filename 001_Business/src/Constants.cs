@@ -32,5 +32,35 @@ namespace Business
             public const short Huyen = 3;
             public const short Xa = 4;
         }
+
+        /// <summary>
+        /// LICH_SU_TIEM_2.LOAI_CO_SO_TIEM: 3 (KHAC) is a dose given outside any facility, whose
+        /// place is the free text DIA_DIEM_TIEM_KHAC.
+        /// </summary>
+        public enum LOAI_COSO_TIEM
+        {
+            COSO_CU_TRU = 3
+        }
+
+        /// <summary>
+        /// Kind of reaction after a dose, as UIConstant.PHAN_UNG_SAU_TIEM numbers it.
+        /// </summary>
+        public enum LOAI_PHAN_UNG_ID
+        {
+            KO_CO_PHAN_UNG = 1,
+            PHAN_UNG_KHONG_NGHIEM_TRONG_TAI_TRAM = 2,
+            PHAN_UNG_KHONG_NGHIEM_TRONG_TAI_BENH_VIEN = 3,
+            PHAN_UNG_KHAC = 4
+        }
+
+        /// <summary>
+        /// XU_TRI_SAU_TIEM.TINH_TRANG: 3 death (NGAY_TU_VONG set), 4 the state described in
+        /// MO_TA_TINH_TRANG.
+        /// </summary>
+        public enum TINH_TRANG_SK
+        {
+            TU_VONG = 3,
+            THEO_DOI = 4
+        }
     }
 }
