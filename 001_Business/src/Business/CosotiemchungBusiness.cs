@@ -363,10 +363,6 @@ namespace Business.Business
             }
         }
 
-        public CosotiemchungBusiness(Entities context = null) : base(context)
-        {
-        }
-
         /// <summary>
         /// The facility of a user account; null when the account or its facility is missing.
         /// </summary>
@@ -376,6 +372,16 @@ namespace Business.Business
                     join cs in context.COSOTIEMCHUNG on nd.COSO_ID equals cs.COSO_ID
                     where nd.DM_NGUOIDUNG_ID == nguoiDungId
                     select cs).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// True when the facility is listed (GIA_TRI) under the system setting
+        /// PHAN_QUYEN_KINH_DOANH: its business reports then cover every facility.
+        /// </summary>
+        public bool CheckPhanQuyenKinhDoanhNorrodorICT(int? coSoId)
+        {
+            var giaTri = coSoId.ToString();
+            return context.CAUHINH_HETHONG.Any(o => o.LOAI_CAU_HINH == "PHAN_QUYEN_KINH_DOANH" && o.GIA_TRI == giaTri);
         }
 
         /// <summary>

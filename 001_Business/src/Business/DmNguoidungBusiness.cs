@@ -840,5 +840,34 @@ namespace Business.Business
                 SO_DIEN_THOAI_CO_SO = row.cs?.DIENTHOAI
             };
         }
+
+        /// <summary>
+        /// The live account with its facility and the names of the facility's areas; geo_code is
+        /// the code of the area at the facility's level. Null when there is no such account.
+        /// </summary>
+        public NguoiDungDto ThongTinTaiKhoan(decimal nguoiDungId)
+        {
+            string sql = @"SELECT nd.dm_nguoidung_id AS nguoi_dung_id, nd.tendangnhap AS ten_dang_nhap,
+                                  nd.dm_vaitro_id AS ma_vai_tro, nd.trangthai AS trang_thai,
+                                  cs.coso_id AS co_so_id, cs.tencoso AS ten_co_so, cs.tinh_id, t.tentinh AS ten_tinh,
+                                  cs.huyen_id, h.tenhuyen AS ten_huyen, cs.xa_id, x.tenxa AS ten_xa,
+                                  cs.hinhthuc AS cap_co_so, cs.phanloai AS loai_co_so, cs.diachi AS dia_chi,
+                                  cs.email, cs.dienthoai AS so_dien_thoai,
+                                  CASE cs.hinhthuc WHEN 2 THEN t.geo_code WHEN 3 THEN h.geo_code WHEN 4 THEN x.geo_code END AS geo_code
+                             FROM dm_nguoidung nd
+                             LEFT JOIN cosotiemchung cs ON nd.coso_id = cs.coso_id
+                             LEFT JOIN tinh t ON cs.tinh_id = t.tinh_id
+                             LEFT JOIN huyen h ON cs.huyen_id = h.huyen_id
+                             LEFT JOIN xa x ON cs.xa_id = x.xa_id
+                            WHERE nd.dm_nguoidung_id = :NguoiDungId AND nd.is_active = 0";
+            using (IDbConnection connection = GetDbConnection())
+            {
+                return connection.Query<NguoiDungDto, CoSoDto, NguoiDungDto>(sql, (nguoiDung, coSo) =>
+                {
+                    nguoiDung.co_so = coSo;
+                    return nguoiDung;
+                }, new { NguoiDungId = nguoiDungId }, splitOn: "co_so_id").FirstOrDefault();
+            }
+        }
     }
 }

@@ -629,13 +629,13 @@ namespace Business.Business
                 bloodPressureMax = int.Parse(tiepDon.HUYET_AP.Split('/')[0]),
                 bloodPressureMin = int.Parse(tiepDon.HUYET_AP.Split('/')[1]),
                 spo2Score = (int)tiepDon.SPO2,
-                isAbnormalSigns = (bool)tiepDon.CAU_HOI_COVID_V2_10,
-                isPerceptualDisorder = (bool)tiepDon.CAU_HOI_COVID_V2_12,
-                isCoagulation = (bool)tiepDon.CAU_HOI_COVID_V2_8,
-                isImmunodeficiency = (bool)tiepDon.CAU_HOI_COVID_V2_7,
-                isImmunoglobulinFor90day = (bool)tiepDon.CAU_HOI_COVID_V2_6,
+                isAbnormalSigns = tiepDon.CAU_HOI_COVID_V2_10 ?? 0,
+                isPerceptualDisorder = tiepDon.CAU_HOI_COVID_V2_12 ?? 0,
+                isCoagulation = tiepDon.CAU_HOI_COVID_V2_8 ?? 0,
+                isImmunodeficiency = tiepDon.CAU_HOI_COVID_V2_7 ?? 0,
+                isImmunoglobulinFor90day = tiepDon.CAU_HOI_COVID_V2_6 ?? 0,
                 healthfacilitiesId = tiepDon.CHUYEN_DEN,
-                pregnant = (bool)tiepDon.CAU_HOI_COVID_V2_9
+                pregnant = tiepDon.CAU_HOI_COVID_V2_9 ?? 0
             };
 
             JavaScriptSerializer json_serializer = new JavaScriptSerializer();

@@ -171,14 +171,14 @@ namespace Business.Business
                 // only the rows GetTopLichSuTiemChung returns for this one LICH_SU_TIEM_ID.
                 var temp = (TRANGTHAI == 1) ? doiTuong2Business.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false)
                                             : doiTuong2Business.GetTopLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, LICH_SU_TIEM_ID, false);
-                // Every history row needs NGAY_TIEM and the numeric ids set; a null throws here.
+                // A missing id is sent as 0 and a missing date as 0001-01-01.
                 var data = temp.Select(x => new TiemChungTreEm()
                 {
-                    lanTiem = (int)x.STT,
-                    maBenh = (int)x.KHANG_NGUYEN_ID,
-                    maVacxin = (int)x.VACXIN_ID,
-                    loaiVacxin = (int)x.TCMR,
-                    ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                    lanTiem = Convert.ToInt32(x.STT),
+                    maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                    maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                    loaiVacxin = Convert.ToInt32(x.TCMR),
+                    ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                     phanUngSauTiem = ""
                 }).ToList();
                 hoSo.ThongtinTiemChungTreEm = data;
@@ -403,14 +403,14 @@ namespace Business.Business
             // Status 1 reloads the full history from the database; any other status uses the
             // caller's list as given, so that list must hold exactly the entries to report.
             var temp = (TRANGTHAI == 1) ? doiTuong2Business.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false) : lichSuTiemKhangNguyenBO;
-            // Every history row needs NGAY_TIEM and the numeric ids set; a null throws here.
+            // A missing id is sent as 0 and a missing date as 0001-01-01.
             var data = temp.Select(x => new TiemChungTreEm()
             {
-                lanTiem = (int)x.STT,
-                maBenh = (int)x.KHANG_NGUYEN_ID,
-                maVacxin = (int)x.VACXIN_ID,
-                loaiVacxin = (int)x.TCMR,
-                ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                lanTiem = Convert.ToInt32(x.STT),
+                maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                loaiVacxin = Convert.ToInt32(x.TCMR),
+                ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                 phanUngSauTiem = ""
             }).ToList();
 

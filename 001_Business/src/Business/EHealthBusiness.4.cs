@@ -305,17 +305,16 @@ namespace Business.Business
             };
 
             var lichSuTiemKhangNguyens = doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false);
-            // Each history row must have STT, VACXIN_ID, TCMR and NGAY_TIEM set, because .Value
-            // throws on a null and ends the whole sync.
+            // A missing STT, VACXIN_ID or TCMR is sent as 0 and a missing NGAY_TIEM as 0001-01-01.
             var tiemChungTreEmList = lichSuTiemKhangNguyens.Select(x =>
             {
                 return new TiemChungTreEm
                 {
-                    lanTiem = x.STT.Value,
-                    maBenh = (int)x.KHANG_NGUYEN_ID,
-                    maVacxin = x.VACXIN_ID.Value,
-                    loaiVacxin = x.TCMR.Value,
-                    ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                    lanTiem = Convert.ToInt32(x.STT),
+                    maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                    maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                    loaiVacxin = Convert.ToInt32(x.TCMR),
+                    ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                     phanUngSauTiem = ""
                 };
             }).ToList();

@@ -137,11 +137,11 @@ namespace Business.Business
             ThongtinTiemChungTreEm = (from x in ThongtinTiemChungTreEmBO
                                       select new TiemChungTreEm
                                       {
-                                          lanTiem = (int)x.STT,
-                                          maBenh =(int) x.KHANG_NGUYEN_ID,
-                                          maVacxin = (int)x.VACXIN_ID,
-                                          loaiVacxin = (int)x.TCMR,
-                                          ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                                          lanTiem = Convert.ToInt32(x.STT),
+                                          maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                                          maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                                          loaiVacxin = Convert.ToInt32(x.TCMR),
+                                          ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                                           phanUngSauTiem = ""
                                       }).ToList();
             hoSo.ThongtinTiemChungTreEm = ThongtinTiemChungTreEm;

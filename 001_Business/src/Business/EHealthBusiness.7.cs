@@ -77,7 +77,7 @@ namespace Business.Business
             {
                 duLieuLienThongYTeDuPhong2.MaCSKCB = string.Empty;
             }
-            doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, isChiTinhGiaTien: false);
+            doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false);
             List<Model.TCMR.LICH_SU_TIEM_2> dsLichSuTiem = lichSuTiem2Business.GetDsLichSuTiemByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
             Bundle bundle = new Bundle();
             bundle.Type = Bundle.BundleType.Document;

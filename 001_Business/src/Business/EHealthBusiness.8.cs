@@ -311,17 +311,16 @@ namespace Business.Business
                 soMuiUonVanMeTiem = doiTuong.SO_MUI_UVSS_ME_TIEM ?? -1
             };
 
-            // Each .Value throws when STT, VACXIN_ID, TCMR or NGAY_TIEM is null on any history
-            // row, so one incomplete row stops the whole upload.
+            // A missing STT, VACXIN_ID or TCMR is sent as 0 and a missing NGAY_TIEM as 0001-01-01.
             var danhSachTiemChungTreEm = doiTuong2Business
                 .GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false)
                 .Select(x => new TiemChungTreEm
                 {
-                    lanTiem = x.STT.Value,
-                    maBenh = (int)x.KHANG_NGUYEN_ID,
-                    maVacxin = x.VACXIN_ID.Value,
-                    loaiVacxin = x.TCMR.Value,
-                    ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                    lanTiem = Convert.ToInt32(x.STT),
+                    maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                    maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                    loaiVacxin = Convert.ToInt32(x.TCMR),
+                    ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                     phanUngSauTiem = ""
                 }).ToList();
 

@@ -34,7 +34,7 @@ namespace Business.Business
             var tinhBusiness = new TinhBusiness(context);
             var huyenBusiness = new HuyenBusiness(context);
             var xaBusiness = new XaBusiness(context);
-            var khoBusiness = new KhoBusiness();
+            var khoBusiness = new KhoVatTu.KhoBusiness();
             var quocGiaBusiness = new QuocGiaBusiness(context);
             var danTocBusiness = new DanTocBusiness(context);
             var vacxinBusiness = new VacXin2Business(context);

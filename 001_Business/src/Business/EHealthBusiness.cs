@@ -142,16 +142,15 @@ namespace Business.Business
                 soMuiUonVanMeTiem = (doiTuong.SO_MUI_UVSS_ME_TIEM == null ? -1 : doiTuong.SO_MUI_UVSS_ME_TIEM.Value)
             };
 
-            // Each history row must have STT, VACXIN_ID, TCMR and NGAY_TIEM set, because .Value
-            // throws on a null and aborts the whole send.
+            // A missing STT, VACXIN_ID or TCMR is sent as 0 and a missing NGAY_TIEM as 0001-01-01.
             var lstLichSuTiem = doiTuongBus.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false)
                 .Select(x => new TiemChungTreEm()
                 {
-                    lanTiem = x.STT.Value,
-                    maBenh = (int)x.KHANG_NGUYEN_ID,
-                    maVacxin = x.VACXIN_ID.Value,
-                    loaiVacxin = x.TCMR.Value,
-                    ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                    lanTiem = Convert.ToInt32(x.STT),
+                    maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                    maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                    loaiVacxin = Convert.ToInt32(x.TCMR),
+                    ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                     phanUngSauTiem = ""
                 }).ToList();
 
@@ -301,7 +300,7 @@ namespace Business.Business
             CosotiemchungBusiness csBus = new CosotiemchungBusiness(context);
             CanBoBusiness canboBus = new CanBoBusiness(context);
             KhoVatTuBusiness khoVatTuBus = new KhoVatTuBusiness(context);
-            KhoBusiness khoBus = new KhoBusiness();
+            KhoVatTu.KhoBusiness khoBus = new KhoVatTu.KhoBusiness();
 
             var muiTiemCovid = new CommonBusiness.EHealth.MuiTiemCovid();
             muiTiemCovid.doiTuongId = DoiTuongID;

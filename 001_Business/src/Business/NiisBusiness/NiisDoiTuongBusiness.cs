@@ -17,6 +17,7 @@ using DAL.Mongo;
 using MongoDB.Driver;
 using DoiTuongBO = Business.CommonBusiness.NiisBO.DoiTuongBO;
 using DATA_AUDIT = DAL.Mongo.DATA_AUDIT;
+using LichSuMangThaiBO = Business.CommonBusiness.NiisBO.LichSuMangThaiBO;
 
 namespace Business.Business.NiisBusiness
 {

@@ -35,6 +35,11 @@ using Business.CommonBusiness.KeHoachTiem;
 using LichSuTiemKhangNguyenBO = Business.CommonBusiness.NiisBO.LichSuTiemKhangNguyenBO;
 using KhangNguyenBO = Business.CommonBusiness.NiisBO.KhangNguyenBO;
 using Business.CommonHelper;
+using KetQuaPhanUngSauTiem = Business.CommonBusiness.NiisBO.KetQuaPhanUngSauTiem;
+using NoiXuTriSauTiemBO = Business.CommonBusiness.NiisBO.NoiXuTriSauTiemBO;
+using PhanUngKhacBO = Business.CommonBusiness.NiisBO.PhanUngKhacBO;
+using PhanUngNangBO = Business.CommonBusiness.NiisBO.PhanUngNangBO;
+using PhanUngThongThuongBO = Business.CommonBusiness.NiisBO.PhanUngThongThuongBO;
 
 namespace Business.Business.NiisBusiness
 {
@@ -1317,6 +1322,25 @@ namespace Business.Business.NiisBusiness
             // rather than false.
             var lichSuTiemId = await QueryFirstAsync<decimal?>(sql, dbArgs);
             return lichSuTiemId.HasValue;
+        }
+
+        /// <summary>
+        /// Warns before a dose is recorded out of order: false, with the reason, when the same dose
+        /// number of the vaccine is already recorded for the person or the dose before it is not.
+        /// </summary>
+        public bool KiemTraMuiTiemTheoPhacDo(string maDoiTuong, LichSuTiemVacxinBO lichSuTiem, out string message)
+        {
+            message = null;
+            var dsMuiDaTiem = (from d in context.DOI_TUONG_2
+                               from l in context.LICH_SU_TIEM_2
+                               where d.DOI_TUONG_2_ID == l.DOI_TUONG_ID && d.MA_DOI_TUONG == maDoiTuong && l.VACXIN_ID == lichSuTiem.VACXIN_ID
+                                   && d.IS_ACTIVE == Constants.IS_ACTIVE && l.IS_ACTIVE == Constants.IS_ACTIVE
+                               select l.THU_TU_MUI_TIEM).ToList();
+            if (dsMuiDaTiem.Contains(lichSuTiem.THU_TU_MUI_TIEM))
+                message = string.Format("Đối tượng đã có mũi {0} của vắc xin này", lichSuTiem.THU_TU_MUI_TIEM);
+            else if (lichSuTiem.THU_TU_MUI_TIEM > 1 && !dsMuiDaTiem.Contains((short?)(lichSuTiem.THU_TU_MUI_TIEM - 1)))
+                message = string.Format("Đối tượng chưa có mũi {0} của vắc xin này", lichSuTiem.THU_TU_MUI_TIEM - 1);
+            return message == null;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -10,7 +11,8 @@ using Newtonsoft.Json;
 namespace Business.Business
 {
     /// <summary>
-    /// Sign-in with the HSSK and Telecare services and the small helpers the sending code shares.
+    /// The constructor, sign-in with the HSSK and Telecare services, the subject removal sent to HSSK
+    /// and the small helpers the sending code shares.
     /// Each token call posts the account of its settings (NAME_TOKEN_URL, NAME_USERNAME,
     /// NAME_PASSWORD) and returns the access token, or null when the service refuses.
     /// </summary>
@@ -26,6 +28,33 @@ namespace Business.Business
             public cf(T data)
             {
                 this.data = data;
+            }
+        }
+
+        public EHealthBusiness(Model.TCMR.Entities context = null) : base(context)
+        {
+        }
+
+        /// <summary>
+        /// Tells HSSK (setting HSSK_XOA_DOI_TUONG_COVID_URL) that a COVID subject merged into
+        /// another is gone. False when the subject has no HSSK id or HSSK refuses.
+        /// </summary>
+        public async Task<bool> XoaDoiTuongCovidToHSSK(decimal doiTuongId)
+        {
+            var hsskId = context.DOI_TUONG_2_COVID.Where(x => x.DOI_TUONG_2_ID == doiTuongId).Select(x => x.HSSK_ID).FirstOrDefault();
+            if (hsskId == null) return false;
+            var body = JsonConvert.SerializeObject(new { patientId = hsskId });
+            var token = await GetToken_HSSK_New();
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                var response = await client.PostAsync(ConfigurationManager.AppSettings["HSSK_XOA_DOI_TUONG_COVID_URL"], new StringContent(body, Encoding.UTF8, "application/json"));
+                if (!response.IsSuccessStatusCode)
+                {
+                    log.ErrorFormat("Xoa doi tuong covid {0} sang HSSK: Co loi. Response: {1}", doiTuongId, await response.Content.ReadAsStringAsync());
+                    return false;
+                }
+                return true;
             }
         }
 
