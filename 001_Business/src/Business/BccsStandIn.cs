@@ -1,4 +1,4 @@
-// A stand-in for the remote calls these business classes make to Viettel's BCCS billing service
+// A stand-in for the remote calls these business classes make to the BCCS billing service
 // (doReceiveRevenueGeneral) and to the TCDV software server (trial-plan registration). Neither
 // server can be had here, and a billing service is not rebuilt: BCCS answers unpaid, so a sync
 // or a debt-paid purchase is never confirmed, and the trial-plan call registers nothing.
