@@ -13,7 +13,6 @@ using Microsoft.Owin.Security.Jwt;
 using Microsoft.Owin.Security.OAuth;
 using NiisApiGateway.Providers;
 using Owin;
-using ApiGateway.FwCore;
 using NiisApiGateway.Common;
 
 [assembly: OwinStartup(typeof(NiisApiGateway.Startup))]
