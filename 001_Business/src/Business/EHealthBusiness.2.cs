@@ -111,7 +111,7 @@ namespace Business.Business
             // Chuyển list đối tượng sang đối tượng theo chuẩn Bộ Y tế
             DoiTuong2CovidBusiness.MaxOfSoLanTiemMui1Mui2Mui3 = 0;
             DoiTuong2CovidBusiness doiTuong2CovidBusiness = new DoiTuong2CovidBusiness(context);
-            var list = doiTuong2CovidBusiness.GetDoiTuongByKeHoachTiemID(KeHoachTiemID);
+            var list = doiTuong2CovidBusiness.GetAllDoiTuongByKehoachtiem(KeHoachTiemID);
 
             List<CommonBusiness.EHealth.CovidPatientTCQG> listCovidPatients2HSSK = new List<CommonBusiness.EHealth.CovidPatientTCQG>();
 
