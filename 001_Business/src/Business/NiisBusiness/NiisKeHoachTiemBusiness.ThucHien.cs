@@ -58,6 +58,8 @@ namespace Business.Business.NiisBusiness
         public List<decimal> BoSungDoiTuongVaoKeHoach(List<BoSungDoiTuongInputDto> input, long userId)
         {
             var dsMoi = new List<DANH_SACH_TRE_TIEM>();
+            // The list ids are numbered by the database, so the rows are written with plain inserts
+            // and their ids read back.
             foreach (var item in input)
             {
                 var doiTuong = context.DOI_TUONG_2.FirstOrDefault(x => x.MA_DOI_TUONG == item.MaDoiTuong && x.IS_ACTIVE == Constants.ACTIVE);
@@ -84,9 +86,13 @@ namespace Business.Business.NiisBusiness
                     NGUOI_TAO = userId
                 });
             }
-            context.DANH_SACH_TRE_TIEM.AddRange(dsMoi);
-            context.SaveChanges();
-            return dsMoi.Select(x => x.DANH_SACH_TRE_TIEM_ID).ToList();
+            foreach (var moi in dsMoi)
+            {
+                Execute(@"INSERT INTO DANH_SACH_TRE_TIEM (KE_HOACH_TIEM_CHI_TIET_ID, DOI_TUONG_ID, THOI_GIAN_TIEM, IS_ACTIVE, TRANG_THAI, NGAY_TAO, NGUOI_TAO)
+                          VALUES (:KE_HOACH_TIEM_CHI_TIET_ID, :DOI_TUONG_ID, :THOI_GIAN_TIEM, 0, 0, :NGAY_TAO, :NGUOI_TAO)", moi);
+            }
+            return dsMoi.Select(x => QueryFirst<decimal>(@"SELECT MAX(DANH_SACH_TRE_TIEM_ID) FROM DANH_SACH_TRE_TIEM
+                                                            WHERE KE_HOACH_TIEM_CHI_TIET_ID = :KE_HOACH_TIEM_CHI_TIET_ID AND DOI_TUONG_ID = :DOI_TUONG_ID AND IS_ACTIVE = 0", x)).ToList();
         }
 
         /// <summary>
@@ -127,26 +133,18 @@ namespace Business.Business.NiisBusiness
             if (danhSachTreTiem == null)
                 throw new UserFriendlyException("Đối tượng không nằm trong kế hoạch");
             var ngayCu = context.KE_HOACH_TIEM_CHI_TIET.First(x => x.KE_HOACH_TIEM_CHI_TIET_ID == danhSachTreTiem.KE_HOACH_TIEM_CHI_TIET_ID);
-            var ngayMoi = new KE_HOACH_TIEM_CHI_TIET
-            {
-                KE_HOACH_TIEM_CHI_TIET_ID = GetNextSEQValue("KE_HOACH_TIEM_CHI_TIET_SEQ"),
-                IS_ACTIVE = Constants.ACTIVE,
-                KE_HOACH_TIEM_ID = ngayCu.KE_HOACH_TIEM_ID,
-                NGAY_DU_DINH_TIEM = ngayCu.NGAY_DU_DINH_TIEM,
-                THU_TU_NGAY_TIEM = ngayCu.THU_TU_NGAY_TIEM
-            };
-            context.KE_HOACH_TIEM_CHI_TIET.Add(ngayMoi);
-            danhSachTreTiem.KE_HOACH_TIEM_CHI_TIET_ID = ngayMoi.KE_HOACH_TIEM_CHI_TIET_ID;
+            // The new rows are numbered by the database: plain inserts, then the day is read back.
+            var ngay = new { KeHoachTiemId = ngayCu.KE_HOACH_TIEM_ID, NgayDuDinhTiem = ngayCu.NGAY_DU_DINH_TIEM, ThuTuNgayTiem = ngayCu.THU_TU_NGAY_TIEM };
+            Execute(@"INSERT INTO KE_HOACH_TIEM_CHI_TIET (KE_HOACH_TIEM_ID, NGAY_DU_DINH_TIEM, THU_TU_NGAY_TIEM, IS_ACTIVE)
+                      VALUES (:KeHoachTiemId, :NgayDuDinhTiem, :ThuTuNgayTiem, 0)", ngay);
+            var ngayMoiId = QueryFirst<decimal>(@"SELECT MAX(KE_HOACH_TIEM_CHI_TIET_ID) FROM KE_HOACH_TIEM_CHI_TIET
+                                                  WHERE KE_HOACH_TIEM_ID = :KeHoachTiemId AND THU_TU_NGAY_TIEM = :ThuTuNgayTiem", ngay);
             foreach (var vacxin in vacxinTiems)
             {
-                context.DANH_SACH_VACXIN_TIEM.Add(new DANH_SACH_VACXIN_TIEM
-                {
-                    IS_ACTIVE = Constants.ACTIVE,
-                    KE_HOACH_TIEM_CHI_TIET_ID = ngayMoi.KE_HOACH_TIEM_CHI_TIET_ID,
-                    VACXIN_ID = vacxin.vacxin_id,
-                    THU_TU_MUI_TIEM = (short)vacxin.thu_tu_mui_tiem
-                });
+                Execute(@"INSERT INTO DANH_SACH_VACXIN_TIEM (KE_HOACH_TIEM_CHI_TIET_ID, MUI_TIEM_ID, VACXIN_ID, THU_TU_MUI_TIEM, IS_ACTIVE)
+                          VALUES (:Id, 0, :VacxinId, :ThuTuMuiTiem, 0)", new { Id = ngayMoiId, VacxinId = vacxin.vacxin_id, ThuTuMuiTiem = vacxin.thu_tu_mui_tiem });
             }
+            danhSachTreTiem.KE_HOACH_TIEM_CHI_TIET_ID = ngayMoiId;
             context.SaveChanges();
         }
 
@@ -166,15 +164,10 @@ namespace Business.Business.NiisBusiness
             var theoDoiSauTiem = context.THEO_DOI_SAU_TIEM.FirstOrDefault(x => x.IS_ACTIVE == Constants.ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id && x.DOI_TUONG_ID == danhSachTreTiem.DOI_TUONG_ID);
             if (theoDoiSauTiem == null)
             {
-                theoDoiSauTiem = new THEO_DOI_SAU_TIEM
-                {
-                    IS_ACTIVE = Constants.ACTIVE,
-                    KE_HOACH_TIEM_ID = ke_hoach_tiem_id,
-                    DOI_TUONG_ID = danhSachTreTiem.DOI_TUONG_ID,
-                    NGUOI_TAO = userId,
-                    NGAY_TAO = DateTime.Now
-                };
-                context.THEO_DOI_SAU_TIEM.Add(theoDoiSauTiem);
+                // Numbered by the database: a plain insert, then the row is read back.
+                Execute(@"INSERT INTO THEO_DOI_SAU_TIEM (KE_HOACH_TIEM_ID, DOI_TUONG_ID, IS_ACTIVE, NGUOI_TAO, NGAY_TAO) VALUES (:KeHoachTiemId, :DoiTuongId, 0, :UserId, :NgayTao)",
+                    new { KeHoachTiemId = ke_hoach_tiem_id, DoiTuongId = danhSachTreTiem.DOI_TUONG_ID, UserId = userId, NgayTao = DateTime.Now });
+                theoDoiSauTiem = context.THEO_DOI_SAU_TIEM.First(x => x.IS_ACTIVE == Constants.ACTIVE && x.KE_HOACH_TIEM_ID == ke_hoach_tiem_id && x.DOI_TUONG_ID == danhSachTreTiem.DOI_TUONG_ID);
             }
             theoDoiSauTiem.CAN_BO_THEO_DOI_ID = theoDoiSauTiemDto.CanBoTheoDoiId;
             context.SaveChanges();
