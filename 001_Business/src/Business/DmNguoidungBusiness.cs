@@ -52,7 +52,8 @@ namespace Business.Business
                     throw new BusinessException("Không tạo được tài khoản VPN");
                 }
             }
-            return base.Insert(user);
+            base.Insert(user);
+            return user;
         }
 
         public DM_NGUOIDUNG Update(DM_NGUOIDUNG user, string MatKhau)
@@ -726,7 +727,7 @@ namespace Business.Business
                         x.IS_ACTIVE == 0 && x.COSO_ID == coSoEntity.COSO_ID);
                 if (taiKhoanCoSoEntity != null)
                 {
-                    var resetPasswordCode = RandomUtil.RandomString(6);
+                    var resetPasswordCode = MaHoaMatKhau.GenerateRandomString(6);
                     var resetPasswordCodeExpire = DateTime.Now.AddMinutes(5);
                     var query =
                         $"update dm_nguoidung set password_reset_code = :resetPasswordCode, password_reset_code_expire = :resetPasswordCodeExpire where dm_nguoidung_id = :userId";
@@ -805,6 +806,67 @@ namespace Business.Business
             else
             {
                 throw new UserFriendlyException("Email không tồn tại");
+            }
+        }
+
+        /// <summary>
+        /// The live account of this login name with its facility; null when there is none.
+        /// </summary>
+        public UserInfoBO GetUserInfoNew(string userName)
+        {
+            var row = (from nd in context.DM_NGUOIDUNG
+                       join cs in context.COSOTIEMCHUNG on nd.COSO_ID equals cs.COSO_ID into dsCoSo
+                       from cs in dsCoSo.DefaultIfEmpty()
+                       where nd.TENDANGNHAP == userName && nd.IS_ACTIVE == Constants.ACTIVE
+                       select new { nd, cs }).FirstOrDefault();
+            if (row == null) return null;
+            return new UserInfoBO
+            {
+                UserID = row.nd.DM_NGUOIDUNG_ID,
+                Username = row.nd.TENDANGNHAP,
+                DM_VAITRO_ID = row.nd.DM_VAITRO_ID?.ToString(),
+                RoleID = row.nd.DM_VAITRO_ID ?? 0,
+                THUAT_TOAN = row.nd.THUAT_TOAN,
+                DOI_MAT_KHAU = row.nd.DOI_MAT_KHAU,
+                CoSoTiemID = row.nd.COSO_ID,
+                MaCoSo = row.cs?.MACOSO,
+                TenCoSo = row.cs?.TENCOSO,
+                VungMienID = row.cs?.VUNG_MIEN_ID,
+                TinhID = row.cs?.TINH_ID,
+                HuyenID = row.cs?.HUYEN_ID,
+                XaID = row.cs?.XA_ID,
+                PhanLoai = row.cs?.PHANLOAI ?? 0,
+                HinhThuc = row.cs?.HINHTHUC ?? 0,
+                SO_DIEN_THOAI_CO_SO = row.cs?.DIENTHOAI
+            };
+        }
+
+        /// <summary>
+        /// The live account with its facility and the names of the facility's areas; geo_code is
+        /// the code of the area at the facility's level. Null when there is no such account.
+        /// </summary>
+        public NguoiDungDto ThongTinTaiKhoan(decimal nguoiDungId)
+        {
+            string sql = @"SELECT nd.dm_nguoidung_id AS nguoi_dung_id, nd.tendangnhap AS ten_dang_nhap,
+                                  nd.dm_vaitro_id AS ma_vai_tro, nd.trangthai AS trang_thai,
+                                  cs.coso_id AS co_so_id, cs.tencoso AS ten_co_so, cs.tinh_id, t.tentinh AS ten_tinh,
+                                  cs.huyen_id, h.tenhuyen AS ten_huyen, cs.xa_id, x.tenxa AS ten_xa,
+                                  cs.hinhthuc AS cap_co_so, cs.phanloai AS loai_co_so, cs.diachi AS dia_chi,
+                                  cs.email, cs.dienthoai AS so_dien_thoai,
+                                  CASE cs.hinhthuc WHEN 2 THEN t.geo_code WHEN 3 THEN h.geo_code WHEN 4 THEN x.geo_code END AS geo_code
+                             FROM dm_nguoidung nd
+                             LEFT JOIN cosotiemchung cs ON nd.coso_id = cs.coso_id
+                             LEFT JOIN tinh t ON cs.tinh_id = t.tinh_id
+                             LEFT JOIN huyen h ON cs.huyen_id = h.huyen_id
+                             LEFT JOIN xa x ON cs.xa_id = x.xa_id
+                            WHERE nd.dm_nguoidung_id = :NguoiDungId AND nd.is_active = 0";
+            using (IDbConnection connection = GetDbConnection())
+            {
+                return connection.Query<NguoiDungDto, CoSoDto, NguoiDungDto>(sql, (nguoiDung, coSo) =>
+                {
+                    nguoiDung.co_so = coSo;
+                    return nguoiDung;
+                }, new { NguoiDungId = nguoiDungId }, splitOn: "co_so_id").FirstOrDefault();
             }
         }
     }

@@ -111,7 +111,7 @@ namespace Business.Business
             // Chuyển list đối tượng sang đối tượng theo chuẩn Bộ Y tế
             DoiTuong2CovidBusiness.MaxOfSoLanTiemMui1Mui2Mui3 = 0;
             DoiTuong2CovidBusiness doiTuong2CovidBusiness = new DoiTuong2CovidBusiness(context);
-            var list = doiTuong2CovidBusiness.GetDoiTuongByKeHoachTiemID(KeHoachTiemID);
+            var list = doiTuong2CovidBusiness.GetAllDoiTuongByKehoachtiem(KeHoachTiemID);
 
             List<CommonBusiness.EHealth.CovidPatientTCQG> listCovidPatients2HSSK = new List<CommonBusiness.EHealth.CovidPatientTCQG>();
 
@@ -123,7 +123,7 @@ namespace Business.Business
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
             }
 
-            var cosotiemchung = CoSoTiemChungBusiness.GetById((decimal)kehoachtiem.CO_SO_ID);
+            var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID((decimal)kehoachtiem.CO_SO_ID);
             if (cosotiemchung == null)
             {
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay co so tiem chung id {0}", kehoachtiem.CO_SO_ID);
@@ -181,7 +181,7 @@ namespace Business.Business
             
 
             var token = await GetToken_HSSK_New();
-            var httpClient = HttpClientHelper.HttpClientHelper.GetHttpClient(token);
+            var httpClient = new HttpClient() { DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
 
 
             var postUri = CommonBusiness.EHealth.eHealthURL.url_HSSK_taoKeHoachTiem_New;
@@ -267,7 +267,7 @@ namespace Business.Business
             if (kehoachtiem == null) {
                 log.ErrorFormat(strType + " cho ke hoach tiem sang HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
             }
-            var cosotiemchung = CoSoTiemChungBusiness.GetById(kehoachtiem.CO_SO_ID.GetValueOrDefault());
+            var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID(kehoachtiem.CO_SO_ID.GetValueOrDefault());
             if (cosotiemchung == null) {
                 log.ErrorFormat(strType + " cho ke hoach tiem sang HSSK: Khong tim thay co so tiem chung id {0}", kehoachtiem.CO_SO_ID);
             }
@@ -629,13 +629,13 @@ namespace Business.Business
                 bloodPressureMax = int.Parse(tiepDon.HUYET_AP.Split('/')[0]),
                 bloodPressureMin = int.Parse(tiepDon.HUYET_AP.Split('/')[1]),
                 spo2Score = (int)tiepDon.SPO2,
-                isAbnormalSigns = (bool)tiepDon.CAU_HOI_COVID_V2_10,
-                isPerceptualDisorder = (bool)tiepDon.CAU_HOI_COVID_V2_12,
-                isCoagulation = (bool)tiepDon.CAU_HOI_COVID_V2_8,
-                isImmunodeficiency = (bool)tiepDon.CAU_HOI_COVID_V2_7,
-                isImmunoglobulinFor90day = (bool)tiepDon.CAU_HOI_COVID_V2_6,
+                isAbnormalSigns = tiepDon.CAU_HOI_COVID_V2_10 ?? 0,
+                isPerceptualDisorder = tiepDon.CAU_HOI_COVID_V2_12 ?? 0,
+                isCoagulation = tiepDon.CAU_HOI_COVID_V2_8 ?? 0,
+                isImmunodeficiency = tiepDon.CAU_HOI_COVID_V2_7 ?? 0,
+                isImmunoglobulinFor90day = tiepDon.CAU_HOI_COVID_V2_6 ?? 0,
                 healthfacilitiesId = tiepDon.CHUYEN_DEN,
-                pregnant = (bool)tiepDon.CAU_HOI_COVID_V2_9
+                pregnant = tiepDon.CAU_HOI_COVID_V2_9 ?? 0
             };
 
             JavaScriptSerializer json_serializer = new JavaScriptSerializer();

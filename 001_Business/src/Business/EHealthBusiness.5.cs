@@ -137,11 +137,11 @@ namespace Business.Business
             ThongtinTiemChungTreEm = (from x in ThongtinTiemChungTreEmBO
                                       select new TiemChungTreEm
                                       {
-                                          lanTiem = (int)x.STT,
-                                          maBenh =(int) x.KHANG_NGUYEN_ID,
-                                          maVacxin = (int)x.VACXIN_ID,
-                                          loaiVacxin = (int)x.TCMR,
-                                          ngayChungNgua = x.NGAY_TIEM.Value.ToString("yyyy-MM-dd"),
+                                          lanTiem = Convert.ToInt32(x.STT),
+                                          maBenh = Convert.ToInt32(x.KHANG_NGUYEN_ID),
+                                          maVacxin = Convert.ToInt32(x.VACXIN_ID),
+                                          loaiVacxin = Convert.ToInt32(x.TCMR),
+                                          ngayChungNgua = Convert.ToDateTime(x.NGAY_TIEM).ToString("yyyy-MM-dd"),
                                           phanUngSauTiem = ""
                                       }).ToList();
             hoSo.ThongtinTiemChungTreEm = ThongtinTiemChungTreEm;
@@ -237,7 +237,7 @@ namespace Business.Business
                                 audit.SYN_DATE = DateTime.Now;
                                 audit.SYN_USER = userID;
                                 audit.SYN_ID = filter.SYN_ID;
-                                audit.SYN_STATUS = DONGBO_HSSK_AUDIT.TRANG_THAI_SYN.THAT_BAI;
+                                audit.SYN_STATUS = (int)DongBoHSSKStatus.FAILED;
                                 audit.SYN_FILTER = filter;
                                 MongoDbRepository<DONGBO_HSSK_AUDIT> configRepoHSSK = new MongoDbRepository<DONGBO_HSSK_AUDIT>(strConnectJob);
                                 await configRepoHSSK.Collection.InsertOneAsync(audit);
@@ -265,7 +265,7 @@ namespace Business.Business
                                 audit.SYN_DATE = DateTime.Now;
                                 audit.SYN_USER = userID;
                                 audit.SYN_ID = filter.SYN_ID;
-                                audit.SYN_STATUS = DONGBO_HSSK_AUDIT.TRANG_THAI_SYN.THANH_CONG;
+                                audit.SYN_STATUS = (int)DongBoHSSKStatus.SUCCESS;
                                 audit.SYN_FILTER = filter;
 
                                 MongoDbRepository<DONGBO_HSSK_AUDIT> configRepoHSSK = new MongoDbRepository<DONGBO_HSSK_AUDIT>(strConnectJob);

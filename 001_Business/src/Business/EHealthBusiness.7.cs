@@ -77,7 +77,7 @@ namespace Business.Business
             {
                 duLieuLienThongYTeDuPhong2.MaCSKCB = string.Empty;
             }
-            doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, isChiTinhGiaTien: false);
+            doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false);
             List<Model.TCMR.LICH_SU_TIEM_2> dsLichSuTiem = lichSuTiem2Business.GetDsLichSuTiemByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
             Bundle bundle = new Bundle();
             bundle.Type = Bundle.BundleType.Document;
@@ -416,7 +416,7 @@ namespace Business.Business
                 immu.Occurrence = new FhirDateTime(item.NGAY_TIEM.GetValueOrDefault().ToString("yyyy-dd-MMThh:mm:sszzz"));
                 // CO_SO_ID must be non-null, since the cast throws otherwise, and it must resolve
                 // to a facility. Only the facility name is sent, as a display-only reference.
-                string tenCoSoTiem = cosoBusiness.GetCoSoByCoSoTiemID((int)item.CO_SO_ID).TENCOSO;
+                string tenCoSoTiem = cosoBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID).TENCOSO;
                 immu.Location = new ResourceReference("", tenCoSoTiem);
 
                 var ltKN = lichSuTiemKhangNguyenBusiness.GetDsLstKnByLichSuTiemId(item.LICH_SU_TIEM_ID);

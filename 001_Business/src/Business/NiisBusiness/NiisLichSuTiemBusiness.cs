@@ -27,13 +27,19 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
-using Utility = App.Core.Common.Utility;
 using Q = System.Linq.Queryable;
-using static Business.CommonBusiness.Common.ConstantsManager;
 using Z.EntityFramework.Plus;
 using System.Data.Entity.Core.EntityClient;
 using System.ComponentModel.DataAnnotations.Schema;
 using Business.CommonBusiness.KeHoachTiem;
+using LichSuTiemKhangNguyenBO = Business.CommonBusiness.NiisBO.LichSuTiemKhangNguyenBO;
+using KhangNguyenBO = Business.CommonBusiness.NiisBO.KhangNguyenBO;
+using Business.CommonHelper;
+using KetQuaPhanUngSauTiem = Business.CommonBusiness.NiisBO.KetQuaPhanUngSauTiem;
+using NoiXuTriSauTiemBO = Business.CommonBusiness.NiisBO.NoiXuTriSauTiemBO;
+using PhanUngKhacBO = Business.CommonBusiness.NiisBO.PhanUngKhacBO;
+using PhanUngNangBO = Business.CommonBusiness.NiisBO.PhanUngNangBO;
+using PhanUngThongThuongBO = Business.CommonBusiness.NiisBO.PhanUngThongThuongBO;
 
 namespace Business.Business.NiisBusiness
 {
@@ -54,11 +60,20 @@ namespace Business.Business.NiisBusiness
         /// <param name="lichSuTiemVacxinBO"></param>
         /// <param name="userId"></param>
         /// <returns></returns>
+        /// <summary>
+        /// Writes back a row this class's context has loaded.
+        /// </summary>
+        private Task UpdateAsync(LICH_SU_TIEM_2 entity)
+        {
+            context.Entry(entity).State = EntityState.Modified;
+            return context.SaveChangesAsync();
+        }
+
         public async Task<decimal> ThemLichSuTiem(LichSuTiemVacxinBO lichSuTiemVacxinBO, decimal userId)
         {
-            var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => x.MA_DOI_TUONG == lichSuTiemVacxinBO.MaDoiTuong && x.IS_ACTIVE == Constants.IS_ACTIVE);
+            var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => x.DOI_TUONG_2_ID == lichSuTiemVacxinBO.DOI_TUONG_ID && x.IS_ACTIVE == Constants.IS_ACTIVE);
             if (doiTuong == null)
-                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.MaDoiTuong + " không tồn tại hoặc đã bị xóa");
+                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.DOI_TUONG_ID + " không tồn tại hoặc đã bị xóa");
 
             // An existing record with the same person, vaccine and dose number gets its injection
             // date overwritten with the new date. A new record is still inserted afterwards, so
@@ -69,7 +84,7 @@ namespace Business.Business.NiisBusiness
                 && x.VACXIN_ID == lichSuTiemVacxinBO.VACXIN_ID
                 && x.THU_TU_MUI_TIEM == lichSuTiemVacxinBO.THU_TU_MUI_TIEM);
 
-            LichSuTiemBusiness lichSuTiemBs = GetBusiness<LichSuTiemBusiness>();
+            LichSuTiem2Business lichSuTiemBs = GetBusiness<LichSuTiem2Business>();
             LichSuPhanUngTiemBusiness lichSuPhanUngTiemBs = GetBusiness<LichSuPhanUngTiemBusiness>();
             XuTriSauTiemBusiness xuTriSauTiemBs = GetBusiness<XuTriSauTiemBusiness>();
             // NGAY_TIEM must use the format "HH:mm dd/MM/yyyy", for example "14:30 05/03/2021".
@@ -311,11 +326,11 @@ namespace Business.Business.NiisBusiness
         {
             #region Tiếp nhận đối tượng
             var doiTuong = await context.DOI_TUONG_2.FirstOrDefaultAsync(x => 
-                x.MA_DOI_TUONG == lichSuTiemVacxinBO.MaDoiTuong 
+                x.DOI_TUONG_2_ID == lichSuTiemVacxinBO.DOI_TUONG_ID 
                 && x.IS_ACTIVE == Constants.IS_ACTIVE);
 
             if (doiTuong == null)
-                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.MaDoiTuong + " không tồn tại hoặc đã bị xóa");
+                throw new Exception("Đối tượng có mã " + lichSuTiemVacxinBO.DOI_TUONG_ID + " không tồn tại hoặc đã bị xóa");
             #endregion
 
             var lichSuTiemAdd = await context.LICH_SU_TIEM_2.FirstOrDefaultAsync(x =>
@@ -353,7 +368,7 @@ namespace Business.Business.NiisBusiness
                     NGUOI_TAO = userId,
                     NGAY_TAO = DateTime.Now,
                     THU_TU_MUI_TIEM = lichSuTiemVacxinBO.THU_TU_MUI_TIEM,
-                    TRANG_THAI_MUI_TIEM = (short)LichSuTiemTrangThai.DA_TIEM,
+                    TRANG_THAI_MUI_TIEM = (short)UIConstant.TRANG_THAI_MUI_TIEM.DA_TIEM,
                     LOAI_CO_SO_TIEM = lichSuTiemVacxinBO.LOAI_CO_SO,
                     CO_SO_ID = lichSuTiemVacxinBO.CO_SO_ID,
                     DIA_DIEM_TIEM_KHAC = lichSuTiemVacxinBO.DIA_DIEM_TIEM_KHAC,
@@ -394,7 +409,7 @@ namespace Business.Business.NiisBusiness
                 // Editing always resets the status to administered. NGUOI_TAO and NGAY_TAO are
                 // also overwritten, and NGUOI_TAO is the field that controls who may delete the
                 // record.
-                lichSuTiemAdd.TRANG_THAI_MUI_TIEM = (short)LichSuTiemTrangThai.DA_TIEM;
+                lichSuTiemAdd.TRANG_THAI_MUI_TIEM = (short)UIConstant.TRANG_THAI_MUI_TIEM.DA_TIEM;
                 lichSuTiemAdd.LOAI_CO_SO_TIEM = lichSuTiemVacxinBO.LOAI_CO_SO;
                 lichSuTiemAdd.CO_SO_ID = lichSuTiemVacxinBO.CO_SO_ID;
                 lichSuTiemAdd.DIA_DIEM_TIEM_KHAC = lichSuTiemVacxinBO.DIA_DIEM_TIEM_KHAC;
@@ -806,11 +821,11 @@ namespace Business.Business.NiisBusiness
                     // The type of the screening record decides which builder shapes the result.
                     if (khamSangLocEntity.PHAN_LOAI == (short)KhamSangLocPhanLoai.TREN_1_THANG_TUOI)
                     {
-                        return keHoachTiemBs.LayThongTinKhamSangLocTren1ThangTuoiNgoaiBenhVien(khamSangLocEntity, doiTuongEntity);
+                        return keHoachTiemBs.LayThongTinKhamSangLocTren1ThangTuoiNgoaiBenhVien(khamSangLocEntity, doiTuongEntity, null);
                     }
                     else if (khamSangLocEntity.PHAN_LOAI == (short)KhamSangLocPhanLoai.SO_SINH)
                     {
-                        return keHoachTiemBs.LayThongTinKhamSangLocSoSinhNgoaiBenhVien(khamSangLocEntity, doiTuongEntity);
+                        return keHoachTiemBs.LayThongTinKhamSangLocSoSinhNgoaiBenhVien(khamSangLocEntity, doiTuongEntity, null);
                     }
                 }
             }
@@ -941,7 +956,7 @@ namespace Business.Business.NiisBusiness
                         }
                         else
                         {
-                            var phanUngChaThongThuong = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.THONG_THUONG).ToList();
+                            var phanUngChaThongThuong = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG).ToList();
                             //Thông thường
                             if (phanUngChaThongThuong != null && phanUngChaThongThuong.Count > 0)
                             {
@@ -966,7 +981,7 @@ namespace Business.Business.NiisBusiness
                             else
                             {
                                 //Nặng
-                                var phanUngChaNang = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.NANG).ToList();
+                                var phanUngChaNang = lichSuPhanUngTiemList.Where(p => p.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG).ToList();
                                 if (phanUngChaNang != null && phanUngChaNang.Count > 0)
                                 {
                                     lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 3;
@@ -1187,7 +1202,7 @@ namespace Business.Business.NiisBusiness
                             };
                         }
                         //Thông thường
-                        else if (firstItem.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.THONG_THUONG)
+                        else if (firstItem.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG)
                         {
                             lichSuTiem.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 2;
                             lichSuTiem.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG = new PhanUngThongThuongBO();
@@ -1206,7 +1221,7 @@ namespace Business.Business.NiisBusiness
                             }
                         }
                         //Nặng
-                        else if (firstItem.PHAN_UNG_CHA_ID == (short)TYPE_PHAN_UNG_SAU_TIEM.NANG)
+                        else if (firstItem.PHAN_UNG_CHA_ID == (short)UIConstant.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG)
                         {
                             lichSuTiem.PHAN_UNG_SAU_TIEM.LOAI_PHAN_UNG = 3;
                             lichSuTiem.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG = new PhanUngNangBO();
@@ -1307,6 +1322,25 @@ namespace Business.Business.NiisBusiness
             // rather than false.
             var lichSuTiemId = await QueryFirstAsync<decimal?>(sql, dbArgs);
             return lichSuTiemId.HasValue;
+        }
+
+        /// <summary>
+        /// Warns before a dose is recorded out of order: false, with the reason, when the same dose
+        /// number of the vaccine is already recorded for the person or the dose before it is not.
+        /// </summary>
+        public bool KiemTraMuiTiemTheoPhacDo(string maDoiTuong, LichSuTiemVacxinBO lichSuTiem, out string message)
+        {
+            message = null;
+            var dsMuiDaTiem = (from d in context.DOI_TUONG_2
+                               from l in context.LICH_SU_TIEM_2
+                               where d.DOI_TUONG_2_ID == l.DOI_TUONG_ID && d.MA_DOI_TUONG == maDoiTuong && l.VACXIN_ID == lichSuTiem.VACXIN_ID
+                                   && d.IS_ACTIVE == Constants.IS_ACTIVE && l.IS_ACTIVE == Constants.IS_ACTIVE
+                               select l.THU_TU_MUI_TIEM).ToList();
+            if (dsMuiDaTiem.Contains(lichSuTiem.THU_TU_MUI_TIEM))
+                message = string.Format("Đối tượng đã có mũi {0} của vắc xin này", lichSuTiem.THU_TU_MUI_TIEM);
+            else if (lichSuTiem.THU_TU_MUI_TIEM > 1 && !dsMuiDaTiem.Contains((short?)(lichSuTiem.THU_TU_MUI_TIEM - 1)))
+                message = string.Format("Đối tượng chưa có mũi {0} của vắc xin này", lichSuTiem.THU_TU_MUI_TIEM - 1);
+            return message == null;
         }
 
         /// <summary>
