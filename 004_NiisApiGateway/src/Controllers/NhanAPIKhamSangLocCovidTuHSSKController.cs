@@ -196,8 +196,8 @@ namespace NiisApiGateway.Controllers
                 nguoiDung.co_so.tinh_id = dmCSTC.TINH_ID == null ? (int?)null : (int)dmCSTC.TINH_ID;
                 nguoiDung.co_so.huyen_id = dmCSTC.HUYEN_ID;
                 nguoiDung.co_so.xa_id = dmCSTC.XA_ID;
-                nguoiDung.co_so.loai_co_so = (int)dmCSTC.PHANLOAI;
-                nguoiDung.co_so.cap_co_so = (int)dmCSTC.HINHTHUC;
+                nguoiDung.co_so.loai_co_so = dmCSTC.PHANLOAI;
+                nguoiDung.co_so.cap_co_so = dmCSTC.HINHTHUC;
             }
 
             if (dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE

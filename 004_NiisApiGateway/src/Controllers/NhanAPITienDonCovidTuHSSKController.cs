@@ -106,7 +106,8 @@ namespace NiisApiGateway.Controllers
             return response;
         }
 
-        [Route("lay_token")]
+        // POST lay_token is answered by NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login:
+        // Web API refuses a route that several controllers carry.
         [AllowAnonymous]
         [HttpPost]
         public HttpResponseMessage Login([FromBody] UserLoginModel userLogin)

@@ -83,9 +83,10 @@ namespace NiisApiGateway.Controllers
         private const int LOGIN_USERNAME_CANNOT_USE = 3;
         private const int LOGIN_SUCCESS = 4;
 
+        // POST lay_token is answered by NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login:
+        // Web API refuses a route that several controllers carry.
         [AllowAnonymous]
         [HttpPost]
-        [Route("lay_token")]
         public HttpResponseMessage Login([FromBody]UserLoginModel userLogin)
         {
             HttpResponseMessage response = null;
@@ -180,8 +181,8 @@ namespace NiisApiGateway.Controllers
                 nguoiDung.co_so.tinh_id = dmCSTC.TINH_ID == null ? (int?)null : (int)dmCSTC.TINH_ID;
                 nguoiDung.co_so.huyen_id = dmCSTC.HUYEN_ID;
                 nguoiDung.co_so.xa_id = dmCSTC.XA_ID;
-                nguoiDung.co_so.loai_co_so = (int)dmCSTC.PHANLOAI;
-                nguoiDung.co_so.cap_co_so = (int)dmCSTC.HINHTHUC;
+                nguoiDung.co_so.loai_co_so = dmCSTC.PHANLOAI;
+                nguoiDung.co_so.cap_co_so = dmCSTC.HINHTHUC;
             }
 
             if (dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE
