@@ -14,7 +14,7 @@ using Xunit;
 // the site that scripts/start.sh runs an unauthenticated call to an [Authorize] action gets 401.
 public class RouteTests
 {
-    private static readonly string[] Routes =
+    internal static readonly string[] Routes =
     {
         "POST auth Account.Login",
         "GET auth_by_token Account.DangNhapBangToken",
@@ -163,7 +163,7 @@ public class RouteTests
     }
 
     /// <summary>The action Web API selects for the request, or why none is.</summary>
-    private static HttpActionDescriptor Select(string method, string path, out string error)
+    internal static HttpActionDescriptor Select(string method, string path, out string error)
     {
         error = null;
         var request = new HttpRequestMessage(new HttpMethod(method), HostTests.Site + "/" + path);

@@ -19,7 +19,8 @@ using Oracle.ManagedDataAccess.Client;
 /// </summary>
 public class JobSite
 {
-    public static readonly string Url = ConfigurationManager.AppSettings["SITE_URL"] ?? "http://127.0.0.1:8091";
+    /// <summary>The site's own address, as the site's token settings give it (tests/App.config).</summary>
+    public static readonly string Url = "http://" + ConfigurationManager.AppSettings["OAUTH_URL"] + ":" + ConfigurationManager.AppSettings["OAUTH_PORT"];
     public const string MatKhau = "Niis@2024";
     private static readonly HttpClient Http = new HttpClient();
     private static int _seq;
