@@ -99,7 +99,9 @@ public class JobSite
         var response = Http.SendAsync(request).Result;
         var text = response.Content.ReadAsStringAsync().Result;
         JObject json = null;
-        try { json = JObject.Parse(text); } catch (JsonException) { }
+        // numbers as decimal: ids past 2^53 (the database numbers past others' explicit ids) stay exact
+        try { json = JsonConvert.DeserializeObject<JObject>(text, new JsonSerializerSettings { FloatParseHandling = FloatParseHandling.Decimal }); }
+        catch (JsonException) { }
         return new Reply { Status = response.StatusCode, Json = json, Text = text };
     }
 
