@@ -176,12 +176,15 @@ namespace Business.Business
             return QueryFirst<K>(sql, null, param, transaction, commandTimeout, commandType);
         }
 
+        /// <summary>
+        /// The first row, or K's default when there is none (callers test the result for null).
+        /// </summary>
         public K QueryFirst<K>(string sql, string connectionStr, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
             using (var connection = Connect(connectionStr))
             {
-                return connection.QueryFirst<K>(sql, param, transaction, commandTimeout, commandType);
+                return connection.QueryFirstOrDefault<K>(sql, param, transaction, commandTimeout, commandType);
             }
         }
 
@@ -200,12 +203,15 @@ namespace Business.Business
             }
         }
 
+        /// <summary>
+        /// The first row, or K's default when there is none (callers test the result for null).
+        /// </summary>
         public async Task<K> QueryFirstAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
             using (var connection = GetDbConnection())
             {
-                return await connection.QueryFirstAsync<K>(sql, param, transaction, commandTimeout, commandType);
+                return await connection.QueryFirstOrDefaultAsync<K>(sql, param, transaction, commandTimeout, commandType);
             }
         }
 
