@@ -98,8 +98,8 @@ namespace Business.Business
                                             WHERE c.is_active = 0
                                             AND dl.is_active  = 0
                                             AND dl.dai_ly_id  = :DaiLyId";
-                    // QueryFirst throws when no row matches. An inactive agent or clinic, or a
-                    // clinic with no province row (an inner join), makes the whole listing fail. A
+                    // QueryFirst gives null when no row matches: an inactive agent or clinic, or a
+                    // clinic with no province row (an inner join), leaves co_so_dang_ky null. A
                     // missing district or commune only leaves its name null, because those are
                     // left joins.
                     dichvu.co_so_dang_ky = QueryFirst<CO_SO_DAT_TIEM>(sql1,

@@ -685,7 +685,7 @@ namespace Business.Business
         /// Finds the plan session whose live doses form exactly the string muiTiemJoin. The format
         /// is vaccine ID, '*', dose number, joined by ", " (comma and space), ordered by numeric
         /// vaccine ID and then dose. For example, vaccine 5 dose 1 and vaccine 12 dose 2 give "5*1,
-        /// 12*2". Only sessions with at least one live person are considered. QueryFirst throws
+        /// 12*2". Only sessions with at least one live person are considered. QueryFirst gives 0
         /// when no session matches and takes the first one when several match.
         /// </summary>
         public decimal GetKHTCTCungMuiTiem(string muiTiemJoin, decimal keHoachTiemId)

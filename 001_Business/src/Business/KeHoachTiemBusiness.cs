@@ -152,7 +152,7 @@ namespace Business.Business
             var sql = string.Format("SELECT * FROM KE_HOACH_TIEM WHERE KE_HOACH_TIEM_ID = :keHoachTiemId AND IS_ACTIVE = {0}", (short)IS_ACTIVE.ACTIVE);
             var param = new DynamicParameters();
             param.Add("keHoachTiemId", KeHoachTiemId);
-            // Dapper's QueryFirst throws when no active plan has this id. It does not return null.
+            // Null when no active plan has this id.
             return this.QueryFirst<KE_HOACH_TIEM>(sql, param, commandType: CommandType.Text);
         }
 

@@ -368,8 +368,8 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// Returns one live measurement only if it belongs to the given live subject. Dapper's
-        /// QueryFirst throws when no row matches, rather than returning null.
+        /// Returns one live measurement only if it belongs to the given live subject, null when no
+        /// row matches.
         /// </summary>
         public ThongTinDinhDuongBO GetThongTinDinhDuong(decimal doiTuongId, decimal soDoId)
         {

@@ -270,7 +270,7 @@ namespace NiisApiGateway.Controllers
                     try
                     {
                         NiisSmsServiceClient smsClient = new NiisSmsServiceClient();
-                        smsClient.ThemMoiDoiTuongTheoDoi(doiTuongBO.DOI_TUONG_ID.Value, doiTuongBO.SO_DIEN_THOAI, doiTuongBO.DIEN_THOAI_ME, doiTuongBO.DIEN_THOAI_BO, doiTuongBO.DIEN_THOAI_NGUOI_BAO_HO);
+                        smsClient.ThemMoiDoiTuongTheoDoi(doiTuongExists.DOI_TUONG_2_ID, doiTuongBO.SO_DIEN_THOAI, doiTuongBO.DIEN_THOAI_ME, doiTuongBO.DIEN_THOAI_BO, doiTuongBO.DIEN_THOAI_NGUOI_BAO_HO);
                     }
                     catch (Exception ex)
                     {

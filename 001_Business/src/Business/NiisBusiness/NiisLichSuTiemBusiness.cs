@@ -1318,8 +1318,6 @@ namespace Business.Business.NiisBusiness
             dbArgs.Add("doiTuongId", doiTuongId);
 
             // This is true when at least one active dose of the person uses this pregnancy record.
-            // QueryFirstAsync throws on zero rows, so the no-match case ends in an exception
-            // rather than false.
             var lichSuTiemId = await QueryFirstAsync<decimal?>(sql, dbArgs);
             return lichSuTiemId.HasValue;
         }
