@@ -10,9 +10,9 @@ using DoiTuongBO = Business.CommonBusiness.Elasticsearch.DoiTuongBO;
 namespace Niis.Tests.Elastic
 {
     // The search index as the business code uses it (the stand-in in stubs/ElasticStandIn): the
-    // sync writes subjects with a low-level bulk request, searches go through a NEST client built
-    // like GenericBussiness.GetElasticClient, in the shapes of TimKiemElastic, the history delete
-    // and the VGBSS_24H count.
+    // sync writes documents with a low-level bulk request, queries go through a NEST client built
+    // like GenericBussiness.GetElasticClient, in the shapes of the history delete and the VGBSS_24H
+    // count (the subject search runs through the program itself in tests/Jobs/DoiTuongJobsTests).
     public class ElasticSearchTests
     {
         // Read from the test's config file itself: under Mono, ConfigurationManager.AppSettings reads
@@ -42,43 +42,6 @@ namespace Niis.Tests.Elastic
             var reply = low.Bulk<StringResponse>(PostData.MultiJson(body));
             Assert.True(reply.Success, reply.DebugInformation);
             Assert.DoesNotContain("\"errors\":true", reply.Body);
-        }
-
-        static DoiTuongBO Subject(decimal id, string name, DateTime born, int tinh, decimal? tinhDangKy) =>
-            new DoiTuongBO { DOI_TUONG_2_ID = id, DOI_TUONG_ID = id, HO_TEN = name, HO_TEN_EN = name.ToLowerInvariant(), NGAY_SINH = born, TINH_ID = tinh, TINH_DANG_KY_ID = tinhDangKy };
-
-        [Fact]
-        public void SubjectSearchPagesFilteredSubjectsNewestBirthFirst()
-        {
-            string index = DefaultIndex;
-            Sync(index, "doi_tuong_2", new[]
-            {
-                Subject(1, "Nguyen Van An", new DateTime(2020, 1, 5), 1, 1),
-                Subject(2, "Tran Thi Binh", new DateTime(2021, 3, 1), 2, 1),
-                Subject(3, "Le Van An", new DateTime(2021, 3, 1), 1, null),
-                Subject(4, "Pham An", new DateTime(2019, 7, 9), 1, 1),
-                Subject(5, "Vo Van An", new DateTime(2022, 2, 2), 3, 3),
-            }.Select(d => (d.DOI_TUONG_2_ID.ToString(), (object)d)));
-
-            // Province 1 at either address, born from 2020 on, "van an" as a phrase in the name.
-            var response = Client().Search<DoiTuongBO>(s => s.Index(index).Type("doi_tuong_2")
-                .From(1 * (1 - 1))
-                .Size(1)
-                .Query(q => (q.Term(f => f.TINH_ID, 1) | q.Term(f => f.TINH_DANG_KY_ID, 1))
-                    && q.DateRange(r => r.Field(f => f.NGAY_SINH).GreaterThanOrEquals(new DateTime(2020, 1, 1)))
-                    && q.MatchPhrase(m => m.Field(f => f.HO_TEN_EN).Query("van an")))
-                .Sort(o => o.Descending(f => f.NGAY_SINH).Descending(f => f.DOI_TUONG_2_ID)));
-
-            Assert.True(response.IsValid, response.DebugInformation);
-            Assert.Equal(2, response.Total);
-            Assert.Equal(new decimal[] { 3 }, response.Documents.Select(d => d.DOI_TUONG_2_ID));
-            Assert.Equal(new DateTime(2021, 3, 1), response.Documents.Single().NGAY_SINH);
-
-            var next = Client().Search<DoiTuongBO>(s => s.Index(index).From(1).Size(1)
-                .Query(q => !q.Term(f => f.TINH_ID, 2) && q.Match(m => m.Field(f => f.HO_TEN_EN).Query("an")))
-                .Sort(o => o.Descending(f => f.NGAY_SINH).Descending(f => f.DOI_TUONG_2_ID)));
-            Assert.Equal(4, next.Total);
-            Assert.Equal(new decimal[] { 3 }, next.Documents.Select(d => d.DOI_TUONG_2_ID));
         }
 
         [Fact]
