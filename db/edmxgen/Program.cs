@@ -28,8 +28,10 @@ static class Program
         mb.Properties<decimal>().Configure(c => { if (c.ClrPropertyInfo.Name.EndsWith("ID")) c.HasPrecision(18, 0); else c.HasPrecision(38, 8); });
         // a single numeric key that the code never sets is numbered by the database (Oracle: a trigger), so EF reads it back
         var code = string.Concat(new[] { "001_Business", "004_NiisApiGateway" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)).Select(File.ReadAllText));
+        // (these keys are set in the code only as the reference of another row, which bears the same name)
+        var numbered = new[] { "LICH_SU_TIEM_2", "THEO_DOI_SAU_TIEM" };
         mb.Properties().Where(p => SingleNumericKey(p)).Configure(c => c.HasDatabaseGeneratedOption(
-            Regex.IsMatch(code, @"\b" + c.ClrPropertyInfo.Name + @"\s*=[^=]") ? DatabaseGeneratedOption.None : DatabaseGeneratedOption.Identity));
+            Regex.IsMatch(code, @"\b" + c.ClrPropertyInfo.Name + @"\s*=[^=]") && !numbered.Contains(c.ClrPropertyInfo.DeclaringType.Name) ? DatabaseGeneratedOption.None : DatabaseGeneratedOption.Identity));
         foreach (var p in typeof(Model.TCMR.Entities).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)))
             mb.RegisterEntityType(p.PropertyType.GetGenericArguments()[0]);
         var model = mb.Build(new DbProviderInfo("Oracle.ManagedDataAccess.Client", "2008"));

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Data.Entity;
+using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
@@ -98,11 +100,17 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// Writes back one existing row at once, whether or not this context loaded it.
+        /// Writes one row at once: a new one (not tracked, key unset) is inserted and its key read
+        /// back; any other is written back whole, whether or not this context loaded it.
         /// </summary>
         public void Save(T entity)
         {
-            repository.Update(entity);
+            var keys = ((IObjectContextAdapter)context).ObjectContext.CreateObjectSet<T>().EntitySet.ElementType.KeyMembers;
+            if (context.Entry(entity).State == EntityState.Detached
+                && keys.All(k => Convert.ToDecimal(typeof(T).GetProperty(k.Name).GetValue(entity) ?? 0m) == 0))
+                repository.Insert(entity);
+            else
+                repository.Update(entity);
             repository.Save();
         }
 
@@ -200,12 +208,15 @@ namespace Business.Business
             }
         }
 
+        /// <summary>
+        /// The first row, or K's default when there is none (callers test the result for null).
+        /// </summary>
         public async Task<K> QueryFirstAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
             using (var connection = GetDbConnection())
             {
-                return await connection.QueryFirstAsync<K>(sql, param, transaction, commandTimeout, commandType);
+                return await connection.QueryFirstOrDefaultAsync<K>(sql, param, transaction, commandTimeout, commandType);
             }
         }
 

@@ -344,6 +344,8 @@ namespace Business.Business
 
                     var parameterCheckngayhoanthanh = new List<OracleParameter>();
                     parameterCheckngayhoanthanh.Add(new OracleParameter("DOI_TUONG_2_ID", doiTuongId));
+                    // bound by position: the query names :DOI_TUONG_2_ID twice
+                    parameterCheckngayhoanthanh.Add(new OracleParameter("DOI_TUONG_2_ID", doiTuongId));
 
                     // The full-immunization query runs through the Entity Framework context, not
                     // through conn, so it reads in that context's own connection. It sees the rows

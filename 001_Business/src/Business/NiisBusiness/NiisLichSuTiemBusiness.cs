@@ -117,7 +117,8 @@ namespace Business.Business.NiisBusiness
                     VGBSS_24H = lichSuTiemVacxinBO.TRUOC_24H,
                     LO_VACXIN = lichSuTiemVacxinBO.LO_VACXIN,
                     DONG_VACXIN = lichSuTiemVacxinBO.DONG_VACXIN,
-                    HINH_THUC_TIEM_CHUNG = lichSuTiemVacxinBO.HINH_THUC_TIEM_CHUNG
+                    HINH_THUC_TIEM_CHUNG = lichSuTiemVacxinBO.HINH_THUC_TIEM_CHUNG,
+                    IS_ACTIVE = Constants.IS_ACTIVE
                 };
             }
             else if (lichSuTiemVacxinBO.LOAI_CO_SO == 1 || lichSuTiemVacxinBO.LOAI_CO_SO == 2)
@@ -138,7 +139,8 @@ namespace Business.Business.NiisBusiness
                     VGBSS_24H = lichSuTiemVacxinBO.TRUOC_24H,
                     LO_VACXIN = lichSuTiemVacxinBO.LO_VACXIN,
                     DONG_VACXIN = lichSuTiemVacxinBO.DONG_VACXIN,
-                    HINH_THUC_TIEM_CHUNG = lichSuTiemVacxinBO.HINH_THUC_TIEM_CHUNG
+                    HINH_THUC_TIEM_CHUNG = lichSuTiemVacxinBO.HINH_THUC_TIEM_CHUNG,
+                    IS_ACTIVE = Constants.IS_ACTIVE
                 };
             }
             else
@@ -173,7 +175,7 @@ namespace Business.Business.NiisBusiness
                         {
                             PHAN_UNG_ID = item.MA_KET_QUA,
                             THEO_DOI_SAU_TIEM_ID = theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID,
-                            NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG.NGAY_PHAN_UNG, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                            NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_THONG_THUONG.NGAY_PHAN_UNG, "HH:mm dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
                             IS_ACTIVE = 0
                         };
                         // Reaction code 7 is the "other" entry among ordinary reactions, and only
@@ -194,7 +196,7 @@ namespace Business.Business.NiisBusiness
                         {
                             PHAN_UNG_ID = item.MA_KET_QUA,
                             THEO_DOI_SAU_TIEM_ID = theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID,
-                            NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG.NGAY_PHAN_UNG, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                            NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_NANG.NGAY_PHAN_UNG, "HH:mm dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
                             IS_ACTIVE = 0
                         };
 
@@ -281,7 +283,7 @@ namespace Business.Business.NiisBusiness
                     {
                         PHAN_UNG_ID = 4,
                         THEO_DOI_SAU_TIEM_ID = theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID,
-                        NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_KHAC.NGAY_PHAN_UNG, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                        NGAY_PHAN_UNG = DateTime.ParseExact(lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_KHAC.NGAY_PHAN_UNG, "HH:mm dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
                         IS_ACTIVE = 0,
                         GHI_CHU = lichSuTiemVacxinBO.PHAN_UNG_SAU_TIEM.PHAN_UNG_KHAC.GHI_CHU
                     };
@@ -1318,8 +1320,6 @@ namespace Business.Business.NiisBusiness
             dbArgs.Add("doiTuongId", doiTuongId);
 
             // This is true when at least one active dose of the person uses this pregnancy record.
-            // QueryFirstAsync throws on zero rows, so the no-match case ends in an exception
-            // rather than false.
             var lichSuTiemId = await QueryFirstAsync<decimal?>(sql, dbArgs);
             return lichSuTiemId.HasValue;
         }

@@ -15,7 +15,7 @@ namespace Business.CommonBusiness.NiisBO
         ///     <para>Ngày sinh của trẻ</para>
         /// </summary>
         /// 
-        public DateTime NgaySinh { get; set; }
+        public string NgaySinh { get; set; }
         /// <summary>  
         ///     <para>Ngày thực đo</para>
         /// </summary>

@@ -18,24 +18,24 @@ namespace Business.CommonBusiness.NiisBO
         [JsonProperty("thang")]
         public int THANG { get; set; }
         [JsonProperty("low_1")]
-        public int LOW_1 { get; set; }
+        public decimal LOW_1 { get; set; }
         [JsonProperty("low_2")]
-        public int LOW_2 { get; set; }
+        public decimal LOW_2 { get; set; }
         [JsonProperty("low_3")]
-        public int LOW_3 { get; set; }
+        public decimal LOW_3 { get; set; }
         [JsonProperty("median")]
-        public int MEDIAN { get; set; }
+        public decimal MEDIAN { get; set; }
         [JsonProperty("high_1")]
-        public int HIGH_1 { get; set; }
+        public decimal HIGH_1 { get; set; }
         [JsonProperty("high_2")]
-        public int HIGH_2 { get; set; }
+        public decimal HIGH_2 { get; set; }
         [JsonProperty("high_3")]
-        public int HIGH_3 { get; set; }
+        public decimal HIGH_3 { get; set; }
         [JsonProperty("l")]
-        public int L { get; set; }
+        public decimal L { get; set; }
         [JsonProperty("m")]
-        public int M { get; set; }
+        public decimal M { get; set; }
         [JsonProperty("s")]
-        public int S { get; set; }
+        public decimal S { get; set; }
     }
 }
