@@ -200,12 +200,13 @@ namespace Business.Business
             }
         }
 
+        /// <summary>The default of K when no row matches: callers test the result for null.</summary>
         public async Task<K> QueryFirstAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
             using (var connection = GetDbConnection())
             {
-                return await connection.QueryFirstAsync<K>(sql, param, transaction, commandTimeout, commandType);
+                return await connection.QueryFirstOrDefaultAsync<K>(sql, param, transaction, commandTimeout, commandType);
             }
         }
 

@@ -4,6 +4,7 @@ using NiisApiGateway.Filters;
 using NiisApiGateway.Resources;
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web.Http;
 
 namespace NiisApiGateway.Controllers
@@ -15,12 +16,12 @@ namespace NiisApiGateway.Controllers
         [HttpGet]
         [Authorize]
         [PhanQuyenApi("dan_toc")]
-        public HttpResponseMessage DanhSachDanToc()
+        public async Task<HttpResponseMessage> DanhSachDanToc()
         {
             try
             {
                 var niisDanTocBusiness = new NiisDanTocBusiness();
-                return InitialResponse(100, NiisResources.SUCCESS, niisDanTocBusiness.GetDsDanToc());
+                return InitialResponse(100, NiisResources.SUCCESS, await niisDanTocBusiness.GetDsDanToc());
             }
             catch (Exception ex)
             {
