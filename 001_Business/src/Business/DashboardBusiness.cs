@@ -24,8 +24,8 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// Subjects of a province by group; women are those aged 15 to 35, pregnant when a live
-        /// pregnancy of the last ten months has no birth yet.
+        /// Subjects of a province by group; women are those aged 15 to 35, pregnant when a live,
+        /// current (TRANG_THAI 1) pregnancy of the last 280 days has no birth yet.
         /// </summary>
         public SoLieuTongQuanDoiTuongBO SoLieuDoiTuongTongQuanTinh(int tinhId)
         {
@@ -37,7 +37,7 @@ namespace Business.Business
                                   SUM(CASE WHEN d.gioi_tinh = 1 AND MONTHS_BETWEEN(SYSDATE, d.ngay_sinh) BETWEEN 180 AND 420 THEN 1 ELSE 0 END) AS TongPhuNu,
                                   SUM(CASE WHEN d.gioi_tinh = 1 AND EXISTS (SELECT 1 FROM lich_su_mang_thai m
                                                                             WHERE m.doi_tuong_id = d.doi_tuong_2_id AND m.is_active = 0
-                                                                            AND m.ngay_sinh_em_be IS NULL AND MONTHS_BETWEEN(SYSDATE, m.ngay_mang_thai) < 10)
+                                                                            AND m.trang_thai = 1 AND m.ngay_sinh_em_be IS NULL AND m.ngay_mang_thai >= TRUNC(SYSDATE) - 280)
                                            THEN 1 ELSE 0 END) AS TongPhuNuCoThai
                              FROM doi_tuong_2 d
                             WHERE" + DOI_TUONG_SONG + "AND d.tinh_dang_ky_id = :tinhId";
