@@ -208,9 +208,7 @@ namespace Business.Business
             }
         }
 
-        /// <summary>
-        /// The first row, or K's default when there is none (callers test the result for null).
-        /// </summary>
+        /// <summary>The default of K when no row matches: callers test the result for null.</summary>
         public async Task<K> QueryFirstAsync<K>(string sql, object param = null, IDbTransaction transaction = null,
             int? commandTimeout = null, CommandType? commandType = CommandType.Text)
         {
