@@ -126,16 +126,15 @@ public class BearerTests
     [Fact]
     public void PhanQuyenApiAction_NeedsApiPermission_AndAnActiveGrantOfItsRoute()
     {
-        var user = new DM_NGUOIDUNG { DM_NGUOIDUNG_ID = DateTime.UtcNow.Ticks / 100, TENDANGNHAP = "cb_api", IS_ACTIVE = 0, PHANQUYEN_API = 1 };
-        var grant = new DM_NGUOIDUNG_API { NGUOIDUNG_ID = user.DM_NGUOIDUNG_ID, NGAY_TAO = DateTime.Now, NGUOITAO = 1,
+        var userId = JobSite.New(new string[0]).UserId;
+        var grant = new DM_NGUOIDUNG_API { NGUOIDUNG_ID = userId, NGAY_TAO = DateTime.Now, NGUOITAO = 1,
             DM_API = new DM_API { LINK_API = "test/phan_quyen", NGAY_TAO = DateTime.Now, DM_NHOM_API = new DM_NHOM_API { TEN_NHOM = "test", NGAY_TAO = DateTime.Now } } };
         using (var db = new Entities())
         {
-            db.DM_NGUOIDUNG.Add(user);
             db.DM_NGUOIDUNG_API.Add(grant);
             db.SaveChanges();
         }
-        var token = string.Join(".", Token(user.DM_NGUOIDUNG_ID));
+        var token = string.Join(".", Token(userId));
         Assert.Equal(200, Status(token, "/test/phan_quyen"));
         Assert.Equal(401, Status(null, "/test/phan_quyen"));
 
@@ -156,7 +155,7 @@ public class BearerTests
 
         change(db => db.DM_NGUOIDUNG_API.Find(grant.NGUOIDUNG_API_ID).IS_ACTIVE = 0);
         Assert.Equal(200, Status(token, "/test/phan_quyen"));
-        change(db => db.DM_NGUOIDUNG.Find(user.DM_NGUOIDUNG_ID).PHANQUYEN_API = 0);
+        change(db => db.DM_NGUOIDUNG.Find(userId).PHANQUYEN_API = 0);
         Assert.Equal(403, Status(token, "/test/phan_quyen"));
     }
 }

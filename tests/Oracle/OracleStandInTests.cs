@@ -15,7 +15,8 @@ using Xunit;
 public class OracleStandInTests
 {
     static long next;
-    static decimal NewId() => DateTime.UtcNow.Ticks / 100 + Interlocked.Increment(ref next);
+    // Negative, so the rows never raise the numbers the database hands out to the program's own inserts.
+    static decimal NewId() => -(DateTime.UtcNow.Ticks / 100 + Interlocked.Increment(ref next));
 
     static DM_NGUOIDUNG AddUser(string name, short isActive)
     {
