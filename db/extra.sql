@@ -64,3 +64,7 @@ CREATE SEQUENCE TCDV_THUE_BAO_SMS_SEQ;
 CREATE SEQUENCE TCMR_BIEN_DONG_SO_DU_SEQ;
 CREATE SEQUENCE THUE_BAO_XAC_ZALTEBEX_IMAGE_SEQ;
 CREATE SEQUENCE THUE_BAO_XAC_ZALTEBEX_SEQ;
+
+-- Rows that the code inserts without an id take it from the sequence that other inserts draw from
+-- explicitly (Oracle: a trigger); TcdvDichVuBusiness.GuiTinNhanTheoGoi / GuiTinNhanChuDong
+ALTER TABLE TCDV_LICH_SU_GUI_TIN MODIFY LICH_SU_GUI_TIN_ID BIGINT NOT NULL DEFAULT (NEXT VALUE FOR TCDV_LICH_SU_GUI_TIN_SEQ);

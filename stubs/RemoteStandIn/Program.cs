@@ -5,6 +5,7 @@
 //   sender, recipients, subject and text (MIME encodings undone); GET /mail on the HTTP port lists
 //   them and the log file, if given, gets one line per mail.
 // - HTTP on 127.0.0.1:8093: GET /mail. Other remote services add their paths to Handle.
+// - The scratch-card payment service (CardPayment.cs): POST /PaymentService, POST /payment/the_cao.
 // Usage: mono RemoteStandIn.exe [http://127.0.0.1:8093/] [smtp port] [log file]
 using System;
 using System.IO;
@@ -37,6 +38,7 @@ class Program
             try
             {
                 var bytes = Encoding.UTF8.GetBytes(Handle(ctx.Request));
+                ctx.Response.ContentType = "text/xml; charset=utf-8";
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             }
             catch (Exception e)
@@ -54,6 +56,10 @@ class Program
         {
             case "GET /mail":
                 lock (Mails) return Mails.ToString();
+            case "POST /PaymentService":
+                return CardPayment.Topup2(request);
+            case "POST /payment/the_cao":
+                return CardPayment.AddCard(request);
         }
         throw new InvalidOperationException("no such path: " + request.HttpMethod + " " + request.Url.AbsolutePath);
     }
