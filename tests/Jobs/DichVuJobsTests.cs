@@ -122,6 +122,7 @@ public class DichVuJobsTests
         Assert.Equal(0m, Vi(daiLy, "SO_DU_TAI_KHOAN"));
 
         Assert.Equal("Gói cước không hợp lệ", Message(dangKy("x" + goi, ma)));
+        Assert.Equal("Đối tượng không tồn tại", Message(dangKy(goi, "x" + ma)));
         Assert.Equal("Dịch vụ đăng ký không cùng dịch vụ đã đăng ký.", Message(dangKy(Tcdv.DichVu(site, 0, 1, "SMS2" + site.Name), ma)));
         var khongDaiLy = JobSite.Create(Routes);
         r = khongDaiLy.Post("dich_vu/dang_ky", new { ma_dich_vu = goi, ma_doi_tuong = ma, so_dien_thoai = phone });
