@@ -44,9 +44,9 @@ class Program
             catch (Exception e)
             {
                 Console.WriteLine(e);
-                ctx.Response.StatusCode = 500;
+                try { ctx.Response.StatusCode = 500; } catch (InvalidOperationException) { }
             }
-            ctx.Response.Close();
+            try { ctx.Response.Close(); } catch (Exception e) { Console.WriteLine(e); }
         }
     }
 
