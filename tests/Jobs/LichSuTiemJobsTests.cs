@@ -27,10 +27,10 @@ public class LichSuTiemJobsTests
     }
 
     /// <summary>An active subject living and registered in the site's commune, born on the given date.</summary>
-    public static long DoiTuong(JobSite site, string ma, DateTime ngaySinh, short gioiTinh = 1, long? hsskId = null, string table = "DOI_TUONG_2")
+    public static long DoiTuong(JobSite site, string ma, DateTime ngaySinh, short gioiTinh = 1)
     {
-        return Insert("INSERT INTO " + table + @" (MA_DOI_TUONG, HO_TEN, NGAY_SINH, GIOI_TINH, TINH_ID, HUYEN_ID, XA_ID, TINH_DANG_KY_ID, HUYEN_DANG_KY_ID, XA_DANG_KY_ID, HSSK_ID, IS_ACTIVE)
-            VALUES (:a, :b, :c, :d, :e, :f, :g, :h, :i, :j, :k, 0)", ma, "Tre " + ma, ngaySinh, gioiTinh, site.TinhId, site.HuyenId, site.XaId, site.TinhId, site.HuyenId, site.XaId, hsskId);
+        return Insert(@"INSERT INTO DOI_TUONG_2 (MA_DOI_TUONG, HO_TEN, NGAY_SINH, GIOI_TINH, TINH_ID, HUYEN_ID, XA_ID, TINH_DANG_KY_ID, HUYEN_DANG_KY_ID, XA_DANG_KY_ID, IS_ACTIVE)
+            VALUES (:a, :b, :c, :d, :e, :f, :g, :h, :i, :j, 0)", ma, "Tre " + ma, ngaySinh, gioiTinh, site.TinhId, site.HuyenId, site.XaId, site.TinhId, site.HuyenId, site.XaId);
     }
 
     private static int Vacxin(string ten, int covid = 0)
@@ -136,10 +136,12 @@ public class LichSuTiemJobsTests
     {
         var s = Given();
         var hssk = DateTime.Now.Ticks % 1000000000000;
-        var covidId = DoiTuong(s.Site, "C" + s.Ma, DateTime.Today.AddYears(-30), hsskId: hssk, table: "DOI_TUONG_2_COVID");
+        // the subject's COVID record (same DOI_TUONG_2_ID), found by its health-record id
+        Insert("INSERT INTO DOI_TUONG_2_COVID (DOI_TUONG_2_ID, MA_DOI_TUONG, NGAY_SINH, TINH_ID, HUYEN_ID, XA_ID, HSSK_ID, IS_ACTIVE) VALUES (:a, :b, :c, :d, :e, :f, :g, 0)",
+            s.Id, s.Ma, DateTime.Today.AddYears(-1), s.Site.TinhId, s.Site.HuyenId, s.Site.XaId, hssk);
         var r = s.Site.Post("lich_su_tiem_covid/" + hssk + "/vacxin", Dose(s, 1, DateTime.Today.AddDays(-3).ToString("10:00 dd/MM/yyyy")));
         Assert.Equal(100, r.Code);
-        Assert.Equal(covidId, (long)r.Data["doi_tuong_id"]);
+        Assert.Equal(s.Id, (long)r.Data["doi_tuong_id"]);
         Assert.Equal(3, (int)r.Data["hinh_thuc_tiem_chung"]);
         Assert.Equal(500, s.Site.Post("lich_su_tiem_covid/" + (hssk + 1) + "/vacxin", Dose(s, 1, DateTime.Today.ToString("10:00 dd/MM/yyyy"))).Code);
     }
