@@ -70,7 +70,7 @@ public class DashboardJobsTests
         DoiTuong(site, today.AddMonths(-10));
         DoiTuong(site, today.AddMonths(-20));
         var me = DoiTuong(site, today.AddYears(-25), gioiTinh: 1);
-        Func<long, short, long> mangThai = (id, trangThai) => Sql("INSERT INTO LICH_SU_MANG_THAI (DOI_TUONG_ID, NGAY_MANG_THAI, IS_ACTIVE, TRANG_THAI) VALUES (:a, :b, 0, :c)", id, today.AddMonths(-2), trangThai);
+        Func<long, short, long> mangThai = (id, trangThai) => Sql("INSERT INTO LICH_SU_MANG_THAI (LICH_SU_MANG_THAI_ID, DOI_TUONG_ID, NGAY_MANG_THAI, IS_ACTIVE, TRANG_THAI) VALUES (LICH_SU_MANG_THAI_SEQ.NEXTVAL, :a, :b, 0, :c)", id, today.AddMonths(-2), trangThai);
         mangThai(me, 1);
         mangThai(DoiTuong(site, today.AddYears(-30), gioiTinh: 1), 2); // a pregnancy that ended
         DoiTuong(site, today.AddYears(-40), gioiTinh: 1);

@@ -62,7 +62,7 @@ internal static class Tcdv
     public static string[] Sms(string phone)
     {
         var listing = new WebClient { Encoding = Encoding.UTF8 }.DownloadString(new Uri(new CcApiClient().Endpoint.Address.Uri, "/messages"));
-        return XDocument.Parse(listing).Root.Elements("message").Where(m => m.Element("ReceiverID").Value == "84" + phone.Substring(1))
+        return XDocument.Parse(listing).Root.Elements("message").Where(m => (string)m.Element("ReceiverID") == "84" + phone.Substring(1))
             .Select(m => m.Element("Content").Value).ToArray();
     }
 }

@@ -22,7 +22,7 @@ public class BulkSmsTests
         var gateway = new CcApiClient().Endpoint.Address.Uri;
         var listing = new WebClient { Encoding = Encoding.UTF8 }.DownloadString(new Uri(gateway, "/messages"));
         var sent = XDocument.Parse(listing).Root.Elements("message")
-            .Where(m => m.Element("Content").Value.EndsWith(text.Substring(10))).ToList();
+            .Where(m => ((string)m.Element("Content") ?? "").EndsWith(text.Substring(10))).ToList();
         var call = Assert.Single(sent);
         Assert.Equal("Lich tiem " + text.Substring(10), call.Element("Content").Value);
         Assert.Equal("84912345678", call.Element("ReceiverID").Value);
