@@ -28,8 +28,10 @@ static class Program
         mb.Properties<decimal>().Configure(c => { if (c.ClrPropertyInfo.Name.EndsWith("ID")) c.HasPrecision(18, 0); else c.HasPrecision(38, 8); });
         // a single numeric key that the code never sets is numbered by the database (Oracle: a trigger), so EF reads it back
         var code = string.Concat(new[] { "001_Business", "004_NiisApiGateway" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)).Select(File.ReadAllText));
+        // only the code's own assignments count: not SQL text in strings, nor comments
+        code = Regex.Replace(code, @"'(?:[^'\\\n]|\\.)+'|(?:@\$?|\$@)""(?:[^""]|"""")*""|\$?""(?:[^""\\\n]|\\.)*""|//[^\n]*", "\"\"");
         mb.Properties().Where(p => SingleNumericKey(p)).Configure(c => c.HasDatabaseGeneratedOption(
-            Regex.IsMatch(code, @"\b" + c.ClrPropertyInfo.Name + @"\s*=[^=]") ? DatabaseGeneratedOption.None : DatabaseGeneratedOption.Identity));
+            Regex.IsMatch(code, @"\b" + c.ClrPropertyInfo.Name + @"\s*=[^=]") && !OthersReference.Contains(c.ClrPropertyInfo.Name) ? DatabaseGeneratedOption.None : DatabaseGeneratedOption.Identity));
         foreach (var p in typeof(Model.TCMR.Entities).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)))
             mb.RegisterEntityType(p.PropertyType.GetGenericArguments()[0]);
         var model = mb.Build(new DbProviderInfo("Oracle.ManagedDataAccess.Client", "2008"));
@@ -57,6 +59,10 @@ static class Program
         }
         File.WriteAllText(Path.Combine(root, "db/schema.sql"), ddl.ToString());
     }
+
+    // keys the database numbers though the code assigns their names (as other tables' references,
+    // DTO fields): inserts through EF read them back
+    static readonly string[] OthersReference = { "THEO_DOI_SAU_TIEM_ID", "LICH_SU_TIEM_ID", "DANH_SACH_TRE_TIEM_ID", "DANH_SACH_VACXIN_TIEM_ID", "KE_HOACH_TIEM_CHI_TIET_ID" };
 
     static bool SingleNumericKey(PropertyInfo p)
     {

@@ -344,6 +344,8 @@ namespace Business.Business
 
                     var parameterCheckngayhoanthanh = new List<OracleParameter>();
                     parameterCheckngayhoanthanh.Add(new OracleParameter("DOI_TUONG_2_ID", doiTuongId));
+                    // the query names it twice, and the context binds by position
+                    parameterCheckngayhoanthanh.Add(new OracleParameter("DOI_TUONG_2_ID", doiTuongId));
 
                     // The full-immunization query runs through the Entity Framework context, not
                     // through conn, so it reads in that context's own connection. It sees the rows

@@ -93,9 +93,9 @@ namespace Business.Business.NiisBusiness
             var danhSachTreTiem = context.DANH_SACH_TRE_TIEM.FirstOrDefault(x => x.IS_ACTIVE == 0 && x.DANH_SACH_TRE_TIEM_ID == danhSachTreTiemId);
             if (danhSachTreTiem != null)
             {
-                // An entry with TRANG_THAI 0 has gone through the four-step process and is
-                // refused; a null status is allowed through.
-                if (danhSachTreTiem.TRANG_THAI != null && danhSachTreTiem.TRANG_THAI == 0)
+                // An entry past TRANG_THAI 0 (received, screened or vaccinated) has gone through the
+                // four-step process and is refused; 0 or a null status is allowed through.
+                if (danhSachTreTiem.TRANG_THAI != null && danhSachTreTiem.TRANG_THAI != 0)
                 {
                     throw new UserFriendlyException(@"Không thể xóa đối tượng đã thực hiện quy trình 4 bước khỏi danh sách hẹn tiêm");
                 }
