@@ -192,7 +192,7 @@ public class OracleSqlTests
         using (var tx = c.BeginTransaction())
         {
             c.Execute("INSERT INTO kham_sang_loc (kham_sang_loc_id, cau_hoi_covid_v2_1, is_active) VALUES (-7, 0, 0)");
-            // DSDoiTuongTiemCovidBusiness.CapNhatKhamSangLocCovid has a ';' inside its SET list: Oracle refuses the command
+            // a ';' inside the SET list: Oracle refuses the command
             var ex = Assert.ThrowsAny<Exception>(() => c.Execute(@"UPDATE  KHAM_SANG_LOC
                                      SET CAU_HOI_COVID_V2_1 = :CAU_HOI_COVID_V2_1,
                                     CAU_HOI_COVID_V2_2 = :CAU_HOI_COVID_V2_2;

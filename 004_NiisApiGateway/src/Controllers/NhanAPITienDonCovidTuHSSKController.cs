@@ -106,8 +106,7 @@ namespace NiisApiGateway.Controllers
             return response;
         }
 
-        // POST lay_token is answered by NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login:
-        // Web API refuses a route that several controllers carry.
+        // POST lay_token: NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login (Web API refuses a route on several controllers)
         [AllowAnonymous]
         [HttpPost]
         public HttpResponseMessage Login([FromBody] UserLoginModel userLogin)

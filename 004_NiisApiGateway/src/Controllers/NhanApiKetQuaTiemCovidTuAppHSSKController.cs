@@ -83,10 +83,9 @@ namespace NiisApiGateway.Controllers
         private const int LOGIN_USERNAME_CANNOT_USE = 3;
         private const int LOGIN_SUCCESS = 4;
 
-        // POST lay_token is answered by NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login:
-        // Web API refuses a route that several controllers carry.
         [AllowAnonymous]
         [HttpPost]
+        // POST lay_token: NhanAPIKhamSangLocCovidTuHSSKController.Login, the same login (Web API refuses a route on several controllers)
         public HttpResponseMessage Login([FromBody]UserLoginModel userLogin)
         {
             HttpResponseMessage response = null;

@@ -237,7 +237,7 @@ namespace Business.Business.Bccs
 
                 string sqlCapNhat = @"UPDATE  KHAM_SANG_LOC
                                      SET CAU_HOI_COVID_V2_1 = :CAU_HOI_COVID_V2_1,
-                                    CAU_HOI_COVID_V2_2 = :CAU_HOI_COVID_V2_2;
+                                    CAU_HOI_COVID_V2_2 = :CAU_HOI_COVID_V2_2,
                 CAU_HOI_COVID_V2_3 = :CAU_HOI_COVID_V2_3,
                 CAU_HOI_COVID_V2_4 = :CAU_HOI_COVID_V2_4,
                 CAU_HOI_COVID_V2_5 = :CAU_HOI_COVID_V2_5,
@@ -267,7 +267,7 @@ namespace Business.Business.Bccs
 
                 string sqlCapNhat2 = @"UPDATE  KHAM_SANG_LOC
                                      SET CAU_HOI_COVID_V2_1 = :CAU_HOI_COVID_V2_1,
-                                    CAU_HOI_COVID_V2_2 = :CAU_HOI_COVID_V2_2;
+                                    CAU_HOI_COVID_V2_2 = :CAU_HOI_COVID_V2_2,
                 CAU_HOI_COVID_V2_3 = :CAU_HOI_COVID_V2_3,
                 CAU_HOI_COVID_V2_4 = :CAU_HOI_COVID_V2_4,
                 CAU_HOI_COVID_V2_5 = :CAU_HOI_COVID_V2_5,
@@ -328,6 +328,7 @@ namespace Business.Business.Bccs
                 paramUpdate.Add("THAN_NHIET", THAN_NHIET);
                 paramUpdate.Add("DOI_TUONG_ID", DoiTuongid);
                 paramUpdate.Add("CanBoid", CanBoid);
+                paramUpdate.Add("khamsanglocID", KiemTraDoiTuongDaKhamSangloc(KeHoachTiemID, DoiTuongid).KHAM_SANG_LOC_ID);
 
                 // Both statements run on the same parameters, one after the other. The first
                 // writes PHAN_LOAI 1 and the second writes PHAN_LOAI 5.
