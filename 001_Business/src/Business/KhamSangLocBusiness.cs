@@ -14,19 +14,11 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// An id of 0 inserts a new screening, any other id updates it; returns the id after saving.
+        /// Saves through the base class (a new screening is inserted, any other updated); returns the id.
         /// </summary>
-        public decimal Save(KHAM_SANG_LOC khamSangLoc)
+        public new decimal Save(KHAM_SANG_LOC khamSangLoc)
         {
-            if (khamSangLoc.KHAM_SANG_LOC_ID == 0)
-            {
-                repository.Insert(khamSangLoc);
-            }
-            else
-            {
-                repository.Update(khamSangLoc);
-            }
-            repository.Save();
+            base.Save(khamSangLoc);
             return khamSangLoc.KHAM_SANG_LOC_ID;
         }
 

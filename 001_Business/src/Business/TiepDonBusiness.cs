@@ -14,19 +14,11 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// An id of 0 inserts a new intake, any other id updates it; returns the id after saving.
+        /// Saves through the base class (a new intake is inserted, any other updated); returns the id.
         /// </summary>
-        public decimal Save(TIEP_DON tiepDon)
+        public new decimal Save(TIEP_DON tiepDon)
         {
-            if (tiepDon.TIEP_DON_ID == 0)
-            {
-                repository.Insert(tiepDon);
-            }
-            else
-            {
-                repository.Update(tiepDon);
-            }
-            repository.Save();
+            base.Save(tiepDon);
             return tiepDon.TIEP_DON_ID;
         }
 
