@@ -85,3 +85,10 @@ CREATE SEQUENCE THUE_BAO_XAC_ZALTEBEX_SEQ;
 -- Rows that the code inserts without an id take it from the sequence that other inserts draw from
 -- explicitly (Oracle: a trigger); TcdvDichVuBusiness.GuiTinNhanTheoGoi / GuiTinNhanChuDong
 ALTER TABLE TCDV_LICH_SU_GUI_TIN MODIFY LICH_SU_GUI_TIN_ID BIGINT NOT NULL DEFAULT (NEXT VALUE FOR TCDV_LICH_SU_GUI_TIN_SEQ);
+
+-- The voucher types that GIAO_DICH.LOAI_GIAO_DICH names (1-3 receipts, 4-8 issues; codes as UIConstant
+-- gives them, type 8 has none in the code); KhoBusiness.GetThongTinGiaoDich and the stock queries join them
+INSERT INTO LOAI_GIAO_DICH (LOAI_GIAO_DICH_ID, MA_LOAI_GIAO_DICH, TEN_LOAI_GIAO_DICH, IS_ACTIVE) VALUES
+  (1, 'N_NCC', 'Nhap tu nha cung cap', 0), (2, 'N_CAP', 'Nhap cap phat', 0), (3, 'N_TRA', 'Nhap tra lai', 0),
+  (4, 'X_CAP', 'Xuat cap phat', 0), (5, 'X_SUD', 'Xuat su dung', 0), (6, 'X_HUY', 'Xuat huy', 0),
+  (7, 'X_TRA', 'Xuat tra lai', 0), (8, NULL, 'Xuat kiem dinh', 0);

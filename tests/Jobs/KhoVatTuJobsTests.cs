@@ -391,9 +391,6 @@ public class KhoVatTuJobsTests
     [Fact]
     public void XoaPhieuNhapCapPhat_TakesTheReceiptBackOut_UnlessItWasIssued()
     {
-        // the voucher type the delete reads (LOAI_GIAO_DICH 2: receipt of an allocation)
-        Ins(@"INSERT INTO LOAI_GIAO_DICH (LOAI_GIAO_DICH_ID, MA_LOAI_GIAO_DICH, TEN_LOAI_GIAO_DICH, IS_ACTIVE)
-            SELECT 2, 'N_CAP', 'Nhap cap phat', 0 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM LOAI_GIAO_DICH WHERE LOAI_GIAO_DICH_ID = 2)");
         var k = NewKho();
         var src = NewKho(JobSite.New(new string[0]));
         var lot = Lot(k, 30, "L1", 60);
