@@ -123,6 +123,9 @@ public class BearerTests
         Assert.Equal(401, Status(resign("iss", "http://another-issuer", Jwt.Key)));
     }
 
+    // Stays beside AccountJobsTests.PhanQuyenApi_RefusesEveryActionItGuards_ToAUserWithoutItsGrant
+    // (a user with no grant at all): only this case fails if the filter honours a grant switched off
+    // (IS_ACTIVE 1) or a user whose API permission (PHANQUYEN_API) is off.
     [Fact]
     public void PhanQuyenApiAction_NeedsApiPermission_AndAnActiveGrantOfItsRoute()
     {
@@ -136,7 +139,6 @@ public class BearerTests
         }
         var token = string.Join(".", Token(userId));
         Assert.Equal(200, Status(token, "/test/phan_quyen"));
-        Assert.Equal(401, Status(null, "/test/phan_quyen"));
 
         Action<Action<Entities>> change = edit =>
         {
