@@ -83,7 +83,7 @@ namespace Business.Business
             int count = QueryFirst<int>(sqlCount, dp);
             dp.Add("pFromRn", (page_number - 1) * page_size + 1);
             dp.Add("pToRn", page_size * page_number);
-            string sqlData2 = sql;
+            string sqlData2 = "SELECT * FROM (SELECT q.*, ROW_NUMBER() OVER(ORDER BY q.co_so_id) AS Rn FROM (" + sql + ") q) p WHERE p.Rn >= :pFromRn AND p.Rn <= :pToRn";
             List<CO_SO_DAT_TIEM> lstData = Query<CO_SO_DAT_TIEM>(sqlData2, dp, buffered: true).ToList();
             return new Co_So_Dat_Tiem_BO()
             {
@@ -393,7 +393,7 @@ namespace Business.Business
                       lan2.NGAY_SINH,
                       lan2.NGAY_DO,
                       csdd.loai_chi_so,
-                      ( power((lan2.can_nang/csdd.M),csdd.L)-1)/(csdd.L*csdd.S) Zind,
+                      ( power((lan2.chieu_cao/csdd.M),csdd.L)-1)/(csdd.L*csdd.S) Zind,
                       power(1               +3*csdd.L*csdd.S,1/csdd.L)*csdd.M SD3pos,
                       power(1               -3*csdd.L*csdd.S,1/csdd.L)*csdd.M SD3neg,
                       ( power(1             +3*csdd.L*csdd.S,1/csdd.L) - power(1+2*csdd.L*csdd.S,1/csdd.L))*csdd.M SD23pos,
@@ -483,9 +483,8 @@ namespace Business.Business
         /// </summary>
         public PagedList<LICH_DAT_TIEM> GetDanhSachDatTiemByDoiTuong(TimKiemDatTiemBO timKiemInput, string userId)
         {
-            // ROW_NUMBER numbers the joined rows, which means one row per booking and vaccine. The
-            // paging bounds below therefore count those rows. count_sql counts bookings only,
-            // without the vaccine join.
+            // DENSE_RANK gives every joined row of a booking the same number, so the paging bounds
+            // below count bookings. count_sql counts the bookings that have an active vaccine row.
             string sql = @"SELECT ldt.LICH_DAT_TIEM_ID AS dat_tiem_id,
                                 ldt.NGAY_DAT_TIEM_TEXT    AS ngay_dat_tiem,
                                 ldt.DOI_TUONG_ID,
@@ -507,7 +506,7 @@ namespace Business.Business
                                 v.vacxin_id,
                                 v.ten_vacxin,
                                 v.khang_nguyen,
-                                ROW_NUMBER() OVER(ORDER BY ldt.NGAY_DAT_TIEM DESC, ldt.KHUNG_THOI_GIAN DESC) AS Rn
+                                DENSE_RANK() OVER(ORDER BY ldt.NGAY_DAT_TIEM DESC, ldt.KHUNG_THOI_GIAN DESC, ldt.LICH_DAT_TIEM_ID DESC) AS Rn
                             FROM LICH_DAT_TIEM ldt
                             JOIN DOI_TUONG_2 dt
                             ON ldt.DOI_TUONG_ID = dt.DOI_TUONG_2_ID
@@ -532,6 +531,10 @@ namespace Business.Business
                             WHERE ldt.IS_ACTIVE = 0
                             AND dt.IS_ACTIVE = 0
                             AND cs.IS_ACTIVE = 0
+                            AND EXISTS (SELECT 1 FROM LICH_DAT_TIEM_VACXIN ldtvx
+                                        JOIN VACXIN_2 v ON ldtvx.vacxin_id = v.vacxin_id
+                                        WHERE ldtvx.LICH_DAT_TIEM_ID = ldt.LICH_DAT_TIEM_ID
+                                        AND ldtvx.IS_ACTIVE = 0)
                             AND ldt.thue_bao_id = :P_THUE_BAO_ID";
             DynamicParameters dp = new DynamicParameters();
             DynamicParameters dpCount = new DynamicParameters();
