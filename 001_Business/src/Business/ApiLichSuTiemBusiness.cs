@@ -309,18 +309,18 @@ namespace Business.Business
             builder.Append("      WHEN 1 ");
             builder.Append("      THEN '' ");
             // For id 4 the description comes from the recorded note (GHI_CHU) rather than the
-            // catalogue text. Every element is cut to VARCHAR(200).
+            // catalogue text. Every description is cut to VARCHAR(200) and escaped for JSON.
             builder.Append("      WHEN 4 ");
-            builder.Append("      THEN CAST('{\"PHAN_UNG_ID\":\"' ");
+            builder.Append("      THEN ('{\"PHAN_UNG_ID\":\"' ");
             builder.Append("        || lspu.phan_ung_id ");
             builder.Append("        ||'\", \"MO_TA_PHAN_UNG\":\"' ");
-            builder.Append("        || lspu.GHI_CHU ");
-            builder.Append("        || '\"}' AS VARCHAR(200)) ");
-            builder.Append("      ELSE CAST('{\"PHAN_UNG_ID\":\"' ");
+            builder.Append("        || REPLACE(REPLACE(CAST(lspu.GHI_CHU AS VARCHAR(200)), CHR(92), CHR(92) || CHR(92)), '\"', CHR(92) || '\"') ");
+            builder.Append("        || '\"}') ");
+            builder.Append("      ELSE ('{\"PHAN_UNG_ID\":\"' ");
             builder.Append("        || lspu.phan_ung_id ");
             builder.Append("        ||'\", \"MO_TA_PHAN_UNG\":\"' ");
-            builder.Append("        || pust.MO_TA ");
-            builder.Append("        || '\"}' AS VARCHAR(200)) ");
+            builder.Append("        || REPLACE(REPLACE(CAST(pust.MO_TA AS VARCHAR(200)), CHR(92), CHR(92) || CHR(92)), '\"', CHR(92) || '\"') ");
+            builder.Append("        || '\"}') ");
             builder.Append("    END ), ',') WITHIN GROUP ( ");
             builder.Append("  ORDER BY lspu.phan_ung_id) ");
             builder.Append("    || ']' AS TRIEU_CHUNG, ");
