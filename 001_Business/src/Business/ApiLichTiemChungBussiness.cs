@@ -193,7 +193,7 @@ namespace Business.Business
                 // The exact text " AND ( " marks that no condition has been added yet. Each branch
                 // below compares against it to decide whether to add a leading OR. Changing this
                 // literal means changing every comparison to match.
-                timeQuery += " AND ( ";
+                timeQuery = " AND ( ";
                 for (int i = 0; i < trang_thai.Count(); i++)
                 {
                     // Code 1 compares the full timestamp, so an appointment earlier today also
