@@ -129,9 +129,10 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                // Unlike insert, delete and password reset, a failed update is only logged and the
-                // caller is not told it failed.
+                // As with insert, delete and password reset, a failed update is reported to the
+                // caller; it is also logged.
                 log.Error(ex?.ToString() + "Có lỗi xảy ra. Không thể cập nhật người dùng.");
+                throw new Exception("Có lỗi xảy ra. Không thể cập nhật người dùng.");
             }
         }
 
@@ -140,9 +141,13 @@ namespace Business.Business
             DM_NGUOIDUNG nguoiDung = null;
             if (nguoiDungId == 0)
             {
-                // The lookup only runs when nguoiDungId is 0, so for any other id, including null,
-                // the method always returns false.
+                // For id 0 any active user with the login counts; for any other id, including
+                // null, that user itself is excluded from the lookup.
                 nguoiDung = All.Where(o => o.TENDANGNHAP.ToLower().Equals(tenDangNhap.ToLower()) && o.IS_ACTIVE == (short)CommonHelper.Constant.CommonConstant.ACTIVE_STATUS.NOT_DELETE).FirstOrDefault();
+            }
+            else
+            {
+                nguoiDung = All.Where(o => o.TENDANGNHAP.ToLower().Equals(tenDangNhap.ToLower()) && o.IS_ACTIVE == (short)CommonHelper.Constant.CommonConstant.ACTIVE_STATUS.NOT_DELETE && o.DM_NGUOIDUNG_ID != nguoiDungId).FirstOrDefault();
             }
             if (nguoiDung == null) return false;
             return true;
@@ -153,9 +158,13 @@ namespace Business.Business
             DM_NGUOIDUNG nguoiDung = null;
             if (nguoiDungId == 0)
             {
-                // This compares the email against TENDANGNHAP, not the EMAIL column, and like the
-                // login check it only runs when nguoiDungId is 0.
-                nguoiDung = All.Where(o => o.TENDANGNHAP.ToLower().Equals(email.ToLower()) && o.IS_ACTIVE == (short)CommonHelper.Constant.CommonConstant.ACTIVE_STATUS.NOT_DELETE).FirstOrDefault();
+                // This compares the email against the EMAIL column; like the login check, for a
+                // nonzero id that user itself is excluded.
+                nguoiDung = All.Where(o => o.EMAIL != null && o.EMAIL.ToLower().Equals(email.ToLower()) && o.IS_ACTIVE == (short)CommonHelper.Constant.CommonConstant.ACTIVE_STATUS.NOT_DELETE).FirstOrDefault();
+            }
+            else
+            {
+                nguoiDung = All.Where(o => o.EMAIL != null && o.EMAIL.ToLower().Equals(email.ToLower()) && o.IS_ACTIVE == (short)CommonHelper.Constant.CommonConstant.ACTIVE_STATUS.NOT_DELETE && o.DM_NGUOIDUNG_ID != nguoiDungId).FirstOrDefault();
             }
             if (nguoiDung == null) return false;
             return true;
