@@ -116,7 +116,7 @@ namespace Business.Business
             sqlQuery.Append(" AND bc.THANG                = :pTHANG ");
             lstParameters.Add(new OracleParameter("pTHANG", Params.Thang));
             sqlQuery.Append("AND bc.NAM                  = :pNAM ");
-            lstParameters.Add(new OracleParameter("pTHANG", Params.Nam));
+            lstParameters.Add(new OracleParameter("pNAM", Params.Nam));
             sqlQuery.Append("AND bc.BENH_TRUYEN_NHIEM_ID = :pBENH_ID ");
             lstParameters.Add(new OracleParameter("pBENH_ID", Params.BenhID));
             sqlQuery.Append("AND bc.CAP                  = :pCAP_ID ");
