@@ -215,7 +215,7 @@ namespace Business.Business
                 FROM BC_TCMR06_UVSS bc
                 JOIN BC_TCMR06_UVSS_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE (CT.NGAY_CHET)                          >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
                 AND (CT.NGAY_CHET)                             < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')+ INTERVAL '1' DAY
@@ -233,7 +233,7 @@ namespace Business.Business
                 FROM BC_TCMR05_BTN bc
                 JOIN BC_TCMR05_BTN_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE TO_DATE('15/'
                   || (
