@@ -253,10 +253,9 @@ namespace Business.Business
                 // The same placeholder may appear more than once in the SQL but is bound once by
                 // name. Placeholders that the chosen level's SQL does not use are still added.
                 var searchDatas = Query<SoTiemUonVanA23PhuNuBO>(SearchData, param, commandType: System.Data.CommandType.Text, buffered: true);
-                // Rows are grouped by person, flag and pregnancy status. Because
-                // TINH_TRANG_MANG_THAI varies with each dose's pregnancy, one woman can give
-                // several output rows.
-                foreach (var searchDataz in searchDatas.ToList().GroupBy(z => new { z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.DAN_TOC, z.TINH_TRANG_MANG_THAI  }))
+                // Rows are grouped by person and flag. TINH_TRANG_MANG_THAI varies with each
+                // dose's pregnancy, so it is taken as set when any dose in the group sets it.
+                foreach (var searchDataz in searchDatas.ToList().GroupBy(z => new { z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.DAN_TOC  }))
                 {
                 var item = new SoTiemUonVanA23PhuNuBO()
                 {
@@ -272,7 +271,7 @@ namespace Business.Business
                     TEN_XA = searchDataz.Key.TEN_XA,
                     TEN_THON_AP = searchDataz.Key.TEN_THON_AP,
                     DAN_TOC = searchDataz.Key.DAN_TOC,
-                    TINH_TRANG_MANG_THAI = searchDataz.Key.TINH_TRANG_MANG_THAI
+                    TINH_TRANG_MANG_THAI = searchDataz.Max(z => z.TINH_TRANG_MANG_THAI)
                 };
                
                 // Each dose number fills its own slot. If the group holds the same dose number
