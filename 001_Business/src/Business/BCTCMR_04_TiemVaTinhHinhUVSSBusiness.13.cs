@@ -114,18 +114,20 @@ namespace Business.Business
                           ELSE 0
                         END Loai_Dl
                       FROM Doi_Tuong_2 Dt
-                      JOIN Lich_Su_Mang_Thai Lsmt
+                      LEFT JOIN Lich_Su_Mang_Thai Lsmt
                       ON Dt.Doi_Tuong_2_Id         = Lsmt.Doi_Tuong_Id
-                      WHERE Dt.Gioi_Tinh           = 1   AND Dt.TINH_ID            = :P_TINH_ID
-                      AND EXISTS
-                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
-                        )
-                      AND Dt.Is_Active = 0
                       AND Lsmt.Is_Active           = 0
                       AND ((Lsmt.Ngay_Mang_Thai)  >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY')  - 280)
                       AND (Lsmt.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY') + INTERVAL '1' DAY))
                       AND ((Lsmt.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
                       OR (Lsmt.Ngay_Sinh_Em_Be)   IS NULL)
+                      WHERE Dt.Gioi_Tinh           = 1   " + (SearchParam.CapId == 0 || SearchParam.CapId == 1 ? "" : "AND Dt.TINH_ID            = :P_TINH_ID") + @"
+                      AND EXISTS
+                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
+                        )
+                      AND Dt.Is_Active = 0
+                      AND (Lsmt.Doi_Tuong_Id IS NOT NULL
+                      OR :p_Nam - Extract(YEAR FROM Dt.Ngay_Sinh) BETWEEN 15 AND 35)
               ),
             ";
             // LoaiSoLieu 1 builds Dtql_Temp, doses given to women registered at a facility in
@@ -240,7 +242,7 @@ namespace Business.Business
                 FROM BC_TCMR06_UVSS bc
                 JOIN BC_TCMR06_UVSS_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE (CT.NGAY_CHET)                          >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
                 AND (CT.NGAY_CHET)                             < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')+ INTERVAL '1' DAY
@@ -258,7 +260,7 @@ namespace Business.Business
                 FROM BC_TCMR05_BTN bc
                 JOIN BC_TCMR05_BTN_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE TO_DATE('15/'
                   || (
