@@ -132,7 +132,7 @@ namespace Business.Business
                       FROM Doi_Tuong_2 Dt
                       JOIN Lich_Su_Mang_Thai Lsmt
                       ON Dt.Doi_Tuong_2_Id         = Lsmt.Doi_Tuong_Id
-                      WHERE Dt.Gioi_Tinh           = 1   AND Dt.TINH_ID            = :P_TINH_ID
+                      WHERE Dt.Gioi_Tinh           = 1" + (SearchParam.XaId > 0 || SearchParam.CapId >= 2 ? "   AND Dt.TINH_ID            = :P_TINH_ID" : "") + @"
                       AND EXISTS
                         (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
                         )
@@ -255,7 +255,7 @@ namespace Business.Business
                 FROM BC_TCMR06_UVSS bc
                 JOIN BC_TCMR06_UVSS_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE (CT.NGAY_CHET)                          >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
                 AND (CT.NGAY_CHET)                             < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')+ INTERVAL '1' DAY
@@ -273,7 +273,7 @@ namespace Business.Business
                 FROM BC_TCMR05_BTN bc
                 JOIN BC_TCMR05_BTN_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID) = CS.id
                 WHERE TO_DATE('15/'
                   || (
