@@ -12,9 +12,9 @@ namespace Business.Business
     public partial class BCTCMR_04_TiemVaTinhHinhUVSSBusiness : GenericBussiness<Model.TCMR.BC_TCMR04_TIEM_UV>
     {  
         /// <summary>
-        /// Builds one row per woman (grouped on identity, address and pregnancy flag) with her
-        /// tetanus doses spread into slots 1 to 5; a woman whose rows differ in
-        /// TINH_TRANG_MANG_THAI comes out as more than one row.
+        /// Builds one row per woman (grouped on identity and address) with her
+        /// tetanus doses spread into slots 1 to 5; TINH_TRANG_MANG_THAI is set when any of
+        /// her rows carries it.
         /// </summary>
         public List<SoTiemUonVanA23PhuNuBO> GetAllDoiTuongA23PhuNuTiemVacXinUonVanTheoTuanThai(Model.TCMR.TCMR_TYPE cnn, CommonBusiness.BaoCao.GetTcte02InputViewBO SearchParam)
         {
@@ -259,7 +259,7 @@ namespace Business.Business
             // QUAN_LY is part of the key, so a woman found both as managed (1) and as visiting (0)
             // yields two report rows; the UNION ALL in the SQL also repeats her dose rows, but
             // that only rewrites the same slot.
-            foreach (var listAll in dtTemp.GroupBy(z => new { z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.DAN_TOC, z.TINH_TRANG_MANG_THAI }))
+            foreach (var listAll in dtTemp.GroupBy(z => new { z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.DAN_TOC }))
             {
                 var td = new SoTiemUonVanA23PhuNuBO
                 {
@@ -275,7 +275,7 @@ namespace Business.Business
                     TEN_XA = listAll.Key.TEN_XA,
                     TEN_THON_AP = listAll.Key.TEN_THON_AP,
                     DAN_TOC = listAll.Key.DAN_TOC,
-                    TINH_TRANG_MANG_THAI = listAll.Key.TINH_TRANG_MANG_THAI,
+                    TINH_TRANG_MANG_THAI = listAll.Max(z => z.TINH_TRANG_MANG_THAI),
                 };
                 // When several rows carry the same dose number, the last one seen wins; row order
                 // is not fixed by the SQL, which has no ORDER BY.
