@@ -36,6 +36,9 @@ namespace Business.Business
                 if (SearchParam.CAP_ID == 0)
                 {
                     // At nation level there is no area filter, so every active province is listed.
+                    query_cte = @"CO_SO_TIEM_CHUNG_tbl AS
+                                  ( SELECT COSO_ID FROM COSOTIEMCHUNG WHERE IS_ACTIVE =0
+                                                                                          ),";
                     query_vung = @"TINH_HUYEN_XA_tbl AS (
 		                                    SELECT TINH_ID, TENTINH FROM TINH WHERE IS_ACTIVE = 0
 	                                    ),";
@@ -44,10 +47,14 @@ namespace Business.Business
                 else if (SearchParam.CAP_ID == 1)
                 {
                     // Region level lists only the active provinces of the viewer's VUNG_MIEN_ID.
+                    query_cte = @"CO_SO_TIEM_CHUNG_tbl AS
+                                  ( SELECT COSO_ID FROM COSOTIEMCHUNG WHERE IS_ACTIVE =0 AND TINH_ID IN (SELECT TINH_ID FROM TINH WHERE IS_ACTIVE = 0 AND VUNG_MIEN = :VUNG_MIEN_ID_CS)
+                                                                                          ),";
                     query_vung = @"TINH_HUYEN_XA_tbl AS (
 		                                    SELECT TINH_ID, TENTINH FROM TINH WHERE IS_ACTIVE = 0 AND VUNG_MIEN = :VUNG_MIEN_ID
 	                                    ),";
                     query_cs = @"TINH_ID ";
+                    parameter.Add("VUNG_MIEN_ID_CS", SearchParam.VUNG_MIEN_ID);
                     parameter.Add("VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID);
                 }
                 else if (SearchParam.CAP_ID == 2)
