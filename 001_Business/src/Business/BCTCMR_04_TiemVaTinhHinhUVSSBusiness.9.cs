@@ -31,7 +31,7 @@ namespace Business.Business
                                 XA_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
-                              AND COSOTIEMCHUNG.XA_ID = :P_COSO_ID";
+                              AND COSOTIEMCHUNG.COSO_ID = :P_COSO_ID";
             }
             else if (SearchParam.CapId == 3)
             {
@@ -198,7 +198,7 @@ namespace Business.Business
                 FROM BC_TCMR06_UVSS bc
                 JOIN BC_TCMR06_UVSS_CHI_TIET ct
                 ON bc.BAO_CAO_ID = ct.BAO_CAO_ID
-                JOIN COSO_TEMPT CS
+                JOIN (SELECT DISTINCT ID FROM COSO_TEMPT) CS
                 ON NVL(NVL(bc.XA_ID, bc.HUYEN_ID), bc.TINH_ID)         = CS.id
                 WHERE 
                 (CT.NGAY_CHET) >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR')
