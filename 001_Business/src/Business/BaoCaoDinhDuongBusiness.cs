@@ -468,7 +468,7 @@ namespace Business.Business
                 string sqlsoTreDuoi5Tuoi = @"SELECT COUNT(*) FROM DOI_TUONG_2 WHERE IS_ACTIVE = 0 AND NGUNG_THEO_DOI != 1 AND XA_DANG_KY_ID = :xaId AND TRUNC(to_date(:ngayBaoCao,'dd/mm/yyyy')) - TRUNC(NGAY_SINH) < :soTuoi AND GIOI_TINH IN :gioiTinh";
 
                 int soTreDuoi5Tuoi = QueryFirst<int>(sqlsoTreDuoi5Tuoi,
-                        new { xaId = cstc.XA_ID, soTuoi = 1825, ngayBaoCao = ngayBaoCao.ToString("dd/MM/yyyy"), gioiTinh = new Constant.GIOI_TINH[1] });
+                        new { xaId = cstc.XA_ID, soTuoi = 1825, ngayBaoCao = ngayBaoCao.ToString("dd/MM/yyyy"), gioiTinh = new Constant.GIOI_TINH[] { Constant.GIOI_TINH.NAM, Constant.GIOI_TINH.NU, Constant.GIOI_TINH.KHONG_XAC_DINH } });
                 dsBaoCao.Where(x => x.ATTRIBUTE_ID == 5).First().NUMBER_VAL = soTreDuoi5Tuoi;
 
                 // This count repeats the under-five query but restricts it to GIOI_TINH.NU.
@@ -961,8 +961,8 @@ namespace Business.Business
         }
         public List<COSOTIEMCHUNG> GetDsCoSoCapDuoiChuaGuiBaoCao(int cosoId, int nam, int thang)
         {
-            // The report conditions sit in the ON clause, so every active PHANLOAI 0 child
-            // facility of cosoId is returned whether or not a report row matches.
+            // The report conditions sit in the ON clause, and only active PHANLOAI 0 child
+            // facilities of cosoId with no matching report row are returned.
             string sql = @"SELECT c.*
                               FROM cosotiemchung c
                                    LEFT JOIN bc_dinh_duong_entity e
@@ -970,7 +970,7 @@ namespace Business.Business
                                           AND e.is_active = 0
                                           AND e.nam = :nam
                                           AND e.thang = :thang)
-                             WHERE c.is_active = 0 AND c.phanloai = 0 AND c.coso_id_cha = :cosoIdCha";
+                             WHERE c.is_active = 0 AND c.phanloai = 0 AND c.coso_id_cha = :cosoIdCha AND e.bao_cao_id IS NULL";
 
             return Query<COSOTIEMCHUNG>(sql, new
             {
