@@ -72,7 +72,7 @@ namespace Business.Business
             else if (SearchParam.CAP_ID == 1)
             {
                 strCondition = @"SELECT COSOTIEMCHUNG.COSO_ID, 
-                            TINH.TENTINH TEN_DIA_PHUONG, .
+                            TINH.TENTINH TEN_DIA_PHUONG, 
                             TINH.TINH_ID ID
                             FROM COSOTIEMCHUNG, TINH
                             WHERE COSOTIEMCHUNG.IS_ACTIVE =0
@@ -185,7 +185,7 @@ namespace Business.Business
             else if (SearchParam.CAP_ID == 1)
             {
                 strCondition = @"SELECT COSOTIEMCHUNG.COSO_ID, 
-                            TINH.TENTINH TEN_DIA_PHUONG, .
+                            TINH.TENTINH TEN_DIA_PHUONG, 
                             TINH.TINH_ID ID
                             FROM COSOTIEMCHUNG, TINH
                             WHERE COSOTIEMCHUNG.IS_ACTIVE =0
@@ -399,7 +399,7 @@ namespace Business.Business
         {
 
             List<TCTEVacXinCoBanTheoKhangNguyen> dsVacXin = new List<TCTEVacXinCoBanTheoKhangNguyen>();
-            var valueList = await LayGiaTriBaoCaoLuuTru(SearchParam);
+            var valueList = await LayGiaTriBaoCaoLuuTru(cnn, SearchParam);
             foreach (var Group in valueList.GroupBy(z => new { z.TEN_DIA_PHUONG }))
             {
                 TCTEVacXinCoBanTheoKhangNguyen vacXin = new TCTEVacXinCoBanTheoKhangNguyen
@@ -594,7 +594,7 @@ namespace Business.Business
             else if (SearchParam.CAP_ID == 1)
             {
                 strCondition = @"SELECT COSOTIEMCHUNG.COSO_ID, 
-                            TINH.TENTINH TEN_DIA_PHUONG, .
+                            TINH.TENTINH TEN_DIA_PHUONG, 
                             TINH.TINH_ID ID
                             FROM COSOTIEMCHUNG, TINH
                             WHERE COSOTIEMCHUNG.IS_ACTIVE =0
@@ -717,7 +717,7 @@ namespace Business.Business
             else if (SearchParam.CAP_ID == 1)
             {
                 strCondition = @"SELECT COSOTIEMCHUNG.COSO_ID, 
-                            TINH.TENTINH TEN_DIA_PHUONG, .
+                            TINH.TENTINH TEN_DIA_PHUONG, 
                             TINH.TINH_ID ID
                             FROM COSOTIEMCHUNG, TINH
                             WHERE COSOTIEMCHUNG.IS_ACTIVE =0
@@ -786,7 +786,7 @@ namespace Business.Business
             string sqlSel2 = sql + @"  SELECT *  FROM solieu  where solieu.rn > :P_From and solieu.rn <= :P_To  order by rn";
             parameters.Add("P_From", (page_size * (page_number - 1)));
             parameters.Add("P_To", (page_size * page_number));
-            var result = Query<BaoCaoDaGui>(sqlSel2, parameters, commandType: CommandType.Text);
+            var result = Query<BaoCaoDaGui>(sqlSel2, cnn.NIIS_VALUE, parameters, commandType: CommandType.Text);
 
             return result.ToList();
         }
@@ -943,7 +943,7 @@ namespace Business.Business
             parameters.Add("P_LOAI_BAO_CAO", SearchParam.LOAI_BAO_CAO);
             parameters.Add("P_TU_THANG", SearchParam.TU_THANG);
             parameters.Add("P_TOI_THANG", SearchParam.TOI_THANG);
-            tong = QueryFirst<decimal>(sqlSel1, parameters, null, null, CommandType.Text);
+            tong = QueryFirst<decimal>(sqlSel1, cnn.NIIS_VALUE, parameters, null, null, CommandType.Text);
 
             string sqlSel2 = sql + @"  SELECT *  FROM solieu  where solieu.rn > :P_From and solieu.rn <= :P_To  order by rn";
             parameters.Add("P_From", (page_size * (page_number - 1)));
@@ -1206,7 +1206,7 @@ namespace Business.Business
         public async Task<List<UonVanPhuNu>> LaySoLieuBaoCao_Mau04_1_LuuTru(TCMR_TYPE cnn, CommonBusiness.BaoCaoLuuTru SearchParam)
         {
             List<UonVanPhuNu> dsVacXin = new List<UonVanPhuNu>();
-            var valueList = await LayGiaTriBaoCaoLuuTru(SearchParam);
+            var valueList = await LayGiaTriBaoCaoLuuTru(cnn, SearchParam);
             foreach (var Group in valueList.GroupBy(z => new { z.TEN_DIA_PHUONG }))
             {
                 UonVanPhuNu vacXin = new UonVanPhuNu
