@@ -136,8 +136,7 @@ namespace Business.Business
             for (int i = 0; i < lst_BC_TC.Count(); i++)
             {
                 // Each row has its own try. When one insert fails, its message is logged and the
-                // loop moves to the next item, so the remaining rows are still written and the
-                // caller is not told.
+                // exception is passed on to the caller, so the remaining rows are not written.
                 try
                 {
                     // Every value row takes a fresh key from its own sequence, one database call
@@ -168,6 +167,7 @@ namespace Business.Business
                 }
                 catch (Exception ex) {
                     log.Error(ex.Message.ToString());
+                    throw;
                 }
             }
         }
