@@ -100,7 +100,7 @@ namespace Business.Business
                 tendonVi = "d.TENTINH";
                 setDonVi = "TINH d ";
                 dkNoiDung= "d.TINH_ID = c.TINH_ID";
-                where = "d.TINH_ID = :ID";
+                where = "1 = 1";
             }
 
                 
