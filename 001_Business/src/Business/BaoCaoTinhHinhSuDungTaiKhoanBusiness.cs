@@ -145,14 +145,14 @@ namespace Business.Business
             {
                 if (!string.IsNullOrEmpty(TuNgay) || !string.IsNullOrEmpty(DenNgay))
                 {
-                    // The end date is moved back one day before the span is measured. For TuNgay
-                    // and DenNgay 10 days apart, endDate is start+9 and ts.Days is 9, so
-                    // ngayChenhlech is -9.
-                    var endDate = DateTime.ParseExact(DenNgay, "dd/MM/yyyy", CultureInfo.CurrentCulture).AddDays(-1);
+                    // The end date is used as given when the span is measured. For TuNgay
+                    // and DenNgay 10 days apart, endDate is start+10 and ts.Days is 10, so
+                    // ngayChenhlech is -10.
+                    var endDate = DateTime.ParseExact(DenNgay, "dd/MM/yyyy", CultureInfo.CurrentCulture);
                     TimeSpan ts = endDate - startDate;
                     int ngayChenhlech = ts.Days * -1;
 
-                    // Continuing that example, this gives start-10 and tungayKyTruoc gives
+                    // Continuing that example, this gives start-11 and tungayKyTruoc gives
                     // start-1. The earlier one is bound to :tungayKyTruoc, the later one to
                     // :denngayKyTruoc.
                     DateTime denngayKyTruoc = startDate.AddDays(ngayChenhlech - 1);
@@ -191,7 +191,7 @@ namespace Business.Business
             {
                 var endDate = DateTime.ParseExact(DenNgay, "dd/MM/yyyy", CultureInfo.CurrentCulture);
 
-                DateTime denngayKyTruoc = startDate.AddMonths(-1);
+                DateTime denngayKyTruoc = startDate.AddMonths(-3);
 
                 DateTime tungayKyTruoc = startDate.AddDays(-1);
 
@@ -338,8 +338,8 @@ namespace Business.Business
             else if (GiaiDoan == 3)
             {
                 // Oracle division here is not integer division. For month 5 the expression gives
-                // 4/3+1 = 2.33, which rounds to quarter 2.
-                sWhere += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :Nam AND ROUND(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1,0) = :ThangQuy";
+                // 4/3+1 = 2.33, which FLOOR takes down to quarter 2.
+                sWhere += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :Nam AND FLOOR(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1) = :ThangQuy";
                 dyn.Add("Nam", Nam);
                 dyn.Add("ThangQuy", ThangQuy);
 
@@ -501,8 +501,8 @@ namespace Business.Business
                     sWhereF += " AND TRUNC(NGAY_DANG_NHAP) >=  TO_DATE(:tungay,'dd-MM-yyyy') AND NGAY_DANG_NHAP < TO_DATE(:denngay,'dd-MM-yyyy')";
                     sWhereFKyTruoc += " AND TRUNC(NGAY_DANG_NHAP) >=  TO_DATE(:tungayKyTruoc,'dd-MM-yyyy') AND NGAY_DANG_NHAP < TO_DATE(:denngayKyTruoc,'dd-MM-yyyy')";
                     dyn.Add("tungay", startDate.ToString("dd-MM-yyyy"));
-                    // endDate is not shifted back here, unlike the integer-date method above,
-                    // because the +1 day together with "<" already covers the last day.
+                    // endDate is not shifted back here, because the +1 day together with "<"
+                    // already covers the last day.
                     dyn.Add("denngay", endDate.AddDays(1).ToString("dd-MM-yyyy"));
                     dyn.Add("tungayKyTruoc", denngayKyTruoc.ToString("dd-MM-yyyy"));
                     // The previous range ends where the current one starts, and is exclusive
@@ -530,7 +530,7 @@ namespace Business.Business
             }
             else if (GiaiDoan == 3)
             {
-                sWhereF += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :nam AND ROUND(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1,0) = :ThangQuy";
+                sWhereF += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :nam AND FLOOR(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1) = :ThangQuy";
 
                 // The quarter before Q1 is Q4 of the previous year, so the quarter number is fixed
                 // at 4 and only the year changes.
@@ -727,7 +727,7 @@ namespace Business.Business
             }
             else if (GiaiDoan == 3)
             {
-                sWhereF += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :nam AND ROUND(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1,0) = :ThangQuy";
+                sWhereF += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :nam AND FLOOR(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1) = :ThangQuy";
 
                 if (ThangQuy == 1)
                 {
@@ -823,7 +823,7 @@ namespace Business.Business
             }
             else if (GiaiDoan == 3)
             {
-                sWhere += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :Nam AND ROUND(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1,0) = :ThangQuy";
+                sWhere += " AND EXTRACT(YEAR FROM NGAY_DANG_NHAP) = :Nam AND FLOOR(((EXTRACT(MONTH FROM NGAY_DANG_NHAP) - 1) / 3) + 1) = :ThangQuy";
                 dyn.Add("Nam", Nam);
                 dyn.Add("ThangQuy", ThangQuy);
 
