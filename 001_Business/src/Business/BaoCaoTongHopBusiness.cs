@@ -402,13 +402,13 @@ namespace Business.Business
         }
         /// <summary>
         /// This counts duplicate groups per province, using the same key as the record count. Two
-        /// groups of 2 and 3 records give 2. COUNT(*) runs over the left-joined rows, so a province
-        /// with no groups still yields one joined row.
+        /// groups of 2 and 3 records give 2. The count runs over matched groups only, so a province
+        /// with no groups shows 0.
         /// </summary>
         public List<SO_LUONG_BO> lstNhomDTTrung() {
             string sql = @" SELECT t.tentinh,
                           t.tinh_id,
-                          COUNT(*) AS so_luong
+                          COUNT(dt_trung.tinh_dang_ky_id) AS so_luong
                         FROM tinh t
                         LEFT JOIN
                           (SELECT d.tinh_dang_ky_id,
@@ -487,7 +487,7 @@ namespace Business.Business
             // time-of-day comparison used by the under-one totals.
             string sql = @" SELECT t.tentinh,
                           t.tinh_id,
-                          COUNT(*) AS so_luong
+                          COUNT(dt_trung.tinh_dang_ky_id) AS so_luong
                         FROM tinh t
                         LEFT JOIN
                           (SELECT d.tinh_dang_ky_id,
@@ -834,7 +834,7 @@ namespace Business.Business
         {
             string sql = @" SELECT t.tentinh,
                           t.tinh_id,
-                          COUNT(*) AS so_luong
+                          COUNT(dt_trung.tinh_dang_ky_id) AS so_luong
                         FROM tinh t
                         LEFT JOIN
                           (SELECT d.tinh_dang_ky_id,
@@ -906,7 +906,7 @@ namespace Business.Business
         {
             string sql = @" SELECT t.tentinh,
                           t.tinh_id,
-                          COUNT(*) AS so_luong
+                          COUNT(dt_trung.tinh_dang_ky_id) AS so_luong
                         FROM tinh t
                         LEFT JOIN
                           (SELECT d.tinh_dang_ky_id,
