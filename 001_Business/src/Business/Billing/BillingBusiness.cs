@@ -14,15 +14,14 @@ namespace Business.Business.Billing
     {
         /// <summary>
         /// ngayBaoCao must be dd/mm/yyyy. The range runs from midnight up to, but not including,
-        /// the next midnight. With no matching rows SUM returns NULL, which cannot be converted to
-        /// decimal.
+        /// the next midnight. With no matching rows the total is zero.
         /// </summary>
         public async Task<decimal> GetDoanhThuTheCaoNgay(string ngayBaoCao)
         {
             using (var connection = GetDbConnection())
             {
                 connection.Open();
-                string sql = @"SELECT SUM (so_tien)
+                string sql = @"SELECT NVL (SUM (so_tien), 0)
                               FROM lich_su_nap_tien_dai_ly
                              WHERE     code = '00'
                                    AND ngay_nap >= TO_DATE ( :ngayBaoCao, 'dd/mm/yyyy')
@@ -44,7 +43,7 @@ namespace Business.Business.Billing
             using (var connection = GetDbConnection())
             {
                 connection.Open();
-                string sql = @"SELECT SUM (so_tien)
+                string sql = @"SELECT NVL (SUM (so_tien), 0)
                                   FROM lich_su_nap_tien_dai_ly
                                  WHERE     code = '00'
                                        AND ngay_nap >= TO_DATE ( :thangBaoCao, 'dd/mm/yyyy')
@@ -70,7 +69,7 @@ namespace Business.Business.Billing
             using (var connection = GetDbConnection())
             {
                 connection.Open();
-                string sql = @"SELECT SUM (so_tien)
+                string sql = @"SELECT NVL (SUM (so_tien), 0)
                                   FROM lich_su_nap_tien_dai_ly
                                  WHERE     code = '00'
                                        AND ngay_nap >= TO_DATE ( :thangBaoCao, 'dd/mm/yyyy')
