@@ -88,8 +88,7 @@ namespace Business.Business
 
 
         /// <summary>
-        /// Unlike AddCanBo, the facility comes from the coso string and cosoId is written into
-        /// NGUOI_TAO; nguoitao is not stored.
+        /// Unlike AddCanBo, the facility comes from the coso string; cosoId is not stored.
         /// </summary>
         public void AddCanBoTiemCovid(string tencanbo, short? chucvu, string ghichu, short? trinhdo, 
             decimal nguoitao, DateTime ngaytao, decimal cosoId,string dienthoai,string coso)
@@ -99,7 +98,7 @@ namespace Business.Business
             cb.CHUC_VU = chucvu;
             cb.GHI_CHU = ghichu;
             cb.TRINH_DO_CHUYEN_MON_ID = trinhdo;         
-            cb.NGUOI_TAO = cosoId;
+            cb.NGUOI_TAO = nguoitao;
             cb.NGAY_TAO = ngaytao;
             // New staff start with IS_ACTIVE 0, the value the other queries in this class treat as
             // active.
