@@ -560,8 +560,10 @@ namespace Business.Business
                                     WHERE cstc.IS_ACTIVE = 0
                                     AND cstc.COSO_ID =:pCoSoID ");
             ListPamaram.Add(new OracleParameter("pCoSoID", idBV));
+            DynamicParameters parameter = new DynamicParameters();
+            parameter.Add("pCoSoID", idBV);
             // This returns null when the id does not exist or the facility is inactive.
-            return context.Database.SqlQuery<COSOTIEMCHUNG>(query.ToString(), ListPamaram.ToArray()).FirstOrDefault();
+            return Query<COSOTIEMCHUNG>(query.ToString(), parameter).FirstOrDefault();
         }
     }
 }
