@@ -189,7 +189,7 @@ namespace Business.Business
                               t.tentinh AS TEN_TINH,
                               h.tenhuyen AS TEN_HUYEN,
                               x.tenxa AS TEN_XA,
-                              rownum as ROW_NO
+                              ROW_NUMBER() OVER (ORDER BY c.tencoso, x.tenxa, h.tenhuyen, t.tentinh) as ROW_NO
                             FROM cosotiemchung c
                             LEFT JOIN tinh t
                             ON c.tinh_id = t.tinh_id
@@ -244,7 +244,7 @@ namespace Business.Business
                                 OR lower(h.tenhuyen) LIKE LOWER(:keyword3)
                                 OR lower(x.tenxa) LIKE LOWER(:keyword4))                         
                                           
-                            order by c.tencoso, x.tenxa, h.tenhuyen, t.tentinh) WHERE ROW_NO >= " + ((page - 1) * 20 + 1) + " AND ROW_NO <=" + (page * 20));
+                            order by c.tencoso, x.tenxa, h.tenhuyen, t.tentinh) WHERE ROW_NO >= " + ((page - 1) * 20 + 1) + " AND ROW_NO <=" + (page * 20) + " ORDER BY ROW_NO");
 
             // The keyword is lower-cased, trimmed and wrapped in % so it matches anywhere in the
             // name. A null keyword throws here.
