@@ -200,7 +200,7 @@ namespace Business.Business
                                 ON dmnd.DM_NGUOIDUNG_ID = dvdk.NGUOI_TAO
                                 JOIN COSOTIEMCHUNG cs
                                 ON cs.COSO_ID = dmnd.COSO_ID
-                                LEFT JOIN dai_ly dl
+                                LEFT JOIN tcdv_dai_ly dl
                                 ON cs.COSO_ID    = dl.CO_SO_ID
                                 AND dl.IS_ACTIVE = 0
                                 JOIN tinh t
