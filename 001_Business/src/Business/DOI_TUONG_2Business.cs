@@ -20,8 +20,8 @@ namespace Business.Business
         {
             var ago10month = DateTime.Now.AddMonths(-10);
             var DateNow = DateTime.Now;
-            // MaDoiTuong must not be null here, since Trim is called on it directly.
-            searchBO.MaDoiTuong = searchBO.MaDoiTuong.Trim();
+            // MaDoiTuong may be null; it then stays null and its filter is dropped.
+            searchBO.MaDoiTuong = searchBO.MaDoiTuong?.Trim();
             #region Query
             var query = new BoolQuery();
             #region Datatable
@@ -35,7 +35,7 @@ namespace Business.Business
                     Query<DoiTuongBO>.Term(t => t.Field(f => f.XA_DANG_KY_ID).Value(searchBO.XaId)),
                     Query<DoiTuongBO>.Term(t => t.Field(f => f.THON_AP_DANG_KY_ID).Value(searchBO.ThonApId)),
                     Query<DoiTuongBO>.Term(t => t.Field(f => f.DAN_TOC_ID).Value(searchBO.DanTocId)),
-                    Query<DoiTuongBO>.Term(t => t.Field(f => f.MA_DOI_TUONG).Value(searchBO.MaDoiTuong.Trim()))
+                    Query<DoiTuongBO>.Term(t => t.Field(f => f.MA_DOI_TUONG).Value(searchBO.MaDoiTuong?.Trim()))
                 };
 
             if (!string.IsNullOrEmpty(searchBO.TenDoiTuong))
@@ -66,14 +66,14 @@ namespace Business.Business
                 must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.MA_DINH_DANH).Value(searchBO.MaDinhDanh)));
             }
 
-            // All four phone terms are added to Must, so each of the four phone fields has to hold
-            // the trimmed number.
+            // The four phone terms are combined as one Must clause, so at least one of the four
+            // phone fields has to hold the trimmed number.
             if (!string.IsNullOrEmpty(searchBO.SoDienThoai))
             {
-                must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.SO_DIEN_THOAI).Value(searchBO.SoDienThoai.Trim())));
-                must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_ME).Value(searchBO.SoDienThoai.Trim())));
-                must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_BO).Value(searchBO.SoDienThoai.Trim())));
-                must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_NGUOI_BAO_HO).Value(searchBO.SoDienThoai.Trim())));
+                must.Add(Query<DoiTuongBO>.Term(m => m.Field(f => f.SO_DIEN_THOAI).Value(searchBO.SoDienThoai.Trim()))
+                    || Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_ME).Value(searchBO.SoDienThoai.Trim()))
+                    || Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_BO).Value(searchBO.SoDienThoai.Trim()))
+                    || Query<DoiTuongBO>.Term(m => m.Field(f => f.DIEN_THOAI_NGUOI_BAO_HO).Value(searchBO.SoDienThoai.Trim())));
 
             }
 
@@ -242,25 +242,25 @@ namespace Business.Business
                 {
                     SONHA = objDoiTuong.SO_NHA_THON,
                     THON_ID = objDoiTuong.THON_DANG_KY_ID,
-                    THON_TEXT = objDoiTuong.THON_DANG_KY.TEN_THON,
+                    THON_TEXT = objDoiTuong.THON_DANG_KY?.TEN_THON,
                     XA_ID = objDoiTuong.XA_DANG_KY_ID,
-                    XA_TEXT = objDoiTuong.XA_DANG_KY.TEN_XA,
+                    XA_TEXT = objDoiTuong.XA_DANG_KY?.TEN_XA,
                     HUYEN_ID = objDoiTuong.HUYEN_DANG_KY_ID,
-                    HUYEN_TEXT = objDoiTuong.HUYEN_DANG_KY.TEN_HUYEN,
+                    HUYEN_TEXT = objDoiTuong.HUYEN_DANG_KY?.TEN_HUYEN,
                     TINH_ID = objDoiTuong.TINH_DANG_KY_ID,
-                    TINH_TEXT = objDoiTuong.TINH_DANG_KY.TEN_TINH,
+                    TINH_TEXT = objDoiTuong.TINH_DANG_KY?.TEN_TINH,
                     DIACHIKHAC = objDoiTuong.DIA_CHI_KHAC,
                 },
                 NoiThuongTru = new NiisCore.DanhMuc.DIA_CHI_CHUAN()
                 {
                     THON_ID = objDoiTuong.THON_BO_ME_DANG_KY_ID,
-                    THON_TEXT = objDoiTuong.THON_BO_ME_DANG_KY.TEN_THON,
+                    THON_TEXT = objDoiTuong.THON_BO_ME_DANG_KY?.TEN_THON,
                     XA_ID = objDoiTuong.XA_BO_ME_DANG_KY_ID,
-                    XA_TEXT = objDoiTuong.XA_BO_ME_DANG_KY.TEN_XA,
+                    XA_TEXT = objDoiTuong.XA_BO_ME_DANG_KY?.TEN_XA,
                     HUYEN_ID = objDoiTuong.HUYEN_BO_ME_DANG_KY_ID,
-                    HUYEN_TEXT = objDoiTuong.HUYEN_BO_ME_DANG_KY.TEN_HUYEN,
+                    HUYEN_TEXT = objDoiTuong.HUYEN_BO_ME_DANG_KY?.TEN_HUYEN,
                     TINH_ID = objDoiTuong.TINH_BO_ME_DANG_KY_ID,
-                    TINH_TEXT = objDoiTuong.TINH_BO_ME_DANG_KY.TEN_TINH,
+                    TINH_TEXT = objDoiTuong.TINH_BO_ME_DANG_KY?.TEN_TINH,
                 },
                 KhoiBenhVien = objDoiTuong.KHOI_BENH_VIEN_ID1,
                 NgaySinhEmBe = objDoiTuong.NGAY_SINH_EM_BE
