@@ -143,6 +143,7 @@ namespace Business.Business
                             JOIN TCDV_DAI_LY dl
                             ON ls.dai_ly_id    = dl.dai_ly_id
                             WHERE ls.SO_TIEN    > 0
+                            AND NVL(ls.GUI_BCCS,0) != 1
                             AND ls.NGAY_GUI    >= TRUNC(ADD_MONTHS(SYSDATE,-1),'MM')
                             AND ls.NGAY_GUI     < TRUNC(SYSDATE,'MM')
                         ");
@@ -169,6 +170,7 @@ namespace Business.Business
                                 JOIN TCDV_DICH_VU_PHAN_MEM dvpm
                                 ON dkpm.TCDV_PHAN_MEM_DICH_VU_ID = dvpm.TCDV_DICH_VU_PHAN_MEM_ID
                                 WHERE dkpm.IS_ACTIVE             = 0
+                                AND NVL(dkpm.GUI_BCCS,0)        != 1
                                 AND dkpm.NGAY_TAO               >= TRUNC(ADD_MONTHS(SYSDATE,-1),'MM')
                                 AND dkpm.NGAY_TAO                < TRUNC(SYSDATE,'MM') 
                         ");
