@@ -130,7 +130,7 @@ namespace Business.Business
                         on nt.DAI_LY_ID = dl.DAI_LY_ID
                         JOIN COSOTIEMCHUNG cs
                         on cs.COSO_ID = dl.CO_SO_ID
-                        JOIN DM_NGUOIDUNG nd 
+                        JOIN (SELECT COSO_ID, MIN(TENDANGNHAP) TENDANGNHAP FROM DM_NGUOIDUNG GROUP BY COSO_ID) nd 
                         on nd.COSO_ID = cs.COSO_ID
                         JOIN TINH t  ON cs.TINH_ID = t.TINH_ID AND t.IS_ACTIVE    = 0
                         LEFT JOIN HUYEN h  ON cs.HUYEN_ID = h.HUYEN_ID AND h.IS_ACTIVE    = 0 
@@ -183,7 +183,7 @@ namespace Business.Business
                         on nt.DAI_LY_ID = dl.DAI_LY_ID
                         JOIN COSOTIEMCHUNG cs
                         on cs.COSO_ID = dl.CO_SO_ID
-                        JOIN DM_NGUOIDUNG nd 
+                        JOIN (SELECT COSO_ID, MIN(TENDANGNHAP) TENDANGNHAP FROM DM_NGUOIDUNG GROUP BY COSO_ID) nd 
                         on nd.COSO_ID = cs.COSO_ID
                         JOIN TINH t  ON cs.TINH_ID = t.TINH_ID AND t.IS_ACTIVE    = 0
                         LEFT JOIN HUYEN h  ON cs.HUYEN_ID = h.HUYEN_ID AND h.IS_ACTIVE    = 0 
