@@ -45,7 +45,7 @@ namespace Business.Business
                     cmd.Parameters.Add(new OracleParameter("PAYMENT_STATUS", paystatus));
                     cmd.Parameters.Add(new OracleParameter("VT_TRANSACTION_ID", vttransactionid));
                     cmd.Parameters.Add(new OracleParameter("CHECK_SUM", checksum));
-                    cmd.Parameters.Add(new OracleParameter("MA_CONG_TAC_VIEN", amount));
+                    cmd.Parameters.Add(new OracleParameter("MA_CONG_TAC_VIEN", mactv));
                     cmd.Parameters.Add(new OracleParameter("P_ORDER_ID", order_Id));
                     cmd.Parameters.Add(new OracleParameter("DAI_LY_ID", dlid));
                     cmd.ExecuteNonQuery();
@@ -275,7 +275,7 @@ namespace Business.Business
         {
             List<OracleParameter> Parameters = new List<OracleParameter>();
             StringBuilder strbld = new StringBuilder();
-            strbld.Append("SELECT Count(*) ");
+            strbld.Append("SELECT Count(*) FROM (SELECT DIAPHUONG.TENTINH , DIAPHUONG.TENHUYEN ,DIAPHUONG.TENCOSO ");
             strbld.Append("FROM      (SELECT lsdk.DAI_LY_ID, dv.DICH_VU_ID , dv.TEN_DICH_VU   ");
             strbld.Append("FROM DICH_VU dv ");
             strbld.Append("JOIN LICH_SU_DANG_KY lsdk ON lsdk.DICH_VU_ID = dv.DICH_VU_ID ");
@@ -295,7 +295,7 @@ namespace Business.Business
             strbld.Append(BuildQueryAllLocations(SearchParam));
             strbld.Append("group by cstc.COSO_ID , t.TENTINH , h.TENHUYEN , dl.DAI_LY_ID, cstc.TENCOSO, dl.MA_DAI_LY, h.HUYEN_ID, x.XA_ID    ");
             strbld.Append(") DIAPHUONG   ON DIAPHUONG.DAI_LY_ID = DICHVU_DANGKY.DAI_LY_ID ");
-            strbld.Append("ORDER BY DIAPHUONG.TENTINH , DIAPHUONG.TENHUYEN ,DIAPHUONG.TENCOSO ");
+            strbld.Append("ORDER BY DIAPHUONG.TENTINH , DIAPHUONG.TENHUYEN ,DIAPHUONG.TENCOSO ) ");
 
             Parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             Parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
