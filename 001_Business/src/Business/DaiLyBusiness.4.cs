@@ -39,8 +39,8 @@ namespace Business.Business
             query.Append("ON u.DM_NGUOIDUNG_ID = dvdk.NGUOI_TAO ");
             query.Append("JOIN COSOTIEMCHUNG c ");
             query.Append("ON c.COSO_ID = u.COSO_ID ");
-            query.Append("LEFT JOIN DAI_LY dl ");
-            query.Append("ON c.COSO_ID = dl.CO_SO_ID AND dl.IS_ACTIVE = 0 ");
+            query.Append("LEFT JOIN (SELECT DISTINCT CO_SO_ID FROM DAI_LY WHERE IS_ACTIVE = 0) dl ");
+            query.Append("ON c.COSO_ID = dl.CO_SO_ID ");
             query.Append("JOIN TINH t ");
             query.Append(" ON c.TINH_ID = t.TINH_ID ");
             query.Append("LEFT JOIN HUYEN h ");
