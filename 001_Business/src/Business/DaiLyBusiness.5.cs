@@ -123,7 +123,7 @@ namespace Business.Business
             sql.Append("  TO_CHAR(dvdk.NGAY_TAO, 'DD/MM/YYYY') NGAY_DANG_KY, dv.MA_DICH_VU, dv.TEN_DICH_VU, dv.PHI_DICH_VU, decode(dvdk.LOAI_VI,1,'Thẻ cào','Viettel PAY') LOAI_VI, ");
             // ROW_NUMBER is computed over the grouped rows, so each rn numbers one distinct
             // registration line and the outer page filter cuts pages from that numbering.
-            sql.Append(" ROW_NUMBER () OVER (ORDER BY t.TENTINH,h.TENHUYEN, cstc.TENCOSO) AS rn ");
+            sql.Append(" ROW_NUMBER () OVER (ORDER BY t.TENTINH,h.TENHUYEN, cstc.TENCOSO, t.ma_bccs, nd.TENDANGNHAP, dvdk.MA_CONG_TAC_VIEN, dt.MA_DOI_TUONG, dt.HO_TEN, dvdk.TEN_NGUOI_DANG_KY, dvdk.DIEN_THOAI_NHAN_TIN, TO_CHAR(dvdk.NGAY_TAO, 'DD/MM/YYYY'), dv.MA_DICH_VU, dv.TEN_DICH_VU, dv.PHI_DICH_VU, dvdk.LOAI_VI) AS rn ");
             sql.Append("FROM DICH_VU_DANG_KY dvdk ");
             sql.Append("JOIN DICH_VU dv on dv.DICH_VU_ID = dvdk.DICH_VU_ID ");
             sql.Append("JOIN DOI_TUONG_2 dt on dt.DOI_TUONG_2_ID = dvdk.DOI_TUONG_ID ");
