@@ -171,15 +171,15 @@ namespace Business.Business
             oSQL.Append("        dl.dai_ly_id, ");
             oSQL.Append("        c.tencoso, ");
             oSQL.Append("        dvdk.ma_cong_tac_vien ");
-            // Equality on tenhuyen and tenxa is never true when either is NULL, so a facility
-            // whose district or commune did not match (LEFT JOINs) yields two separate rows, one
-            // per side, instead of one merged row.
+            // DECODE treats two NULLs as equal, so a facility whose district or commune did not
+            // match (LEFT JOINs), or a row with no collaborator code, still yields one merged row
+            // rather than one per side.
             oSQL.Append("      ) tn ON (stn.tentinh   = tn.tentinh ");
-            oSQL.Append("    AND stn.tenhuyen         = tn.tenhuyen ");
-            oSQL.Append("    AND stn.tenxa            = tn.tenxa ");
+            oSQL.Append("    AND DECODE(stn.tenhuyen, tn.tenhuyen, 1, 0) = 1 ");
+            oSQL.Append("    AND DECODE(stn.tenxa, tn.tenxa, 1, 0) = 1 ");
             oSQL.Append("    AND stn.tencoso          = tn.tencoso ");
             oSQL.Append("    AND stn.ten_dang_nhap    = tn.ten_dang_nhap ");
-            oSQL.Append("    AND stn.ma_cong_tac_vien = tn.ma_cong_tac_vien) ");
+            oSQL.Append("    AND DECODE(stn.ma_cong_tac_vien, tn.ma_cong_tac_vien, 1, 0) = 1) ");
             oSQL.Append("    ) dt ");
             // The outer rejoin counts every subscription created by any active user of the agent's
             // facility, with no date or is_active filter on dvdk3, giving the running total
@@ -224,6 +224,7 @@ namespace Business.Business
             oSQL.Append("LEFT JOIN DICH_VU_DANG_KY dvdk4 ");
             oSQL.Append("ON (dvdk4.nguoi_tao     = dm4.dm_nguoidung_id ");
             oSQL.Append("AND dvdk4.is_active     = 0 ");
+            oSQL.Append("AND dm4.tendangnhap     = dt3.ten_dang_nhap ");
             oSQL.Append("AND dt3.ma_ctv          = dvdk4.ma_cong_tac_vien ");
             oSQL.Append("AND TRUNC(dvdk4.ngay_bat_dau) >= to_date(:TU_NGAY3,'dd/mm/yyyy') ");
             oSQL.Append("AND TRUNC(dvdk4.ngay_bat_dau) <= to_date(:TOI_NGAY3,'dd/mm/yyyy')) ");
