@@ -180,8 +180,8 @@ namespace Business.Business
             where.Append("  FROM KE_HOACH_TIEM k ");
             where.Append("  JOIN COSOTIEMCHUNG cs  ON cs.IS_ACTIVE = 0 AND cs.COSO_ID  = k.CO_SO_ID ");
             where.Append("  JOIN tinh t  ON t.TINH_ID = cs.TINH_ID ");
-            where.Append("  JOIN huyen h  ON h.HUYEN_ID = cs.HUYEN_ID ");
-            where.Append("  JOIN xa x  ON x.XA_ID = cs.XA_ID ");
+            where.Append("  LEFT JOIN huyen h  ON h.HUYEN_ID = cs.HUYEN_ID ");
+            where.Append("  LEFT JOIN xa x  ON x.XA_ID = cs.XA_ID ");
             where.Append("  LEFT JOIN ");
             where.Append("    (SELECT dstt.DOI_TUONG_ID, ");
             where.Append("      kct.KE_HOACH_TIEM_ID ");
