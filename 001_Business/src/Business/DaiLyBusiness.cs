@@ -512,7 +512,7 @@ namespace Business.Business
                 listParam.Add(new OracleParameter("pTRANG_THAI", SearchParams.TRANG_THAI));
             }
             // The ORDER BY does not change a single COUNT value.
-            query.Append(" ORDER BY tt.TENTINH , tt.TENHUYEN  , tt.TENXA");
+            query.Append(" ORDER BY 1");
 
             // FirstOrDefault returns 0 when no row comes back.
             return context.Database.SqlQuery<int>(query.ToString(), listParam.ToArray()).FirstOrDefault();
