@@ -232,17 +232,16 @@ namespace Business.Business.DanhMuc
 
             if (!string.IsNullOrEmpty(SearchParams.TEN_CONG_TY))
             {
-                // Substring match against the normalized column. The search term is only trimmed
-                // and lower-cased, not unaccented, so accented input will not match the unaccented
-                // stored text.
+                // Substring match against the normalized column. The search term is trimmed,
+                // lower-cased and unaccented the same way as the stored text.
                 queryBuilder.Append(@" AND INSTR(TEN_CONG_TY_EN,:pTEN_CONG_TY) > 0 ");
-                parameterList.Add(new OracleParameter("pTEN_CONG_TY", SearchParams.TEN_CONG_TY.Trim().ToLower()));
+                parameterList.Add(new OracleParameter("pTEN_CONG_TY", CommonConvert.ConvertToUnSign(SearchParams.TEN_CONG_TY.Trim().ToLower())));
             }
 
             if (!string.IsNullOrEmpty(SearchParams.TEN_PHAN_MEM))
             {
                 queryBuilder.Append(@" AND INSTR(TEN_PHAN_MEM_EN,:pTEN_PHAN_MEM) > 0 ");
-                parameterList.Add(new OracleParameter("pTEN_PHAN_MEM", SearchParams.TEN_PHAN_MEM.Trim().ToLower()));
+                parameterList.Add(new OracleParameter("pTEN_PHAN_MEM", CommonConvert.ConvertToUnSign(SearchParams.TEN_PHAN_MEM.Trim().ToLower())));
             }
 
             // -1 means any status.
@@ -282,12 +281,12 @@ namespace Business.Business.DanhMuc
             if (!string.IsNullOrEmpty(SearchParams.TEN_CONG_TY))
             {
                 queryBuilder.Append(@" AND INSTR(TEN_CONG_TY_EN,:pTEN_CONG_TY) > 0 ");
-                parameterList.Add(new OracleParameter("pTEN_CONG_TY", SearchParams.TEN_CONG_TY.Trim().ToLower()));
+                parameterList.Add(new OracleParameter("pTEN_CONG_TY", CommonConvert.ConvertToUnSign(SearchParams.TEN_CONG_TY.Trim().ToLower())));
             }
             if (!string.IsNullOrEmpty(SearchParams.TEN_PHAN_MEM))
             {
                 queryBuilder.Append(@" AND INSTR(TEN_PHAN_MEM_EN,:pTEN_PHAN_MEM) > 0 ");
-                parameterList.Add(new OracleParameter("pTEN_PHAN_MEM", SearchParams.TEN_PHAN_MEM.Trim().ToLower()));
+                parameterList.Add(new OracleParameter("pTEN_PHAN_MEM", CommonConvert.ConvertToUnSign(SearchParams.TEN_PHAN_MEM.Trim().ToLower())));
             }
 
             if (SearchParams.TRANG_THAI != -1)
