@@ -43,13 +43,13 @@ namespace Business.Business.DanhMuc
                                 OR lower(q.ten_quoc_gia) LIKE :keyword2 
                                 OR lower(nsx.ghi_chu) LIKE :keyword3)";
 
-            // The inner query numbers rows with rownum, which Oracle assigns before ORDER BY is
-            // applied, so the page window is not guaranteed to follow the name order.
+            // The inner query numbers rows with ROW_NUMBER ordered by name, so the page window
+            // follows the name order.
             string sql = @" SELECT *
                                 FROM
                                     (SELECT nsx.*,
                                         q.ten_quoc_gia,
-                                        rownum AS ROW_NO
+                                        ROW_NUMBER() OVER (ORDER BY nsx.TEN_NHA_SAN_XUAT, nsx.NHA_SAN_XUAT_ID) AS ROW_NO
                                     FROM nha_san_xuat nsx
                                     LEFT JOIN quoc_gia q
                                     ON nsx.quoc_gia_id  = q.quoc_gia_id
