@@ -179,12 +179,12 @@ namespace Business.Business.DanhMuc
                     if (trangThai == 2)
                     {
                         sqlInsert = @"insert into yeucau_donvi(ma_yeu_cau, tieu_de, noi_dung, ngay_tao, nguoi_tao, trangthai, nguoi_xuly, donvixuly, ngaygui, ngaybatdau, ngayketthuc, nhom_dich_vu, tinh_id, huyen_id, xa_id, coso_id)
-                                 values (:maYeuCau, :tieuDe, :noiDung, sysdate, :nguoiTao, :trangThai, :nguoiXuLy, :donViXuLy, sysdate, :ngayBatDau, :ngayKetThuc, :nhomDichVu, :tinhId, :huyenId, :xaId, :cosoId)";
+                                 values (:maYeuCau, :tieuDe, :noiDung, sysdate, :nguoiTao, :trangThai, :nguoiXuLy, :donViXuLy, sysdate, to_date(:ngayBatDau, 'dd/mm/yyyy'), to_date(:ngayKetThuc, 'dd/mm/yyyy'), :nhomDichVu, :tinhId, :huyenId, :xaId, :cosoId)";
                     }
                     else
                     {
                         sqlInsert = @"insert into yeucau_donvi(ma_yeu_cau, tieu_de, noi_dung, ngay_tao, nguoi_tao, trangthai, nguoi_xuly, donvixuly, ngaybatdau, ngayketthuc, nhom_dich_vu, tinh_id, huyen_id, xa_id, coso_id)
-                                 values (:maYeuCau, :tieuDe, :noiDung, sysdate, :nguoiTao, :trangThai, :nguoiXuLy, :donViXuLy, :ngayBatDau, :ngayKetThuc, :nhomDichVu, :tinhId, :huyenId, :xaId, :cosoId)";
+                                 values (:maYeuCau, :tieuDe, :noiDung, sysdate, :nguoiTao, :trangThai, :nguoiXuLy, :donViXuLy, to_date(:ngayBatDau, 'dd/mm/yyyy'), to_date(:ngayKetThuc, 'dd/mm/yyyy'), :nhomDichVu, :tinhId, :huyenId, :xaId, :cosoId)";
                     }
                     conn.Execute(sqlInsert, p);
                     conn.Close();
