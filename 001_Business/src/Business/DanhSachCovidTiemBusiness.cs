@@ -938,7 +938,11 @@ namespace Business.Business
                             connection.Execute(strSql, args);
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        transaction.Rollback();
+                        throw;
+                    }
                     transaction.Commit();
                 }
                 connection.Close();
