@@ -216,7 +216,7 @@ namespace Business.Business
                         {
                             // Each item gets its own UPDATE through the shared connection. The
                             // statements run inside the transaction opened above, so the Commit
-                            // below applies all the updates that succeeded together.
+                            // below applies all the updates together.
                             string sql = @"UPDATE DANH_SACH_TRE_TIEM
                                 SET NGAY_GIO_HEN_TIEM     = TO_DATE(:ThoiGian, 'DD/MM/YYYY HH24:MI'),
                                   NGAY_SUA                = SYSDATE,
@@ -235,11 +235,14 @@ namespace Business.Business
                             cnn.Execute(sql, parameters);
                         }
                     }
-                    catch { }
+                    catch
+                    {
+                        tran.Rollback();
+                        throw;
+                    }
 
-                    // Commit runs even when the loop stopped early, because the catch above
-                    // absorbs the exception. Any rows updated before the exception are kept, and
-                    // later items are not attempted.
+                    // Commit runs only when every item was updated. On an exception the
+                    // transaction is rolled back and the exception reaches the caller.
                     tran.Commit();
                 }
                 cnn.Close();
