@@ -672,7 +672,7 @@ namespace Business.Business
         /// </summary>
         public int DemSoVacXinCuaDoiTuong(decimal danhSachTreTiemId)
         {
-            var sqlSelect = @"select count(dsvxt.*) from DANH_SACH_VACXIN_TIEM dsvxt
+            var sqlSelect = @"select count(*) from DANH_SACH_VACXIN_TIEM dsvxt
                         join DANH_SACH_TRE_TIEM dstt on dstt.KE_HOACH_TIEM_CHI_TIET_ID = dsvxt.KE_HOACH_TIEM_CHI_TIET_ID
                         where dstt.DANH_SACH_TRE_TIEM_ID = :danhSachTreTiemId";
             var dynamicParam = new DynamicParameters();
@@ -697,7 +697,7 @@ namespace Business.Business
                             FROM DANH_SACH_VACXIN_TIEM vx
                             JOIN VACXIN_2 v on v.IS_ACTIVE = 0 and v.VACXIN_ID = vx.VACXIN_ID
                             join KE_HOACH_TIEM_CHI_TIET kct on vx.KE_HOACH_TIEM_CHI_TIET_ID = kct.KE_HOACH_TIEM_CHI_TIET_ID  and kct.IS_ACTIVE = 0
-                            join DANH_SACH_TRE_TIEM tt on tt.KE_HOACH_TIEM_CHI_TIET_ID = kct.KE_HOACH_TIEM_CHI_TIET_ID and tt.IS_ACTIVE = 0
+                            join (select distinct KE_HOACH_TIEM_CHI_TIET_ID from DANH_SACH_TRE_TIEM where IS_ACTIVE = 0) tt on tt.KE_HOACH_TIEM_CHI_TIET_ID = kct.KE_HOACH_TIEM_CHI_TIET_ID
                             where kct.KE_HOACH_TIEM_ID = :keHoachTiemId and vx.IS_ACTIVE = 0
                             group by kct.KE_HOACH_TIEM_CHI_TIET_ID) k
                             where k.MUI_TIEM = :muiTiemJoin";
