@@ -209,7 +209,7 @@ namespace Business.Business
         {
             StringBuilder queryGetData = new StringBuilder();
             List<OracleParameter> parameterList = new List<OracleParameter>();
-            queryGetData.Append("SELECT COUNT(*) ");
+            queryGetData.Append("SELECT COUNT(*) FROM (SELECT lsdk.NGAY_DANG_KY ");
             queryGetData.Append("FROM DICH_VU dv ");
             queryGetData.Append("JOIN LICH_SU_DANG_KY lsdk ");
             queryGetData.Append("ON dv.DICH_VU_ID      = lsdk.DICH_VU_ID ");
@@ -222,7 +222,7 @@ namespace Business.Business
             }
             queryGetData.Append("AND lsdk.THUE_BAO_ID  = :pTHUE_BAO_ID ");
             parameterList.Add(new OracleParameter("pTHUE_BAO_ID", userId));
-            queryGetData.Append("ORDER by lsdk.NGAY_DANG_KY DESC ");
+            queryGetData.Append("ORDER by lsdk.NGAY_DANG_KY DESC) ");
             // COUNT(*) always yields exactly one row, so FirstOrDefault returns the count, and 0
             // when nothing matches.
             return context.Database.SqlQuery<int>(queryGetData.ToString(), parameterList.ToArray()).FirstOrDefault();
