@@ -194,8 +194,11 @@ namespace Business.Business
             StringBuilder sql = new StringBuilder();
             DynamicParameters parameter = new DynamicParameters();
             sql.Append("SELECT * FROM DICH_VU_CHI_TIET");
-            // A null or empty list adds no WHERE clause, so every row is returned, including
-            // inactive ones.
+            // A null or empty list matches no rows, so an empty list is returned.
+            if (lstDichVuChiTietId == null || lstDichVuChiTietId.Count == 0)
+            {
+                return new List<DICH_VU_CHI_TIET>();
+            }
             if (lstDichVuChiTietId != null && lstDichVuChiTietId.Count > 0)
             {
                 string convert = CommonHelper.CommonConvert.InsertDapperParameters(ref parameter, lstDichVuChiTietId, "dsDichVuChiTietId");
