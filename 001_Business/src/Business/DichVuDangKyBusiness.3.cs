@@ -374,10 +374,8 @@ namespace Business.Business
                             lichNhanTin.NOI_DUNG = await GetNoiDungNhacLich(daiLyId, lichNhanTin.HO_TEN, khangNguyen.ToString());
                             lichNhanTin.NOI_DUNG_EN = CommonConvert.ConvertToUnSign(lichNhanTin.NOI_DUNG);
                             lichNhanTin.DANH_SACH_DICH_VU_CHI_TIET = lichNhanTin.DANH_SACH_DICH_VU_CHI_TIET.Remove(0, 1);
-                            // Reminder records are written to the reminder store as each group is
-                            // built. They sit outside the Oracle transaction, so a later rollback
-                            // does not remove them.
-                            lntBusiness.InsertOne(lichNhanTin);
+                            // Reminder records sit outside the Oracle transaction, so they are
+                            // only collected here and written once the later steps have passed.
                             dsLichNhanTin.Add(lichNhanTin);
                         }
 
@@ -391,6 +389,11 @@ namespace Business.Business
                             transaction.Rollback();
                             log.Error("Lỗi dịch vụ đăng ký . Chi tiết: themDuLieuDangKyQuery");
                             throw new Exception("Không thể tạo nội dung lịch nhắn nhở tiêm chủng cho đối tượng");
+                        }
+
+                        foreach (var lichNhanTinDaTao in dsLichNhanTin)
+                        {
+                            lntBusiness.InsertOne(lichNhanTinDaTao);
                         }
                     } catch (Exception ex)
                     {
