@@ -49,18 +49,23 @@ namespace Business.Business
                                                                     JOIN COSOTIEMCHUNG cs ON cs.COSO_ID = dl.CO_SO_ID
                                                                     JOIN DM_NGUOIDUNG nd ON nd.COSO_ID = cs.COSO_ID
                                                                     JOIN DICH_VU_DANG_KY dvdk ON dvdk.NGUOI_TAO = nd.DM_NGUOIDUNG_ID
-                                                                    WHERE dl.IS_ACTIVE =0 AND dvdk.DICH_VU_DANG_KY_ID = :dichVuDangKyId)";
+                                                                    WHERE dl.IS_ACTIVE =0 AND dvdk.DICH_VU_DANG_KY_ID = :dichVuDangKyId)
+                                               AND (SELECT phi_dich_vu
+                                                            FROM dich_vu
+                                                           WHERE is_active = 0 AND dich_vu_id = :dichVuId1) IS NOT NULL";
 
                 // ODP.NET binds by position unless BindByName is set. These parameters must stay
                 // in the order the placeholders appear in the SQL: dichVuId, nguoiSua,
-                // dichVuDangKyId.
+                // dichVuDangKyId, dichVuId1.
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 parameters.Add(new OracleParameter("dichVuId", dvdk.DICH_VU_ID));
                 parameters.Add(new OracleParameter("nguoiSua", userId));
                 parameters.Add(new OracleParameter("dichVuDangKyId", dichVuDangKyId));
+                parameters.Add(new OracleParameter("dichVuId1", dvdk.DICH_VU_ID));
 
-                // Exactly one agent row must change. Zero means no active agent was found for this
-                // registration. The registration deletion above is then undone by the rollback.
+                // Exactly one agent row must change. Zero means no active agent or no active
+                // service fee was found for this registration. The registration deletion above is
+                // then undone by the rollback.
                 if (context.Database.ExecuteSqlCommand(sqlCong, parameters.ToArray()) != 1)
                 {
                     // rollback and throw exception
@@ -181,7 +186,10 @@ namespace Business.Business
                                                                     JOIN COSOTIEMCHUNG cs ON cs.COSO_ID = dl.CO_SO_ID
                                                                     JOIN DM_NGUOIDUNG nd ON nd.COSO_ID = cs.COSO_ID
                                                                     JOIN DICH_VU_DANG_KY dvdk ON dvdk.NGUOI_TAO = nd.DM_NGUOIDUNG_ID
-                                                                    WHERE dl.IS_ACTIVE =0 AND dvdk.DICH_VU_DANG_KY_ID = :dichVuDangKyId)";
+                                                                    WHERE dl.IS_ACTIVE =0 AND dvdk.DICH_VU_DANG_KY_ID = :dichVuDangKyId)
+                                               AND (SELECT phi_dich_vu
+                                                            FROM dich_vu
+                                                           WHERE is_active = 0 AND dich_vu_id = :dichVuId1) IS NOT NULL";
 
                 // These are positional binds, as in the card method. The order must follow the
                 // placeholders.
@@ -189,6 +197,7 @@ namespace Business.Business
                 parameters.Add(new OracleParameter("dichVuId", dvdk.DICH_VU_ID));
                 parameters.Add(new OracleParameter("nguoiSua", userId));
                 parameters.Add(new OracleParameter("dichVuDangKyId", dichVuDangKyId));
+                parameters.Add(new OracleParameter("dichVuId1", dvdk.DICH_VU_ID));
 
                 if (context.Database.ExecuteSqlCommand(sqlCong, parameters.ToArray()) != 1)
                 {
