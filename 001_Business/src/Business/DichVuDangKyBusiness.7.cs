@@ -94,8 +94,8 @@ namespace Business.Business
                                 lichNhanTin.DOI_TUONG_ID = item.DOI_TUONG_ID;
                                 lichNhanTin.HO_TEN = item.HO_TEN;
                                 lichNhanTin.NGAY_SINH = item.NGAY_SINH;
-                                // A null phone number throws here. The catch below then turns the
-                                // whole schedule into null.
+                                // A null phone number throws here. The catch below passes the
+                                // exception on to the caller.
                                 lichNhanTin.SO_DIEN_THOAI = item.SO_DIEN_THOAI.Trim();
                                 lichNhanTin.TEN_DICH_VU = item.TEN_DICH_VU;
                                 lichNhanTin.THOI_GIAN_NHAC = item.THOI_GIAN_NHAC;
@@ -133,7 +133,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-
+                throw;
             }
             return null;
 
@@ -302,12 +302,11 @@ namespace Business.Business
                             join DICH_VU dv on dv.DICH_VU_ID = dvdk.DICH_VU_ID
                             join DM_NGUOIDUNG nd on nd.DM_NGUOIDUNG_ID = dvdk.NGUOI_TAO
                             join COSOTIEMCHUNG cs on cs.COSO_ID = nd.COSO_ID
-                            WHERE is_active = 0 
-                            and TRUNC(NGAY_TAO) = TO_DATE(:ngayDangKy,'DD/MM/YYYY')
-                            and ((:xaId1 > 0 and cs.xa_id = :xaId2)
-                            OR (:huyenId1 > 0 and cs.huyen_id = :huyenId2)
-                            OR (:tinhId1 > 0 and cs.tinh_id = :tinhId2)
-                            OR 1=1)";
+                            WHERE dvdk.is_active = 0 
+                            and TRUNC(dvdk.NGAY_TAO) = TO_DATE(:ngayDangKy,'DD/MM/YYYY')
+                            and (NVL(:xaId1, 0) <= 0 OR cs.xa_id = :xaId2)
+                            and (NVL(:huyenId1, 0) <= 0 OR cs.huyen_id = :huyenId2)
+                            and (NVL(:tinhId1, 0) <= 0 OR cs.tinh_id = :tinhId2)";
 
             var dynamicParameters = new DynamicParameters();
             dynamicParameters.Add("ngayDangKy", NgayDangKyTuNgay);
