@@ -112,7 +112,6 @@ namespace Business.Business
             }
             sqlsb.Append(@" AND dvdk.THUE_BAO_ID = :pTHUE_BAO_ID ");
             oracleParams.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pTHUE_BAO_ID", ThueBaoID));
-            sqlsb.Append(@" ORDER BY dvdk.NGAY_HET_HAN");
             return context.Database.SqlQuery<int>(sqlsb.ToString(), oracleParams.ToArray()).FirstOrDefault();
         }
         public DICH_VU_DANG_KY GetDichVuDangKyByDoiTuongVaDichVu(decimal? doi_tuong_id, decimal? dich_vu_id)
