@@ -143,6 +143,8 @@ public class DichVuJobsTests
         Assert.Equal(100, r.Code);
         Assert.Equal(20000m, (decimal)r.Data["Id"]);
         Assert.Equal(50000m, Vi(daiLy, "SO_DU_TAI_KHOAN_VTPAY"));
+        // the refund's log names the wallet that paid, not the request's (none here)
+        Assert.Equal((short?)2, Tcdv.Sql<short?>("SELECT LOAI_VI FROM TCDV_BIEN_DONG_SO_DU WHERE DAI_LY_ID = :a AND LOAI_GIAO_DICH = 3", daiLy));
         Assert.Equal(0, Tcdv.Sql<int>("SELECT COUNT(*) FROM TCDV_THUE_BAO_SMS WHERE DAI_LY_ID = :a AND IS_ACTIVE = 0", daiLy));
 
         // none left, or two: refused with Id 0

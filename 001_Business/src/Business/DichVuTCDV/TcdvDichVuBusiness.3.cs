@@ -183,7 +183,7 @@ namespace Business.Business.DichVuTCDV
                         param3.Add("P_META_DATA", metaData);
                         param3.Add("P_NGUOI_TAO", userId);
                         param3.Add("P_DAI_LY_ID", daiLy.DaiLyId);
-                        param3.Add("P_LOAI_VI", LoaiVi);
+                        param3.Add("P_LOAI_VI", dichVuDangKy.LoaiVi);
 
                         connection.Execute(sqlQueryBd, param3);
                         // The log row is inserted before this check. A failed credit is only
@@ -265,7 +265,7 @@ namespace Business.Business.DichVuTCDV
                         param3.Add("P_META_DATA", metaData);
                         param3.Add("P_NGUOI_TAO", userId);
                         param3.Add("P_DAI_LY_ID", daiLy.DaiLyId);
-                        param3.Add("P_LOAI_VI", LoaiVi);
+                        param3.Add("P_LOAI_VI", dichVuDangKy.LoaiVi);
 
                         connection.Execute(sqlQueryBd, param3);
                         if (truTien == 0)
