@@ -47,9 +47,12 @@ namespace Business.Business.DichVuTCDV
             param.Add("P_IP", IP);
             param.Add("P_MO_TA", MO_TA);
 
-            // Runs the INSERT through QueryFirst<int>, which expects the statement to return a
-            // row.
-            return QueryFirst<int>(sql, param);
+            // Runs the INSERT through Execute, which returns the number of affected rows.
+            using (var conn = GetDbConnection())
+            {
+                conn.Open();
+                return conn.Execute(sql, param);
+            }
         }
 
         public int XoaCauHinh(decimal TCDV_IP_WHITE_LIST_ID)
@@ -58,9 +61,12 @@ namespace Business.Business.DichVuTCDV
             var param = new DynamicParameters();
             param.Add("P_TCDV_IP_WHITE_LIST_ID", TCDV_IP_WHITE_LIST_ID);
 
-            // The DELETE is run through QueryFirst<int>, which expects the statement to return a
-            // row.
-            return QueryFirst<int>(sql, param);
+            // The DELETE is run through Execute, which returns the number of affected rows.
+            using (var conn = GetDbConnection())
+            {
+                conn.Open();
+                return conn.Execute(sql, param);
+            }
         }
 
         #region Thêm gói phần mềm
