@@ -296,10 +296,11 @@ namespace Business.Business.DichVuTCDV
                 }
                 else
                 {
-                    // On a failed send the method logs and returns normally without throwing, so
-                    // the caller cannot tell this from success by exceptions alone.
+                    // On a failed send the method rolls back, logs and then throws with the
+                    // gateway's message id text, as GuiTinNhanTheoGoi does.
                     transaction.Rollback();
                     log.ErrorFormat("Loi gui tin nhan toi so dien thoai: {0}, noi dung: {1}. Chi tiet: {2}", soDienThoai, noiDung, messageId);
+                    throw new ArgumentException(messageId);
                 }
             }
         }
