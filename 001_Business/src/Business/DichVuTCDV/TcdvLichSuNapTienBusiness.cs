@@ -165,6 +165,8 @@ namespace Business.Business.DichVuTCDV
 
             sqlBuilderCount.Append(@"SELECT COUNT(*)
                                 FROM TCDV_LICH_SU_NAP_TIEN_VTPAY nt
+                                JOIN TCDV_DAI_LY dl on nt.DAI_LY_ID = dl.DAI_LY_ID
+                                JOIN COSOTIEMCHUNG cs on dl.CO_SO_ID = cs.COSO_ID
                                 WHERE nt.ERROR_CODE = '00' ");
             var parameters = new DynamicParameters();
             var countParameters = new DynamicParameters();
@@ -340,6 +342,8 @@ namespace Business.Business.DichVuTCDV
             sqlBuilderCount.Append(@"SELECT COUNT(*)
                                 FROM TCMR_LICH_SU_NAP_TIEN_VTPAY nt
                                 JOIN DAI_LY dl on nt.DAI_LY_ID = dl.DAI_LY_ID
+                                JOIN COSOTIEMCHUNG cs on dl.CO_SO_ID = cs.COSO_ID
+                                JOIN DM_NGUOIDUNG nd on cs.COSO_ID = nd.COSO_ID
                                 WHERE nt.ERROR_CODE = '00' ");
             var parameters = new DynamicParameters();
             var countParameters = new DynamicParameters();
