@@ -285,6 +285,7 @@ namespace Business.Business.DichVuTinNhan
             // 12. For a birth on 31 Jan with TUOI_TIEM 1 and unit 1, ADD_MONTHS gives the last day
             // of February. With unit 0 and TUOI_TIEM 30, a birth on 1 Mar gives 31 Mar.
             var sql = @"SELECT dvdk.DOI_TUONG_ID, dvdk.DIEN_THOAI_NHAN_TIN SO_DIEN_THOAI,
+                                                  dvdk.DAI_LY_ID,
                                                   d.HO_TEN,
                                                   d.NGAY_SINH,
                                                   dvct.DICH_VU_ID,
