@@ -177,10 +177,10 @@ namespace Business.Business
                                  count(DISTINCT ds.DOI_TUONG_ID) AS TONG_DOI_TUONG,
                                  count(DISTINCT sd.DOI_TUONG_ID) AS TONG_UONG_CAN_DO
                             FROM KE_HOACH_DINH_DUONG dd
-                            LEFT JOIN DANH_SACH_TRE_DINH_DUONG ds on dd.KE_HOACH_DINH_DUONG_ID = ds.KE_HOACH_DINH_DUONG_ID
+                            LEFT JOIN DANH_SACH_TRE_DINH_DUONG ds on dd.KE_HOACH_DINH_DUONG_ID = ds.KE_HOACH_DINH_DUONG_ID and ds.IS_ACTIVE = 0
                             LEFT JOIN SO_DO_CO_THE sd on ds.DOI_TUONG_ID = sd.DOI_TUONG_ID and sd.IS_ACTIVE = 0 and dd.KE_HOACH_DINH_DUONG_ID = sd.KE_HOACH_DINH_DUONG_ID
     
-                           WHERE   dd.IS_ACTIVE = 0 and ds.IS_ACTIVE = 0
+                           WHERE   dd.IS_ACTIVE = 0
                                  AND dd.CO_SO_ID = :CO_SO_ID
 		 
                
