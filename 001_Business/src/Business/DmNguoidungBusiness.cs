@@ -499,11 +499,15 @@ namespace Business.Business
                         FROM
                         DM_NGUOIDUNG_API
                         WHERE NGUOIDUNG_ID = :NGUOIDUNG_ID
-                        AND API_ID IN (:LIST_API_ID)
+                        AND API_ID IN :LIST_API_ID
                     ";
+            if (LIST_API_ID.Count == 0)
+            {
+                return;
+            }
             var p = new DynamicParameters();
             p.Add("NGUOIDUNG_ID", NGUOIDUNG_ID);
-            p.Add("LIST_API_ID", String.Join(",", LIST_API_ID));
+            p.Add("LIST_API_ID", LIST_API_ID);
             this.Query(sql, p);
         }
         public void DeleteAllNguoiDungApi(decimal NGUOIDUNG_ID)
