@@ -64,8 +64,8 @@ namespace Business.Business
             }).ToList();
             if (lstthaotac != null)
             {
-                // A null search text throws here, since Trim is called without a null check.
-                tenchucnang = tenchucnang.Trim().ToLower();
+                // A null search text is treated as empty, so no name filter is applied.
+                tenchucnang = (tenchucnang ?? "").Trim().ToLower();
                 if (!string.IsNullOrEmpty(tenchucnang))
                 {
                     // Case-insensitive substring match; actions with a null TEN_THAOTAC throw on
