@@ -169,19 +169,21 @@ namespace Business.Business
                         switch (khangNguyen.KHANG_NGUYEN_ID)
                         {
                             case 3: //Vieam gan B
-                                // Every hepatitis B dose writes VGBSS, so it ends up holding
-                                // whichever hepatitis B dose came last in the rows, not
-                                // necessarily the birth dose.
-                                obj.VGBSS = khangNguyen.NGAY_TIEM;
-                                // A null VGBSS_24H fails both tests and sets neither the
-                                // before-24h nor the after-24h date.
-                                if (khangNguyen.VGBSS_24H == 0)
+                                // Only the earliest hepatitis B dose of the child writes VGBSS
+                                // and the before/after-24h columns, as the birth dose.
+                                if (khangNguyen.NGAY_TIEM == item.Where(k => k.KHANG_NGUYEN_ID == 3).Min(k => k.NGAY_TIEM))
                                 {
-                                    obj.VGBSS_TRUOC_24H = khangNguyen.NGAY_TIEM;
-                                }
-                                else if ((khangNguyen.VGBSS_24H ?? 0) == 1)
-                                {
-                                    obj.VGBSS_SAU_24H = khangNguyen.NGAY_TIEM;
+                                    obj.VGBSS = khangNguyen.NGAY_TIEM;
+                                    // A null VGBSS_24H fails both tests and sets neither the
+                                    // before-24h nor the after-24h date.
+                                    if (khangNguyen.VGBSS_24H == 0)
+                                    {
+                                        obj.VGBSS_TRUOC_24H = khangNguyen.NGAY_TIEM;
+                                    }
+                                    else if ((khangNguyen.VGBSS_24H ?? 0) == 1)
+                                    {
+                                        obj.VGBSS_SAU_24H = khangNguyen.NGAY_TIEM;
+                                    }
                                 }
 
                                 if ((khangNguyen.STT ?? 0) == 1)
