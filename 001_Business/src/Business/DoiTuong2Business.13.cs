@@ -254,8 +254,8 @@ namespace Business.Business
             List<SoTiemChungA2KhangNguyenBO> dsSoTiemChung = new List<SoTiemChungA2KhangNguyenBO>();
 
             // An empty grouping with the same anonymous key is built first so the variable has
-            // that type before the try. If the query below throws, it stays empty and only rows
-            // from the second query are returned.
+            // that type before the try. If the query below throws, the error is logged and
+            // raised to the caller.
             var soTiemChungGroup = new List<SoTiemChungA2KhangNguyenBO>().GroupBy(z => new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.TEN_DAN_TOC, z.DIA_CHI_DANG_KY, z.TEN_TINH_DANG_KY, z.TEN_HUYEN_DANG_KY, z.TEN_XA_DANG_KY, z.TEN_THON_AP_DANG_KY, z.TCDD, z.NGAY_TCDD, z.NGAY_BVUVSS, z.DU_MUI_BAI_LIET, z.NGAY_DMBL, z.SO_MUI_UV_ME_TIEM, z.DA_XOA, z.NGUNG_THEO_DOI
             });
 
@@ -272,6 +272,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
             dsSoTiemChungA2.ForEach(tt =>
