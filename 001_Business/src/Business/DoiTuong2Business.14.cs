@@ -254,8 +254,7 @@ namespace Business.Business
             List<SoTiemChungA2KhangNguyenBO> dsSoTiemChung = new List<SoTiemChungA2KhangNguyenBO>();
 
             // This starts as an empty grouping with the same key shape. If the dose query below
-            // throws, the loops that follow see no groups, and only the children from listData are
-            // returned.
+            // throws, the exception is passed on to the caller.
             var soTiemChungGroup = from z in new List<SoTiemChungA2KhangNguyenBO>() group z by new {
                 z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO,
                 z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH,
@@ -264,8 +263,8 @@ namespace Business.Business
                 z.NGUNG_THEO_DOI };
 
 
-            // A failure of the dose query is written to the console and swallowed. The method then
-            // still returns the fully immunized and protected children.
+            // A failure of the dose query is written to the console and rethrown, so no partial
+            // register is returned.
             try
             {
                 // The key holds every per-child column, so each child forms exactly one group.
@@ -311,6 +310,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
 
