@@ -259,8 +259,8 @@ namespace Business.Business
                 objBaoCaoDanhSach.Add("P_TINH_ID", searchBO.TINH_ID);
             }
 
-            // This query sits outside the try block, so a timeout here propagates to the caller,
-            // while a timeout in the dose query below is swallowed.
+            // This query sits outside the try block, so a timeout here propagates to the caller
+            // directly, while a timeout in the dose query below is logged first and then rethrown.
             var dynamic = Query<SoTiemChungA2KhangNguyenBO>(queryBaoCaoDanhSach, cnn.NIIS_VALUE, objBaoCaoDanhSach, commandTimeout: 20).ToList();
 
 
@@ -302,8 +302,7 @@ namespace Business.Business
                 
             });
             // If the dose query throws, for example by exceeding the 20-second timeout, the
-            // exception is only written to the console. The export then silently lacks every child
-            // who had a dose in the period.
+            // exception is written to the console and then passed on to the caller.
             try
             {
                 // The grouping key includes every per-child column, not just DOI_TUONG_ID. If two
@@ -349,6 +348,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
             
 
@@ -479,9 +479,12 @@ namespace Business.Business
                                 switch (tiem.VACXIN_ID)
                                 {
                                     case 3:
-                                        // VGBSS always ends up with the date of the last antigen-3
-                                        // dose, of any stt.
-                                        bc.VGBSS = tiem.NGAY_TIEM;
+                                        // VGBSS keeps the date of the first antigen-3 dose in stt
+                                        // order.
+                                        if (bc.VGBSS == null)
+                                        {
+                                            bc.VGBSS = tiem.NGAY_TIEM;
+                                        }
                                         // A dose counts as before 24 hours when its flag is 0 or
                                         // when it was given on the birth date. The second test
                                         // compares full DateTime values, so it only holds if
