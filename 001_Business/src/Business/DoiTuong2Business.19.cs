@@ -141,14 +141,15 @@ namespace Business.Business
 
             try
             {
-                // If the query throws, the error is only written to the console. The list stays
-                // empty, so the method returns an empty list instead of raising an error.
+                // If the query throws, the error is written to the console and then raised to the
+                // caller.
                 queryLayDanhSachChung = this.Query<SoTiemChungA2KhangNguyenBO>(strQueryLayDanhSachChung, cnn.NIIS_VALUE, p, null, true, 20).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
             // The query returns one row per dose. Grouping on every personal and address column
