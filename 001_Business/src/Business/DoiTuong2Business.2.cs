@@ -61,15 +61,15 @@ namespace Business.Business
             ConvertItem(listTieuChiLoc, fieldcho5 + "xa_dang_ky_id", "ttXa.tenxa");
             var partitionColumn = string.Join(",", listTieuChiLoc);
             var whereCondition = " 1 = 1 ";
-            if (TINH_ID.Value != 0)
+            if (TINH_ID.GetValueOrDefault() != 0)
             {
                 whereCondition = "d.tinh_dang_ky_id = :tinhID";
                 dynamicParameters.Add("tinhID", TINH_ID);
-                if (HUYEN_ID.Value != 0)
+                if (HUYEN_ID.GetValueOrDefault() != 0)
                 {
                     whereCondition += " AND d.huyen_dang_ky_id = :huyenID";
                     dynamicParameters.Add("huyenID", HUYEN_ID.Value);
-                    if (XA_ID.Value != 0)
+                    if (XA_ID.GetValueOrDefault() != 0)
                     {
                         whereCondition += " AND d.xa_dang_ky_id = :xaID";
                         dynamicParameters.Add("xaID", XA_ID.Value);
@@ -78,7 +78,7 @@ namespace Business.Business
             }
             else
             {
-                if (KHU_VUC.Value != 0)
+                if (KHU_VUC.GetValueOrDefault() != 0)
                 {
                     whereCondition = " d.tinh_dang_ky_id in (SELECT TINH_ID FROM TINH where VUNG_MIEN = :KHU_VUC AND IS_ACTIVE = 0)";
                     dynamicParameters.Add("KHU_VUC", KHU_VUC);
