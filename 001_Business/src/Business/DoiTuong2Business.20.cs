@@ -125,9 +125,9 @@ namespace Business.Business
                 // filter limited to the CTE.
                 if (searchBO.LOAI_SO_LIEU == 1)
                 {
-                    // BETWEEN with a bare TO_DATE stops at 00:00 on TOI_NGAY. A NGAY_TIEM later
-                    // that day falls outside the range, unlike the birth-date bound above.
-                    sql += " AND ((lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY, 'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY, 'DD/MM/YYYY')) ";
+                    // The upper bound is the day after TOI_NGAY, taken exclusively, so a NGAY_TIEM
+                    // at any time on the last day counts, like the birth-date bound above.
+                    sql += " AND (lst.NGAY_TIEM >= TO_DATE(:TU_NGAY, 'DD/MM/YYYY') AND lst.NGAY_TIEM < TO_DATE(:TOI_NGAY, 'DD/MM/YYYY') + 1) ";
                     param.Add("TU_NGAY", searchBO.TU_NGAY);
                     param.Add("TOI_NGAY", searchBO.TOI_NGAY);
                 }
