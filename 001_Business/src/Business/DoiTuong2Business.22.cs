@@ -133,17 +133,17 @@ namespace Business.Business
             sql += " order by d.NGAY_SINH DESC";
             var result = new List<SoTiemChungA2BO>();
             var lst = new List<SoTiemChungA2BO>()
-                      .GroupBy(z => new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.TEN_DAN_TOC, z.DIA_CHI_DANG_KY, z.TEN_TINH_DANG_KY, z.TEN_HUYEN_DANG_KY, z.TEN_XA_DANG_KY, z.TEN_THON_AP_DANG_KY, z.TCDD, z.SO_MUI_UV_ME_TIEM, z.DA_XOA, z.NGUNG_THEO_DOI, z.ngay_du_mui_bai_liet, z.NGAY_TIEM_CHUNG_DAY_DU, z.ngay_bvuvss, z.phan_ung_cha_id })
+                      .GroupBy(z => new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.TEN_DAN_TOC, z.DIA_CHI_DANG_KY, z.TEN_TINH_DANG_KY, z.TEN_HUYEN_DANG_KY, z.TEN_XA_DANG_KY, z.TEN_THON_AP_DANG_KY, z.TCDD, z.SO_MUI_UV_ME_TIEM, z.DA_XOA, z.NGUNG_THEO_DOI, z.ngay_du_mui_bai_liet, z.NGAY_TIEM_CHUNG_DAY_DU, z.ngay_bvuvss })
                       .ToList();
             try
             {
-                // The group key covers every child-level column, including TCDD and
-                // phan_ung_cha_id. A child whose dose rows carry different phan_ung_cha_id values
-                // forms one group per value, and so gets one output row per value. GroupBy keeps
+                // The group key covers every child-level column, including TCDD. The
+                // phan_ung_cha_id varies per dose row, so it is left out of the key and each child
+                // forms a single group. GroupBy keeps
                 // first-occurrence order, so the rows stay newest birth date first.
                 lst = this.Query<SoTiemChungA2BO>(sql, param, commandType: System.Data.CommandType.Text)
                           .ToList()
-                          .GroupBy(z => new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.TEN_DAN_TOC, z.DIA_CHI_DANG_KY, z.TEN_TINH_DANG_KY, z.TEN_HUYEN_DANG_KY, z.TEN_XA_DANG_KY, z.TEN_THON_AP_DANG_KY, z.TCDD, z.SO_MUI_UV_ME_TIEM, z.DA_XOA, z.NGUNG_THEO_DOI, z.ngay_du_mui_bai_liet, z.NGAY_TIEM_CHUNG_DAY_DU, z.ngay_bvuvss, z.phan_ung_cha_id })
+                          .GroupBy(z => new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP, z.TEN_DAN_TOC, z.DIA_CHI_DANG_KY, z.TEN_TINH_DANG_KY, z.TEN_HUYEN_DANG_KY, z.TEN_XA_DANG_KY, z.TEN_THON_AP_DANG_KY, z.TCDD, z.SO_MUI_UV_ME_TIEM, z.DA_XOA, z.NGUNG_THEO_DOI, z.ngay_du_mui_bai_liet, z.NGAY_TIEM_CHUNG_DAY_DU, z.ngay_bvuvss })
                           .ToList();
             }
             catch (Exception e)
@@ -191,7 +191,7 @@ namespace Business.Business
                     ngay_du_mui_bai_liet = dp.Key.ngay_du_mui_bai_liet,
                     NGAY_TIEM_CHUNG_DAY_DU = dp.Key.NGAY_TIEM_CHUNG_DAY_DU,
                     ngay_bvuvss = dp.Key.ngay_bvuvss,
-                    phan_ung_cha_id = dp.Key.phan_ung_cha_id
+                    phan_ung_cha_id = dp.Max(z => z.phan_ung_cha_id)
                 };
                 // Each source row that has a vaccine id runs both history queries again for the
                 // same child. Those queries read the child's whole history, with no date-range or
