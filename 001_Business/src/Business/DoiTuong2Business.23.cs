@@ -212,9 +212,9 @@ namespace Business.Business
             DynamicParameters parameter = new DynamicParameters();
             parameter.Add("TU_NGAY", searchBO.TU_NGAY);
             parameter.Add("TOI_NGAY", searchBO.TOI_NGAY);
-            // In birth-year mode the outer query adds no HINH_THUC_TIEM_CHUNG or age filter, so a
-            // qualifying child's doses of every form and vaccine are listed. Only P_NAM is bound,
-            // for the CTE.
+            // In birth-year mode the outer query repeats the CTE's HINH_THUC_TIEM_CHUNG filter but
+            // adds no age filter, so a qualifying child's doses of every vaccine in that form are
+            // listed. P_NAM is bound for the CTE.
             if (searchBO.LOAI_NGAY_SINH == 1)
             {
                 if (searchBO.LOAI_BAO_CAO == 1)
@@ -231,6 +231,7 @@ namespace Business.Business
             }
             else
             {
+                sql += searchBO.LOAI_BAO_CAO == 2 ? " AND lst.HINH_THUC_TIEM_CHUNG  = 2 " : " AND lst.HINH_THUC_TIEM_CHUNG  = 1 ";
                 parameter.Add("P_NAM", searchBO.YEAR);
             }
             if (searchBO.CAP_ID == 4)
