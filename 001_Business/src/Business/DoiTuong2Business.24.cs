@@ -116,8 +116,7 @@ namespace Business.Business
             sql += " ";
             List<CommonBusiness.SoTiemChungOPVIPV> lst = new List<CommonBusiness.SoTiemChungOPVIPV>();
             // If the query throws, for example on a timeout, the error is written to the console
-            // and the empty list created above is returned. Callers cannot tell a failure from a
-            // period with no doses.
+            // and then passed on to the caller.
             try
             {
                 lst = this.Query<CommonBusiness.SoTiemChungOPVIPV>(sql, p).ToList();
@@ -126,14 +125,15 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(sqlException);
+                throw;
             }
 
             return lst;
         }
 
         /// <summary>
-        /// Looks up dose dates for the given child ids without any period or area filter. Unlike
-        /// the period queries, this one has no try/catch, so database errors reach the caller.
+        /// Looks up dose dates for the given child ids without any period or area filter. It has no
+        /// try/catch, so database errors reach the caller, as in the period queries.
         /// </summary>
         public List<CommonBusiness.SoTiemChungOPVIPV> LayDanhSachTiemChungOPVIPVA2KhangNguyen(List<decimal> Lst_DoiTuong)
         {
@@ -471,6 +471,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(sqlException);
+                throw;
             }
 
             return lst;
