@@ -160,9 +160,9 @@ namespace Business.Business
             }
 
             // IPV branch. A dose number of 1 or 2 maps to its own column; any higher number goes
-            // into IPV3. The date printed comes from LICH_SU_TIEM_KHANG_NGUYEN, which is joined by
-            // child only, so a child with several rows there produces one row per pairing; MAX
-            // keeps the latest string.
+            // into IPV3. The date printed comes from LICH_SU_IPV itself; LICH_SU_TIEM_KHANG_NGUYEN
+            // is joined by child only, so a child with several rows there produces repeated rows
+            // with the same dates, which MAX collapses.
             sql += @" UNION ALL
                                           SELECT d.MA_DOI_TUONG,
                                             '' AS OPV1,
@@ -171,19 +171,19 @@ namespace Business.Business
                                             (
                                             CASE
                                               WHEN lst.thu_tu_mui_tiem = 1
-                                              THEN TO_CHAR(lstkn.ngay_tiem, 'dd/MM/yyyy')
+                                              THEN TO_CHAR(lst.ngay_tiem, 'dd/MM/yyyy')
                                               ELSE ''
                                             END) AS IPV1,
                                             (
                                             CASE
                                               WHEN lst.thu_tu_mui_tiem = 2
-                                              THEN TO_CHAR(lstkn.ngay_tiem, 'dd/MM/yyyy')
+                                              THEN TO_CHAR(lst.ngay_tiem, 'dd/MM/yyyy')
                                               ELSE ''
                                             END) AS IPV2,
                                             (
                                             CASE
                                               WHEN lst.thu_tu_mui_tiem > 2
-                                              THEN TO_CHAR(lstkn.ngay_tiem, 'dd/MM/yyyy')
+                                              THEN TO_CHAR(lst.ngay_tiem, 'dd/MM/yyyy')
                                               ELSE ''
                                             END) AS IPV3
                                           FROM DOI_TUONG_2 d
@@ -249,8 +249,7 @@ namespace Business.Business
                                         ORDER BY x.MA_DOI_TUONG ";
 
 
-            // Starts as an empty list so that a failed or timed-out query returns no rows rather
-            // than null.
+            // Starts as an empty list; a failed or timed-out query is passed on to the caller.
             List<SoTiemChungOPVIPV> data = new List<SoTiemChungOPVIPV>();
             try
             {
@@ -261,9 +260,10 @@ namespace Business.Business
             catch (Exception ex)
             {
                 // Every exception lands here, not only timeouts; it is written to the console and
-                // the caller still receives the empty list.
+                // then rethrown to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return data;
 
@@ -544,8 +544,7 @@ namespace Business.Business
                                         ORDER BY x.MA_DOI_TUONG ";
 
 
-            // Starts as an empty list so that a failed or timed-out query returns no rows rather
-            // than null.
+            // Starts as an empty list; a failed or timed-out query is passed on to the caller.
             List<SoTiemChungOPVIPV> data = new List<SoTiemChungOPVIPV>();
             try
             {
@@ -557,9 +556,10 @@ namespace Business.Business
             catch (Exception ex)
             {
                 // Every exception lands here, not only timeouts; it is written to the console and
-                // the caller still receives the empty list.
+                // then rethrown to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return data;
 
