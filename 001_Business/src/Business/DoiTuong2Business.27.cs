@@ -328,6 +328,11 @@ namespace Business.Business
                 parameters.Add("P_TINH_ID", searchBO.TINH_ID, null, null, null, null, null);
             }
 
+            if (searchBO.LOAI_SO_LIEU == 1)
+            {
+                query = query + " AND ((lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY, 'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY, 'DD/MM/YYYY')) ";
+            }
+
             // Grouping by MA_DOI_TUONG merges the OPV and IPV rows and the duplicates from lstid
             // into one row per person. The rows are sorted by that code.
             query += @" )x
