@@ -292,8 +292,8 @@ namespace Business.Business
         {
             try
             {
-                // If the setting is missing, ToString throws here, and the catch turns that into
-                // an empty page.
+                // If the setting is missing, ToString throws here, and the catch passes that to
+                // the caller.
                 string defaultIndex = ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_DEFAULT_COVID_INDEX].ToString();
 
                 // Source filtering limits what comes back to the listed fields. A field must
@@ -338,15 +338,9 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // Any failure, including a bad configuration or an unreachable cluster, gives the
-                // same empty page as a true zero-hit search.
-                return new PagedList<DOI_TUONG_2_COVID>()
-                {
-                    DataList = new List<DOI_TUONG_2_COVID>(),
-                    TotalItem = 0,
-                    PageNumber = 1,
-                    PageSize = 20
-                };
+                // Any failure, including a bad configuration or an unreachable cluster, is passed
+                // to the caller so it is not taken for a true zero-hit search.
+                throw;
             }
             
         }
