@@ -126,15 +126,15 @@ namespace Business.Business
                     sql += " AND a.XA_DANG_KY_ID =:XA_DANG_KY_ID ";
                     param.Add("XA_DANG_KY_ID", searchBO.XaId);
                 }
-                // The query result is not kept; the list returned below comes only from the search
-                // index, and the filters added above do not affect it.
-                Query<DOI_TUONG_2>(sql, param: param, buffered: true);
+                // The ids of the rows matched above limit the search on the index below.
+                var ids = Query<DOI_TUONG_2>(sql, param: param, buffered: true).Select(x => x.DOI_TUONG_2_ID).ToList();
 
                 #region Tìm trên elastic search
                 string defaultIndex = System.Configuration.ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_DEFAULT_COVID_INDEX].ToString();
-                // No query is attached, so this search runs against the whole COVID index with the
-                // client's default page size, ignoring the page values in searchBO.
-                var jobs = GetElasticClient().Search<DoiTuongCovidBO>(query => query.Index(defaultIndex).Type("doi_tuong_2_covid"));
+                // The search is limited to the matched ids and uses the client's default page size,
+                // ignoring the page values in searchBO.
+                var jobs = GetElasticClient().Search<DoiTuongCovidBO>(query => query.Index(defaultIndex).Type("doi_tuong_2_covid").Query(q =>
+                    q.Terms(t => t.Field(f => f.DOI_TUONG_2_ID).Terms(ids).Verbatim())));
 
                 IReadOnlyCollection<DoiTuongCovidBO> models = jobs.Documents;
                 List<DOI_TUONG_2_COVID> dataList = new List<DOI_TUONG_2_COVID>();
@@ -295,12 +295,17 @@ namespace Business.Business
 
             IReadOnlyCollection<DoiTuongBO> models = jobs.Documents;
 
-            // Keeps scrolling until the collected count reaches the reported total; each page is
+            // Keeps scrolling until the collected count reaches the reported total or a page comes
+            // back empty; each page is
             // unioned into the list, so documents already collected are compared by equality and
             // not added again. Every call reuses the first scroll id.
             while (total_number > models.Count)
             {
                 ISearchResponse<DoiTuongBO> duongphung = client.Scroll<DoiTuongBO>("2m", jobs.ScrollId);
+                if (!duongphung.Documents.Any())
+                {
+                    break;
+                }
                 // Union materialises a new list on every pass, so the whole collection is copied
                 // once per page fetched.
                 models = models.Union(duongphung.Documents).ToList();
