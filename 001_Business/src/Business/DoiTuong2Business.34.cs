@@ -34,11 +34,11 @@ namespace Business.Business
         {
             // Starting container that every later condition is ANDed onto with NEST's && operator,
             // which produces a bool query.
-            var mustSearch = query.Match(m => m.Field(f => f.IsDeleted == false));
+            var mustSearch = query.Term(m => m.Field(f => f.IsDeleted).Value(false));
 
             if (searchBO.GioiTinh.HasValue && searchBO.GioiTinh != -1)
             {
-                mustSearch = mustSearch && query.Match(m => m.Field(f => f.GioiTinh == searchBO.GioiTinh));
+                mustSearch = mustSearch && query.Term(m => m.Field(f => f.GioiTinh).Value(searchBO.GioiTinh));
             }
             // LoaiDiaChi selects which address the area filters apply to: 0 means permanent or
             // temporary, 1 means permanent only, 2 means temporary only. Any other value applies
@@ -139,7 +139,7 @@ namespace Business.Business
                     // When the facility has no user, the condition is still added with an empty
                     // value rather than dropped. The filter therefore stays narrowed instead of
                     // matching every creator.
-                    mustSearch = mustSearch && (query.Term(m => m.Field(f => f.NguoiTaoId, "")));
+                    mustSearch = mustSearch && (query.Term(m => m.Field(f => f.NguoiTaoId).Value("").Verbatim()));
                 }
             }
             if (searchBO.DanTocId != null)
