@@ -217,11 +217,10 @@ namespace Business.Business
             }
             if (searchBO.NgaySinhToi != null)
             {
-                // The upper bound is moved one day ahead and kept inclusive. So "31/12/2020"
-                // becomes <= 01/01/2021 00:00, which also takes in births stamped at midnight of
-                // the next day.
+                // The upper bound is moved one day ahead and made exclusive. So "31/12/2020"
+                // becomes < 01/01/2021 00:00, which takes in every time on the chosen day only.
                 var ngaySinhToi = DateTime.ParseExact(searchBO.NgaySinhToi, "dd/MM/yyyy", null).AddDays(1);
-                queryContainer &= query.DateRange(x => x.Field(y => y.DoiTuong2.NgaySinh).LessThanOrEquals(ngaySinhToi));
+                queryContainer &= query.DateRange(x => x.Field(y => y.DoiTuong2.NgaySinh).LessThan(ngaySinhToi));
             }
 
             if (!string.IsNullOrWhiteSpace(searchBO.MaDoiTuong))
