@@ -35,7 +35,7 @@ namespace Business.Business
                 //Nếu giới tính check all ( giới tính == -1 ) thì không cần break voted , nếu những giá trị khác thì builder queryNếu giới tính check all ( giới tính == -1 ) thì không cần break voted , nếu những giá trị khác thì builder query
                 if ((int?)searchBO.GioiTinh != -1)
                 {
-                    queryContainer = queryContainer & query.Match(m => m.Field(f => f.GioiTinh).Query(((((int)searchBO.GioiTinh) == -1) ? false : true).ToString()));
+                    queryContainer = queryContainer & query.Match(m => m.Field(f => f.GioiTinh).Query(((((int)searchBO.GioiTinh) == 0) ? false : true).ToString()));
                 }
             }
 
@@ -49,7 +49,7 @@ namespace Business.Business
                 {
                     if ((int?)searchBO.LuaTuoi == (int)LuaTuoi.TREEM)
                     {
-                        queryContainer = queryContainer & query.DateRange(c => c.Field(f => f.NgaySinh).LessThanOrEquals(ago15Year));
+                        queryContainer = queryContainer & query.DateRange(c => c.Field(f => f.NgaySinh).GreaterThan(ago15Year));
                     }
                     else if ((int)searchBO.LuaTuoi == (int)LuaTuoi.NGUOICAO)
                     {
