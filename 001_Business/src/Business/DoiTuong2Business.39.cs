@@ -52,7 +52,7 @@ namespace Business.Business
                 // That takes this branch and skips the name matching below.
                 if (new Regex(@"\d{15,}").Match(keyword).Success)
                 {
-                    var typeQuery = query.Term(t => t.Field(x => x.MaDoiTuong.Suffix("keyword")))
+                    var typeQuery = query.Term(t => t.Field(x => x.MaDoiTuong.Suffix("keyword")).Value(keyword))
                                      & query.Term(x => x.NguoiTao, userInfo.UserID);
                     return typeQuery;
                 }
@@ -87,7 +87,7 @@ namespace Business.Business
 
             if (new Regex(@"\d{15,}").Match(keyword).Success)
             {
-                var typeQuery = query.Term(t => t.Field(x => x.MaDoiTuong.Suffix("keyword")))
+                var typeQuery = query.Term(t => t.Field(x => x.MaDoiTuong.Suffix("keyword")).Value(keyword))
                                  & query.Term(x => x.IsActive, 0);
                 return typeQuery;
             }
