@@ -70,8 +70,8 @@ namespace Business.Business
                 doiTuong.CO_SO_ID = coSo.COSO_ID;
 
                 // The other station is notified only when the matched station differs from the
-                // user's own station; this branch needs userInfo.CoSoTiemID to have a value.
-                if (coSo.COSO_ID != userInfo.CoSoTiemID)
+                // user's own station; this branch is skipped when userInfo.CoSoTiemID has no value.
+                if (userInfo.CoSoTiemID.HasValue && coSo.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness ThongBaoBusiness = new ThongBaoBusiness(this.context);
                     // CO_SO_ID is cast to int here, so the station id must fit in an int.
@@ -302,7 +302,7 @@ namespace Business.Business
             {
                 doiTuong.CO_SO_ID = coSo.COSO_ID;
 
-                if (coSo.COSO_ID != userInfo.CoSoTiemID)
+                if (userInfo.CoSoTiemID.HasValue && coSo.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness ThongBaoBusiness = new ThongBaoBusiness(this.context);
                     ThongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)doiTuong.CO_SO_ID.Value, userInfo.TenCoSo, doiTuong.HO_TEN, doiTuong.MA_DOI_TUONG);
