@@ -395,8 +395,11 @@ namespace Business.Business
             }
 
             
+            else
+            {
                 query.AppendLine(" ,ma_co_so_kcb = :maCoSoKCB2");
                 dp.Add("maCoSoKCB2", cosoId);
+            }
             
 
             if (doiTuongBO.NguoiCapGiayChungSinh != null)
