@@ -1,6 +1,7 @@
 using Model.TCMR;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Data.SqlClient;
 using Oracle.ManagedDataAccess.Client;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace Business.Business
             {
                 string query = string.Format("select * from MA_DOI_TUONG where xa_id = {0} and nam = {1} and is_active = {2}", xaId, namSinh, 0);
 
-                var model = context.MA_DOI_TUONG.Where(m => m.XA_ID == xaId && m.IS_ACTIVE == 0 && m.NAM == namSinh).FirstOrDefault();
+                var model = context.MA_DOI_TUONG.AsNoTracking().Where(m => m.XA_ID == xaId && m.IS_ACTIVE == 0 && m.NAM == namSinh).FirstOrDefault();
                 List<OracleParameter> LstPara = new List<OracleParameter>();
 
                 if (model != null)
