@@ -404,9 +404,9 @@ namespace Business.Business
 
             }
 
-            // Only NGAY_SINH orders the rows, so children born on the same day have no fixed order
-            // between them. Such rows can shift across page boundaries from one call to the next.
-            sqlRaw.Append(@" ORDER BY DT2.NGAY_SINH ");
+            // NGAY_SINH orders the rows, and DOI_TUONG_2_ID gives children born on the same day a
+            // fixed order between them, so rows keep their place across page boundaries.
+            sqlRaw.Append(@" ORDER BY DT2.NGAY_SINH, DT2.DOI_TUONG_2_ID ");
 
             // Oracle assigns ROWNUM before ORDER BY in the same query block, so the ordered query
             // must be wrapped first and numbered in the outer select. Otherwise page boundaries
