@@ -184,18 +184,18 @@ namespace Business.Business
                      : +x.Bool(y => y.Must(s => s.QueryString(m => m.Query(string.Format("{0}", TEN_NGUOI_THAN)).Fields(o => o.Field(p => p.HO_TEN_EN)))))))
                      
                     
-                      && (NGAY_SINH_TU_NGAY != null && NGAY_SINH_TOI_NGAY != null ?
+                      && (!string.IsNullOrEmpty(NGAY_SINH_TU_NGAY) && !string.IsNullOrEmpty(NGAY_SINH_TOI_NGAY) ?
                      +x.Bool(y => y.Filter(s => s.DateRange(r => r
                                       .Field(f => f.NGAY_SINH_DT)
                                       .GreaterThanOrEquals(DateTime.Parse(NGAY_SINH_TU_NGAY))
                                       .LessThanOrEquals(DateTime.Parse(NGAY_SINH_TOI_NGAY))
                                       .Format("dd/MM/yyyy"))))
-                     : (NGAY_SINH_TU_NGAY != null ?
+                     : (!string.IsNullOrEmpty(NGAY_SINH_TU_NGAY) ?
                      +x.Bool(y => y.Filter(s => s.DateRange(r => r
                                       .Field(f => f.NGAY_SINH_DT)
                                       .GreaterThanOrEquals(DateTime.Parse(NGAY_SINH_TU_NGAY))
                                       .Format("dd/MM/yyyy"))))
-                     : (NGAY_SINH_TOI_NGAY != null ? +x.Bool(y => y.Filter(s => s.DateRange(r => r
+                     : (!string.IsNullOrEmpty(NGAY_SINH_TOI_NGAY) ? +x.Bool(y => y.Filter(s => s.DateRange(r => r
                                       .Field(f => f.NGAY_SINH_DT)
                                       .LessThanOrEquals(DateTime.Parse(NGAY_SINH_TOI_NGAY))
                                       .Format("dd/MM/yyyy")))) : null))
@@ -231,7 +231,7 @@ namespace Business.Business
                     NGAY_SINH = x.NGAY_SINH_DT,
                     NGAY_SINH_KHONG_DAY_DU = x.NGAY_SINH_KHONG_DAY_DU,
                     GIOI_TINH = x.GIOI_TINH,
-                    DIA_CHI_DANG_KY = !string.IsNullOrWhiteSpace(x.DIA_CHI_DANG_KY) ? GetDiaChiDangKy(x) : null,
+                    DIA_CHI_DANG_KY = !string.IsNullOrWhiteSpace(x.DIA_CHI_DANG_KY + x.TEN_THON_AP_DANG_KY + x.TEN_XA_DANG_KY + x.TEN_HUYEN_DANG_KY + x.TEN_TINH_DANG_KY) ? GetDiaChiDangKy(x) : null,
                     SO_DIEN_THOAI = x.SO_DIEN_THOAI,
                     TEN_NGUOI_THAN = x.TEN_NGUOI_THAN,
                     CMND_SO = x.CMND_SO,
