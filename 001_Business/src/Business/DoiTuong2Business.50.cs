@@ -158,7 +158,7 @@ namespace Business.Business
             // DISTINCT together with the LEFT JOINs keeps a person to one row when a lookup table
             // yields repeated matches with identical columns.
             commandText.AppendLine(@" select  DISTINCT dt.DOI_TUONG_2_ID doi_tuong_id, dt.MA_DOI_TUONG, dt.HO_TEN ,
-                                                TO_CHAR(dt.NGAY_SINH, 'dd/mm/yyyy') ngay_sinh , dt.GIOI_TINH                                     ,
+                                                TO_CHAR(dt.NGAY_SINH, 'dd/mm/yyyy') ngay_sinh , dt.NGAY_SINH ngay_sinh_sx, dt.GIOI_TINH                                     ,
                                                 dtoc.DAN_TOC_ID,dtoc.TEN_DAN_TOC ,dt.SO_DIEN_THOAI dien_thoai ,dt.MA_DINH_DANH,
                                                 t.TENTINH ho_khau_tinh ,t.TINH_ID ho_khau_tinh_id, h.TENHUYEN ho_khau_huyen,h.HUYEN_ID ho_khau_huyen_id,
                                                 x.TENXA ho_khau_xa,x.XA_ID ho_khau_xa_id, ta.TEN_THON_AP ho_khau_thon_ap, ta.THON_AP_ID ho_khau_thon_ap_id,dt.DIA_CHI ho_khau_dia_chi  ,
@@ -347,7 +347,7 @@ namespace Business.Business
                 parameters.Add(new OracleParameter("tu_khoa12", DIEU_KIEN.tu_khoa.ToString().Trim()));
                 parameters.Add(new OracleParameter("tu_khoa13", DIEU_KIEN.tu_khoa.ToString().Trim()));
             }
-            commandText.AppendLine(@" order by dt.ngay_sinh desc, dt.ho_ten");
+            commandText.AppendLine(@" order by ngay_sinh_sx desc, dt.ho_ten");
             // Skip and Take run on the query results after the SQL executes, not inside the SQL.
             // Every matching row is read and then one page is kept. A page number of 0 or less
             // gives a skip of zero or less, which returns the first page.
