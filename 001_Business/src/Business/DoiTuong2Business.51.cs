@@ -254,15 +254,15 @@ namespace Business.Business
             // Only phanloai 1 and 2 limit the lookup to the creator. Other values return the
             // record whoever created it. A null userId under 1 or 2 compares nguoi_tao to null,
             // which matches no row.
+                // This parameter is added before userId, matching the order of :doi_tuong_id and
+                // :userId in the text, so positional binding gives the same result.
+                parameters.Add(new OracleParameter("doi_tuong_id", doi_tuong_id));
             if (phanloai == 2 || phanloai == 1)
             {
                 sql.AppendLine(" and nguoi_tao = :userId");
                 parameters.Add(new OracleParameter("userId", userId));
 
             }
-                // This parameter is added after userId, while :doi_tuong_id comes before :userId
-                // in the text. Keep this in mind when relying on positional binding.
-                parameters.Add(new OracleParameter("doi_tuong_id", doi_tuong_id));
 
             // The result columns map to DoiTuong_TimKiemNhanh by their aliases, so renaming an
             // alias breaks that mapping. Dates come back as dd/mm/yyyy strings, not DateTime.
@@ -306,21 +306,21 @@ namespace Business.Business
             // row.
             if (tinhId != null)
             {
-                sql.AppendLine(" and (tinh_id=:tinhId_1 or tinh_dang_ky_id=:tinhId_2)");
+                sql.AppendLine(" and (dt.tinh_id=:tinhId_1 or dt.tinh_dang_ky_id=:tinhId_2)");
                 parameters.Add(new OracleParameter("tinhId_1", tinhId));
                 parameters.Add(new OracleParameter("tinhId_2", tinhId));
             }
             if (huyenId != null)
             {
-                sql.AppendLine(" and (huyen_id=:huyenId_1 or huyen_dang_ky_id=:huyenId_2)");
+                sql.AppendLine(" and (dt.huyen_id=:huyenId_1 or dt.huyen_dang_ky_id=:huyenId_2)");
                 parameters.Add(new OracleParameter("huyenId_1", huyenId));
                 parameters.Add(new OracleParameter("huyenId_2", huyenId));
             }
             if (xaId != null)
             {
                 // xa columns are qualified with dt because x and x_tt also expose XA_ID. tinh_id
-                // and huyen_id stay unqualified even though the lookup tables carry same-named
-                // columns.
+                // and huyen_id are qualified the same way, since the lookup tables carry
+                // same-named columns.
                 sql.AppendLine(" and (dt.xa_id=:xaId_1 or dt.xa_dang_ky_id=:xaId_2)");
                 parameters.Add(new OracleParameter("xaId_1", xaId));
                 parameters.Add(new OracleParameter("xaId_2", xaId));
