@@ -323,7 +323,7 @@ namespace Business.Business
             parameters.Add(new OracleParameter("pDOI_TUONG_ID3", DOI_TUONG_ID));
 
             int tinhTrangMangThai = 0;
-            // Any database failure is reported as 0, the same value as not pregnant.
+            // Any database failure is passed on to the caller instead of being reported as 0.
             try
             {
                 // Several matching rows may exist; only the first is read. A null or missing
@@ -334,7 +334,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                tinhTrangMangThai = 0;
+                throw;
             }
             return tinhTrangMangThai;
         }
