@@ -120,6 +120,12 @@ namespace Business.Business
             ConvertItem(DIA_CHI_DON_VI, baseAlias + "huyen_dang_ky_id", "ttHuyen.tenhuyen");
             ConvertItem(DIA_CHI_DON_VI, baseAlias + "xa_dang_ky_id", "ttXa.tenxa");
 
+            ConvertItem(DIA_CHI_DON_VI, baseAlias + "ngay_cap_nhat_cuoi", "to_char(" + baseAlias + "ngay_sua, 'dd/mm/yyyy')");
+            ConvertItem(DIA_CHI_DON_VI, baseAlias + "dia_chi_nguoi_tao", " (select x.tenxa || ' - ' || h.tenhuyen || ' - ' || t.tentinh from dm_nguoidung nd left join cosotiemchung cs on cs.coso_id = nd.coso_id left join xa x on x.xa_id = cs.xa_id left join huyen h on h.huyen_id = cs.huyen_id left join tinh t on t.tinh_id = cs.tinh_id where nd.dm_nguoidung_id = d.nguoi_tao) ");
+            ConvertItem(DIA_CHI_DON_VI, baseAlias + "so_dien_thoai_cham_soc", "(case when " + baseAlias + "NGUOI_CHAM_SOC = 1 then " + baseAlias + "DIEN_THOAI_ME when " + baseAlias + "NGUOI_CHAM_SOC = 2 then " + baseAlias + "DIEN_THOAI_BO " +
+                                                                           " when " + baseAlias + "NGUOI_CHAM_SOC = 3 then " + baseAlias + "DIEN_THOAI_NGUOI_BAO_HO " +
+                                                                           " end)");
+
             var DIA_CHI_HIEN_THI = string.Join(",", DIA_CHI_DON_VI);
 
             baseAlias = "tbl1.";
