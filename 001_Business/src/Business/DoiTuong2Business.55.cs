@@ -82,12 +82,12 @@ namespace Business.Business
                 {
                     // Each history facility is notified only if it is neither the creator's nor
                     // the record's facility, so those two are never notified twice through this
-                    // loop. The loop reads nguodungTao, so it relies on the creator lookup having
-                    // returned a user.
+                    // loop. When the creator lookup returned no user, the creator's facility is
+                    // treated as missing.
                     foreach (var coSoId in coSoIds)
                     {
                         //người xóa cùng cơ sở người tạo, coso id thuc hien tiem khac người tạo và khac bệnh viện tiếp nhận
-                        if (userInfo.CoSoTiemID == nguodungTao.COSO_ID && coSoId.Value != nguodungTao.COSO_ID
+                        if (userInfo.CoSoTiemID == nguodungTao?.COSO_ID && coSoId.Value != nguodungTao?.COSO_ID
                             && coSoId.Value != doiTuongXoa.CO_SO_ID)
                         {
                             // The deleter is at the creator's facility, so this covers facilities
@@ -97,7 +97,7 @@ namespace Business.Business
                         }
                         //coso id thuc hien tiem != người tạo và người xóa thuộc bệnh viện tiếp nhận
                         if (userInfo.CoSoTiemID == doiTuongXoa.CO_SO_ID && coSoId.Value != userInfo.CoSoTiemID
-                            && coSoId.Value != nguodungTao.COSO_ID)
+                            && coSoId.Value != nguodungTao?.COSO_ID)
                         {
                             // The deleter is at the record's facility. The deleter's own facility
                             // is excluded so it does not notify itself.
