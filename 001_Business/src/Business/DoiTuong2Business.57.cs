@@ -38,14 +38,14 @@ namespace Business.Business
                 {
                     // A blank, non-numeric or out-of-range entry, such as the empty piece from
                     // "5,,7", throws here, as does null input at the Contains check. The catch
-                    // then discards any names gathered so far and returns Status 0.
+                    // then discards any names gathered so far and returns Status 1 with the error.
                     decimal _DoiTuongID = Convert.ToDecimal(item);
                     var lstDichVuDangKy = this.context.DICH_VU_DANG_KY.Where(x => x.DOI_TUONG_ID == _DoiTuongID && x.IS_ACTIVE == (short)0);
 
                     if (lstDichVuDangKy != null && lstDichVuDangKy.Count() > 0)
                     {
                         // If no subject has this ID, reading HO_TEN throws and ends in the same
-                        // Status 0 result.
+                        // Status 1 result.
                         DOI_TUONG_2 objDoiTuong = repository.Find(_DoiTuongID);
                         Message = Message + objDoiTuong.HO_TEN + " - " + objDoiTuong.MA_DOI_TUONG + "; ";
 
@@ -62,8 +62,11 @@ namespace Business.Business
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                jsonResult.Add("Status", 1);
+                jsonResult.Add("Message", ex.Message);
+                return jsonResult;
             }
             jsonResult.Add("Status", 0);
             jsonResult.Add("Message", "");
