@@ -85,7 +85,7 @@ namespace Business.Business
                     LEFT JOIN DAN_TOC                     dtoc ON d.DAN_TOC_ID = dtoc.DAN_TOC_ID
                     LEFT JOIN lich_su_ipv ipv on lst.lich_su_tiem_id = ipv.lich_su_tiem_id
                 WHERE
-                    d.ngung_theo_doi = 0
+                    NVL(d.ngung_theo_doi,0) = 0
                     AND lst.trang_thai_mui_tiem = 2
                     AND trunc(d.ngay_sinh) <= trunc(lst.ngay_tiem)
                     AND EXTRACT(YEAR FROM d.ngay_sinh) >= :p_nam - 1
