@@ -139,6 +139,7 @@ namespace Business.Business
             listDoiTuongTiem = Query<DoiTuongTiem>(sqlGetDoiTuongTiem, parameters, (System.Data.IDbTransaction)null, true, (System.Int32?)null, (System.Data.CommandType?)CommandType.Text).ToList();
             List<DoiTuongTiem> listDoiTuong = new List<DoiTuongTiem>();
             DoiTuongTiem DoiTuong_Temp = new DoiTuongTiem();
+            DateTime? ngayTiemMui2_Temp = null;
             // Folds the rows for each person into one DoiTuongTiem, filling VNNB1 to VNNB3 from
             // the dose order number STT.
             listDoiTuongTiem.ForEach(e =>
@@ -146,7 +147,6 @@ namespace Business.Business
                 DateTime ngayTiemTemp = (DateTime)(e.NGAY_TIEM);
                 // The time part is dropped so the day differences below count whole calendar days.
                 DateTime ngayTiemTempNoTime = new DateTime(ngayTiemTemp.Year, ngayTiemTemp.Month, ngayTiemTemp.Day);
-                DateTime? ngayTiemMui2_Temp = null;
                 // Rows arrive sorted by doi_tuong_id, so a change of ID means the previous person
                 // is complete and is flushed to the result. This grouping breaks if the ORDER BY
                 // below is changed.
@@ -161,6 +161,7 @@ namespace Business.Business
                     DoiTuong_Temp.DOI_TUONG_ID = e.DOI_TUONG_ID;
                     DoiTuong_Temp.NGAY_SINH = e.NGAY_SINH;
                     DoiTuong_Temp.HO_TEN = e.HO_TEN;
+                    ngayTiemMui2_Temp = null;
                 }
 
                 if (e.STT == 1)
@@ -191,9 +192,8 @@ namespace Business.Business
                 }
                 else if (DoiTuong_Temp.VNNB3 == null && e.STT == 3)
                 {
-                    // ngayTiemMui2_Temp is declared inside the lambda and reset to null on every
-                    // row, so on a dose-3 row it is always null and this test always passes. The
-                    // one-year gap from dose 2 is therefore never applied.
+                    // ngayTiemMui2_Temp keeps the dose-2 date of the current person and is reset
+                    // when a new person starts, so dose 3 needs a one-year gap from dose 2.
                     if (ngayTiemMui2_Temp == null || (ngayTiemTempNoTime - ((DateTime)ngayTiemMui2_Temp).AddYears(1)).Days >= 0)
                     {
                         // Dose 3 uses a narrower birth-year window than doses 1 and 2 because its
@@ -206,8 +206,12 @@ namespace Business.Business
                     }
                 }
             });
-            // The last person built in the loop is never added here, so the final group is left
-            // out of the result. An empty query result gives an empty list.
+            // The last person built in the loop is added here. An empty query result gives an
+            // empty list.
+            if (DoiTuong_Temp.DOI_TUONG_ID != 0)
+            {
+                listDoiTuong.Add(DoiTuong_Temp);
+            }
             return listDoiTuong;
         }
 
