@@ -23,8 +23,8 @@ namespace Business.Business
 
             // Plain JOINs to the province, district and commune tables, for both the residence and
             // the registration address, drop any child whose ids don't match. Only the hamlet
-            // joins are LEFT and can come back null. Multiple rows in DOI_TUONG_NGUNG_THEO_DOI for
-            // a child multiply its dose rows, and differing reasons split it into separate groups.
+            // joins are LEFT and can come back null. Only one active row in DOI_TUONG_NGUNG_THEO_DOI
+            // is joined per child, so it never multiplies the dose rows.
             string sql = @"SELECT INITCAP(d.HO_TEN) AS HO_TEN,
                                   d.MA_DOI_TUONG,
                                   d.NGAY_SINH,
@@ -73,7 +73,8 @@ namespace Business.Business
                                   dtntd.ly_do AS LY_DO_NGUNG_THEO_DOI
                                 FROM DOI_TUONG_2 d
 
-                                LEFT JOIN  DOI_TUONG_NGUNG_THEO_DOI  dtntd ON dtntd.doi_tuong_id = d.doi_tuong_2_id
+                                LEFT JOIN  (SELECT doi_tuong_id, ly_do, ROW_NUMBER() OVER (PARTITION BY doi_tuong_id ORDER BY ID) AS rn
+                                            FROM DOI_TUONG_NGUNG_THEO_DOI WHERE TRANG_THAI = 1)  dtntd ON dtntd.doi_tuong_id = d.doi_tuong_2_id AND dtntd.rn = 1
 
                                 LEFT JOIN LICH_SU_TIEM_2 l  ON d.DOI_TUONG_2_ID = l.DOI_TUONG_ID
                                 LEFT JOIN LICH_SU_DPT_VGB_HIB ls_dpt   ON l.LICH_SU_TIEM_ID = ls_dpt.LICH_SU_TIEM_ID
