@@ -12,8 +12,8 @@ namespace Business.Business
         #region Báo cáo 34 Mẫu 1
         /// <summary>
         /// Returns one row per person with a dose date in the range, each column holding a dose
-        /// date picked out by vaccine and dose order. An empty list comes back both when nothing
-        /// matches and when the query throws.
+        /// date picked out by vaccine and dose order. An empty list comes back when nothing
+        /// matches; a query error is passed on to the caller.
         /// </summary>
         public async Task<List<DanhSachDoiTuongBaoCaoTT34>> LayDanhSachMuiTiemTrenDiaBan_TT34_Mau1_Async(CommonBusiness.BaoCaoSearchBO searchBO, CommonBusiness.UserInfoBO userInfo)
         {
@@ -137,10 +137,10 @@ namespace Business.Business
             }
             catch (Exception e)
             {
-                // The exception is only written to the console and then swallowed. lstData is
-                // still the empty list created above, so the caller receives an empty result.
+                // The exception is written to the console and then passed on to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
             finally
             {
@@ -287,11 +287,11 @@ namespace Business.Business
             }
             catch (Exception e)
             {
-                // Unlike the first method, this path returns a new empty list explicitly, but the
-                // caller sees the same empty result.
+                // As in the first method, the exception is written to the console and passed on
+                // to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
-                return new List<DanhSachDoiTuongBaoCaoTT34>();
+                throw;
             }
             finally
             {
@@ -329,9 +329,9 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
-                // A failure yields an empty facility list, which the caller cannot tell apart from
-                // an area with no facilities.
-                return new List<DanhSachCoSo>();
+                // A failure is passed on to the caller, so it is not mistaken for an area with
+                // no facilities.
+                throw;
             }
             finally
             {
@@ -446,9 +446,10 @@ namespace Business.Business
             }
             catch (Exception e)
             {
-                // The error is swallowed and the empty lstData created above is returned.
+                // The error is written to the console and passed on to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
             finally
             {
