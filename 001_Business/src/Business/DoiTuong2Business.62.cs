@@ -118,15 +118,14 @@ namespace Business.Business
             try
             {
                 // The 360 is the command timeout in seconds. On any exception the error is written
-                // to the console and an empty list is returned, so callers cannot tell a failure
-                // from a period with no data.
+                // to the console and rethrown to the caller.
                 query = Query<DanhSachDoiTuongBaoCaoTT34Mau2>(sql, param, null, true, 360, CommandType.Text).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<DanhSachDoiTuongBaoCaoTT34Mau2>();
+                throw;
             }
             return query;
         }
@@ -206,14 +205,14 @@ namespace Business.Business
             var query = new List<DanhSachDoiTuongBaoCaoTT34Mau3>();
             try
             {
-                // On failure the exception is only written to the console. query still holds the
-                // empty list it started with, so an empty result is returned.
+                // On failure the exception is written to the console and rethrown to the caller.
                 query = Query<DanhSachDoiTuongBaoCaoTT34Mau3>(sql, param, null, true, 360, CommandType.Text).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return query;
         }
@@ -292,15 +291,15 @@ namespace Business.Business
             var query = new List<DanhSachDoiTuongBaoCaoTT34Mau3>();
             try
             {
-                // On any exception an empty list is returned after the error is written to the
-                // console.
+                // On any exception the error is written to the console and rethrown to the
+                // caller.
                 query = Query<DanhSachDoiTuongBaoCaoTT34Mau3>(sql, param, null, true, 360, CommandType.Text).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine($"Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<DanhSachDoiTuongBaoCaoTT34Mau3>();
+                throw;
             }
             return query;
         }
