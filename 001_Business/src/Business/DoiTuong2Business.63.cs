@@ -364,10 +364,10 @@ namespace Business.Business
             var result = new List<DanhSachDoiTuongBC0203>();
 
             // Rows are merged per child by value, not by doi_tuong_id. Two children whose
-            // displayed fields all match fall into one group. One child split across a
-            // quanly_vanglai 0 and a quanly_vanglai 1 row becomes two output entries.
+            // displayed fields all match fall into one group. Rows of one child with
+            // quanly_vanglai 0 and 1 stay in one entry, which takes the highest value.
             foreach (var group in Query<DanhSachDoiTuongBC0203>(string_sql, dyParams).ToList()
-                .GroupBy(z => new { z.ho_ten, z.ma_doi_tuong, z.ngay_sinh, z.gioi_tinh, z.ho_ten_me, z.ho_ten_bo, z.ho_ten_nguoi_bao_ho, z.dien_thoai_me, z.dien_thoai_bo, z.dien_thoai_nguoi_bao_ho, z.nguoi_cham_soc, z.dia_chi_dang_ky, z.ten_tinh_dang_ky, z.ten_huyen_dang_ky, z.ten_xa_dang_ky, z.ten_thon_ap_dang_ky, z.ten_dan_toc, z.quanly_vanglai, z.ngung_theo_doi, z.is_active }))
+                .GroupBy(z => new { z.ho_ten, z.ma_doi_tuong, z.ngay_sinh, z.gioi_tinh, z.ho_ten_me, z.ho_ten_bo, z.ho_ten_nguoi_bao_ho, z.dien_thoai_me, z.dien_thoai_bo, z.dien_thoai_nguoi_bao_ho, z.nguoi_cham_soc, z.dia_chi_dang_ky, z.ten_tinh_dang_ky, z.ten_huyen_dang_ky, z.ten_xa_dang_ky, z.ten_thon_ap_dang_ky, z.ten_dan_toc, z.ngung_theo_doi, z.is_active }))
             {
                 //Tao doi tuong
                 var dtuongBC0203_TH = new DanhSachDoiTuongBC0203()
@@ -389,7 +389,7 @@ namespace Business.Business
                     ten_xa_dang_ky = group.Key.ten_xa_dang_ky,
                     ten_thon_ap_dang_ky = group.Key.ten_thon_ap_dang_ky,
                     ten_dan_toc = group.Key.ten_dan_toc,
-                    quanly_vanglai = group.Key.quanly_vanglai,
+                    quanly_vanglai = group.Max(z => z.quanly_vanglai),
                     ngung_theo_doi = group.Key.ngung_theo_doi,
                     is_active = group.Key.is_active,
                 };
