@@ -197,6 +197,7 @@ namespace Business.Business
                                                                                                                   + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.DANG_THEO_DOI)))
                                                                                                                   + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
                                                                                                                   ))
+                                                                         || +q.Term(t => t.Field(f => f.IS_ACTIVE).Value((int)LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.DANG_THEO_DOI))
                                                                          +q.Nested(n => n.Path(p => p.LICH_SU_MANG_THAI).Query(nq => nq
                                                                                                                   + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.TRE_CHET)))
                                                                                                                   + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
@@ -206,7 +207,8 @@ namespace Business.Business
                                                                                                                  + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.CHO_NHAP_THONG_TIN)))
                                                                                                                  + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
                                                                                                                  ))
-                                                                          )))
+                                                                          ))
+                                                                         + q.DateRange(m => m.Field(f => f.NGAY_SINH).GreaterThanOrEquals(dtTuNgay).LessThan(dtDenNgay)))
                                                                          .Sort(o => o.Descending(f => f.NGAY_SINH)
                                                                                          .Descending(f => f.DOI_TUONG_2_ID)
                                                                              )
@@ -273,14 +275,14 @@ namespace Business.Business
             if (searchOject.NGAY_SINH_TU_NGAY != null && searchOject.NGAY_SINH_TU_NGAY != "")
             {
                 DateTime.TryParseExact(searchOject.NGAY_SINH_TU_NGAY, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out DateTime dateValue);
-                // Both bounds are cut to midnight. Combined with LessThan below, the end date
-                // itself is excluded.
+                // The start bound is cut to midnight and the end bound moves to the next midnight.
+                // Combined with LessThan below, the end date itself is included.
                 dtTuNgay = dateValue.Date;
             }
             if (searchOject.NGAY_SINH_TOI_NGAY != null && searchOject.NGAY_SINH_TOI_NGAY != "")
             {
                 DateTime.TryParseExact(searchOject.NGAY_SINH_TOI_NGAY, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out DateTime dateValue);
-                dtDenNgay = dateValue.Date;
+                dtDenNgay = dateValue.Date.AddDays(1);
             }
 
             var connectElasticss = Functions.GetElasticClient("BabyCareConnection");
@@ -295,7 +297,7 @@ namespace Business.Business
                                                                                                                  + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.DANG_THEO_DOI)))
                                                                                                                  + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
                                                                                                                  ))
-                                                                                  + (+q.Term(t => t.Field(f => f.IS_ACTIVE).Value((int)DANG_THEO_DOI.DA_NHAP_THONG_TIN))
+                                                                                  || (+q.Term(t => t.Field(f => f.IS_ACTIVE).Value((int)DANG_THEO_DOI.DA_NHAP_THONG_TIN))
                                                                                   + q.Nested(n => n.Path(p => p.LICH_SU_MANG_THAI).Query(nq => nq
                                                                                                                  + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.TRE_CHET)))
                                                                                                                  + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
@@ -305,7 +307,7 @@ namespace Business.Business
                                                                                                                  + (nq.Term(f => f.Field(x => x.LICH_SU_MANG_THAI.First().TRANG_THAI).Value(LICH_SU_MANG_THAI.TRANG_THAI_THEO_DOI.CHO_NHAP_THONG_TIN)))
                                                                                                                  + nq.Exists(e => e.Field(x => x.LICH_SU_MANG_THAI.First().NGAY_SINH_EM_BE))
                                                                                                                  ))
-                                                                                   ))
+                                                                                   )))
                                                                          + q.DateRange(m => m.Field(f => f.NGAY_SINH).GreaterThanOrEquals(dtTuNgay).LessThan(dtDenNgay))
                                                                          + q.Match(m => m.Field(f => f.TEN_TRE).Query(searchOject.TEN_TRE != "null" ? searchOject.TEN_TRE : ""))
                                                                          + q.Match(m => m.Field(f => f.TEN_NGUOI_THAN).Query(searchOject.TEN_NGUOI_THAN))
@@ -315,7 +317,7 @@ namespace Business.Business
                                                                          + q.Term(t => t.Field(f => f.HUYEN_ID).Value(searchOject.HUYEN_ID))
                                                                          + q.Term(t => t.Field(f => f.XA_ID).Value(searchOject.XA_ID))
                                                                          + q.Term(t => t.Field(f => f.THON_ID).Value(searchOject.THON_ID))
-                                                                        ))
+                                                                        )
                                                                          .Sort(o => o.Descending(f => f.NGAY_SINH)
                                                                                          .Descending(f => f.DOI_TUONG_2_ID)
                                                                              )
