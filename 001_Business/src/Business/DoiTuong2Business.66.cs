@@ -99,17 +99,17 @@ namespace Business.Business
                 // parsed value has unspecified kind, so ToUniversalTime treats it as server local
                 // time.
                 DateTime ngaySinhTuNgay = DateTime.ParseExact(NGAY_SINH_TU_NGAY, "dd/MM/yyyy", null).ToUniversalTime();
-                // GreaterThan is exclusive, so a child born exactly at this instant is not
+                // GreaterThanOrEquals is inclusive, so a child born exactly at this instant is
                 // returned.
-                query = query && new QueryContainerDescriptor<DoiTuongBO>().DateRange(c => c.Field(n => n.NGAY_SINH).GreaterThan(ngaySinhTuNgay));
+                query = query && new QueryContainerDescriptor<DoiTuongBO>().DateRange(c => c.Field(n => n.NGAY_SINH).GreaterThanOrEquals(ngaySinhTuNgay));
             }
 
             // Tim kiem theo ngay sinh toi ngay
             if (!string.IsNullOrEmpty(NGAY_SINH_TOI_NGAY))
             {
                 DateTime ngaySinhToiNgay = DateTime.ParseExact(NGAY_SINH_TOI_NGAY, "dd/MM/yyyy", null).ToUniversalTime();
-                // LessThan is exclusive too, so births at the upper instant are excluded.
-                query = query && new QueryContainerDescriptor<DoiTuongBO>().DateRange(c => c.Field(n => n.NGAY_SINH).LessThan(ngaySinhToiNgay));
+                // LessThanOrEquals is inclusive too, so births at the upper instant are included.
+                query = query && new QueryContainerDescriptor<DoiTuongBO>().DateRange(c => c.Field(n => n.NGAY_SINH).LessThanOrEquals(ngaySinhToiNgay));
             }
 
             // Tim kiem theo ma tre
@@ -155,7 +155,7 @@ namespace Business.Business
                  .TypeName(CommonConstants.ElasticsearchType));
             ElasticClient client = new ElasticClient(connectionSettings);
             // No size is set, so Elasticsearch returns only its default page of hits.
-            // NGAY_SINH.Value throws if a hit has no birth date.
+            // A hit with no birth date gets a null NGAY_SINH.
             var rs = client.Search<DoiTuongBO>(s => s
                 .Query(c => query)
                 ).Documents.Select(d => new DoiTuongNBSBO()
@@ -163,7 +163,7 @@ namespace Business.Business
                     DOI_TUONG_2_ID = d.DOI_TUONG_2_ID,
                     HO_TEN = d.HO_TEN,
                     MA_DOI_TUONG = d.MA_DOI_TUONG,
-                    NGAY_SINH = d.NGAY_SINH.Value.ToLocalTime().ToString("dd/MM/yyyy"),
+                    NGAY_SINH = d.NGAY_SINH.HasValue ? d.NGAY_SINH.Value.ToLocalTime().ToString("dd/MM/yyyy") : null,
                     TEN_ME = d.TEN_ME,
                     DIEN_THOAI_ME = d.DIEN_THOAI_ME,
                     DIA_CHI_DANG_KY = GetDiaChiDangKy(d)
