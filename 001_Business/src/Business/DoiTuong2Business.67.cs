@@ -324,10 +324,9 @@ namespace Business.Business
                       .Scroll("3m")
                   );
 
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && searchBO.LaNguoiLon == true && !string.IsNullOrWhiteSpace(searchBO.TenDoiTuong))
             {
-                // Second pass, for adults only: gender plus exact name, regardless of the age
-                // group found in the first pass.
+                // Second pass, for adult searches with a name: gender plus exact name.
                 response = client.Search<DoiTuongCovidBO>(s => s.Query(q =>
                 {
                     var query = q.MatchAll() && q.
@@ -356,7 +355,7 @@ namespace Business.Business
           );
             }
 
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && !string.IsNullOrWhiteSpace(searchBO.SoDienThoai))
             {
                 // Third pass, for adults only: phone number alone. It uses match, not term, so
                 // analysed text can match.
@@ -385,7 +384,7 @@ namespace Business.Business
           );
             }
 
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && !string.IsNullOrWhiteSpace(searchBO.theBHYT) && searchBO.theBHYT.Trim() != "DN")
             {
                 // Fourth pass, for adults only: insurance card alone, using match.
                 response = client.Search<DoiTuongCovidBO>(s => s.Query(q =>
@@ -413,7 +412,7 @@ namespace Business.Business
               .Scroll("3m")
           );
             }
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && (!string.IsNullOrWhiteSpace(searchBO.NgaySinh) || !string.IsNullOrWhiteSpace(searchBO.MaDinhDanh)))
             {
                 // Fifth pass, for non-adults: birth date, gender and ID code together.
                 response = client.Search<DoiTuongCovidBO>(s => s.Query(q =>
@@ -455,16 +454,19 @@ namespace Business.Business
           );
             }
 
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && !string.IsNullOrWhiteSpace(searchBO.NgaySinh))
             {
-                // Sixth pass, for non-adults: gender alone. It can return a large share of the
-                // index, and the scroll below collects all of it.
+                // Sixth pass, for non-adults: gender and birth date together.
                 response = client.Search<DoiTuongCovidBO>(s => s.Query(q =>
                 {
                     var query = q.MatchAll() && q.
                                 Match(m => m
                                     .Field(f => f.LA_NGUOI_LON)
                                     .Query(false.ToString())
+                                );
+                    query = query && q.Match(m => m
+                                    .Field(f => f.NGAY_SINH)
+                                    .Query(DateTimeUtil.FromStringToDateTime(searchBO.NgaySinh, "yyyyMMdd").ToStringWithFormat("dd/MM/yyyy"))
                                 );
 
 
@@ -481,10 +483,10 @@ namespace Business.Business
           );
             }
 
-            if (response.Hits.Count == 0)
+            if (response.Hits.Count == 0 && !string.IsNullOrWhiteSpace(searchBO.NgaySinh))
             {
-                // Last pass, for non-adults: birth date alone. It runs only when gender alone
-                // found nothing.
+                // Last pass, for non-adults: birth date alone. It runs only when the earlier
+                // passes found nothing.
                 response = client.Search<DoiTuongCovidBO>(s => s.Query(q =>
                 {
                     var query = q.MatchAll() && q.
