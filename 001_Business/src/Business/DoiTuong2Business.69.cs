@@ -81,7 +81,7 @@ namespace Business.Business
                 var doiTuong = await _doiTuong2Reponsitory.GetAyncByIdDoiTuong(doiTuongBO.DOI_TUONG_ID);
                 if (doiTuong == null) return;
                 // Existing unaccented names are kept; only empty ones are derived from HO_TEN.
-                if (string.IsNullOrEmpty(doiTuong.TEN_KHONG_DAU))
+                if (string.IsNullOrEmpty(doiTuong.TEN_KHONG_DAU) && doiTuong.HO_TEN != null)
                     doiTuong.TEN_KHONG_DAU = SharedClasses.ConvertToUnSign(doiTuong.HO_TEN.ToLower(), true);
                 // This runs after the line above on purpose: the joined unaccented name is built
                 // from TEN_KHONG_DAU, so that field must be filled first. It is skipped when both
