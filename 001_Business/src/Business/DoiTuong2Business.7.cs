@@ -262,7 +262,7 @@ namespace Business.Business
                                     {
                                         item.OPV_3 = ls.NGAY_TIEM;
                                         item.OPV_3_TRANG_THAI = ls.TRANG_THAI_MUI_TIEM;
-                                        item.NOI_TIEM_OPV2 = ls.NOI_TIEM;
+                                        item.NOI_TIEM_OPV3 = ls.NOI_TIEM;
                                     }
                                     break;
                                 case (int)Constant.VACXIN_ID.SOI:
