@@ -433,11 +433,10 @@ namespace Business.Business
             {
                 isUpdateDoiTuong = true;
                 TinhBusiness tinhBusiness = new TinhBusiness(context);
-                // The stored registration IDs are cast and read without null checks. A subject
-                // without a registration province, or input without one, makes this throw after
-                // earlier audit entries have already been saved.
-                string oldValue = tinhBusiness.GetTenTinhByTinhID((int)docObject.TINH_DANG_KY_ID);
-                string newValue = tinhBusiness.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value);
+                // The registration province ID is nullable. A null side is logged as string.Empty
+                // rather than being looked up.
+                string oldValue = (docObject.TINH_DANG_KY_ID != null) ? tinhBusiness.GetTenTinhByTinhID((int)docObject.TINH_DANG_KY_ID) : string.Empty;
+                string newValue = (doiTuongBO.TinhDangKyId != null) ? tinhBusiness.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value) : string.Empty;
                 MongoDbRepository<DATA_AUDIT> mongo = new MongoDbRepository<DATA_AUDIT>();
                 var auditLog = new DATA_AUDIT
                 {
@@ -459,8 +458,8 @@ namespace Business.Business
             {
                 isUpdateDoiTuong = true;
                 HuyenBusiness huyenBusiness = new HuyenBusiness(context);
-                string oldValue = huyenBusiness.GetTenHuyenByHuyenID((int)docObject.HUYEN_DANG_KY_ID);
-                string newValue = huyenBusiness.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value);
+                string oldValue = (docObject.HUYEN_DANG_KY_ID != null) ? huyenBusiness.GetTenHuyenByHuyenID((int)docObject.HUYEN_DANG_KY_ID) : string.Empty;
+                string newValue = (doiTuongBO.HuyenDangKyId != null) ? huyenBusiness.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value) : string.Empty;
                 MongoDbRepository<DATA_AUDIT> mongo = new MongoDbRepository<DATA_AUDIT>();
                 var auditLog = new DATA_AUDIT
                 {
@@ -482,8 +481,8 @@ namespace Business.Business
             {
                 isUpdateDoiTuong = true;
                 XaBusiness xaBusiness = new XaBusiness(context);
-                string oldValue = xaBusiness.GetTenXaByXaID((int)docObject.XA_DANG_KY_ID);
-                string newValue = xaBusiness.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value);
+                string oldValue = (docObject.XA_DANG_KY_ID != null) ? xaBusiness.GetTenXaByXaID((int)docObject.XA_DANG_KY_ID) : string.Empty;
+                string newValue = (doiTuongBO.XaDangKyId != null) ? xaBusiness.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value) : string.Empty;
                 MongoDbRepository<DATA_AUDIT> mongo = new MongoDbRepository<DATA_AUDIT>();
                 var auditLog = new DATA_AUDIT
                 {
