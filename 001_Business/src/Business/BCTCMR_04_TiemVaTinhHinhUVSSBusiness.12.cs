@@ -249,8 +249,8 @@ namespace Business.Business
             param.Add("P_XA_ID", SearchParam.XaId);
             param.Add("P_VUNG_MIEN_ID", SearchParam.VungMienId);
             var dataQuery = Query<CommonBusiness.SoTiemUonVanA23PhuNuBO>(sql, param).ToList();
-            // TINH_TRANG_MANG_THAI is part of the key, so if a woman's doses link to different
-            // pregnancies she may show up on more than one line.
+            // TINH_TRANG_MANG_THAI varies with each dose's pregnancy, so it is left out of the key
+            // and taken as set when any of her rows sets it.
             var dataGroup = from d in dataQuery
                             group d by new
                             {
@@ -266,8 +266,7 @@ namespace Business.Business
                                 d.TEN_HUYEN,
                                 d.TEN_XA,
                                 d.TEN_THON_AP,
-                                d.DAN_TOC,
-                                d.TINH_TRANG_MANG_THAI
+                                d.DAN_TOC
                             };
 
             foreach (var d in dataGroup)
@@ -287,7 +286,7 @@ namespace Business.Business
                     TEN_XA = d.Key.TEN_XA,
                     TEN_THON_AP = d.Key.TEN_THON_AP,
                     DAN_TOC = d.Key.DAN_TOC,
-                    TINH_TRANG_MANG_THAI = d.Key.TINH_TRANG_MANG_THAI
+                    TINH_TRANG_MANG_THAI = d.Max(z => z.TINH_TRANG_MANG_THAI)
                 };
                 // When more than one row has the same dose number, the last one wins.
                 // LAN_MANG_THAI comes from whichever dose was processed last. Any number of 5 or

@@ -657,7 +657,7 @@ namespace Business.Business
 
             List<SoTiemUonVanA23PhuNuBO> result = Query<SoTiemUonVanA23PhuNuBO>(query, param: p).ToList();
             //0Trường hợp nhiều viên chức ql cùng quản lý 1 đối tượng
-            foreach (var re in result.GroupBy(z=>new {z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA,z.TEN_THON_AP,z.DAN_TOC,z.TINH_TRANG_MANG_THAI}))
+            foreach (var re in result.GroupBy(z=>new {z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA,z.TEN_THON_AP,z.DAN_TOC}))
             {
                 var re2 = new SoTiemUonVanA23PhuNuBO
                 {
@@ -673,7 +673,7 @@ namespace Business.Business
                     TEN_XA = re.Key.TEN_XA,
                     TEN_THON_AP = re.Key.TEN_THON_AP,
                     DAN_TOC = re.Key.DAN_TOC,
-                    TINH_TRANG_MANG_THAI = re.Key.TINH_TRANG_MANG_THAI
+                    TINH_TRANG_MANG_THAI = re.Max(z => z.TINH_TRANG_MANG_THAI)
                 };
                 // Rows arrive without ORDER BY. When several doses share a number, the last one
                 // read wins, and LAN_MANG_THAI comes from whichever dose was processed last.
@@ -1187,7 +1187,7 @@ namespace Business.Business
             // same as the other overload.
             List<SoTiemUonVanA23PhuNuBO> result = Query<SoTiemUonVanA23PhuNuBO>(query, cnn.NIIS_VALUE,param: p).ToList();
             //0Trường hợp nhiều viên chức ql cùng quản lý 1 đối tượng
-            foreach (var re in result.GroupBy(z=>new {z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA,z.TEN_THON_AP,z.DAN_TOC,z.TINH_TRANG_MANG_THAI}))
+            foreach (var re in result.GroupBy(z=>new {z.QUAN_LY, z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.SO_DIEN_THOAI, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA,z.TEN_THON_AP,z.DAN_TOC}))
             {
                 var re2 = new SoTiemUonVanA23PhuNuBO
                 {
@@ -1203,7 +1203,7 @@ namespace Business.Business
                     TEN_XA = re.Key.TEN_XA,
                     TEN_THON_AP = re.Key.TEN_THON_AP,
                     DAN_TOC = re.Key.DAN_TOC,
-                    TINH_TRANG_MANG_THAI = re.Key.TINH_TRANG_MANG_THAI
+                    TINH_TRANG_MANG_THAI = re.Max(z => z.TINH_TRANG_MANG_THAI)
                 };
                 // Last row read wins for repeated dose numbers, as in the other overload.
                 foreach (var re1 in re)
