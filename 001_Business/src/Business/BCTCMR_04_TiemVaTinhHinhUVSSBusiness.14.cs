@@ -104,10 +104,11 @@ namespace Business.Business
                 }
             }
 
-            // Pn_Temp1 holds women with a pregnancy that overlaps the period. The pregnancy must
-            // start no more than 280 days before TuNgay and no later than the end of ToiNgay. The
-            // baby must not have been born before TuNgay, or the birth date must still be empty.
-            // For example, TuNgay 01/01/2020 accepts pregnancy start dates from 27/03/2019 onward.
+            // Pn_Temp1 holds the women in scope; Loai_Dl is 1 when a pregnancy overlaps the period,
+            // else 2 when aged 15 to 35. The pregnancy must start no more than 280 days before
+            // TuNgay and no later than the end of ToiNgay, and the baby must not have been born
+            // before TuNgay, or the birth date must still be empty. For example, TuNgay 01/01/2020
+            // accepts pregnancy start dates from 27/03/2019 onward.
             string cols = @"
             WITH COSO_TEMPT AS
               ("+ softQuery + @"
@@ -130,18 +131,18 @@ namespace Business.Business
                           ELSE 0
                         END Loai_Dl
                       FROM Doi_Tuong_2 Dt
-                      JOIN Lich_Su_Mang_Thai Lsmt
+                      LEFT JOIN Lich_Su_Mang_Thai Lsmt
                       ON Dt.Doi_Tuong_2_Id         = Lsmt.Doi_Tuong_Id
-                      WHERE Dt.Gioi_Tinh           = 1" + (SearchParam.XaId > 0 || SearchParam.CapId >= 2 ? "   AND Dt.TINH_ID            = :P_TINH_ID" : "") + @"
-                      AND EXISTS
-                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
-                        )
-                      AND Dt.Is_Active = 0
                       AND Lsmt.Is_Active           = 0
                       AND ((Lsmt.Ngay_Mang_Thai)  >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY')  - 280)
                       AND (Lsmt.Ngay_Mang_Thai)    < (To_Date(:p_Toi_Ngay, 'DD/MM/YYYY') + INTERVAL '1' DAY))
                       AND ((Lsmt.Ngay_Sinh_Em_Be) >= (To_Date(:p_Tu_Ngay, 'DD/MM/YYYY'))
                       OR (Lsmt.Ngay_Sinh_Em_Be)   IS NULL)
+                      WHERE Dt.Gioi_Tinh           = 1" + (SearchParam.XaId > 0 || SearchParam.CapId >= 2 ? "   AND Dt.TINH_ID            = :P_TINH_ID" : "") + @"
+                      AND EXISTS
+                        (SELECT Coso_Id FROM Coso_Tempt cs WHERE cs.Coso_Id = Dt.Co_So_Id
+                        )
+                      AND Dt.Is_Active = 0
               ),
             ";
             // LoaiSoLieu 1 counts women registered at facilities in scope, wherever their dose was
