@@ -163,12 +163,15 @@ namespace Business.Business
 
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 // CAP_ID 0 lists every active province. Level 1 narrows provinces to one
-                // VUNG_MIEN. Levels 2 to 4 also add CO_SO_TIEM_CHUNG_tbl, filtered to the chosen
-                // province, district or commune.
+                // VUNG_MIEN. Every level also adds CO_SO_TIEM_CHUNG_tbl, filtered to the chosen
+                // region, province, district or commune.
                 if (SearchParam.CAP_ID == 0)
                 {
                     // Each CTE fragment ends in a comma because the next CTE is concatenated right
                     // after it.
+                    TABLE_COSO = @"CO_SO_TIEM_CHUNG_tbl AS
+                                  ( SELECT COSO_ID FROM COSOTIEMCHUNG WHERE IS_ACTIVE =0
+                                                                                          ),";
                     TABLE_NAMEs = @"TINH_HUYEN_XA_tbl AS (
 		                                    SELECT TINH_ID, TENTINH FROM TINH WHERE IS_ACTIVE = 0
 	                                    ),";
@@ -176,10 +179,14 @@ namespace Business.Business
                 }
                 else if (SearchParam.CAP_ID == 1)
                 {
+                    TABLE_COSO = @"CO_SO_TIEM_CHUNG_tbl AS
+                                  ( SELECT COSO_ID FROM COSOTIEMCHUNG WHERE IS_ACTIVE =0 AND TINH_ID IN (SELECT TINH_ID FROM TINH WHERE IS_ACTIVE = 0 AND VUNG_MIEN = :VUNG_MIEN_ID_CS)
+                                                                                          ),";
                     TABLE_NAMEs = @"TINH_HUYEN_XA_tbl AS (
 		                                    SELECT TINH_ID, TENTINH FROM TINH WHERE IS_ACTIVE = 0 AND VUNG_MIEN = :VUNG_MIEN_ID
 	                                    ),";
                     cap_table = "TINH_ID ";
+                    parameters.Add(new OracleParameter("VUNG_MIEN_ID_CS", SearchParam.VUNG_MIEN_ID));
                     parameters.Add(new OracleParameter("VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID));
                 }
                 else if (SearchParam.CAP_ID == 2)
