@@ -22,7 +22,7 @@ namespace Business.CommonBusiness
             // sites only through cs_temp, so this choice sets which sites the report covers.
             string filter_coSo = "";
             // A specific site takes precedence over the level check. The site id is compared
-            // against XA_ID, and XA_ID is returned as ID, so output rows are keyed and joined by
+            // against COSO_ID, and XA_ID is returned as ID, so output rows are keyed and joined by
             // that column.
             if (SearchParam.CoSoId > 0)
             {
@@ -33,7 +33,7 @@ namespace Business.CommonBusiness
                                 XA_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
-                              AND COSOTIEMCHUNG.XA_ID = :P_COSO_ID";
+                              AND COSOTIEMCHUNG.COSO_ID = :P_COSO_ID";
             }
             else if (SearchParam.CapId == 3)
             {

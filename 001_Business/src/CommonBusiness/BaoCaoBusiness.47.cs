@@ -223,14 +223,14 @@ namespace Business.CommonBusiness
             // A positive CoSoId takes priority over CapId.
             if(SearchParam.CoSoId > 0)
             {
-                // Selects active sites whose XA_ID equals the CoSoId value. XA_ID is returned as
+                // Selects the active site whose COSO_ID equals the CoSoId value. XA_ID is returned as
                 // ID, and that is the key the result rows carry.
                 queryGocCS = @"SELECT COSO_ID,
                                 TENCOSO,   
                                 XA_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
-                              AND COSOTIEMCHUNG.XA_ID = :P_COSO_ID";
+                              AND COSOTIEMCHUNG.COSO_ID = :P_COSO_ID";
             } 
             else if(SearchParam.CapId == 3)
             {
