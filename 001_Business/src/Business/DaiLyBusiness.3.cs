@@ -257,10 +257,10 @@ namespace Business.Business
             sqlQuery.Append("ON u.DM_NGUOIDUNG_ID = dvdk.NGUOI_TAO ");
             sqlQuery.Append("JOIN COSOTIEMCHUNG c ");
             sqlQuery.Append("ON c.COSO_ID = u.COSO_ID ");
-            sqlQuery.Append("LEFT JOIN DAI_LY dl ");
-            // LEFT JOIN with the active flag in the ON clause keeps facilities that have no active
-            // agent.
-            sqlQuery.Append("ON c.COSO_ID = dl.CO_SO_ID AND dl.IS_ACTIVE = 0 ");
+            // Distinct facility ids, so a facility with several active agents still counts each
+            // registration once; the LEFT JOIN keeps facilities that have no active agent.
+            sqlQuery.Append("LEFT JOIN (SELECT DISTINCT CO_SO_ID FROM DAI_LY WHERE IS_ACTIVE = 0) dl ");
+            sqlQuery.Append("ON c.COSO_ID = dl.CO_SO_ID ");
             sqlQuery.Append("JOIN TINH t  ON c.TINH_ID = t.TINH_ID ");
             sqlQuery.Append("LEFT JOIN HUYEN h  ON c.HUYEN_ID = h.HUYEN_ID ");
             sqlQuery.Append("LEFT JOIN XA x  ON c.XA_ID = x.XA_ID ");
