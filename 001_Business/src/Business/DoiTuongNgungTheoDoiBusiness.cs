@@ -42,16 +42,16 @@ namespace Business.Business
 
             if (!string.IsNullOrEmpty(SearchParams.TEN_CONG_TY))
             {
-                // INSTR is case-sensitive and the term is lowercased, so a match needs
-                // TEN_CONG_TY_EN to hold lowercase text.
+                // INSTR is case-sensitive; the term is lowercased and unaccented the same way as
+                // the stored TEN_CONG_TY_EN.
                 strSql.Append(" AND INSTR(TEN_CONG_TY_EN,:pTEN_CONG_TY) > 0 ");
-                parameters.Add(new OracleParameter("pTEN_CONG_TY", SearchParams.TEN_CONG_TY.Trim().ToLower()));
+                parameters.Add(new OracleParameter("pTEN_CONG_TY", CommonHelper.CommonConvert.ConvertToUnSign(SearchParams.TEN_CONG_TY.Trim().ToLower())));
             }
 
             if (!string.IsNullOrEmpty(SearchParams.TEN_PHAN_MEM))
             {
                 strSql.Append(" AND INSTR(TEN_PHAN_MEM_EN,:pTEN_PHAN_MEM) > 0 ");
-                parameters.Add(new OracleParameter("pTEN_PHAN_MEM", SearchParams.TEN_PHAN_MEM.Trim().ToLower()));
+                parameters.Add(new OracleParameter("pTEN_PHAN_MEM", CommonHelper.CommonConvert.ConvertToUnSign(SearchParams.TEN_PHAN_MEM.Trim().ToLower())));
             }
 
             // -1 means any status; every other value filters on TRANG_THAI.
