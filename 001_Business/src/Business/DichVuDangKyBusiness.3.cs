@@ -284,7 +284,7 @@ namespace Business.Business
                 // days. For example, a child born on the 10th with age 2 and unit 1 is reminded on
                 // the 10th two months later.
                 var thongTinNhacLichQuery = @"SELECT dvdk.DOI_TUONG_ID,
-                                               dvdk.DIEN_THOAI_NHAN_TIN SO_DIEN_THOAI,
+                                               dvdk.DIEN_THOAI_NHAN_TIN SO_DIEN_THOAI, dvdk.DAI_LY_ID,
                                                d.HO_TEN,
                                                d.NGAY_SINH,
                                                dvct.DICH_VU_ID,

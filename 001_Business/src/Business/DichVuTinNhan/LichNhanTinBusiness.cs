@@ -69,6 +69,7 @@ namespace Business.Business.DichVuTinNhan
             // a birth date of 2020-01-31 with TUOI_TIEM 1 and unit 1 gives 2020-02-29, because
             // ADD_MONTHS clamps to the end of the month.
             string sql = @"SELECT dvdk.DOI_TUONG_ID, dvdk.DIEN_THOAI_NHAN_TIN SO_DIEN_THOAI,
+                                                  dvdk.DAI_LY_ID,
                                                   d.HO_TEN,
                                                   d.NGAY_SINH,
                                                   dvct.DICH_VU_ID,
