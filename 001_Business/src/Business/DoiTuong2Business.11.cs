@@ -157,7 +157,8 @@ namespace Business.Business
                         switch (item.KHANG_NGUYEN_ID.Value)
                         {
                             case (int)TYPE_OF_KHANG_NGUYEN.VGBSS_VIEM_GAN_B:
-                                tmp.VGBSS = item.NGAY_TIEM;
+                                // VGBSS takes the child's earliest hepatitis B dose, the birth dose.
+                                tmp.VGBSS = g.Where(k => k.KHANG_NGUYEN_ID == item.KHANG_NGUYEN_ID).Min(k => k.NGAY_TIEM);
                                 // Only 0 and 1 are mapped. Any other value, including null, leaves
                                 // both 24-hour fields empty while VGBSS is still set.
                                 if (item.VGBSS_24H == 0)

@@ -385,9 +385,9 @@ namespace Business.Business
                                 switch (VACXIN_ID)
                                 {
                                     case (int)TYPE_OF_KHANG_NGUYEN.VGBSS_VIEM_GAN_B:
-                                        // Every hepatitis B dose overwrites this column, so it
-                                        // ends with the date of the last one in STT order.
-                                        soTiemChung.VGBSS = item.NGAY_TIEM;
+                                        // Only the first hepatitis B dose in STT order, the
+                                        // birth dose, fills this column.
+                                        soTiemChung.VGBSS = soTiemChung.VGBSS ?? item.NGAY_TIEM;
                                         //check benh nhan co tiem weong vaf sau 24h
 
                                         if (item.VGBSS_24H == 0 || item.NGAY_TIEM == tt.NGAY_SINH)

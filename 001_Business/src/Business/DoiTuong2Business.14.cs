@@ -426,9 +426,9 @@ namespace Business.Business
                                 switch (vacxinId)
                                 {
                                     case 3:
-                                        // VGBSS is overwritten by every dose of antigen 3. It ends
-                                        // up holding the date of the highest STT.
-                                        sotcBo.VGBSS = tiemct.NGAY_TIEM;
+                                        // Only the first dose of antigen 3 in STT order, the
+                                        // birth dose, fills VGBSS.
+                                        sotcBo.VGBSS = sotcBo.VGBSS ?? tiemct.NGAY_TIEM;
                                         // VGBSS_24H 0 fills the before-24-hours column and 1 fills
                                         // the after-24-hours column. Any other value, including
                                         // null, fills neither.

@@ -210,12 +210,12 @@ namespace Business.Business
                 // one read last overwrites the earlier date.
                 foreach (var thongTinLSTiem in item)
                 {
-                    // Antigen 3 fills VGBSS from every row, whatever its STT, so after the loop it
-                    // holds the date of the last antigen 3 row read. VGBSS_24H only splits that
-                    // date into the before or after 24 hour column; other values fill neither.
+                    // VGBSS holds the child's earliest antigen 3 row, the birth dose. VGBSS_24H
+                    // splits a flagged row's date into the before or after 24 hour column; other
+                    // values fill neither.
                     if (thongTinLSTiem.KHANG_NGUYEN_ID == 3) //1. UVVS-GAN B
                     {
-                        dt.VGBSS = thongTinLSTiem.NGAY_TIEM;
+                        dt.VGBSS = item.Where(k => k.KHANG_NGUYEN_ID == 3).Min(k => k.NGAY_TIEM);
                         if (thongTinLSTiem.VGBSS_24H == 0)
                         {
                             dt.VGBSS_TRUOC_24H = thongTinLSTiem.NGAY_TIEM;

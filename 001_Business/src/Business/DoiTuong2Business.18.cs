@@ -224,9 +224,9 @@ namespace Business.Business
                                 switch (iVACXIN_ID)
                                 {
                                     case 3:
-                                        // VGBSS is taken from every dose of this vaccine whatever
-                                        // its STT, so the last dose in STT order wins.
-                                        addedRow.VGBSS = muiTiem.NGAY_TIEM;
+                                        // Only the first dose of this vaccine in STT order, the
+                                        // birth dose, fills VGBSS.
+                                        addedRow.VGBSS = addedRow.VGBSS ?? muiTiem.NGAY_TIEM;
 
                                         // Only the values 0 and 1 fill a column. Any other value
                                         // leaves both columns unset.
