@@ -301,25 +301,25 @@ namespace Business.Business
             var lsRequestSelect = string.Join(",", lsRequest);
 
             string whereNS = " 1 = 1";
-            // TINH_ID, HUYEN_ID, XA_ID and KHU_VUC must all have values, because .Value throws on
-            // null; 0 means "no filter" at each level. District is checked only inside a province,
-            // and commune only inside a district. Region applies only when no province is given.
-            if (TINH_ID.Value != 0)
+            // A null or 0 TINH_ID, HUYEN_ID, XA_ID or KHU_VUC means "no filter" at that level.
+            // District is checked only inside a province, and commune only inside a district.
+            // Region applies only when no province is given.
+            if (TINH_ID.GetValueOrDefault() != 0)
             {
                 whereNS = "d.tinh_dang_ky_id = :tinhID";
                 dyParam.Add("tinhID", TINH_ID);
-                if (HUYEN_ID.Value != 0)
+                if (HUYEN_ID.GetValueOrDefault() != 0)
                 {
                     whereNS += " AND d.huyen_dang_ky_id = :huyenID";
                     dyParam.Add("huyenID", HUYEN_ID.Value);
-                    if (XA_ID.Value != 0)
+                    if (XA_ID.GetValueOrDefault() != 0)
                     {
                         whereNS += " AND d.xa_dang_ky_id = :xaID";
                         dyParam.Add("xaID", XA_ID.Value);
                     }
                 }
             }
-            else if (KHU_VUC.Value != 0)
+            else if (KHU_VUC.GetValueOrDefault() != 0)
             {
                 whereNS = " d.tinh_dang_ky_id in (SELECT TINH_ID FROM TINH where VUNG_MIEN = :KHU_VUC AND IS_ACTIVE = 0)";
                 dyParam.Add("KHU_VUC", KHU_VUC);
