@@ -14,8 +14,8 @@ namespace Business.Business
 
         /// <summary>
         /// Returns one row per child registered in the chosen area, with the date of each dose
-        /// filled into per-vaccine columns. If the main query fails, the result is an empty list
-        /// rather than an exception.
+        /// filled into per-vaccine columns. If the main query fails, the error is passed on to the
+        /// caller.
         /// </summary>
         public List<SoTiemChungA2KhangNguyenBO> LayDanhSachTiemChungTreTrenDiaBan_2_XuatDS(BaoCaoSearchBO searchBO, UserInfoBO userInfo)
         {
@@ -141,7 +141,6 @@ namespace Business.Business
             // keeps groups in the order their first rows appear.
             sSql += " order by d.NGAY_SINH DESC";
 
-            // lưu value lại nếu bị lỗi sẽ show grid trống
             var dsQuery = new List<SoTiemChungA2KhangNguyenBO>()
                     .GroupBy(z =>  new { z.DOI_TUONG_ID, z.HO_TEN, z.MA_DOI_TUONG, z.NGAY_SINH, z.GIOI_TINH, z.HO_TEN_ME, z.HO_TEN_BO, z.HO_TEN_NGUOI_BAO_HO, 
                               z.DIEN_THOAI_ME, z.DIEN_THOAI_BO, z.DIEN_THOAI_NGUOI_BAO_HO, z.NGUOI_CHAM_SOC, z.DIA_CHI, z.TEN_TINH, z.TEN_HUYEN, z.TEN_XA, z.TEN_THON_AP,
@@ -163,6 +162,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout " );
                 Console.WriteLine(ex);
+                throw;
             }
 
             foreach (var item in dsQuery)

@@ -312,8 +312,7 @@ namespace Business.Business
                                         GROUP BY x.MA_DOI_TUONG
                                         ORDER BY x.MA_DOI_TUONG ";
             List<SoTiemChungOPVIPV> soTiemChungOPVIPVList = new List<SoTiemChungOPVIPV>();
-            // On any failure the exception is written to the console and an empty list is
-            // returned, so callers cannot tell a failure from "no children".
+            // On any failure the exception is written to the console and passed on to the caller.
             try
             {
                 soTiemChungOPVIPVList = Query<SoTiemChungOPVIPV>(sql, parameters, null, true, 20, CommandType.Text).ToList();
@@ -322,6 +321,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout " );
                 Console.WriteLine(ex);
+                throw;
             }
             return soTiemChungOPVIPVList;
         }
