@@ -63,15 +63,9 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // Any failure, including a missing index setting or a search error, is swallowed
-                // and returned as an empty first page of 20.
-                return new PagedList<DOI_TUONG_2_COVID>()
-                {
-                    DataList = new List<DOI_TUONG_2_COVID>(),
-                    TotalItem = 0,
-                    PageNumber = 1,
-                    PageSize = 20
-                };
+                // Any failure, including a missing index setting or a search error, is passed to
+                // the caller so it is not taken for a true zero-hit search.
+                throw;
             }
         }
 
@@ -162,15 +156,8 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // Failures in either the database query or the search end up here as an empty
-                // page.
-                return new PagedList<DOI_TUONG_2_COVID>()
-                {
-                    DataList = new List<DOI_TUONG_2_COVID>(),
-                    TotalItem = 0,
-                    PageNumber = 1,
-                    PageSize = 20
-                };
+                // Failures in either the database query or the search are passed to the caller.
+                throw;
             }
         }
 
@@ -213,13 +200,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new PagedList<DOI_TUONG_2_COVID>()
-                {
-                    DataList = new List<DOI_TUONG_2_COVID>(),
-                    TotalItem = 0,
-                    PageNumber = 1,
-                    PageSize = 20
-                };
+                throw;
             }
         }
         /// <summary>
@@ -258,18 +239,12 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new PagedList<DOI_TUONG_2_COVID>()
-                {
-                    DataList = new List<DOI_TUONG_2_COVID>(),
-                    TotalItem = 0,
-                    PageNumber = 1,
-                    PageSize = 20
-                };
+                throw;
             }
         }
         /// <summary>
-        /// Reads from the main person index, not the COVID one. Unlike the methods above, errors
-        /// are not caught here and reach the caller.
+        /// Reads from the main person index, not the COVID one. As in the methods above, errors
+        /// reach the caller.
         /// </summary>
         public List<DOI_TUONG_2> GetListDoiTuongElastic(SearchDoiTuongBO searchBO, UserInfoBO userInfo)
         {
