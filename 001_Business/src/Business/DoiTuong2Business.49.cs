@@ -356,14 +356,18 @@ namespace Business.Business
             // The total counts every matching document, not only the first page of 5000.
             decimal TotalPage = searchResult.Total;
             var docs = searchResult.Documents;
-            // Stops once the collected count reaches the total hit count. Union drops documents
-            // equal to ones already kept, so repeated documents keep the count below the total and
-            // the loop runs again.
+            // Stops once the collected count reaches the total hit count or a page comes back
+            // empty. Union drops documents equal to ones already kept, so repeated documents keep
+            // the count below the total and the loop runs again.
             while (TotalPage > (decimal)docs.Count)
             {
                 // Every call reuses the scroll id from the first response, and each call keeps the
                 // scroll context open for another two minutes.
                 var scrollResult = conn.Scroll<CommonBusiness.Elasticsearch.DoiTuongBO>("2m", searchResult.ScrollId);
+                if (!scrollResult.Documents.Any())
+                {
+                    break;
+                }
                 docs = docs.Union(scrollResult.Documents).ToList();
             }
 
