@@ -39,9 +39,9 @@ namespace Business.Business
                 {
 
 
-                    // Tre_Em keeps birth dates strictly before today minus 15 years. A search run
-                    // on 10/03/2024 therefore keeps people born before 10/03/2009.
-                    qContainer &= (query.DateRange(r => r.Field(f => f.NgaySinh).LessThan(ago15Year)));
+                    // Tre_Em keeps birth dates after today minus 15 years. A search run on
+                    // 10/03/2024 therefore keeps people born after 10/03/2009.
+                    qContainer &= (query.DateRange(r => r.Field(f => f.NgaySinh).GreaterThan(ago15Year)));
 
                 }
                 else if (searchBO.LuaTuoi == (int)LuaTuoiEnum.Nguoi_Gia)
