@@ -143,6 +143,17 @@ public class DoiTuongJobsTests
     }
 
     [Fact]
+    public void ThemMoi_ByAUserWithoutAFacility_CreatesTheChildAtTheFacilityOfItsAddress()
+    {
+        var a = NewArea();
+        Exec("UPDATE DM_NGUOIDUNG SET COSO_ID = NULL WHERE DM_NGUOIDUNG_ID = :a", a.Site.UserId);
+        var r = a.Site.Post("doi_tuong", Child(a, "Nguyen Van " + a.Word, "05/01/2020", "4" + a.Xa));
+
+        Assert.Equal(100, r.Code);
+        Assert.Equal((decimal?)a.Site.CoSoId, Sql<DOI_TUONG_2>("SELECT * FROM DOI_TUONG_2 WHERE MA_DOI_TUONG = :a", (string)r.Data["ma_doi_tuong"]).CO_SO_ID);
+    }
+
+    [Fact]
     public void CapNhat_RewritesTheRow_AuditsEachChangedField_AndFollowsTheNewPhone()
     {
         var a = NewArea();

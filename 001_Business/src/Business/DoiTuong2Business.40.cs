@@ -425,14 +425,13 @@ namespace Business.Business
             if (coSoDangKy != null)
             {
                 doiTuong.CO_SO_ID = coSoDangKy.COSO_ID;
-                // The registering facility is notified only when the user works somewhere else.
-                // The notification is created before the person row is inserted, so it is not
-                // rolled back if the insert fails.
-                if (coSoDangKy.COSO_ID != userInfo.CoSoTiemID)
+                // The registering facility is notified only when the user works at another
+                // facility; a user without one sends none. The notification is created before the
+                // person row is inserted, so it is not rolled back if the insert fails.
+                if (userInfo.CoSoTiemID.HasValue && coSoDangKy.COSO_ID != userInfo.CoSoTiemID)
                 {
                     var thongBaoBusiness = new ThongBaoBusiness(context);
-                    // The facility id is narrowed to int here, so it must fit that range. The
-                    // user's CoSoTiemID must be set when the facilities differ.
+                    // The facility id is narrowed to int here, so it must fit that range.
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)doiTuong.CO_SO_ID.Value, userInfo.TenCoSo, doiTuong.HO_TEN, doiTuong.MA_DOI_TUONG);
                 }
             }

@@ -71,7 +71,7 @@ namespace Business.Business
             if (coSo != null)
             {
                 doiTuong.CO_SO_ID = coSo.COSO_ID;
-                if (coSo.COSO_ID != userInfo.CoSoTiemID)
+                if (userInfo.CoSoTiemID.HasValue && coSo.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness tbBLL = new ThongBaoBusiness(context);
                     
@@ -420,7 +420,7 @@ namespace Business.Business
             if (coSo != null)
             {
                 doiTuong.CO_SO_ID = coSo.COSO_ID;
-                if (coSo.COSO_ID != userInfo.CoSoTiemID)
+                if (userInfo.CoSoTiemID.HasValue && coSo.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness tbBLL = new ThongBaoBusiness(context);
 

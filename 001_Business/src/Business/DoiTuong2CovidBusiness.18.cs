@@ -54,10 +54,9 @@ namespace Business.Business
                 if (diccoso.ContainsKey(code))
                 {
                     dotuong.CO_SO_ID = diccoso[code];
-                    // Notices go only to sites other than the importing user's own. If
-                    // userInfo.CoSoTiemID is null, every matched person counts as "other", and the
-                    // .Value read below throws before anything is saved.
-                    if(diccoso[code] != userInfo.CoSoTiemID)
+                    // Notices go only to sites other than the importing user's own; a user without
+                    // a site sends none.
+                    if(userInfo.CoSoTiemID.HasValue && diccoso[code] != userInfo.CoSoTiemID)
                     {
                         lstThongBao.Add(new THONG_BAO()
                         {

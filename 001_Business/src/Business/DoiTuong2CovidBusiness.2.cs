@@ -195,8 +195,8 @@ namespace Business.Business
             {
                 doiTuong.CO_SO_ID = (decimal)coSoTiem.COSO_ID;
                 // A notification goes out only when the child is assigned to a facility other than
-                // the creating user's. This path needs userInfo.CoSoTiemID to have a value.
-                if (coSoTiem.COSO_ID != userInfo.CoSoTiemID)
+                // the creating user's; a user without a facility sends none.
+                if (userInfo.CoSoTiemID.HasValue && coSoTiem.COSO_ID != userInfo.CoSoTiemID)
                 {
                     var thongBaoBusiness = new ThongBaoBusiness(context);
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)doiTuong.CO_SO_ID.Value, userInfo.TenCoSo, doiTuong.HO_TEN, doiTuong.MA_DOI_TUONG);

@@ -81,7 +81,7 @@ namespace Business.Business
 
                     // A notice is sent only to a site other than the caller's, so people
                     // registered for the caller's own site produce none.
-                    if (dicCoSo[key] != userInfo.CoSoTiemID)
+                    if (userInfo.CoSoTiemID.HasValue && dicCoSo[key] != userInfo.CoSoTiemID)
                     {
                         lstThongBao.Add(new THONG_BAO()
                         {

@@ -71,9 +71,9 @@ namespace Business.Business
             if (cosotiem != null)
             {
                 result.CO_SO_ID = cosotiem.COSO_ID;
-                // A notification goes out only when the person's facility differs from the user's.
-                // userInfo.CoSoTiemID must then be non-null, because .Value is read.
-                if (cosotiem.COSO_ID != userInfo.CoSoTiemID)
+                // A notification goes out only when the person's facility differs from the user's;
+                // a user without a facility sends none.
+                if (userInfo.CoSoTiemID.HasValue && cosotiem.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness thongBaoBusiness = new ThongBaoBusiness(context);
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)result.CO_SO_ID.Value, userInfo.TenCoSo, result.HO_TEN, result.MA_DOI_TUONG);
@@ -290,7 +290,7 @@ namespace Business.Business
                 result.CO_SO_ID = cosotiem.COSO_ID;
                 // This notification, like the one in the import path, is created before the person
                 // is inserted.
-                if (cosotiem.COSO_ID != userInfo.CoSoTiemID)
+                if (userInfo.CoSoTiemID.HasValue && cosotiem.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness thongBaoBusiness = new ThongBaoBusiness(context);
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)result.CO_SO_ID.Value, userInfo.TenCoSo, result.HO_TEN, result.MA_DOI_TUONG);

@@ -66,9 +66,8 @@ namespace Business.Business.NiisBusiness
             {
                 obj.CO_SO_ID = noiDangKyTiem.COSO_ID;
                 // A notification is sent only when the site found for the temporary address
-                // differs from the creating user's own site. CoSoTiemID.Value throws if the user
-                // has no site.
-                if (noiDangKyTiem.COSO_ID != userInfo.CoSoTiemID)
+                // differs from the creating user's own site; a user without a site sends none.
+                if (userInfo.CoSoTiemID.HasValue && noiDangKyTiem.COSO_ID != userInfo.CoSoTiemID)
                 {
                     var thongBaoBusiness = new ThongBaoBusiness(context);
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)obj.CO_SO_ID.Value, userInfo.TenCoSo, obj.HO_TEN, obj.MA_DOI_TUONG);

@@ -210,8 +210,8 @@ namespace Business.Business.NiisBusiness
             {
                 doiTuong.CO_SO_ID = cosotiemchung.COSO_ID;
                 // A notice is sent only when the facility chosen from the temporary address
-                // differs from the user's own; CoSoTiemID must then have a value.
-                if (cosotiemchung.COSO_ID != userInfo.CoSoTiemID)
+                // differs from the user's own; a user without a facility sends none.
+                if (userInfo.CoSoTiemID.HasValue && cosotiemchung.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness thongBaoBusiness = new ThongBaoBusiness(context);
                     thongBaoBusiness.TaoThongBaoTaoMoiDoiTuong(userInfo.UserID, userInfo.CoSoTiemID.Value, (int)doiTuong.CO_SO_ID, userInfo.TenCoSo, doiTuong.HO_TEN, doiTuong.MA_DOI_TUONG);

@@ -133,7 +133,7 @@ namespace Business.Business.NiisBusiness
 
                 // Sau khi xử lý thông tin xong nguoi dung tạo trong cơ sở khác
                 // Thực hiện gửi thông báo cho cán bộ cơ sở tiêm tiếp nhận.
-                if (coSoTiem.COSO_ID != userInfo.CoSoTiemID)
+                if (userInfo.CoSoTiemID.HasValue && coSoTiem.COSO_ID != userInfo.CoSoTiemID)
                 {
                     ThongBaoBusiness thongBaoBusiness = new ThongBaoBusiness(context);
                     // The target site id comes from CO_SO_ID just assigned, cast from decimal to
