@@ -70,7 +70,7 @@ namespace Business.Business
                 // This SQL string is built but never executed. The lookup itself is the LINQ query
                 // on the next line.
                 var strSql = string.Format("select * from MA_DOI_TUONG where xa_id = {0} and nam = {1} and is_active = {2}", xaId, namSinh, (short)0);
-                var maDoiTuong = context.MA_DOI_TUONG.Where(m => m.XA_ID == xaId && m.IS_ACTIVE == 0 && m.NAM == namSinh).FirstOrDefault();
+                var maDoiTuong = context.MA_DOI_TUONG.AsNoTracking().Where(m => m.XA_ID == xaId && m.IS_ACTIVE == 0 && m.NAM == namSinh).FirstOrDefault();
                 var lstParams1 = new List<OracleParameter>();
 
                 if (maDoiTuong != null)
