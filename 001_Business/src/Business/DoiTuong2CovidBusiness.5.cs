@@ -387,9 +387,9 @@ namespace Business.Business
             }
 
             // The sort must stay inside the inner query so that ROWNUM numbers rows after sorting.
-            // Rows with equal birth dates have no fixed order between them, so they can move
-            // across page boundaries.
-            mySQL.Append(" ORDER BY DT2.NGAY_SINH ");
+            // DOI_TUONG_2_ID gives rows with equal birth dates a fixed order, so they keep their
+            // place across page boundaries.
+            mySQL.Append(" ORDER BY DT2.NGAY_SINH, DT2.DOI_TUONG_2_ID ");
 
             // ROWNUM is assigned only after the inner query has been sorted by birth date, so each
             // page follows that order. The outer wrapper is needed because ROWNUM filtered

@@ -420,9 +420,9 @@ AND dtnt.IS_ACTIVE =  0 AND dtnt.TRANG_THAI = 0 AND  dtnt.NGAY_TIEM <= :NgayKetT
             }
 
 
-            // The page order rests on this sort. People with the same birth date have no set
-            // order, so across pages such a row may repeat or be skipped.
-            sql.Append(" ORDER BY DT2.NGAY_SINH ");
+            // The page order rests on this sort. DOI_TUONG_2_ID gives people with the same birth
+            // date a fixed order, so across pages no row repeats or is skipped.
+            sql.Append(" ORDER BY DT2.NGAY_SINH, DT2.DOI_TUONG_2_ID ");
 
 
             // Oracle ROWNUM is given before ORDER BY takes effect, so the ordered query is wrapped
