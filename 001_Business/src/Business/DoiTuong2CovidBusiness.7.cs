@@ -271,8 +271,8 @@ namespace Business.Business
                     && ((THON_ID != 0) ? q.Term(t => t.Field(f => f.THON_AP_ID).Value(THON_ID)) : q)
                     && (TEN_TRE != null ? q.Match(t => t.Field(f => f.HO_TEN_EN).Query(CommonConvert.ConvertToUnSign(TEN_TRE).Trim())) : q)
                     && (MA_TRE != null ? q.Match(t => t.Field(f => f.MA_DOI_TUONG).Query(MA_TRE)) : q)
-                    && (NGAY_SINH_TU_NGAY != null ? q.DateRange(dr => dr.Field(f => f.NGAY_SINH).GreaterThanOrEquals(DateTime.Parse(NGAY_SINH_TU_NGAY))) : q)
-                    && (NGAY_SINH_TOI_NGAY != null ? q.DateRange(dr => dr.Field(f => f.NGAY_SINH).LessThanOrEquals(DateTime.Parse(NGAY_SINH_TOI_NGAY))) : q)
+                    && (!string.IsNullOrEmpty(NGAY_SINH_TU_NGAY) ? q.DateRange(dr => dr.Field(f => f.NGAY_SINH).GreaterThanOrEquals(DateTime.Parse(NGAY_SINH_TU_NGAY))) : q)
+                    && (!string.IsNullOrEmpty(NGAY_SINH_TOI_NGAY) ? q.DateRange(dr => dr.Field(f => f.NGAY_SINH).LessThanOrEquals(DateTime.Parse(NGAY_SINH_TOI_NGAY))) : q)
                     && (SO_DIEN_THOAI != null ? q.MatchPhrase(m => m.Field(f => f.SO_DIEN_THOAI).Query(SO_DIEN_THOAI).Slop(2)) : q)
                     ));
 
