@@ -15,8 +15,8 @@ namespace Business.Business
     {
         /// <summary>
         /// Returns Status 1 with the name and code of the first listed person who still has an
-        /// unfinished active vaccination plan. Otherwise it returns Status 0 with an empty message,
-        /// and this also happens on any exception.
+        /// unfinished active vaccination plan, or Status 1 with the error on any exception.
+        /// Otherwise it returns Status 0 with an empty message.
         /// </summary>
         public JObject ValidateKeHoachTiem(string dsDoiTuongID)
         {
@@ -26,7 +26,7 @@ namespace Business.Business
                 List<string> list = new List<string>();
                 // The input is a comma-separated list of IDs. A single ID without a comma is
                 // handled separately. A blank or non-numeric item throws in Convert.ToDecimal, and
-                // the whole call falls through to Status 0.
+                // the whole call returns Status 1 with the error.
                 if (dsDoiTuongID.Contains(","))
                 {
                     list = dsDoiTuongID.Split(',').ToList();
@@ -56,7 +56,7 @@ namespace Business.Business
                     if (listTrangthaikehoach.Count() > 0 && listTrangthaikehoach[0].Done == 0)
                     {
                         // If Find returns null, the property access below throws. The catch then
-                        // returns Status 0, the same as "no unfinished plan".
+                        // returns Status 1 with the error.
                         DOI_TUONG_2 doituong = repository.Find(doiTuongID);
                         json.Add("Status", 1);
                         json.Add("Message", doituong.HO_TEN + " - " + doituong.MA_DOI_TUONG);
@@ -65,9 +65,12 @@ namespace Business.Business
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // Status may already be set when the name lookup fails, so assign rather than add.
+                json["Status"] = 1;
+                json["Message"] = ex.Message;
+                return json;
             }
 
             json.Add("Status", 0);
