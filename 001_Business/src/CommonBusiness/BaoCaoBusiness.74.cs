@@ -408,6 +408,7 @@ namespace Business.CommonBusiness
             var listData = this.Query<DoiTuongTiem>(queryString, parameters).ToList();
             List<DoiTuongTiem> listDoiTuong = new List<DoiTuongTiem>();
             DoiTuongTiem DoiTuong_Temp = new DoiTuongTiem();
+            DateTime? lan3SearchParam = null;
             // This walks the ordered rows once and keeps one child at a time in DoiTuong_Temp.
             // Only doses whose date passes CheckNgay add to the totals. The earlier doses still
             // set VNNB1/VNNB2 so later doses can be checked against them.
@@ -417,7 +418,6 @@ namespace Business.CommonBusiness
                 // NGAY_TIEM IS NOT NULL.
                 DateTime _ngaytiem = e.NGAY_TIEM.Value;
                 DateTime dngay = new DateTime(_ngaytiem.Year, _ngaytiem.Month, _ngaytiem.Day);
-                DateTime? lan3SearchParam = null;
                 // Rows arrive ordered by doi_tuong_id, so a change of id means the previous child
                 // is finished. Id 0 marks an empty holder that has not been filled yet.
                 if (DoiTuong_Temp.DOI_TUONG_ID != 0 && DoiTuong_Temp.DOI_TUONG_ID != e.DOI_TUONG_ID)
@@ -430,6 +430,7 @@ namespace Business.CommonBusiness
                 {
                     DoiTuong_Temp.DOI_TUONG_ID = e.DOI_TUONG_ID;
                     DoiTuong_Temp.NGAY_SINH = e.NGAY_SINH;
+                    lan3SearchParam = null;
                 }
                 // A first-dose row always overwrites VNNB1. The second and third doses are taken
                 // only while their slot is still null, so the first qualifying row wins.
