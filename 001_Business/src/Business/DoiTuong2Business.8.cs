@@ -56,7 +56,8 @@ namespace Business.Business
                                   d.NGUNG_THEO_DOI,
                                   dtntd.ly_do AS LY_DO_NGUNG_THEO_DOI
                                 FROM DOI_TUONG_2 d
-                                LEFT JOIN  DOI_TUONG_NGUNG_THEO_DOI  dtntd ON dtntd.doi_tuong_id = d.doi_tuong_2_id
+                                LEFT JOIN  (SELECT doi_tuong_id, ly_do, ROW_NUMBER() OVER (PARTITION BY doi_tuong_id ORDER BY ID) AS rn
+                                            FROM DOI_TUONG_NGUNG_THEO_DOI WHERE TRANG_THAI = 1)  dtntd ON dtntd.doi_tuong_id = d.doi_tuong_2_id AND dtntd.rn = 1
                                 LEFT JOIN LICH_SU_TIEM_2 l
                                 ON d.DOI_TUONG_2_ID = l.DOI_TUONG_ID
                                 JOIN TINH t
@@ -93,8 +94,8 @@ namespace Business.Business
             var query = Query<SoTiemChungA2BO_Lydo>(finalQuery, dyParam, null, true, null);
 
             // Rows are grouped by every person-level column, so two people only merge if all of
-            // these values match. A person with several stop-follow-up reasons gets one output row
-            // per reason, because the reason is part of the key.
+            // these values match. Only one active stop-follow-up row is joined per person, so the
+            // reason in the key does not split a person.
             var groupData = query.ToList().GroupBy(z => new
             {
                 z.HO_TEN,
