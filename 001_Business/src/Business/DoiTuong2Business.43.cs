@@ -947,14 +947,13 @@ namespace Business.Business
 
 
             // Registration-area audits are written after the notifications, because the stored
-            // values are still needed above. The (int) casts need both stored and new IDs to be
-            // non-null.
+            // values are still needed above. A null stored or new ID is logged as string.Empty.
             if (doiTuong.TINH_DANG_KY_ID != doiTuongBO.TinhDangKyId)
             {
                 isDirty = true;
                 var tinhBusiness = new TinhBusiness(this.context);
-                string oldValue = tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID);
-                string newValue = tinhBusiness.GetTenTinhByTinhID((int)doiTuongBO.TinhDangKyId);
+                string oldValue = doiTuong.TINH_DANG_KY_ID != null ? tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.TinhDangKyId != null ? tinhBusiness.GetTenTinhByTinhID((int)doiTuongBO.TinhDangKyId) : string.Empty;
 
                 DATA_AUDIT dataAudit = new DATA_AUDIT()
                 {
@@ -977,8 +976,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 var huyenBusiness = new HuyenBusiness(this.context);
-                string oldValue = huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID);
-                string newValue = huyenBusiness.GetTenHuyenByHuyenID((int)doiTuongBO.HuyenDangKyId);
+                string oldValue = doiTuong.HUYEN_DANG_KY_ID != null ? huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.HuyenDangKyId != null ? huyenBusiness.GetTenHuyenByHuyenID((int)doiTuongBO.HuyenDangKyId) : string.Empty;
 
                 DATA_AUDIT dataAudit = new DATA_AUDIT()
                 {
@@ -1001,8 +1000,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 var xaBusiness = new XaBusiness(this.context);
-                string oldValue = xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID);
-                string newValue = xaBusiness.GetTenXaByXaID((int)doiTuongBO.XaDangKyId);
+                string oldValue = doiTuong.XA_DANG_KY_ID != null ? xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.XaDangKyId != null ? xaBusiness.GetTenXaByXaID((int)doiTuongBO.XaDangKyId) : string.Empty;
 
                 DATA_AUDIT dataAudit = new DATA_AUDIT()
                 {

@@ -1012,10 +1012,9 @@ namespace Business.Business
             {
                 isDirty = true;
                 TinhBusiness tinhBus = new TinhBusiness(this.context);
-                // The stored registration ids are cast with (int) and the input ones read with
-                // .Value, so both must be non-null whenever they differ.
-                string oldValue = tinhBus.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID);
-                string newValue = tinhBus.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value);
+                // A null stored or input registration id is logged as string.Empty.
+                string oldValue = doiTuong.TINH_DANG_KY_ID != null ? tinhBus.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.TinhDangKyId != null ? tinhBus.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value) : string.Empty;
 
                 DAL.Mongo.DATA_AUDIT audit = new DAL.Mongo.DATA_AUDIT
                 {
@@ -1038,8 +1037,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 HuyenBusiness huyenBus = new HuyenBusiness(this.context);
-                string oldValue = huyenBus.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID);
-                string newValue = huyenBus.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value);
+                string oldValue = doiTuong.HUYEN_DANG_KY_ID != null ? huyenBus.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.HuyenDangKyId != null ? huyenBus.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value) : string.Empty;
 
                 DAL.Mongo.DATA_AUDIT audit = new DAL.Mongo.DATA_AUDIT
                 {
@@ -1062,8 +1061,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 XaBusiness xaBus = new XaBusiness(this.context);
-                string oldValue = xaBus.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID);
-                string newValue = xaBus.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value);
+                string oldValue = doiTuong.XA_DANG_KY_ID != null ? xaBus.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID) : string.Empty;
+                string newValue = doiTuongBO.XaDangKyId != null ? xaBus.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value) : string.Empty;
 
                 DAL.Mongo.DATA_AUDIT audit = new DAL.Mongo.DATA_AUDIT
                 {

@@ -230,7 +230,7 @@ namespace Business.Business
             {
                 ketquathaydoi = true;
                 var repoTinh = new TinhBusiness(context);
-                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "TINH_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Tỉnh/Thành phố (Đăng ký tiêm)", CHANGED_DATE = dateData, CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = repoTinh.GetTenTinhByTinhID((int)entityOld.TINH_DANG_KY_ID), NEW_VALUE = repoTinh.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value) });
+                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "TINH_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Tỉnh/Thành phố (Đăng ký tiêm)", CHANGED_DATE = dateData, CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = entityOld.TINH_DANG_KY_ID != null ? repoTinh.GetTenTinhByTinhID((int)entityOld.TINH_DANG_KY_ID) : string.Empty, NEW_VALUE = doiTuongBO.TinhDangKyId != null ? repoTinh.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value) : string.Empty });
             }
             entityOld.TINH_DANG_KY_ID = doiTuongBO.TinhDangKyId;
 
@@ -238,14 +238,14 @@ namespace Business.Business
             {
                 ketquathaydoi = true;
                 var repoHuyen = new HuyenBusiness(context);
-                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "HUYEN_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Quận/Huyện (Đăng ký tiêm)", CHANGED_DATE = dateData, CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = repoHuyen.GetTenHuyenByHuyenID((int)entityOld.HUYEN_DANG_KY_ID), NEW_VALUE = repoHuyen.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value) });
+                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "HUYEN_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Quận/Huyện (Đăng ký tiêm)", CHANGED_DATE = dateData, CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = entityOld.HUYEN_DANG_KY_ID != null ? repoHuyen.GetTenHuyenByHuyenID((int)entityOld.HUYEN_DANG_KY_ID) : string.Empty, NEW_VALUE = doiTuongBO.HuyenDangKyId != null ? repoHuyen.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value) : string.Empty });
             }
             entityOld.HUYEN_DANG_KY_ID = doiTuongBO.HuyenDangKyId;
             if (entityOld.XA_DANG_KY_ID != doiTuongBO.XaDangKyId)
             {
                 ketquathaydoi = true;
                 var repoXa = new XaBusiness(context);
-                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "XA_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Xã/Phường (Đăng ký tiêm)", CHANGED_DATE = dateData,         CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = repoXa.GetTenXaByXaID((int)entityOld.XA_DANG_KY_ID), NEW_VALUE = repoXa.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value) });
+                await new MongoDbRepository<DATA_AUDIT>().Collection.InsertOneAsync(new DATA_AUDIT { ROW_ID = entityOld.DOI_TUONG_2_ID, CHANGED_BY_ORG = userInfo.TenCoSo, CHANGED_BY_USER = userInfo.Username, CHANGED_COLUMN = "XA_DANG_KY_ID", CHANGED_COLUMN_DISPLAY_NAME = "Xã/Phường (Đăng ký tiêm)", CHANGED_DATE = dateData,         CHANGED_TABLE = "DOI_TUONG_2", OLD_VALUE = entityOld.XA_DANG_KY_ID != null ? repoXa.GetTenXaByXaID((int)entityOld.XA_DANG_KY_ID) : string.Empty, NEW_VALUE = doiTuongBO.XaDangKyId != null ? repoXa.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value) : string.Empty });
             }
             entityOld.XA_DANG_KY_ID = doiTuongBO.XaDangKyId;
             if (entityOld.THON_AP_DANG_KY_ID != doiTuongBO.ThonApDangKyId)
