@@ -197,7 +197,7 @@ namespace Business.Business
                       lsnt.so_tien as GIA_TRI,
                       TO_CHAR(lsnt.ngay_nap,'dd/mm/yyyy') AS NGAY_NAP,
                       ROW_NUMBER () OVER (ORDER BY t.TENTINH,h.TENHUYEN, x.TENXA, lsnt.ngay_nap ) AS rn
-                    FROM dm_nguoidung dm
+                    FROM (SELECT coso_id, MIN(TENDANGNHAP) TENDANGNHAP FROM dm_nguoidung WHERE is_active = 0 GROUP BY coso_id) dm
                     JOIN cosotiemchung c
                     ON dm.coso_id = c.coso_id
                     JOIN tcdv_dai_ly dl
@@ -212,7 +212,6 @@ namespace Business.Business
                     ON c.xa_id       = x.xa_id
                    WHERE  c.is_active  =0
                         AND dl.is_active =0
-                        AND dm.is_active = 0
                         AND lsnt.code    = '00' ";
 
             // A zero or negative id means no filter on that level, so each level only narrows the
@@ -281,7 +280,7 @@ namespace Business.Business
                       lsnt.ma_the_cao || '/' ||lsnt.so_seri as MA_SERRIAL,
                       lsnt.so_tien as GIA_TRI,
                       TO_CHAR(lsnt.ngay_nap,'dd/mm/yyyy') AS NGAY_NAP
-                    FROM dm_nguoidung dm
+                    FROM (SELECT coso_id, MIN(TENDANGNHAP) TENDANGNHAP FROM dm_nguoidung WHERE is_active = 0 GROUP BY coso_id) dm
                     JOIN cosotiemchung c
                     ON dm.coso_id = c.coso_id
                     JOIN tcdv_dai_ly dl
@@ -296,7 +295,6 @@ namespace Business.Business
                     ON c.xa_id       = x.xa_id
                    WHERE  c.is_active  =0
                         AND dl.is_active =0
-                        AND dm.is_active = 0
                         AND lsnt.code    = '00' ";
 
             if (SearchParam.TINH_ID > 0)

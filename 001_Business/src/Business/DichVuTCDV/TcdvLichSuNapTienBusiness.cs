@@ -309,8 +309,8 @@ namespace Business.Business.DichVuTCDV
 
         /// <summary>
         /// Pages successful wallet top-ups from the TCMR_ table. It can optionally be limited to
-        /// one agent, and it joins DM_NGUOIDUNG to fill TENDANGNHAP. A facility with several users
-        /// therefore yields one row per user for each top-up.
+        /// one agent, and it joins one login of the facility from DM_NGUOIDUNG to fill TENDANGNHAP,
+        /// so a facility with several users still yields one row for each top-up.
         /// </summary>
         public async Task<PagedList<TcdvLichSuNapTienBO>> TimKiemLichSuNapVTPay_TCMR(GetTcdvLichSuNapTienInput input, Decimal? DaiLyId)
         {
@@ -334,7 +334,7 @@ namespace Business.Business.DichVuTCDV
                                         FROM TCMR_LICH_SU_NAP_TIEN_VTPAY nt
                                         JOIN DAI_LY dl on nt.DAI_LY_ID = dl.DAI_LY_ID
                                         JOIN COSOTIEMCHUNG cs on dl.CO_SO_ID = cs.COSO_ID
-                                        JOIN DM_NGUOIDUNG nd on cs.COSO_ID = nd.COSO_ID
+                                        JOIN (SELECT COSO_ID, MIN(TENDANGNHAP) TENDANGNHAP FROM DM_NGUOIDUNG GROUP BY COSO_ID) nd on cs.COSO_ID = nd.COSO_ID
                                     WHERE nt.ERROR_CODE = '00' ");
 
             // The count query is written separately, so it must be kept in step with the joins and
@@ -343,7 +343,7 @@ namespace Business.Business.DichVuTCDV
                                 FROM TCMR_LICH_SU_NAP_TIEN_VTPAY nt
                                 JOIN DAI_LY dl on nt.DAI_LY_ID = dl.DAI_LY_ID
                                 JOIN COSOTIEMCHUNG cs on dl.CO_SO_ID = cs.COSO_ID
-                                JOIN DM_NGUOIDUNG nd on cs.COSO_ID = nd.COSO_ID
+                                JOIN (SELECT COSO_ID, MIN(TENDANGNHAP) TENDANGNHAP FROM DM_NGUOIDUNG GROUP BY COSO_ID) nd on cs.COSO_ID = nd.COSO_ID
                                 WHERE nt.ERROR_CODE = '00' ");
             var parameters = new DynamicParameters();
             var countParameters = new DynamicParameters();
@@ -697,7 +697,7 @@ namespace Business.Business.DichVuTCDV
 
         /// <summary>
         /// Full export of successful TCMR_ wallet top-ups, with no region or status filters.
-        /// Joining DM_NGUOIDUNG gives one output row per facility user for each top-up.
+        /// One login of the facility is joined from DM_NGUOIDUNG, so each top-up gives one row.
         /// </summary>
         public List<TcdvLichSuNapTienBO> XuatExcelLichSuNapVTPay_TCMR(GetTcdvLichSuNapTienInput input, Decimal? DaiLyId)
         {
@@ -719,7 +719,7 @@ namespace Business.Business.DichVuTCDV
                                         FROM TCMR_LICH_SU_NAP_TIEN_VTPAY nt
                                         JOIN DAI_LY dl on nt.DAI_LY_ID = dl.DAI_LY_ID
                                         JOIN COSOTIEMCHUNG cs on dl.CO_SO_ID = cs.COSO_ID
-                                        JOIN DM_NGUOIDUNG nd on cs.COSO_ID = nd.COSO_ID
+                                        JOIN (SELECT COSO_ID, MIN(TENDANGNHAP) TENDANGNHAP FROM DM_NGUOIDUNG GROUP BY COSO_ID) nd on cs.COSO_ID = nd.COSO_ID
                                     WHERE nt.ERROR_CODE = '00' ");
 
             var parameters = new DynamicParameters();
