@@ -98,7 +98,7 @@ namespace Business.Business
                     List<OracleParameter> lstParams1 = new List<OracleParameter>();
                     lstParams1.Add(new OracleParameter("DoiTuongID", DoiTuongID));
 
-                    doituong = await context.Database.SqlQuery<DOI_TUONG_2>(strQuerry, lstParams.ToArray()).FirstOrDefaultAsync();
+                    doituong = await context.Database.SqlQuery<DOI_TUONG_2>(strQuerry, lstParams1.ToArray()).FirstOrDefaultAsync();
                 }
 
             }
@@ -129,7 +129,7 @@ namespace Business.Business
                     List<OracleParameter> lstParams1 = new List<OracleParameter>();
                     lstParams1.Add(new OracleParameter("DoiTuongID", DoiTuongID));
 
-                    doituong = await context.Database.SqlQuery<DOI_TUONG_2_COVID>(strQuerry, lstParams.ToArray()).FirstOrDefaultAsync();
+                    doituong = await context.Database.SqlQuery<DOI_TUONG_2_COVID>(strQuerry, lstParams1.ToArray()).FirstOrDefaultAsync();
                 }
 
             }
@@ -192,7 +192,7 @@ namespace Business.Business
                 "d.ma_doi_tuong," +
                 "ttTinh.tentinh as tentinh_dang_ky,ttHuyen.tenhuyen as tenhuyen_dang_ky,ttXa.tenxa as tenxa_dang_ky, cs.TENCOSO as TENCOSO" +
                 " FROM doi_tuong_2_covid d\r\n            JOIN tinh ttTinh on d.tinh_dang_ky_id = ttTinh.tinh_id" +
-                " join huyen ttHuyen on d.huyen_id = ttHuyen.huyen_id\r\n                            join xa ttXa on d.xa_id = ttXa.xa_id " +
+                " join huyen ttHuyen on d.huyen_dang_ky_id = ttHuyen.huyen_id\r\n                            join xa ttXa on d.xa_dang_ky_id = ttXa.xa_id " +
                 " join DM_NGUOIDUNG u on d.NGUOI_TAO = u.DM_NGUOIDUNG_ID join COSOTIEMCHUNG cs on u.COSO_ID = cs.COSO_ID" +
                 " WHERE ";
 
@@ -225,7 +225,7 @@ namespace Business.Business
                     parameters.Add("KHU_VUC", KHU_VUC);
                 }
 
-                strQuery = strQuery + shuttle;
+                strQuery = strQuery + (shuttle == "" ? "1 = 1" : shuttle);
 
                 var list = new List<LocTrungDoiTuongBO>();
 
@@ -259,7 +259,7 @@ namespace Business.Business
             else
             {
                 var strQuery =
-                "SELECT d.ho_ten,to_char(d.ngay_sinh, 'dd/mm/yyyy') as ngay_sinh,(case when d.gioi_tinh = 1 then 'Nữ' when d.gioi_tinh = 0 then 'Nam' end) as gioi_tinh,\r\nd.ma_doi_tuong,hkTinh.tentinh as tentinh,hkHuyen.tenhuyen as tenhuyen,hkXa.tenxa as tenxa, cs.TENCOSO as TENCOSO" +
+                "SELECT d.doi_tuong_2_id, d.ho_ten,to_char(d.ngay_sinh, 'dd/mm/yyyy') as ngay_sinh,(case when d.gioi_tinh = 1 then 'Nữ' when d.gioi_tinh = 0 then 'Nam' end) as gioi_tinh,\r\nd.ma_doi_tuong,hkTinh.tentinh as tentinh,hkHuyen.tenhuyen as tenhuyen,hkXa.tenxa as tenxa, cs.TENCOSO as TENCOSO" +
                 " FROM doi_tuong_2_covid d\r\n            JOIN tinh hkTinh on d.tinh_id = hkTinh.tinh_id" +
                 " join huyen hkHuyen on d.huyen_id = hkHuyen.huyen_id\r\n                            join xa hkXa on d.xa_id = hkXa.xa_id " +
                 " join DM_NGUOIDUNG u on d.NGUOI_TAO = u.DM_NGUOIDUNG_ID join COSOTIEMCHUNG cs on u.COSO_ID = cs.COSO_ID" +
