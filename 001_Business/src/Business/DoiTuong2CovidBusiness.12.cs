@@ -558,15 +558,14 @@ namespace Business.Business
                 thongBaoBusiness.TaoThongBaoThayDoiDiaDiemTiem(userInfo.UserID, cosoId, (int)doiTuong.CO_SO_ID, coso.TENCOSO, doiTuong.HO_TEN, doiTuong.MA_DOI_TUONG);
             }
 
-            // The old registration IDs are cast or unwrapped with int and .Value. These lookups
-            // therefore rely on both the stored and the incoming registration IDs being present
-            // whenever they differ.
+            // The old registration IDs are cast or unwrapped with int and .Value. A null ID on
+            // either side is logged as an empty string instead of being looked up.
             if (doiTuong.TINH_DANG_KY_ID != doiTuongBO.TinhDangKyId)
             {
                 isDirty = true;
                 TinhBusiness tinhBusiness = new TinhBusiness(context);
-                var oldValue = tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID);
-                var newValue = tinhBusiness.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value);
+                var oldValue = doiTuong.TINH_DANG_KY_ID != null ? tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID) : string.Empty;
+                var newValue = doiTuongBO.TinhDangKyId != null ? tinhBusiness.GetTenTinhByTinhID(doiTuongBO.TinhDangKyId.Value) : string.Empty;
                 DATA_AUDIT dataAudit = new DATA_AUDIT
                 {
                     ROW_ID = doiTuong.DOI_TUONG_2_ID,
@@ -587,8 +586,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 HuyenBusiness huyenBusiness = new HuyenBusiness(context);
-                var oldValue = huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID);
-                var newValue = huyenBusiness.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value);
+                var oldValue = doiTuong.HUYEN_DANG_KY_ID != null ? huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID) : string.Empty;
+                var newValue = doiTuongBO.HuyenDangKyId != null ? huyenBusiness.GetTenHuyenByHuyenID(doiTuongBO.HuyenDangKyId.Value) : string.Empty;
                 DATA_AUDIT dataAudit = new DATA_AUDIT
                 {
                     ROW_ID = doiTuong.DOI_TUONG_2_ID,
@@ -609,8 +608,8 @@ namespace Business.Business
             {
                 isDirty = true;
                 XaBusiness xaBusiness = new XaBusiness(context);
-                var oldValue = xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID);
-                var newValue = xaBusiness.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value);
+                var oldValue = doiTuong.XA_DANG_KY_ID != null ? xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID) : string.Empty;
+                var newValue = doiTuongBO.XaDangKyId != null ? xaBusiness.GetTenXaByXaID(doiTuongBO.XaDangKyId.Value) : string.Empty;
                 DATA_AUDIT dataAudit = new DATA_AUDIT
                 {
                     ROW_ID = doiTuong.DOI_TUONG_2_ID,
