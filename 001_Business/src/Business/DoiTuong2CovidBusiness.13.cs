@@ -257,8 +257,8 @@ namespace Business.Business
             {
                 return new List<LocTrungDoiTuongBO>();
             }
-            // Three column lists are built from the same names: the inner select with the tbl1
-            // prefix, the outer select with joined place names, and the partition key that defines
+            // Three column lists are built from the same names: the outer select with the tbl1
+            // prefix, the inner select with joined place names, and the partition key that defines
             // what counts as a duplicate.
             var prefix = "tbl1.";
             var lsNotTrungTruongHienThi = LIST_TRUONG_HIEN_THI.Select(x => prefix + x).ToList();
@@ -274,7 +274,7 @@ namespace Business.Business
             prefix = "d.";
             var lsTruongHienThi = LIST_TRUONG_HIEN_THI.Select(x => prefix + x).ToList();
 
-            // In the outer select the birth date and gender columns are turned into display text,
+            // In the inner select the birth date and gender columns are turned into display text,
             // and place ids are replaced by the names from the joined TINH, HUYEN and XA tables.
             ConvertItem(lsTruongHienThi, prefix + "ngay_sinh", "to_char(" + prefix + "ngay_sinh, 'dd/mm/yyyy') as ngay_sinh");
             ConvertItem(lsTruongHienThi, prefix + "gioi_tinh", "(case when " + prefix + "gioi_tinh = 1 then 'Nữ' when " + prefix + "gioi_tinh = 0 then 'Nam' end) as gioi_tinh");
@@ -345,9 +345,9 @@ namespace Business.Business
             // or whose creator has no facility. The window count keeps only groups with more than
             // one member.
             string myquery = $@"
-                            select {lsTruongHienThiSelect} , tbl1.doi_tuong_2_id, cs.TENCOSO, tbl1.NGAY_TAO
+                            select {lsNotTrungColumnSelect} , tbl1.doi_tuong_2_id, cs.TENCOSO, tbl1.NGAY_TAO
 
-                            from (select {lsNotTrungColumnSelect}, d.doi_tuong_2_id, d.NGUOI_TAO, d.NGAY_TAO,
+                            from (select {lsTruongHienThiSelect}, d.doi_tuong_2_id, d.NGUOI_TAO, d.NGAY_TAO,
 
                             count(*) over (partition by  {lsRequestSelect}) as sl 
 
