@@ -129,8 +129,8 @@ namespace Business.Business
                 }
                 foreach (var doituong in listDoiTuongID)
                 {
-                    // A non-numeric or empty entry throws here. Any exception in the loop skips
-                    // the remaining people and ends in Status 0.
+                    // A non-numeric or empty entry throws here. Any exception in the loop is
+                    // passed on to the caller rather than ending in Status 0.
                     decimal doituongId = Convert.ToDecimal(doituong);
                     string sql = @"select kht.done as Done from KE_HOACH_TIEM kht, ke_hoach_tiem_chi_tiet khtct, danh_sach_tre_tiem dstt 
                                         where kht.ke_hoach_tiem_id=khtct.ke_hoach_tiem_id and khtct.ke_hoach_tiem_chi_tiet_id = dstt.ke_hoach_tiem_chi_tiet_id 
@@ -165,6 +165,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
+                throw;
             }
             // Also reached when no one has a plan at all.
             result.Add("Status", 0);
