@@ -93,10 +93,8 @@ namespace Business.Business
                 if (DoiTuongGopDTO.DANH_SACH_ID != null && DoiTuongGopDTO.DANH_SACH_ID != "")
                 {                    
                     var strDsID = DoiTuongGopDTO.DANH_SACH_ID;
-                    // StringSplitOptions.None keeps empty entries. For example, "12,,15" gives an
-                    // empty ID, and Convert.ToInt64 throws on it. The outer catch then turns the
-                    // whole merge into null after earlier sources may already be retired.
-                    lsIDDoiTuong = strDsID.Split(new[] { "," }, StringSplitOptions.None).ToList();
+                    // Empty entries are dropped. For example, "12,,15" gives the IDs 12 and 15.
+                    lsIDDoiTuong = strDsID.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     foreach (var strID in lsIDDoiTuong)
                     {
                         var idDoiTuong = Convert.ToInt64(strID);
@@ -219,10 +217,10 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                // A failure here is only logged. The merge then continues without some or all of
-                // the copied history.
+                // A failure here is logged and passed on, so the merge stops before any source is
+                // retired.
                 log.Error(ex);
-                return;
+                throw;
             }
         }
 
