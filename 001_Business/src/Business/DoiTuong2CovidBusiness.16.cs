@@ -67,15 +67,15 @@ namespace Business.Business
             ConvertItem(listTruong, $"{prefixLICH_SU}huyen_dang_ky_id", $"{prefixLICH_SU}tenhuyen_dang_ky");
             ConvertItem(listTruong, $"{prefixLICH_SU}xa_dang_ky_id", $"{prefixLICH_SU}tenxa_dang_ky");
 
-            // This becomes the PARTITION BY key of the count. Grouping therefore uses the
-            // displayed columns, not the filter criteria. The id columns are swapped for their
-            // tbl1 name columns so the key matches the names exposed by the inner select.
+            // This becomes the outer select list of the displayed columns. The id columns are
+            // swapped for their tbl1 name columns so the list matches the names exposed by the
+            // inner select.
             var listTruongHienThi = string.Join(",", listTruong);
 
 
 
             prefixLICH_SU = "d.";
-            // The d prefix builds the outer select list. It includes expressions such as to_char
+            // The d prefix builds the inner select list. It includes expressions such as to_char
             // and case, so every entry needs a trailing alias. That keeps the returned column
             // names equal to the plain field names that LocTrungDoiTuongBO is mapped from.
             var selectTruong = LIST_TRUONG_HIEN_THI.Select(x => prefixLICH_SU + x).ToList();
@@ -168,7 +168,7 @@ namespace Business.Business
 
             prefixLICH_SU = "d.";
             // Unlike the select lists, these entries carry no aliases. That keeps
-            // to_char(d.ngay_sinh, ...) usable as a select-list expression. Gender is left as the
+            // to_char(d.ngay_sinh, ...) usable as a PARTITION BY expression. Gender is left as the
             // raw numeric code.
             var listTieuChi = LIST_TIEU_CHI_LOC.Select(x => prefixLICH_SU + x).ToList();
 
@@ -208,9 +208,9 @@ namespace Business.Business
 
             // Scope rules: a non-zero province narrows by registration province, then district,
             // then commune, each only when the level above is set. If the province is 0, a
-            // non-zero region selects its active provinces. If both are 0, the predicate stays a
-            // single space.
-            string whereroot = " ";
+            // non-zero region selects its active provinces. If both are 0, the predicate stays
+            // 1 = 1.
+            string whereroot = " 1 = 1 ";
 
             // TINH_ID, HUYEN_ID and KHU_VUC must have values, because .Value throws on null. XA_ID
             // is read only when the district is non-zero.
@@ -248,16 +248,16 @@ namespace Business.Business
                 parameters.Add("TOI_NGAY", TOI_NGAY);
             }
 
-            // The inner query counts rows that share the same values in every display column (the
+            // The inner query counts rows that share the same values in every filter criterion (the
             // partition key). The outer filter sl > 1 keeps only rows whose combination occurs at
             // least twice. For example, two people with the same name and birth date each get sl =
             // 2 and are both returned.
             string QUERY_SUPPER_glu = $@"
-                            select {selectTruongHienThi} , tbl1.doi_tuong_2_id, cs.TENCOSO {selectTieuChiHienThi2}
+                            select {listTruongHienThi} , tbl1.doi_tuong_2_id, cs.TENCOSO {selectTieuChiHienThi2}
 
-                            from (select {listTieuChiHienThi}, d.doi_tuong_2_id, d.NGUOI_TAO ,
+                            from (select {selectTruongHienThi}, d.doi_tuong_2_id, d.NGUOI_TAO ,
 
-                            count(*) over (partition by  {listTruongHienThi}) as sl {selectTieuChiHienThi}
+                            count(*) over (partition by  {listTieuChiHienThi}) as sl {selectTieuChiHienThi}
 
                             from doi_tuong_2_covid d
 
