@@ -99,9 +99,9 @@ namespace Business.Business
                             }
                         }
                         // Seen from the person's facility, skip the sender and the creator's
-                        // facility, which case 1 already covered. If both conditions hold, the
-                        // same facility can be notified twice.
-                        if (userInfo.CoSoTiemID == doiTuongXoa.CO_SO_ID)
+                        // facility, which case 1 already covered. Only one of the two rules is
+                        // applied for each facility.
+                        else if (userInfo.CoSoTiemID == doiTuongXoa.CO_SO_ID)
                         {
                             if (coSoId != userInfo.CoSoTiemID && coSoId != user.COSO_ID)
                             {
@@ -116,7 +116,7 @@ namespace Business.Business
         public bool GetDoiTuongBySDTAndBHYT(string soDienThoai, string theBHYT)
         {
             string sql = @"
-                            select * from doi_tuong_2_covid where so_dien_thoai = :soDienThoai
+                            select count(*) from doi_tuong_2_covid where so_dien_thoai = :soDienThoai
                          ";
             DynamicParameters parameters = new DynamicParameters();
             parameters.Add("soDienThoai", soDienThoai);
@@ -128,7 +128,7 @@ namespace Business.Business
                 parameters.Add("theBHYT", theBHYT);
             }
 
-            // The result is true when the first column of the first matching row is positive.
+            // The result is true when at least one row matches.
             int rs = this.QueryFirst<int>(sql, parameters);
             return rs > 0;
         }
