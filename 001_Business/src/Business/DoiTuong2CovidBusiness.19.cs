@@ -318,7 +318,7 @@ namespace Business.Business
                                 conn.Close();
                             }                            
                         }
-                        catch (System.Data.DataException ex)
+                        catch (Exception ex) when (ex is System.Data.DataException || ex is System.Data.Common.DbException)
                         {
                             // On a data error the whole batch is undone and the method reports
                             // failure instead of throwing. The message is logged, but the rows
