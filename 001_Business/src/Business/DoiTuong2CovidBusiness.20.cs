@@ -409,11 +409,13 @@ namespace Business.Business
                                 }
                                 // The audit write is a separate call to the document store,
                                 // outside the Oracle transaction, and gets one document per
-                                // inserted record. InsertMany is handed a list that always has at
-                                // least one element here, because an empty list cannot reach this
-                                // point with a nonzero count; with an empty input, count and list
-                                // size are both 0 and this call receives an empty list.
-                                auditRepository.Collection.InsertMany(lsAudit);
+                                // inserted record. With an empty input, count and list size are
+                                // both 0 and the call is skipped, because InsertMany rejects an
+                                // empty list.
+                                if (lsAudit.Count > 0)
+                                {
+                                    auditRepository.Collection.InsertMany(lsAudit);
+                                }
                                 flag = true;
 
                             }
