@@ -138,6 +138,7 @@ namespace Business.Business
                             if (lstDoiTuong != null && lstDoiTuong.Count > 0)
                             {
                                 string insertDoiTuongQuery = @"insert into DOI_TUONG_2_COVID (
+                                        doi_tuong_2_id,
                                         ma_doi_tuong,
                                         ho_ten,
                                         ngay_sinh,
@@ -171,6 +172,7 @@ namespace Business.Business
                                         hssk_id
                                     ) values 
                                     (
+                                    :DOI_TUONG_2_ID,
                                     :MA_DOI_TUONG,
                                     :HO_TEN,
                                     :NGAY_SINH,
@@ -215,6 +217,13 @@ namespace Business.Business
                                 // below must be an array of exactly this length, in the same order
                                 // as lstDoiTuong.
                                 command.ArrayBindCount = lstDoiTuong.Count;
+
+                                var DOI_TUONG_2_ID = new OracleParameter("DOI_TUONG_2_ID", OracleDbType.Decimal, ParameterDirection.Input)
+                                {
+                                    IsNullable = false,
+                                    Value = lstDoiTuong.Select(c => c.DOI_TUONG_2_ID).ToArray()
+                                };
+                                command.Parameters.Add(DOI_TUONG_2_ID);
 
                                 var HO_TEN = new OracleParameter("HO_TEN", OracleDbType.NVarchar2, ParameterDirection.Input)
                                 {
