@@ -38,9 +38,8 @@ namespace Business.Business
                     lstItem.Add(item);
                 }
                 var repository = new MongoDbRepository<DOI_TUONG_COVID_TELECARE>();
-                // The insert is started without being awaited, and true is returned once the call
-                // has been issued.
-                repository.Collection.InsertManyAsync(lstItem);
+                // The insert is waited on, so a failed write reaches the catch and returns false.
+                repository.Collection.InsertManyAsync(lstItem).GetAwaiter().GetResult();
                 return true;
             }
             catch (Exception)
