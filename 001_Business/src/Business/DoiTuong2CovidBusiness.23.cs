@@ -23,7 +23,7 @@ namespace Business.Business
                             from doi_tuong_2_covid
                             where is_active = 0 
                             and noi_cong_tac is not null
-                            and ( NGUOI_TAO =:NGUOI_TAO  OR (
+                            and ( NGUOI_TAO =:NGUOI_TAO  OR ( 1=1
                             ";
             var parameters = new DynamicParameters();
             // The creator parameter is always bound, because the base query references :NGUOI_TAO
@@ -32,10 +32,9 @@ namespace Business.Business
 
             if (tinh_id != null && tinh_id > 0)
             {
-                // The province clause has no leading "and" because it is the first condition
-                // inside the area group; the district and commune clauses are appended after it
-                // with "and".
-                SQL += "   tinh_id = :tinh_id ";
+                // The area group opens with an always-true condition, so the province, district
+                // and commune clauses are all appended after it with "and".
+                SQL += "  and tinh_id = :tinh_id ";
                 parameters.Add("tinh_id", tinh_id);
             }
             if (huyen_id != null && huyen_id > 0)
