@@ -469,7 +469,7 @@ namespace Business.Business
                                  DOI_TUONG_2_ID = d.DOI_TUONG_2_ID,
                                  HO_TEN = d.HO_TEN,
                                  MA_DOI_TUONG = d.MA_DOI_TUONG,
-                                 NGAY_SINH = d.NGAY_SINH.Value.ToLocalTime().ToString("dd/MM/yyyy"),
+                                 NGAY_SINH = d.NGAY_SINH.HasValue ? d.NGAY_SINH.Value.ToLocalTime().ToString("dd/MM/yyyy") : null,
                                  TEN_ME = d.TEN_ME,
                                  DIEN_THOAI_ME = d.DIEN_THOAI_ME,
                                  DIA_CHI_DANG_KY = GetDiaChiDangKy(d),
