@@ -222,6 +222,7 @@ namespace Business.Business
                 catch
                 {
                     scope.Rollback();
+                    throw;
                 }
             }
             // ROW_ID is read after the transaction. It holds whatever id the insert assigned to
@@ -389,6 +390,7 @@ namespace Business.Business
                 catch
                 {
                     scope.Rollback();
+                    throw;
                 }
             }
             DATA_AUDIT auditLog = new DATA_AUDIT()
