@@ -202,9 +202,13 @@ namespace Business.Business
             if (!string.IsNullOrEmpty(doiTuongCovidBO.NOI_QUAN_LY))
             {
                 // This must run before the approving-facility block below. That block only fills
-                // NOI_QUAN_LY when this lookup left it null, so a managing-facility code always
-                // wins over the approving facility.
-                doiTuong2Covid.NOI_QUAN_LY = (decimal?)cosotiemchungBusiness.GetCoSoByMaCSKCB(doiTuongCovidBO.NOI_QUAN_LY).COSO_ID;
+                // NOI_QUAN_LY when this lookup left it null, so a managing-facility code that
+                // matches a facility wins over the approving facility.
+                Model.TCMR.COSOTIEMCHUNG cosoQuanLy = cosotiemchungBusiness.GetCoSoByMaCSKCB(doiTuongCovidBO.NOI_QUAN_LY);
+                if (cosoQuanLy != null)
+                {
+                    doiTuong2Covid.NOI_QUAN_LY = (decimal?)cosoQuanLy.COSO_ID;
+                }
             }
             if (!string.IsNullOrEmpty(doiTuongCovidBO.NGAY_DU_MUI_COVID))
             {
