@@ -365,10 +365,14 @@ namespace Business.Business
             }
             else if (!string.IsNullOrEmpty(TEN_NGUOI_THAN))
             {
+                // Like the child's name, the relative's name is matched without diacritics, here
+                // against the unaccented mother, father and guardian names.
                 string tennguoithan = CommonHelper.CommonConvert.ConvertToUnSign(TEN_NGUOI_THAN).ToLower();
 
-                mySQL.Append(" AND INSTR(DT2.HO_TEN_EN,:pHO_TEN_EN) > 0");
-                parameters.Add("pHO_TEN_EN", string.Format("{0}", tennguoithan));
+                mySQL.Append(" AND (INSTR(LOWER(DT2.TEN_ME_EN),:pTEN_ME) > 0 OR INSTR(LOWER(DT2.TEN_BO_EN),:pTEN_BO) > 0 OR INSTR(LOWER(DT2.TEN_NGUOI_BAO_HO_EN),:pTEN_NGUOI_BAO_HO) > 0)");
+                parameters.Add("pTEN_ME", tennguoithan);
+                parameters.Add("pTEN_BO", tennguoithan);
+                parameters.Add("pTEN_NGUOI_BAO_HO", tennguoithan);
            
             }
             if (!string.IsNullOrEmpty(SO_DIEN_THOAI))
