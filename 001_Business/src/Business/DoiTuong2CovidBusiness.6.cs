@@ -125,6 +125,12 @@ namespace Business.Business
                 pr.Add("pSO_DIEN_THOAI", SO_DIEN_THOAI);
             }
 
+            if (!string.IsNullOrEmpty(MA_COSO_DUYET))
+            {
+                sql.Append(" AND DT2.MA_COSO_DUYET = :pMA_COSO_DUYET ");
+                pr.Add("pMA_COSO_DUYET", MA_COSO_DUYET);
+            }
+
             var sqlquery = sql.ToString();
             var param = pr;
             int? timeOutSeconds = null;
@@ -464,8 +470,8 @@ AND dtnt.IS_ACTIVE =  0 AND dtnt.TRANG_THAI = 0 AND  dtnt.NGAY_TIEM <= :NgayKetT
             lstParams.Add(new OracleParameter("macosoduyet", MA_COSO_DUYET));
             // These bounds are passed as given, with no widening to the end of the day as in the
             // list query, so a NgayKetThuc at midnight leaves out later times on that day.
-            lstParams.Add(new OracleParameter("NgayBatDauTiem", NgayBatDauTiem));
             lstParams.Add(new OracleParameter("NgayKetThuc", NgayKetThuc));
+            lstParams.Add(new OracleParameter("NgayBatDauTiem", NgayBatDauTiem));
             // The count is taken after the rows are read, so every matching DOI_TUONG_NGAY_TIEM
             // row is brought back and mapped before it is counted.
             var result = context.Database.SqlQuery<DOI_TUONG_NGAY_TIEM>(sql, lstParams.ToArray()).Count();
