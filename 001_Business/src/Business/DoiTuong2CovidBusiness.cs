@@ -22,7 +22,7 @@ namespace Business.Business
         public static int MaxOfSoLanTiemMui1Mui2Mui3;
 
         public DoiTuong2CovidBusiness(Entities context = null)
-            : base(null)
+            : base(context)
         {
             // this.context is whatever the base constructor set up, so the repository shares that
             // context and its change tracking.
