@@ -73,14 +73,14 @@ namespace Business.Business
             ekipImmu.ekipImmunizationDTO.ekipCode = "";
             ekipImmu.ekipImmunizationDTO.healthfacilitiesId = coSoTiemChung?.COSO_ID.ToString();
             ekipImmu.ekipImmunizationDTO.healthfacilitiesName = coSoTiemChung?.MA_CSKCB;
-            // The pattern is year-day-month, so the 5th of March 2021 becomes "2021-05-03", unlike
+            // The pattern is year-month-day, so the 5th of March 2021 becomes "2021-03-05", unlike
             // the dd/MM/yyyy dates used in the plan body.
-            ekipImmu.ekipImmunizationDTO.dateFrom = keHoachTiem?.NGAY_BAT_DAU?.ToString("yyyy-dd-MM");
+            ekipImmu.ekipImmunizationDTO.dateFrom = keHoachTiem?.NGAY_BAT_DAU?.ToString("yyyy-MM-dd");
             // Adds the full SO_NGAY_TIEM, while injectionAppointmentToDate adds SO_NGAY_TIEM - 1;
             // a 3-day plan starting on the 1st gives dateTo on the 4th but
             // injectionAppointmentToDate on the 3rd. A null SO_NGAY_TIEM throws on the cast when
             // NGAY_BAT_DAU has a value.
-            ekipImmu.ekipImmunizationDTO.dateTo = keHoachTiem?.NGAY_BAT_DAU?.AddDays((double)keHoachTiem.SO_NGAY_TIEM).ToString("yyyy-dd-MM");
+            ekipImmu.ekipImmunizationDTO.dateTo = keHoachTiem?.NGAY_BAT_DAU?.AddDays((double)keHoachTiem.SO_NGAY_TIEM).ToString("yyyy-MM-dd");
             ekipImmu.ekipImmunizationDTO.immunizationPlace = coSoTiemChung?.TENCOSO;
             ekipImmu.ekipImmunizationDTO.telephoneNumber = coSoTiemChung?.DIENTHOAI;
             ekipImmu.ekipImmunizationDTO.provinceId = tinh?.GSO_ID;
@@ -277,9 +277,8 @@ namespace Business.Business
             //end map
 
             string DataString = new JavaScriptSerializer().Serialize(new CommonBusiness.EHealth.BaseResponsePost<CommonBusiness.EHealth.KeHoachTiemCovid>(data));
-            // The full body, with names, phone numbers, insurance and identity numbers of every
-            // patient, is written to the log.
-            log.InfoFormat("Gui ke hoach tiem import sang he thong HSSK: Body {0}", DataString);
+            // Only the plan id and the number of patients are written to the log.
+            log.InfoFormat("Gui ke hoach tiem import sang he thong HSSK: Ke hoach tiem id {0}, so doi tuong {1}", KeHoachTiemID, data.covidPlanDetailsDTOS.Count);
             var content = new StringContent(DataString, Encoding.UTF8, "application/json");
 
             // A token is fetched on every call, before the client is built.
