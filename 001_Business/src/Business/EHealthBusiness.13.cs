@@ -200,7 +200,7 @@ namespace Business.Business
                     COSOTIEMCHUNG coSoTiemChung;
                     // Without a facility id the facility is guessed from the registered province,
                     // district and commune, taking the first match. If nothing matches, the
-                    // dereference below throws.
+                    // facility code and name are left empty.
                     if (item.CO_SO_ID == null)
                     {
                         coSoTiemChung = coSoTiemChungBusiness.GetCoSoTiemByTinhHuyenXa(
@@ -212,8 +212,8 @@ namespace Business.Business
                     {
                         coSoTiemChung = coSoTiemChungBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID.Value);
                     }
-                    chiTietTienSuTiem.MA_NOI_TIEM = coSoTiemChung.COSO_ID.ToString();
-                    chiTietTienSuTiem.NOI_TIEM = coSoTiemChung.TENCOSO;
+                    chiTietTienSuTiem.MA_NOI_TIEM = coSoTiemChung?.COSO_ID.ToString();
+                    chiTietTienSuTiem.NOI_TIEM = coSoTiemChung?.TENCOSO;
                     chiTietTienSuTiem.CO_SEO = item.SEO;
                     chiTietTienSuTiem.VGBSS_24H = item.VGBSS_24H;
                     //mui tiem thu 1
