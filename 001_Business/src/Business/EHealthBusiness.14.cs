@@ -196,9 +196,9 @@ namespace Business.Business
                     coSo = coSoBusiness.GetCoSoByCoSoID((Int32)lst.CO_SO_ID);
                 }
 
-                chiTietTienSuTiem.MA_NOI_TIEM = coSo.COSO_ID.ToString();
+                chiTietTienSuTiem.MA_NOI_TIEM = coSo != null ? coSo.COSO_ID.ToString() : null;
 
-                chiTietTienSuTiem.NOI_TIEM = coSo.TENCOSO;
+                chiTietTienSuTiem.NOI_TIEM = coSo != null ? coSo.TENCOSO : null;
                 chiTietTienSuTiem.CO_SEO = lst.SEO;
                 chiTietTienSuTiem.VGBSS_24H = lst.VGBSS_24H;
                 chiTietTienSuTiem.SO_THU_TU_MUI = (Int16)(lst.THU_TU_MUI_TIEM.HasValue ? lst.THU_TU_MUI_TIEM.GetValueOrDefault() : 1);
