@@ -121,6 +121,7 @@ namespace Business.Business
             if (kehoachtiem == null)
             {
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
+                return false;
             }
 
             var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID((decimal)kehoachtiem.CO_SO_ID);
@@ -266,6 +267,7 @@ namespace Business.Business
             var kehoachtiem = KehoachtiemBusiness.GetKeHoachTiemByID(KeHoachTiemID);
             if (kehoachtiem == null) {
                 log.ErrorFormat(strType + " cho ke hoach tiem sang HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
+                return false;
             }
             var cosotiemchung = CoSoTiemChungBusiness.GetCoSoByCoSoID(kehoachtiem.CO_SO_ID.GetValueOrDefault());
             if (cosotiemchung == null) {
@@ -488,8 +490,13 @@ namespace Business.Business
 
             var response = await httpClient.PostAsync(postUri, content);
 
+            if (!response.IsSuccessStatusCode)
+            {
+                return new List<CommonBusiness.EHealth.DoiTuongCovidInQRCode>();
+            }
+
             var resultData = await response.Content.ReadAsAsync<GetDoiTuongCovidFamilyOutPut>();
-            return resultData.data.listData;
+            return resultData?.data?.listData ?? new List<CommonBusiness.EHealth.DoiTuongCovidInQRCode>();
         }
 
         /// <summary>
@@ -520,12 +527,18 @@ namespace Business.Business
                     {
                         lstCanBo.Add(canBo);
                     }
-                    doctorName = canBo.TEN_CAN_BO;
+                    doctorName = canBo?.TEN_CAN_BO;
                 }
             }
 
 
             DOI_TUONG_2_COVID doiTuong = doiTuong2CovidBusiness.GetDoiTuongByID(DoiTuongID);
+
+            if (doiTuong == null || doiTuong.HSSK_ID == null)
+            {
+                log.ErrorFormat("Khong the gui thong tin ke hoach tiem {0} sang he thong HSSK. Doi tuong id {1} chua co hssk id", KeHoachTiemID, DoiTuongID);
+                return false;
+            }
 
             bool taskResult = true;
 
@@ -593,8 +606,14 @@ namespace Business.Business
                     {
                         lstCanBo.Add(canBo);
                     }
-                    doctorName = canBo.TEN_CAN_BO;
+                    doctorName = canBo?.TEN_CAN_BO;
                 }
+            }
+
+            if (tiepDon == null)
+            {
+                log.ErrorFormat("Khong the gui thong tin ke hoach tiem {0} sang he thong HSSK. Khong tim thay kham sang loc doi tuong id {1}", KeHoachTiemID, DoiTuongID);
+                return false;
             }
 
             short? isFever = 0;
