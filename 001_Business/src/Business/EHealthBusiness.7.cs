@@ -5,6 +5,7 @@ using DAL;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -109,7 +110,7 @@ namespace Business.Business
             Composition com = new Composition();
             com.Status = CompositionStatus.Final;
             com.Id = Guid.NewGuid().ToString();
-            com.Date = DateTime.Now.ToString();
+            com.Date = new FhirDateTime(DateTime.Now).Value;
             CodeableConcept type = new CodeableConcept();
             type.Coding.Add(new Coding("https://www.moh.gov.vn/CodeSystem/LoaiHssk", "HSSK_TC", "Thông tin lịch sử tiêm chủng"));
             type.Text = "Thông tin lịch sử tiêm chủng";
@@ -213,7 +214,7 @@ namespace Business.Business
             patient.Gender = doiTuong.GIOI_TINH == 0 ? AdministrativeGender.Male : AdministrativeGender.Female;
 
             /// Ngày sinh
-            patient.BirthDate = doiTuong.NGAY_SINH?.ToString("yyyy-dd-MMThh:mm:sszzz") ?? "";
+            patient.BirthDate = doiTuong.NGAY_SINH?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "";
 
             /// Địa chỉ quê quán
             Address address_home = new Address();
@@ -413,7 +414,7 @@ namespace Business.Business
                 vaccineCode.Text = tenVacXin;
                 immu.VaccineCode = vaccineCode;
                 immu.Patient = new ResourceReference("Patient/" + patient.Id);
-                immu.Occurrence = new FhirDateTime(item.NGAY_TIEM.GetValueOrDefault().ToString("yyyy-dd-MMThh:mm:sszzz"));
+                immu.Occurrence = new FhirDateTime(item.NGAY_TIEM.GetValueOrDefault());
                 // CO_SO_ID must be non-null, since the cast throws otherwise, and it must resolve
                 // to a facility. Only the facility name is sent, as a display-only reference.
                 string tenCoSoTiem = cosoBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID).TENCOSO;
@@ -461,7 +462,7 @@ namespace Business.Business
                         var code = new CodeableConcept();
                         // The code carries the reaction id, and the text carries that reaction's
                         // description.
-                        code.Coding.Add(new Coding("https://www.moh.gov.vn/CodeSystem/Observation", pu.PHAN_UNG_SAU_TIEM_ID.ToString(), GetMaPhanUngSauTiem(dsPu.FirstOrDefault()).ToString()));
+                        code.Coding.Add(new Coding("https://www.moh.gov.vn/CodeSystem/Observation", pu.PHAN_UNG_SAU_TIEM_ID.ToString(), GetMaPhanUngSauTiem(pu).ToString()));
                         code.Text = pu.MO_TA;
                         observation.Code = code;
 
