@@ -46,6 +46,7 @@ namespace Business.Business
             if (keHoachTiem == null)
             {
                 log.ErrorFormat("Gui ke hoach tiem sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
+                return false;
             }
 
             // Gui ke hoach tiem
