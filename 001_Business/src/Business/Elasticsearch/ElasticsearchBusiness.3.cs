@@ -7,6 +7,7 @@ using Business.CommonBusiness.Elasticsearch;
 using Business.CommonHelper;
 using Dapper;
 using Elasticsearch.Net;
+using Newtonsoft.Json.Linq;
 
 namespace Business.Business.Elasticsearch
 {
@@ -413,7 +414,15 @@ namespace Business.Business.Elasticsearch
 
             // The bulk call sends the whole list in one request. Elasticsearch reports per-item
             // failures inside the response body rather than as a failed request.
+            if (bulkData.Length == 0)
+            {
+                return;
+            }
             var response = await lowLevelClient.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
+            {
+                throw new InvalidOperationException("Elasticsearch bulk request failed: " + response.Body);
+            }
         }
 
         /// <summary>
@@ -429,7 +438,19 @@ namespace Business.Business.Elasticsearch
 
             object[] bulkData = CovidBuildBulkData(dsDoiTuong);
 
+            if (bulkData.Length == 0)
+            {
+                return;
+            }
             var response = await lowLevelClient.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            // A create whose document is already in the index (409) counts as done: the per-person
+            // sync after a save pushes it before the scheduled run sends the same create.
+            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")
+                && JObject.Parse(response.Body)["items"].Children<JObject>().Select(i => i.Properties().First())
+                    .Any(a => a.Value["error"] != null && !(a.Name == "create" && (int?)a.Value["status"] == 409))))
+            {
+                throw new InvalidOperationException("Elasticsearch bulk request failed: " + response.Body);
+            }
         }
 
         /// <summary>
@@ -555,7 +576,7 @@ namespace Business.Business.Elasticsearch
                     dataInsertOrUpdate.Add(new { delete = new { _index = index, _type = "doi_tuong_2", _id = doiTuong.DOI_TUONG_ID.ToString() } });
                 }
             }
-            // An empty input gives an empty array, which is still passed on to the bulk call.
+            // An empty input gives an empty array, for which the bulk call is skipped.
             return dataInsertOrUpdate.ToArray();
         }
     }
