@@ -27,7 +27,7 @@ namespace Business.Business.Elasticsearch
             var bulkData = new List<object>();
             foreach (var doiTuong in dsDoiTuong)
             {
-                // ACTION_TYPE picks the bulk operation: 1 builds create, 2 builds index, 3 builds
+                // ACTION_TYPE picks the bulk operation: 1 builds create, 2 builds update, 3 builds
                 // delete. Any other value adds nothing for that person.
                 if (doiTuong.ACTION_TYPE == 1)
                 {
@@ -51,7 +51,7 @@ namespace Business.Business.Elasticsearch
                 {
                     bulkData.Add(new
                     {
-                        index = new
+                        update = new
                         {
                             _index = defaultCovidIdx,
                             _type = "doi_tuong_2_covid",
@@ -141,7 +141,8 @@ namespace Business.Business.Elasticsearch
                             HSSK_ID = doiTuong.HSSK_ID,
                             MA_DD_YTE = doiTuong.MA_DD_YTE,
                             MA_COSO_DUYET = doiTuong.MA_COSO_DUYET,
-                        }
+                        },
+                        doc_as_upsert = true
                     });
                 }
                 // cập nhật - xóa
@@ -218,7 +219,7 @@ namespace Business.Business.Elasticsearch
             using (IDbConnection connection = GetDbConnection())
             {
                 connection.Open();
-                var query = @"SELECT l. VI_TRI_TIEM,
+                var query = @"SELECT DISTINCT l. VI_TRI_TIEM,
                                         l. IS_ACTIVE ,
                                         l. LO_DUNG_MOI ,
                                         l. VACXIN_ID ,
@@ -279,8 +280,8 @@ namespace Business.Business.Elasticsearch
                 {
                     // Grouping gathers every shot of one person into one object, so each person
                     // gets one bulk entry carrying their whole shot list, not one entry per shot.
-                    // A person who appears in several change rows in the window is joined once per
-                    // change row, so their shots can repeat in the group.
+                    // A person who appears in several change rows in the window still gets each
+                    // shot once, as the query returns distinct rows.
                     var dsDoiTuong = dsLichSuTiem.GroupBy(x => x.DOI_TUONG_ID);
                     var result = new List<DoiTuongBO>();
                     foreach (var dsTiem in dsDoiTuong)
@@ -390,9 +391,13 @@ namespace Business.Business.Elasticsearch
             ElasticLowLevelClient client = new ElasticLowLevelClient(new ConnectionConfiguration(
                                             new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER])));
             var bulkData = BuildLichSuTiemBulkData(dsDoiTuong);
-            // The response is awaited but not read, so per-item failures inside the bulk reply do
-            // not raise here.
-            await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            // The response is read, so a failed request or per-item failures inside the bulk reply
+            // raise here.
+            var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
+            {
+                throw new Exception("Elasticsearch bulk request failed: " + response.DebugInformation);
+            }
         }
 
         /// <summary>
@@ -412,19 +417,22 @@ namespace Business.Business.Elasticsearch
                 // exactly two entries: 100 people give 200 lines.
                 bulkData.Add(new
                 {
-                    index = new
+                    update = new
                     {
                         _index = defaultIdx,
                         _type = "doi_tuong_2",
                         _id = doiTuong.DOI_TUONG_2_ID.ToString(),
                     }
                 });
+                // A partial update: only LICH_SU_TIEM is replaced, and doc_as_upsert creates the
+                // document when it does not exist yet, as for the IPV history.
                 bulkData.Add(new
                 {
                     doc = new
                     {
                         LICH_SU_TIEM = doiTuong.LICH_SU_TIEM
-                    }
+                    },
+                    doc_as_upsert = true
                 });
             }
             return bulkData.ToArray();
@@ -547,7 +555,7 @@ namespace Business.Business.Elasticsearch
             {
                 bulkData.Add(new
                 {
-                    index = new
+                    update = new
                     {
                         _index = defaultIdx,
                         _type = "doi_tuong_2",
@@ -559,7 +567,8 @@ namespace Business.Business.Elasticsearch
                     doc = new
                     {
                         LICH_SU_TIEM_KHANG_NGUYEN = doiTuong.LICH_SU_TIEM_KHANG_NGUYEN
-                    }
+                    },
+                    doc_as_upsert = true
                 });
             }
             return bulkData.ToArray();
