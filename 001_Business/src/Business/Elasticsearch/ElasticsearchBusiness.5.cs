@@ -9,6 +9,7 @@ using Business.CommonHelper;
 using Dapper;
 using Elasticsearch.Net;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Business.Business.Elasticsearch
 {
@@ -71,11 +72,10 @@ namespace Business.Business.Elasticsearch
                                         l.VACXIN_ID,
                                         l.NGAY_TIEM,
                                         l.THU_TU_MUI_TIEM
-                                    FROM LICH_SU_TIEM_SYNC es
-                                    JOIN LICH_SU_IPV l
-                                    ON es.DOI_TUONG_ID   = l.DOI_TUONG_ID
+                                    FROM LICH_SU_IPV l
+                                    WHERE l.DOI_TUONG_ID IN (SELECT es.DOI_TUONG_ID FROM LICH_SU_TIEM_SYNC es
                                     WHERE es.ACTION_TIME > TO_DATE(:startTime,'dd/mm/yyyy hh24:mi:ss')
-                                    AND es.ACTION_TIME  <= TO_DATE(:endTime,'dd/mm/yyyy hh24:mi:ss')";
+                                    AND es.ACTION_TIME  <= TO_DATE(:endTime,'dd/mm/yyyy hh24:mi:ss'))";
                 var dsLsTiem = await connection.QueryAsync<LichSuIpvBO>(sql, new
                 {
                     startTime = lastSync == null ? DateTime.MinValue.ToString("dd/MM/yyyy HH:mm:ss") : lastSync.Value.ToString("dd/MM/yyyy HH:mm:ss"),
@@ -110,7 +110,16 @@ namespace Business.Business.Elasticsearch
             var settings = new ConnectionConfiguration(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]));
             var client = new ElasticLowLevelClient(settings);
             object[] body = BuildLichSuIpvBulkData(dsDoiTuong);
-            await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
+            var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
+            KiemTraKetQuaBulk(response);
+        }
+
+        private static void KiemTraKetQuaBulk(StringResponse response)
+        {
+            if (!response.Success || (!string.IsNullOrEmpty(response.Body) && (bool?)JObject.Parse(response.Body)["errors"] == true))
+            {
+                throw new Exception("Bulk request failed: " + response.DebugInformation);
+            }
         }
 
         private object[] BuildLichSuIpvBulkData(List<DoiTuongBO> dsDoiTuong)
@@ -288,7 +297,8 @@ namespace Business.Business.Elasticsearch
             var settings = new ConnectionConfiguration(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]));
             var client = new ElasticLowLevelClient(settings);
             object[] body = BuildLichSuMangThaiBulkData(dsDoiTuong);
-            await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
+            var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
+            KiemTraKetQuaBulk(response);
         }
 
         private object[] BuildLichSuMangThaiBulkData(List<DoiTuongBO> dsDoiTuong)
