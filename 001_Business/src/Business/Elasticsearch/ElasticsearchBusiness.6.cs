@@ -63,9 +63,13 @@ namespace Business.Business.Elasticsearch
             // on its own line.
             object[] body = BuildBulkGiaoDichData(dsGiaoDich);
 
-            // The bulk response is stored but not read, so per-item failures reported by the bulk
-            // endpoint do not raise here; only transport failures surface as exceptions.
+            // A failed request, or per-item failures reported by the bulk endpoint, raise an
+            // exception here so the caller does not treat the sync as done.
             var indexResponse = await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
+            if (!indexResponse.Success || (indexResponse.Body != null && indexResponse.Body.Contains("\"errors\":true")))
+            {
+                throw new Exception("Bulk index request failed: " + indexResponse.DebugInformation, indexResponse.OriginalException);
+            }
         }
 
         /// <summary>
@@ -175,9 +179,7 @@ namespace Business.Business.Elasticsearch
         }
 
         /// <summary>
-        /// Fetches up to 1000 active people's records given on one day in TINH_ID 101; records
-        /// beyond the first 1000 rows are not returned, and with no ORDER BY which rows are kept is
-        /// not fixed.
+        /// Fetches all active people's records given on one day in TINH_ID 101.
         /// </summary>
         private async Task<List<DoiTuongLichSuTiemBo>> LayDsDoiTuongLichSuTiemDongBoNew(DateTime NgayDongBo)
         {
@@ -267,7 +269,7 @@ namespace Business.Business.Elasticsearch
                                 dt.TINH_ID = 101
                                 AND lst.NGAY_TIEM >= :tuNgay
                                 AND lst.NGAY_TIEM < :toiNgay
-                                AND dt.IS_ACTIVE = 0 FETCH FIRST 1000 ROWS ONLY 
+                                AND dt.IS_ACTIVE = 0 
 ";
                 // Same half-open one-day window as the other date queries.
                 DateTime tuNgay = (DateTime)NgayDongBo;
@@ -280,7 +282,7 @@ namespace Business.Business.Elasticsearch
 
         /// <summary>
         /// Fetches the records of the listed people, limited to those with IS_ACTIVE = 0; unlike
-        /// the date query it has no province filter and no row limit, and HINH_THUC_TIEM_CHUNG is
+        /// the date query it has no province filter, and HINH_THUC_TIEM_CHUNG is
         /// returned as stored, with nulls left null instead of defaulted to 1.
         /// </summary>
         private async Task<List<DoiTuongLichSuTiemBo>> LayDsDoiTuongLichSuTiemDongBo(List<decimal> DoiTuongIds)
