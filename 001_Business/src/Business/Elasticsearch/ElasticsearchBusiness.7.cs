@@ -115,7 +115,7 @@ namespace Business.Business.Elasticsearch
                                    dt.TINH_ID = 101
                                 AND lst.NGAY_TIEM >= :tuNgay
                                 AND lst.NGAY_TIEM < :toiNgay
-                                AND dt.IS_ACTIVE = 0 FETCH FIRST 1000 ROWS ONLY ";
+                                AND dt.IS_ACTIVE = 0 ";
 
                 // Both bounds are derived from NgayDongBo, so the caller controls the time part of
                 // the window start.
@@ -151,6 +151,7 @@ namespace Business.Business.Elasticsearch
                         z.MA_DOI_TUONG,
                         z.HO_TEN,
                         z.NGAY_SINH,
+                        z.GIOI_TINH,
                         z.DIA_CHI,
                         z.VUNG_MIEN_ID,
                         z.TINH_ID,
@@ -198,6 +199,7 @@ namespace Business.Business.Elasticsearch
                         lichSuTiem.MA_DOI_TUONG = group.Key.MA_DOI_TUONG;
                         lichSuTiem.HO_TEN = group.Key.HO_TEN;
                         lichSuTiem.NGAY_SINH = group.Key.NGAY_SINH;
+                        lichSuTiem.GIOI_TINH = group.Key.GIOI_TINH;
                         lichSuTiem.DIA_CHI = group.Key.DIA_CHI;
                         lichSuTiem.VUNG_MIEN_ID = group.Key.VUNG_MIEN_ID;
                         lichSuTiem.TINH_ID = group.Key.TINH_ID;
@@ -351,6 +353,10 @@ namespace Business.Business.Elasticsearch
             // shape the bulk endpoint expects. A bulk request can succeed overall while single
             // items fail. Those item errors appear only inside the response body.
             var response = await clientX.BulkAsync<StringResponse>(PostData.MultiJson(tasks));
+            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
+            {
+                throw new Exception("Bulk request to the search server did not complete for every item: " + response.DebugInformation);
+            }
         }
 
     }
