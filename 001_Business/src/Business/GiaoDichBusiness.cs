@@ -482,13 +482,23 @@ namespace Business.Business
             {
                 recommandSql.Append("AND gdvt.HAN_DUNG IS NULL ");
             }
-            recommandSql.Append("and gdvt.NHA_SAN_XUAT_ID=:pNHA_SAN_XUAT_ID ");
+            if (NhaSanXuatID != null)
+            {
+                recommandSql.Append("and gdvt.NHA_SAN_XUAT_ID=:pNHA_SAN_XUAT_ID ");
+            }
+            else
+            {
+                recommandSql.Append("AND gdvt.NHA_SAN_XUAT_ID IS NULL ");
+            }
             recommandSql.Append("and gdvt.VAT_TU_ID=:pVAT_TU_ID ");
             // In this raw SQL, IS_ACTIVE = 0 marks active rows, the same meaning the LINQ code
             // reads from CommonConstantIsActive.IsActive. The receipt itself is excluded, so only
             // other transactions that took stock out of this warehouse are counted.
             recommandSql.Append("and gdvt.IS_ACTIVE=0 and gd.IS_ACTIVE=0 and gdvt.GIAO_DICH_ID != :pGIAO_DICH_ID");
-            parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
+            if (NhaSanXuatID != null)
+            {
+                parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
+            }
             parameters.Add(new OracleParameter("pVAT_TU_ID", VatTuID));
             parameters.Add(new OracleParameter("pGIAO_DICH_ID", GiaoDichID));
             return context.Database.SqlQuery<int>(recommandSql.ToString(), parameters.ToArray()).FirstOrDefault();
