@@ -796,7 +796,7 @@ namespace Business.Business
                             "                                                     TRUNC (\r\n" +
                             "                                                        ADD_MONTHS (\r\n" +
                             "                                                           aa.ngay_sinh,\r\n" +
-                            "                                                           m.ngay_het_hieu_luc*2))\r\n" +
+                            "                                                           m.ngay_het_hieu_luc))\r\n" +
                             "                                                  ELSE\r\n" +
                             "                                                     TRUNC (\r\n" +
                             "                                                        ADD_MONTHS (\r\n" +
@@ -908,7 +908,7 @@ namespace Business.Business
                             "                                                               ADD_MONTHS (\r\n" +
                             "                                                                  aa.ngay_sinh,\r\n" +
                             "                                                                    pdkn1.ngay_het_hieu_luc\r\n" +
-                            "                                                                  * 24))\r\n" +
+                            "                                                                  * 12))\r\n" +
                             "                                                      END))\r\n" +
                             "                                              OR pdkn1.ngay_het_hieu_luc =\r\n" +
                             "                                                    -1) --- thoa man ve hieu luc\r\n" +
