@@ -384,9 +384,10 @@ namespace Business.Business
                 }
                 catch (Exception ex)
                 {
-                    // Any failure rolls back all steps. The exception is not rethrown, so the
-                    // caller returns normally whether or not anything changed.
+                    // Any failure rolls back all steps. The exception is then rethrown, so the
+                    // caller learns that nothing changed.
                     dbContextTransaction.Rollback();
+                    throw;
                 }
             }
         }
