@@ -196,6 +196,9 @@ namespace Business.Business
             // the same plan-wide total. The other columns count only people who have an active
             // invitation message with TRANG_THAI 0. A person with no DA_MOI_TIEM value is counted
             // as not yet invited.
+            string dieuKienVacxin = dsVacxinIds != null && dsVacxinIds.Count > 0
+                ? "AND EXISTS (SELECT 1 FROM DANH_SACH_VACXIN_TIEM vx WHERE vx.KE_HOACH_TIEM_CHI_TIET_ID = khtct.KE_HOACH_TIEM_CHI_TIET_ID AND (vx.vacxin_id IN :dsVacxinIds OR vx.vacxin_id IS NULL))"
+                : string.Empty;
             sql.AppendFormat(
                                 @"SELECT
                                     TO_CHAR(kht.ngay_bat_dau,'dd/MM/yyyy') ngaybatdau,
@@ -208,7 +211,7 @@ namespace Business.Business
                                         JOIN ke_hoach_tiem_chi_tiet khtct ON kht.ke_hoach_tiem_id = khtct.ke_hoach_tiem_id
                                                                              AND khtct.is_active = 0
                                         JOIN danh_sach_tre_tiem dstt ON khtct.ke_hoach_tiem_chi_tiet_id = dstt.ke_hoach_tiem_chi_tiet_id AND dstt.is_active = 0
-                                        LEFT JOIN DANH_SACH_VACXIN_TIEM vx on vx.KE_HOACH_TIEM_CHI_TIET_ID = khtct.KE_HOACH_TIEM_CHI_TIET_ID AND (vx.vacxin_id IN :dsVacxinIds OR vx.vacxin_id IS NULL)
+                                        {3}
                                         JOIN doi_tuong_2_covid dt ON dstt.doi_tuong_id = dt.doi_tuong_2_id
                                     WHERE
                                         kht.is_active = 0
@@ -232,7 +235,7 @@ namespace Business.Business
                                     JOIN ke_hoach_tiem_chi_tiet khtct ON kht.ke_hoach_tiem_id = khtct.ke_hoach_tiem_id
                                                                          AND khtct.is_active = 0
                                     JOIN danh_sach_tre_tiem dstt ON khtct.ke_hoach_tiem_chi_tiet_id = dstt.ke_hoach_tiem_chi_tiet_id AND dstt.is_active = 0
-                                    LEFT JOIN DANH_SACH_VACXIN_TIEM vx on vx.KE_HOACH_TIEM_CHI_TIET_ID = khtct.KE_HOACH_TIEM_CHI_TIET_ID AND (vx.vacxin_id IN :dsVacxinIds OR vx.vacxin_id IS NULL)
+                                    {3}
                                     JOIN tin_nhan_moi_tiem tnmt ON tnmt.danh_sach_tre_tiem_id = dstt.danh_sach_tre_tiem_id
                                     JOIN doi_tuong_2_covid dt ON dstt.doi_tuong_id = dt.doi_tuong_2_id AND dt.is_active = 0
                                 WHERE
@@ -249,13 +252,15 @@ namespace Business.Business
                                     khtct.ngay_du_dinh_tiem"
                 , (short)ENUM_TrangThaiTinNhanMoiTiem.DaMoiTiem
                 , (short)ENUM_TrangThaiTinNhanMoiTiem.ChuaMoiTiem
-                , (short)ENUM_TrangThaiHoatDong.Active);
+                , (short)ENUM_TrangThaiHoatDong.Active
+                , dieuKienVacxin);
 
 
             DynamicParameters parrams = new DynamicParameters();
             parrams.Add("keHoachTiemId", KeHoachTiemId);
             // Dapper expands the list into one bind parameter per element for the IN clauses.
-            parrams.Add("dsVacxinIds", dsVacxinIds);
+            if (dieuKienVacxin.Length > 0)
+                parrams.Add("dsVacxinIds", dsVacxinIds);
 
             var lstDanhSach = (await QueryAsync<ThongKeTinNhanBO>(sql.ToString(), parrams, commandType: CommandType.Text)).ToList();
 
