@@ -161,9 +161,10 @@ namespace Business.Business
                 }
                 catch (Exception ex)
                 {
-                    // The exception is swallowed after rollback, so a caller cannot tell a failed
+                    // The exception is rethrown after rollback, so a caller can tell a failed
                     // reversal from a successful one.
                     tran.Rollback();
+                    throw;
                 }
             }
         }
