@@ -310,7 +310,7 @@ namespace Business.Business
                                                  UNION
                                                 (SELECT dstt2.DOI_TUONG_ID, dstt2.ke_hoach_tiem_chi_tiet_id, dstt2.DA_MOI_TIEM
                                                   FROM danh_sach_tre_tiem dstt2
-                                                  join DOI_TUONG_2 dt on dt.DOI_TUONG_2_ID = dstt2.DOI_TUONG_ID and dt.is_active = 0
+                                                  join DOI_TUONG_2_COVID dt on dt.DOI_TUONG_2_ID = dstt2.DOI_TUONG_ID and dt.is_active = 0
                                                  WHERE dstt2.is_active = 0) 
                                                  ) dstt
                                                   ON kct.ke_hoach_tiem_chi_tiet_id =
