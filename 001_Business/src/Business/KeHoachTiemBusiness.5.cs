@@ -20,7 +20,7 @@ namespace Business.Business
             {
                 conn.Open();
                 // -1 means no facility-type join, so the SQL text gets an empty string here.
-                var conditionCSTC = loaiCoSo == -1 ? "" : " left join cosotiemchung cs on k.co_so_id = cs.coso_id and cs.phanloai = :loaiCoSo ";
+                var conditionCSTC = loaiCoSo == -1 ? "" : " join cosotiemchung cs on k.co_so_id = cs.coso_id and cs.phanloai = :loaiCoSo ";
                 // {0} receives conditionCSTC. The outer COUNT(*) counts one row per plan, after
                 // the vaccine names are grouped back per plan. Type-3 plans are counted only when
                 // at least one active child is listed on them; other types are counted even with
@@ -204,7 +204,8 @@ namespace Business.Business
                 }
                 lichtiem.IS_ACTIVE = statusValue;
                 // Records who made the change and when, alongside the status flag.
-                lichtiem.NGUOI_SUA = user.UserID;
+                if (user != null)
+                    lichtiem.NGUOI_SUA = user.UserID;
                 lichtiem.NGAY_SUA = DateTime.Now;
                 Save(lichtiem);
                 Message = string.Empty;
