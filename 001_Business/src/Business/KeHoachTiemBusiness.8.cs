@@ -432,6 +432,20 @@ namespace Business.Business
             // status is 0 or null.
             parameters.Add("TRANG_THAI_TIEM1", TRANG_THAI_TIEM); parameters.Add("TRANG_THAI_TIEM2", TRANG_THAI_TIEM);// TRANG_THAI_TIEM
 
+            // The hamlet filter works as in the appointment list: -1 stands for "no registered
+            // hamlet", and people whose own facility differs from the plan's always stay. Like
+            // that list, dsVacxinIds is not applied.
+            if (thonApIds != null && thonApIds.Length > 0)
+            {
+                var dsThonAp = thonApIds.Where(t => t != -1).ToArray();
+                string dieuKienThonAp = dsThonAp.Length > 0 ? "dsht.THON_AP_DANG_KY_ID IN :thonApIds" : "1=0";
+                if (thonApIds.Contains(-1))
+                    dieuKienThonAp += " OR dsht.THON_AP_DANG_KY_ID IS NULL";
+                lstQuery = lstQuery + " AND (" + dieuKienThonAp + " OR dsht.KHT_CO_SO_ID != dsht.DT_CO_SO_ID) ";
+                if (dsThonAp.Length > 0)
+                    parameters.Add("thonApIds", dsThonAp);
+            }
+
             // This must list exactly the non-aggregated columns of the outer SELECT. It keeps one
             // output row per child and plan detail, while the dose lists are aggregated across
             // that child's vaccine rows.
