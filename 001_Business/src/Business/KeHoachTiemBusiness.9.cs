@@ -408,6 +408,19 @@ namespace Business.Business
             // 0.
             param.Add("TRANG_THAI_TIEM1", TRANG_THAI_TIEM);
             param.Add("TRANG_THAI_TIEM2", TRANG_THAI_TIEM);
+            // The hamlet filter works as in the appointment list: -1 stands for "no registered
+            // hamlet", and people whose own facility differs from the plan's always stay. Like
+            // that list, dsVacxinIds is not applied.
+            if (thonApIds != null && thonApIds.Length > 0)
+            {
+                var dsThonAp = thonApIds.Where(t => t != -1).ToArray();
+                string dieuKienThonAp = dsThonAp.Length > 0 ? "dsht.THON_AP_DANG_KY_ID IN :thonApIds" : "1=0";
+                if (thonApIds.Contains(-1))
+                    dieuKienThonAp += " OR dsht.THON_AP_DANG_KY_ID IS NULL";
+                sqlGetDanhSach = sqlGetDanhSach + " AND (" + dieuKienThonAp + " OR dsht.KHT_CO_SO_ID != dsht.DT_CO_SO_ID) ";
+                if (dsThonAp.Length > 0)
+                    param.Add("thonApIds", dsThonAp);
+            }
 
             // This list must match every non-aggregated dsht column in the SELECT. Adding a column
             // to the select without adding it here makes Oracle reject the statement with
