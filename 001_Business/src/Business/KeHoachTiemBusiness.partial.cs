@@ -338,7 +338,7 @@ namespace Business.Business
                                 from THUC_HIEN_TIEM tht
                                 join KE_HOACH_TIEM kht on kht.Ke_hoach_tiem_id = tht.Ke_hoach_tiem_id  
                                 join KE_HOACH_TIEM_CHI_TIET khtct on khtct.ke_hoach_Tiem_id = kht.ke_hoach_Tiem_id  and khtct.is_active = 0     
-                                join DANH_SACH_TRE_TIEM dstt on dstt.KE_HOACH_TIEM_CHI_TIET_ID = khtct.KE_HOACH_TIEM_CHI_TIET_ID and dstt.is_active =0
+                                join DANH_SACH_TRE_TIEM dstt on dstt.KE_HOACH_TIEM_CHI_TIET_ID = khtct.KE_HOACH_TIEM_CHI_TIET_ID and dstt.is_active =0 and dstt.DOI_TUONG_ID = tht.DOI_TUONG_ID
                                 join DOI_TUONG_2 dt on dt.DOI_TUONG_2_ID = tht.DOI_TUONG_ID
                                 join LICH_SU_TIEM_2 lst on lst.DOI_TUONG_ID = tht.DOI_TUONG_ID and lst.KE_HOACH_TIEM_ID = tht.KE_HOACH_TIEM_ID
                                 where tht.is_active = 0
