@@ -507,15 +507,17 @@ namespace Business.Business.KhoVatTu
 
                     #region Xóa Kế Hoạch Dự Trù Chi Tiết
 
-                    // The lines are soft-deleted by request ID alone, and the header step above
-                    // does not gate this step.
+                    // The lines are soft-deleted by request ID, and only when the request belongs
+                    // to the same site.
                     sqlDelete = " UPDATE KE_HOACH_DU_TRU_CHI_TIET\r\n" +
                                         "                                                set IS_ACTIVE = 1\r\n" +
                                         "                                                where KE_HOACH_DU_TRU_ID = :P_KE_HOACH_DU_TRU_ID\r\n" +
+                                        "                                                and KE_HOACH_DU_TRU_ID IN (SELECT KE_HOACH_DU_TRU_ID FROM KE_HOACH_DU_TRU WHERE CO_SO_ID = :P_CO_SO_ID)\r\n" +
                                         "                                                and IS_ACTIVE = 0 ";
 
                     param = new List<OracleParameter>();
                     param.Add(new OracleParameter("P_KE_HOACH_DU_TRU_ID", KeHoachDuTru_ID));
+                    param.Add(new OracleParameter("P_CO_SO_ID", CoSoTiemID));
 
                     context.Database.ExecuteSqlCommand(sqlDelete, param.ToArray());
 
