@@ -535,10 +535,10 @@ namespace Business.Business.KhoVatTu
 
                     paramlist.Add(new OracleParameter("P_KE_HOACH_VAC_XIN_ID", KeHoachVacXin_ID));
                     paramlist.Add(new OracleParameter("P_DIA_PHUONG_ID", diaphuongid));
-                    this.context.Database.ExecuteSqlCommand(sql, paramlist.ToArray());
+                    var soDong = this.context.Database.ExecuteSqlCommand(sql, paramlist.ToArray());
 
-                    // The lines are deactivated by plan id alone, after the header update, inside
-                    // the same transaction.
+                    // The lines are deactivated by plan id, only when the header update matched a
+                    // row, inside the same transaction.
                     string sql2 = $@" UPDATE KE_HOACH_VAC_XIN_CHI_TIET
                                                 set IS_ACTIVE = 1
                                                 where KE_HOACH_VAC_XIN_ID = :P_KE_HOACH_VAC_XIN_ID
@@ -546,7 +546,10 @@ namespace Business.Business.KhoVatTu
                     var paramlist2 = new List<OracleParameter>();
                     paramlist2.Add(new OracleParameter("P_KE_HOACH_VAC_XIN_ID", KeHoachVacXin_ID));
 
-                    this.context.Database.ExecuteSqlCommand(sql2, paramlist2.ToArray());
+                    if (soDong > 0)
+                    {
+                        this.context.Database.ExecuteSqlCommand(sql2, paramlist2.ToArray());
+                    }
                     context.Commit();
                 }
                 catch (Exception ex)
