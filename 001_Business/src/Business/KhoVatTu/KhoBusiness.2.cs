@@ -117,7 +117,7 @@ namespace Business.Business.KhoVatTu
                     selectStringCoMaDm += " and vt.LOAI_VAT_TU_ID = :loaiVatTuId ";
                     parameters.Add("loaiVatTuId", LoaiVatTuId);
                 }
-                if (LoaiVacXinId != 0)
+                if (LoaiVacXinId.HasValue && LoaiVacXinId != 0)
                 {
                     selectStringCoMaDm += " and vt.TCMR = :pLoaiVacXin";
                     parameters.Add("pLoaiVacXin", LoaiVacXinId);
