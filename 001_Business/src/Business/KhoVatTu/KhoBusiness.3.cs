@@ -353,10 +353,11 @@ namespace Business.Business.KhoVatTu
                 // Cau lenh select
                 string sql = @"select count(*) from GIAO_DICH where IS_ACTIVE = 0 and TRUNC(NGAY_GIAO_DICH) = TRUNC(SySDATE)
                                 and ((:loaiGiaoDich IN (1,2,3) AND LOAI_GIAO_DICH IN (1,2,3) AND KHO_NHAP = :khoId1)
-                                OR LOAI_GIAO_DICH IN (4,5,6,7,8)  AND KHO_XUAT = :khoId2)";
+                                OR (:loaiGiaoDich2 IN (4,5,6,7,8) AND LOAI_GIAO_DICH IN (4,5,6,7,8)  AND KHO_XUAT = :khoId2))";
 
                 parameters.Add("loaiGiaoDich", LoaiGiaoDich);
                 parameters.Add("khoId1", KhoId);
+                parameters.Add("loaiGiaoDich2", LoaiGiaoDich);
                 parameters.Add("khoId2", KhoId);
 
                 int tongSoPhieu = connection.QueryFirst<int>(sql, parameters);
