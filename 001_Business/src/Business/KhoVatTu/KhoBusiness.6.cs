@@ -214,8 +214,16 @@ namespace Business.Business.KhoVatTu
                                                 FROM giao_dich_vat_tu gdvt
                                                 JOIN vat_tu vt
                                                 ON gdvt.vat_tu_id = vt.vat_tu_id
-                                                JOIN KHO_CHI_TIET khoct
-                                                ON vt.VAT_TU_ID = khoct.VAT_TU_ID
+                                                LEFT JOIN giao_dich gdk
+                                                ON gdk.GIAO_DICH_ID = gdvt.GIAO_DICH_ID
+                                                LEFT JOIN KHO_CHI_TIET khoct
+                                                ON ( gdvt.VAT_TU_ID = khoct.VAT_TU_ID
+                                                AND khoct.KHO_ID = NVL(gdk.KHO_XUAT, gdk.KHO_NHAP)
+                                                AND NVL(khoct.DON_GIA, 9999999999999) = NVL(gdvt.DON_GIA, 9999999999999)
+                                                AND NVL(khoct.SO_LO, '9999999999999') = NVL(gdvt.SO_LO, '9999999999999')
+                                                AND NVL(khoct.HAN_DUNG, to_date('01/01/9999', 'dd/mm/yyyy')) = NVL(gdvt.HAN_DUNG, to_date('01/01/9999', 'dd/mm/yyyy'))
+                                                AND NVL(khoct.NHA_CUNG_CAP_ID, 9999999999999) = NVL(gdvt.NHA_CUNG_CAP_ID, 9999999999999)
+                                                AND NVL(khoct.NHA_SAN_XUAT_ID, 9999999999999) = NVL(gdvt.NHA_SAN_XUAT_ID, 9999999999999))
                                                 JOIN nha_san_xuat nsx
                                                 ON ( gdvt.nha_san_xuat_id = nsx.nha_san_xuat_id
                                                 AND nsx.is_active         = 0)
