@@ -162,14 +162,14 @@ namespace Business.Business.KhoVatTu
                                         SUM(
                                         CASE
                                           WHEN (TongNhapXuat.LOAI_GIAO_DICH IN (1, 2, 3)
-                                          AND TongNhapXuat.NGAY_GIAO_DICH   <= to_date(:toiNgay1, 'DD/MM/YYYY HH24:MI')
+                                          AND TongNhapXuat.NGAY_GIAO_DICH   <= to_date(:toiNgay1, 'DD/MM/YYYY HH24:MI:SS')
                                           AND TongNhapXuat.KHO_NHAP          = TongNhapXuat.KHO_ID)
                                           THEN TongNhapXuat.SO_LUONG
                                           ELSE 0
                                         END) - SUM(
                                         CASE
                                           WHEN (TongNhapXuat.LOAI_GIAO_DICH IN (4, 5, 6, 7, 8)
-                                          AND TongNhapXuat.NGAY_GIAO_DICH   <= to_date(:toiNgay2, 'DD/MM/YYYY HH24:MI')
+                                          AND TongNhapXuat.NGAY_GIAO_DICH   <= to_date(:toiNgay2, 'DD/MM/YYYY HH24:MI:SS')
                                           AND TongNhapXuat.KHO_XUAT          = TongNhapXuat.KHO_ID)
                                           THEN TongNhapXuat.SO_LUONG
                                           ELSE 0
@@ -226,10 +226,11 @@ namespace Business.Business.KhoVatTu
                                    
                                     WHERE gdvt.giao_dich_id                = :giaoDichId2
                                     ORDER BY vt.TEN_VAT_TU, gdvt.HAN_DUNG";
-                    // Oracle parses this text with 'DD/MM/YYYY HH24:MI', so the format strings
-                    // must change together. Seconds are dropped, so transactions later in the same
-                    // minute still count toward toiNgay.
+                    // Oracle parses ngayGiaoDich with 'DD/MM/YYYY HH24:MI' and toiNgay with
+                    // 'DD/MM/YYYY HH24:MI:SS', so the format strings must change together. toiNgay
+                    // keeps the seconds, so the bound ends at the transaction instant itself.
                     var ngayGiaoDich = data.NgayGiaoDich.Value.ToString("dd/MM/yyyy HH:mm");
+                    var toiNgay = data.NgayGiaoDich.Value.ToString("dd/MM/yyyy HH:mm:ss");
                     DynamicParameters parameters = new DynamicParameters();
                     // Each placeholder that appears more than once gets its own name (…1, …2, …3),
                     // and every one of them is given the same value.
@@ -237,8 +238,8 @@ namespace Business.Business.KhoVatTu
                     parameters.Add("ngayGiaoDich2", ngayGiaoDich);
                     parameters.Add("ngayGiaoDich3", ngayGiaoDich);
                     parameters.Add("hanSuDungKho", hanDungKho);
-                    parameters.Add("toiNgay1", ngayGiaoDich);
-                    parameters.Add("toiNgay2", ngayGiaoDich);
+                    parameters.Add("toiNgay1", toiNgay);
+                    parameters.Add("toiNgay2", toiNgay);
                     parameters.Add("khoId1", khoId);
                     parameters.Add("giaoDichId2", giaoDichId);
                     var dataSource = conn.Query<GiaoDichVatTuDto>(sqlDsVatTu, parameters).ToList();
