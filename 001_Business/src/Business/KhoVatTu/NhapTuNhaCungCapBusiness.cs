@@ -330,6 +330,7 @@ namespace Business.Business.KhoVatTu
                                               AND NVL(kct.NHA_SAN_XUAT_ID, 9999999999999) = NVL(gdvt.NHA_SAN_XUAT_ID, 9999999999999)
                                              
                                               AND gdvt.GIAO_DICH_ID       = :giaoDichId1
+                                              AND gdvt.GIAO_DICH_VAT_TU_ID in (" + String.Join(",", dsVatTuCanXoa.Select((o, i) => ":gdvtIdA" + i).ToArray()) + @")
                                               AND gdvt.IS_ACTIVE          = 0
                                               ),
                                               NGAY_SUA  = SYSDATE,
@@ -345,17 +346,22 @@ namespace Business.Business.KhoVatTu
                                               AND NVL(kct.NHA_SAN_XUAT_ID, 9999999999999) = NVL(gdvt.NHA_SAN_XUAT_ID, 9999999999999)
                                              
                                               AND gdvt.GIAO_DICH_ID       = :giaoDichId2
+                                              AND gdvt.GIAO_DICH_VAT_TU_ID in (" + String.Join(",", dsVatTuCanXoa.Select((o, i) => ":gdvtIdB" + i).ToArray()) + @")
                                               AND gdvt.IS_ACTIVE          = 0
                                               )
                                             AND kct.KHO_ID = :khoId";
 
-                // Every live line of the receipt is subtracted from stock, not just the lines in
-                // dsVatTuCanXoa. Only the lines in that list are deactivated afterwards.
+                // Only the lines in dsVatTuCanXoa are subtracted from stock, and the same lines
+                // are deactivated afterwards.
                 command.CommandText = sqlKhoChiTiet;
                 command.Parameters.Clear();
                 command.Parameters.Add(new OracleParameter("giaoDichId1", giaoDichId));
+                for (int i = 0; i < dsVatTuCanXoa.Count; i++)
+                    command.Parameters.Add(new OracleParameter("gdvtIdA" + i, dsVatTuCanXoa[i].GiaoDichVatTuId));
                 command.Parameters.Add(new OracleParameter("nguoiSua", userId));
                 command.Parameters.Add(new OracleParameter("giaoDichId2", giaoDichId));
+                for (int i = 0; i < dsVatTuCanXoa.Count; i++)
+                    command.Parameters.Add(new OracleParameter("gdvtIdB" + i, dsVatTuCanXoa[i].GiaoDichVatTuId));
                 command.Parameters.Add(new OracleParameter("khoId", khoId));
                 command.ExecuteNonQuery();
 
