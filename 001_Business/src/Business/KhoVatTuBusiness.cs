@@ -651,9 +651,8 @@ namespace Business.Business
           }
 
           vtnx.SO_LIEU_STRING = vtnx.SO_LIEU.ToString();
-          // .Value throws when the item has no conversion factor. A factor of 0 throws a
-          // divide-by-zero error.
-          vtnx.SO_LUONG_LO = (vtnx.SO_LIEU.GetValueOrDefault() / vtnx.SO_LUONG_QUY_DOI.Value).ToString();
+          // When the item has no conversion factor, or a factor of 0, the lot count is 0.
+          vtnx.SO_LUONG_LO = (vtnx.SO_LUONG_QUY_DOI.GetValueOrDefault() == 0 ? 0 : vtnx.SO_LIEU.GetValueOrDefault() / vtnx.SO_LUONG_QUY_DOI.Value).ToString();
           if (KHO_VAT_TU != null)
           {
             // Matches the first opening row for the same item. An opening row with a null lot
