@@ -87,6 +87,7 @@ namespace Business.Business
             {
                 sql += " AND (:MADAILY is null or UPPER(DL.MA_DAI_LY) LIKE UPPER(:MADAILY) ESCAPE '\\') ";
                 parameters.Add(new OracleParameter("MADAILY", searchParams.MaDaiLy));
+                parameters.Add(new OracleParameter("MADAILY", searchParams.MaDaiLy));
             }
 
             if (searchParams.MaDichVu != null && searchParams.MaDichVu != "")
@@ -96,7 +97,7 @@ namespace Business.Business
                                         AND :LOAIDICHVU         = DV.MA_DICH_VU)
                                         OR (:LOAIDICHVU        IS NULL
                                         OR LENGTH(:LOAIDICHVU)  = 0)) ";
-                parameters.Add(new OracleParameter("LOAIDICHVU", searchParams.MaDichVu));
+                for (int i = 0; i < 5; i++) parameters.Add(new OracleParameter("LOAIDICHVU", searchParams.MaDichVu));
             }
 
             sql = sql + @" 
@@ -151,6 +152,7 @@ namespace Business.Business
             {
                 sql += " AND (:MADAILY is null or UPPER(DL.MA_DAI_LY) LIKE UPPER(:MADAILY) ESCAPE '\\') ";
                 parameters.Add(new OracleParameter("MADAILY", searchParams.MaDaiLy));
+                parameters.Add(new OracleParameter("MADAILY", searchParams.MaDaiLy));
             }
 
             if (searchParams.MaDichVu != null && searchParams.MaDichVu != "")
@@ -160,7 +162,7 @@ namespace Business.Business
                                         AND :LOAIDICHVU         = DV.MA_DICH_VU)
                                         OR (:LOAIDICHVU        IS NULL
                                         OR LENGTH(:LOAIDICHVU)  = 0)) ";
-                parameters.Add(new OracleParameter("LOAIDICHVU", searchParams.MaDichVu));
+                for (int i = 0; i < 5; i++) parameters.Add(new OracleParameter("LOAIDICHVU", searchParams.MaDichVu));
             }
 
             var items = this.context.Database.SqlQuery<int>(sql, parameters.ToArray()).FirstOrDefault();
