@@ -96,17 +96,19 @@ namespace Business.Business
                         conn.Close();
                         return "Số dư của đại lý không đủ để thực hiện giao dịch này";
                     }
-                    // Only agents with IS_ACTIVE = 0 are changed. For any other agent the
-                    // statement touches no rows and raises no error.
+                    // Only agents with IS_ACTIVE = 0 and enough balance are changed. When no row
+                    // is changed the whole transfer is rolled back.
                     command.CommandText = @"UPDATE DAI_LY
                                                         SET SO_DU_TAI_KHOAN = SO_DU_TAI_KHOAN - :amount
                                                         WHERE IS_ACTIVE     = 0
-                                                        AND DAI_LY_ID       = :daiLyId";
+                                                        AND DAI_LY_ID       = :daiLyId
+                                                        AND SO_DU_TAI_KHOAN >= :minAmount";
 
                     command.Parameters.Clear();
                     command.Parameters.Add(new OracleParameter("amount", soTien));
                     command.Parameters.Add(new OracleParameter("daiLyId", daiLyChuyen));
-                    command.ExecuteNonQuery();
+                    command.Parameters.Add(new OracleParameter("minAmount", soTien));
+                    if (command.ExecuteNonQuery() == 0) throw new InvalidOperationException();
                     #endregion
 
                     #region Số dư đại lý nhận chuyển
@@ -118,7 +120,7 @@ namespace Business.Business
                     command.Parameters.Clear();
                     command.Parameters.Add(new OracleParameter("amount", soTien));
                     command.Parameters.Add(new OracleParameter("daiLyId", daiLyNhan));
-                    command.ExecuteNonQuery();
+                    if (command.ExecuteNonQuery() == 0) throw new InvalidOperationException();
                     #endregion
                     #region Thêm biến động số dư
                     // Each balance-change row takes its own sequence value, so a second value is
