@@ -204,7 +204,7 @@ namespace Business.Business
 
                                  .Aggregations(a => a
                                      .Terms("DOI_TUONG_ID", t => t.
-                                         Field(ab => ab.MA_DOI_TUONG.Suffix("keyword"))
+                                         Field(ab => ab.MA_DOI_TUONG.Suffix("keyword")).Size(int.MaxValue)
                                      )
                                  )
 
