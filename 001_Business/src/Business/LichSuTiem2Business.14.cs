@@ -184,6 +184,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("TINH_DANG_KY_ID", st => st
                                 .Field(f => f.TINH_DANG_KY_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.TINH_DANG_KY_ID)
@@ -361,6 +362,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("TINH_ID", st => st
                                 .Field(f => f.TINH_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.TINH_ID)
