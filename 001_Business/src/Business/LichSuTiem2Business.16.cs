@@ -93,7 +93,7 @@ namespace Business.Business
             else
             {
                 // In non-cumulative mode, CapXa_CapTinh is treated as province level. CapKhuVuc
-                // has no branch here, so that level gets no region filter in this mode.
+                // filters on the registered region field with diaPhuongId.
                 if (searchBO.CAP_ID == DefineVungMien.CapXa)
                 {
                     queryContainer &= query.Term(t => t.Field(f => f.XA_DANG_KY_ID).Value(diaPhuongId));
@@ -105,6 +105,10 @@ namespace Business.Business
                 else if (searchBO.CAP_ID == DefineVungMien.CapXa_CapTinh || searchBO.CAP_ID == DefineVungMien.CapTinh)
                 {
                     queryContainer &= query.Term(t => t.Field(f => f.TINH_DANG_KY_ID).Value(diaPhuongId));
+                }
+                else if (searchBO.CAP_ID == DefineVungMien.CapKhuVuc)
+                {
+                    queryContainer &= query.Term(t => t.Field(f => f.VUNG_MIEN_DANG_KY_ID).Value(diaPhuongId));
                 }
             }
 
