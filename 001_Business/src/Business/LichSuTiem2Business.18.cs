@@ -42,6 +42,9 @@ namespace Business.Business
                                         .TopHits("top", t => t
                                             .Size(1)
                                         )
+                                        .Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN", tm => tm
+                                            .Field(p => p.LICH_SU_TIEM_KHANG_NGUYEN.First().THU_TU_MUI_TIEM_KHANG_NGUYEN)
+                                        )
                                     )
                                 )
                             )
@@ -173,7 +176,7 @@ namespace Business.Business
                     .Query(query => BuildQueryContainerAdvancedNested(query, searchBO, diaPhuongId, congDon))
                     .Size(PageSize)
                     .Aggregations(a => a
-                        .Terms("DOI_TUONG_ID", f => f.Size(10000)
+                        .Terms("DOI_TUONG_ID", f => f.Field(p => p.DOI_TUONG_ID).Size(10000)
                             .Aggregations(aa => aa
                                 .TopHits("top", t => t
                                     .Size(1)
