@@ -181,7 +181,7 @@ namespace Business.Business
                 // request. Renaming either side makes the lookup fail, and the catch then returns
                 // zeros.
                 var records = response.Aggregations.Nested("GroupNested");
-                var groups = records.Terms("KHANG_NGUYEN_ID")
+                var groups = records.Filter("filter_khang_nguyen_id").Terms("KHANG_NGUYEN_ID")
                     .Buckets;
                 foreach (Nest.KeyedBucket<string> group in groups)
                 {
@@ -189,7 +189,7 @@ namespace Business.Business
                     // text "8".
                     if(group.Key == "8")
                     {
-                        var groups1 = group.Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN")
+                        var groups1 = group.Filter("filter_thu_tu_mui_tiem").Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN")
                             .Buckets;
                         foreach (Nest.KeyedBucket<string> group1 in groups1)
                         {
@@ -272,14 +272,14 @@ namespace Business.Business
                 var mau03tctDPT4 = new CommonBusiness.TCTEMau03TCMR();
 
                 var records = response.Aggregations.Nested("GroupNested");
-                var groups = records.Terms("KHANG_NGUYEN_ID")
+                var groups = records.Filter("filter_khang_nguyen_id").Terms("KHANG_NGUYEN_ID")
                     .Buckets;
                 foreach (Nest.KeyedBucket<string> group in groups)
                 {
                     // Keys are strings, so antigen 290 is matched as the text "290".
                     if (group.Key == "290")
                     {
-                        var groups1 = group.Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN")
+                        var groups1 = group.Filter("filter_thu_tu_mui_tiem").Terms("THU_TU_MUI_TIEM_KHANG_NGUYEN")
                             .Buckets;
                         foreach (Nest.KeyedBucket<string> group1 in groups1)
                         {
@@ -352,9 +352,9 @@ namespace Business.Business
                                                ).Aggregations(c2 => c2
                                                    .Filter("filter_thu_tu_mui_tiem",
                                                        s3 => s3.Filter(q3 =>
-                                                           q3.Term(k3 =>
+                                                           q3.Terms(k3 =>
                                                                k3.Field("KHANG_NGUYENs.THU_TU_MUI_VNNB")
-                                                                   .Value(1))) //Get All DT_NHAN_TIEM_CHUNG have THU_TU_MUI_VNNB = 1
+                                                                   .Terms(1, 2, 3))) //Get All DT_NHAN_TIEM_CHUNG have THU_TU_MUI_VNNB in 1, 2, 3
                                                        .Aggregations(n3 => n3.Terms("THU_TU_MUI_VNNB",
                                                            m3 => m3.Field("KHANG_NGUYENs.THU_TU_MUI_VNNB") //Get All DT_NHAN_TIEM_CHUNG
                                                                
@@ -365,14 +365,14 @@ namespace Business.Business
                 var mau03tctVNNB = new CommonBusiness.TCTEMau03TCMR();
 
                 var records = response.Aggregations.Nested("GroupNested");
-                var groups = records.Terms("KHANG_NGUYEN_ID")
+                var groups = records.Filter("filter_khang_nguyen_id").Terms("KHANG_NGUYEN_ID")
                     .Buckets;
                 foreach (Nest.KeyedBucket<string> group in groups)
                 {
                     // Antigen 9 is matched as the string key "9".
                     if (group.Key == "9")
                     {
-                        var groups1 = group.Terms("THU_TU_MUI_VNNB")
+                        var groups1 = group.Filter("filter_thu_tu_mui_tiem").Terms("THU_TU_MUI_VNNB")
                             .Buckets;
                         // Each of the keys "1", "2" and "3" sets its own field. Any other dose
                         // number is ignored, and a missing bucket leaves that field at its
