@@ -99,6 +99,12 @@ namespace Business.Business
                         s => s
                         .Size(PageSize)
                         .Query(q => BuildQueryContainerLichSuTiemMau0203(q, searchBO, diaPhuongId, loaiCoSo, congDon))
+                        .Aggregations(a => a
+                            .Terms("VACXIN_ID", t => t
+                                .Field(f => f.VACXIN_ID)
+                                .Size(int.MaxValue)
+                                .Aggregations(aa => aa
+                                    .Terms("THU_TU_MUI_TIEM", tt => tt.Field(f => f.THU_TU_MUI_TIEM)))))
                         .Index(defaultIndex)
                     );
 
