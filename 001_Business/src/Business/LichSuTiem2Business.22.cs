@@ -24,7 +24,7 @@ using Business.CommonBusiness.Elasticsearch;
 using Dapper;
 
 namespace Business.Business {
-    public class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2> {
+    public partial class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2> {
          /// <summary>
          /// Only diaPhuongId is used. searchBO, loaiCoSo and congDon do not affect the query.
          /// </summary>
@@ -117,10 +117,9 @@ namespace Business.Business {
                 }
                 return DPT_VGB_HIB_summary;
             } catch (Exception) {
-                // Any failure returns a zeroed report, including a missing app setting, which
-                // throws on ToString. Callers cannot tell this apart from a locality with no
-                // doses.
-                return new TCTEMau02TCMR();
+                // Any failure, including a missing app setting, which throws on ToString, is
+                // passed on to the caller rather than returned as an empty report.
+                throw;
 
             }
         }
