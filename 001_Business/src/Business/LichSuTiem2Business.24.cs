@@ -36,12 +36,12 @@ namespace Business.Business
                 // below.
                 int pageSize = 0;
                 // When congDon is set, only chon_hien_thi_tiem_chung = 1 applies instead of the
-                // locality terms. Otherwise the same diaPhuongId must match the level 1, district
-                // and level 3 fields at once, since the three terms are joined with AND. Both
+                // locality terms. Otherwise diaPhuongId may match any of the level 1, district
+                // and level 3 fields, since the three terms are joined with OR. Both
                 // range filters are inclusive at each end. With no loaiCoSo,
                 // chon_hien_thi_tiem_chung = 1 stands in for the facility-type term. When LichTiem
-                // is null or 3, the else branch reads LichTiem.Value; a null LichTiem throws there
-                // and ends in the catch.
+                // is null or 3, the else branch applies; a null LichTiem makes its term
+                // conditionless, so that term is left out of the query.
                 ISearchResponse<DoiTuongLichSuTiemBo> response = elasticClient.Search<DoiTuongLichSuTiemBo>(s => s
                     .Size(pageSize)
                     .DocValueFields(f => f
@@ -59,11 +59,11 @@ namespace Business.Business
                                     .Term(t => t
                                         .Field(f => f.dia_chi_id_level_1)
                                         .Value(diaPhuongId)
-                                    ) &&
+                                    ) ||
                                     rt.Term(t => t
                                         .Field(f => f.huyen_hien_tai_id)
                                         .Value(diaPhuongId)
-                                    ) &&
+                                    ) ||
                                     rt.Term(t => t
                                         .Field(f => f.dia_chi_id_level_3)
                                         .Value(diaPhuongId)
@@ -102,7 +102,7 @@ namespace Business.Business
                                                     bb.Must(
                                                         rtt => rtt.Term(t => t
                                                             .Field(f => f.lich_sy_tiem_chung_nhac_lai)
-                                                            .Value(searchBO.LichTiem.Value)
+                                                            .Value(searchBO.LichTiem)
                                                         ),
                                                         rtt => rtt.Bool(bbb =>
                                                                         bbb.MustNot(
