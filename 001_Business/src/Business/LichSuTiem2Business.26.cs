@@ -309,7 +309,7 @@ namespace Business.Business
         /// <summary>
         /// Counts women aged 15 to 35 by tetanus dose number, using the same query and aggregation
         /// as the pregnant-women count. Keys "1" and "2" get their own fields. Every other key is
-        /// written to SO_PN1535_UV3, so only the last such bucket is kept.
+        /// summed into SO_PN1535_UV3.
         /// </summary>
         public async Task<UonVanPhuNu> LichSuTiemUVPN1535TheoDiaPhuongMau04Elastic(BaoCaoSearchBO searchBO, int diaPhuongId)
         {
@@ -343,7 +343,7 @@ namespace Business.Business
                     }
                     else
                     {
-                        resultBO.SO_PN1535_UV3 = item.DocCount.HasValue ? (int)item.DocCount.Value : 0;
+                        resultBO.SO_PN1535_UV3 += item.DocCount.HasValue ? (int)item.DocCount.Value : 0;
                     }
                 }
 
