@@ -178,7 +178,7 @@ namespace Business.Business
                 var sResult = client.Search<DoiTuongLichSuTiemBo>(s => s
                                 .Index(defaultIndex)
                                 .Size(PageSize)
-                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 13))
+                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 13, true))
                                 .Aggregations(a => a
                                     .Terms("DOI_TUONG_ID", ts => ts
                                         .Field(p => p.DOI_TUONG_ID)
