@@ -46,19 +46,22 @@ namespace Business.Business
                         .Field(Infer.Field<DoiTuongLichSuTiemBo>(f => f.LICH_SU_TIEM_ID))
                         .Field(Infer.Field<DoiTuongLichSuTiemBo>(f => f.NGAY_TIEM_ID)))
                      .Aggregations(aa => aa
-                        .Terms("VACXIN_ID", st => st
-                            .Field(f => f.NGAY_TIEM.First().VACXIN_ID)
-                            .Size(5000)
-                            .Aggregations(ag => ag
-                                .Terms("THU_TU_MUI_TIEM", st1 => st1
-                                    .Field(f => f.NGAY_TIEM.First().THU_TU_MUI_TIEM)
-                                    .Size(100))))));
+                        .Nested("GroupNested", nes => nes
+                            .Path(f => f.NGAY_TIEM)
+                            .Aggregations(aa1 => aa1
+                                .Terms("VACXIN_ID", st => st
+                                    .Field(f => f.NGAY_TIEM.First().VACXIN_ID)
+                                    .Size(5000)
+                                    .Aggregations(ag => ag
+                                        .Terms("THU_TU_MUI_TIEM", st1 => st1
+                                            .Field(f => f.NGAY_TIEM.First().THU_TU_MUI_TIEM)
+                                            .Size(100))))))));
 
                 KetQuaTiemVGBBO retVal = new KetQuaTiemVGBBO();
                 // The buckets come from a terms aggregation on the vaccine id of the dose list.
                 // Because the query uses Take(0), these counts are the whole output and no hits
                 // are returned. Buckets whose key does not match a handled id are ignored.
-                var OPV1Aggregate = searchResponse.Aggregations.Terms("VACXIN_ID");
+                var OPV1Aggregate = searchResponse.Aggregations.Nested("GroupNested").Terms("VACXIN_ID");
                 foreach (var item in OPV1Aggregate.Buckets)
                 {
                     if (item.Key == "2")
@@ -122,10 +125,9 @@ namespace Business.Business
 
             catch (Exception e)
             {
-                // Any failure returns an all-default result, including a parse error on a date
-                // string or an index key that is missing from config. A caller cannot tell a
-                // failure apart from a real count of zero.
-                return new KetQuaTiemVGBBO();
+                // Any failure, including a parse error on a date string or an index key that is
+                // missing from config, is passed on to the caller.
+                throw;
             }
         }
 
@@ -349,7 +351,7 @@ namespace Business.Business
 
             catch (Exception e)
             {
-                return new KetQuaTiemVGBBO();
+                throw;
             }
         }
         #endregion
@@ -398,8 +400,8 @@ namespace Business.Business
             }
             catch (Exception e)
             {
-                // Errors give a zero result here as well, the same as in the other reports.
-                return new KetQuaTiemVGBBO();
+                // Errors are passed on to the caller here as well, the same as in the other reports.
+                throw;
             }
         }
         #endregion
