@@ -84,10 +84,9 @@ namespace Business.Business
                 return ketQua;
             } catch (Exception)
             {
-                // Any failure, including a missing config key or a bad date, yields an empty
-                // result rather than an error, so callers cannot tell no data apart from a
-                // failure.
-                return new KetQuaTiemVGBBO();
+                // Any failure, including a missing config key or a bad date, is passed on to
+                // the caller as an error, so callers can tell no data apart from a failure.
+                throw;
             }
         }
 
@@ -152,8 +151,8 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // A failure here also returns an empty result instead of propagating.
-                return new KetQuaTiemVGBBO();
+                // A failure here is also passed on to the caller.
+                throw;
             }
         }
 
