@@ -139,7 +139,7 @@ namespace Business.Business
                     // single-bucket wrapper holds a nested terms aggregation under the same name
                     // as the outer one, so the name passed to Terms must match the one used when
                     // the request was built.
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
@@ -207,7 +207,7 @@ namespace Business.Business
                 sw.Append(queryfilter.GetRequest());
                 if (queryfilter != null && queryfilter.Aggregations != null)
                 {
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
@@ -270,7 +270,7 @@ namespace Business.Business
                 sw.Append(queryfilter.GetRequest());
                 if (queryfilter != null && queryfilter.Aggregations != null)
                 {
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
@@ -427,7 +427,7 @@ namespace Business.Business
                 sw.Append(queryfilter.GetRequest());
                 if (queryfilter != null && queryfilter.Aggregations != null)
                 {
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
@@ -492,7 +492,7 @@ namespace Business.Business
                 sw.Append(queryfilter.GetRequest());
                 if (queryfilter != null && queryfilter.Aggregations != null)
                 {
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
@@ -555,7 +555,7 @@ namespace Business.Business
                 sw.Append(queryfilter.GetRequest());
                 if (queryfilter != null && queryfilter.Aggregations != null)
                 {
-                    var bucket = (queryfilter.Aggregations as BucketAggregate).Items;
+                    var bucket = queryfilter.Aggregations.Values;
                     if (bucket != null)
                     {
                         foreach (var b in bucket)
