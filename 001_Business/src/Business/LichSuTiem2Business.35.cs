@@ -16,10 +16,11 @@ namespace Business.Business
     {
         public object SolieuNhomKhang_diaphuong(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, int LoaiDuLieu, bool congDon)
         {
-            // The index name comes from the report date range, so only indices covering
-            // TU_NGAY..DEN_NGAY are searched, even in the LoaiDuLieu branches that widen the date
-            // filter by a year.
-            string defaultIndex = ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
+            // The index name comes from the report date range, widened by a year on each side in
+            // the LoaiDuLieu branches that widen the date filter by a year.
+            string defaultIndex = (LoaiDuLieu >= 2 && LoaiDuLieu <= 10)
+                ? ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY.AddYears(-1), searchBO.DEN_NGAY.AddYears(1))
+                : ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
             var _client = ElasticsearchClientUtils.GetClient();
             // Caps the hits returned with the response at 10000. The aggregations still count
             // every matching document, so hits beyond this cap still appear in the bucket counts.
@@ -107,7 +108,7 @@ namespace Business.Business
                 if (!string.IsNullOrEmpty(searchBO.ma_huyen))
                 {
                     var q2 = q.Term(t => t.Field(f => f.CO_SO_HUYEN_ID)
-                                .Value(searchBO.HUYEN_ID));
+                                .Value(searchBO.ma_huyen));
 
                     qc2 = q2;
                 }
