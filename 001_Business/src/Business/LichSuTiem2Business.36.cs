@@ -234,17 +234,15 @@ namespace Business.Business
             {
                 if(searchBO.QUY == 1)
                 {
-                    // Quarter 1 ignores ThgianBcao and is based on the current clock. It starts on
-                    // 1 October of the current year only when the current month is November or
-                    // December, and of the previous year otherwise. In March 2024 this gives
-                    // 2023-10-01.
-                    tuNgay = new DateTime((DateTime.Now.Month > 10 ? DateTime.Now.Year : DateTime.Now.Year - 1), 10, 1, 0, 0, 0, DateTimeKind.Utc);
-                    // The end is always 1 January of the current year, so the window runs from 1
-                    // October to 1 January. In March 2024 that is 2023-10-01 up to 2024-01-01.
-                    toiNgay = new DateTime(DateTime.Now.Year, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    // Quarter 1 starts on 1 January of ThgianBcao's year. For 2024 this gives
+                    // 2024-01-01.
+                    tuNgay = new DateTime(searchBO.ThgianBcao.Value.Year, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    // The end is an exclusive bound on 1 April of the same year, so for 2024 the
+                    // window is 2024-01-01 up to 2024-04-01.
+                    toiNgay = new DateTime(searchBO.ThgianBcao.Value.Year, 4, 1, 0, 0, 0, DateTimeKind.Utc);
                     // Quarter 1 is the only branch that reads QUY == 4, and only quarter 1 reaches
                     // this line, so the start month is always (1 + 2) * 3 + 1 = 10. The year is
-                    // one before tuNgay's year, so a start of October 2023 gives October 2022.
+                    // one before tuNgay's year, so a start of January 2024 gives October 2023.
                     tuNgaySinhLayDuLieu = new DateTime(tuNgay.Year - 1, searchBO.QUY==4 ? 7 :( searchBO.QUY.Value +2 ) * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 }
                 else
@@ -253,13 +251,11 @@ namespace Business.Business
                     // month is (QUY - 1) * 3 + 1. For QUY = 3 in 2024 the start is 2024-07-01.
                     tuNgay = new DateTime(searchBO.ThgianBcao.Value.Year, (searchBO.QUY.Value - 1) * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // This is an exclusive upper bound on the first day after the quarter. For QUY
-                    // = 3 it is 2024-10-01. For QUY = 4 the month would be 13, and the DateTime
-                    // constructor throws ArgumentOutOfRangeException.
-                    toiNgay = new DateTime(searchBO.ThgianBcao.Value.Year, searchBO.QUY.Value * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    // The birth-date lower bound is one year before the window start, in month QUY
-                    // * 3 + 1. For QUY = 2 in 2024 it is 2023-07-01. For QUY = 4 the month would
-                    // be 13, and this throws as well.
-                    tuNgaySinhLayDuLieu = new DateTime(tuNgay.Year - 1, searchBO.QUY.Value * 3 + 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    // = 3 it is 2024-10-01. For QUY = 4 it is 1 January of the next year.
+                    toiNgay = tuNgay.AddMonths(3);
+                    // The birth-date lower bound is nine months before the window start. For QUY
+                    // = 2 in 2024 it is 2023-07-01. For QUY = 4 it is 2024-01-01.
+                    tuNgaySinhLayDuLieu = tuNgay.AddMonths(-9);
                 }
             }
             else
