@@ -95,9 +95,9 @@ namespace Business.Business
                 // Because SO_MUI_UV >= 5 implies >= 2 under the same filters, the Key match keeps
                 // only people already counted in Tong. Both lists are capped at 10000 buckets.
                 baoCaoMau04.GtUV2 = suggestions3.Buckets.Where(x => suggestions.Buckets.Any(y => y.Key == x.Key)).Count();
-                // GtUV3 is the remainder, so the three counts always sum to Tong. For example,
-                // Tong 100, GtUV1 40 and GtUV2 10 give GtUV3 50.
-                baoCaoMau04.GtUV3 = baoCaoMau04.Tong - baoCaoMau04.GtUV1 - baoCaoMau04.GtUV2;
+                // GtUV3 is the remainder after GtUV1, which already includes the people in GtUV2.
+                // For example, Tong 100 and GtUV1 40 give GtUV3 60.
+                baoCaoMau04.GtUV3 = baoCaoMau04.Tong - baoCaoMau04.GtUV1;
             }
             catch (Exception ex)
             {
