@@ -223,7 +223,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new List<DoiTuong_TruyVanSoLieuTiemDayDu>();
+                throw;
             }
         }
 
