@@ -112,10 +112,11 @@ namespace Business.Business
                 catch
                 {
                     tran.Rollback();
+                    throw;
                 }
             }
 
-            // Renumbering runs outside the transaction and runs even after a rollback; a null
+            // Renumbering runs outside the transaction and only after a commit; a null
             // DOI_TUONG_ID throws here.
             await this.CovidCapNhatThuTuMuiTiem_LichSuTiemKhangNguyen_TCDD((decimal)lichSuTiem.DOI_TUONG_ID);
         }
@@ -151,10 +152,11 @@ namespace Business.Business
                 catch
                 {
                     tran.Rollback();
+                    throw;
                 }
             }
 
-            // Runs even when the insert was rolled back.
+            // Runs only after the insert was committed.
             await this.CovidCapNhatThuTuMuiTiem_LichSuTiemKhangNguyen_TCDD((decimal)lichSuTiem.DOI_TUONG_ID);
         }
 
