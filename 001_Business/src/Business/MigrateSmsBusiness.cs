@@ -31,7 +31,7 @@ namespace Business.Business
                 // Each window runs from batDau to batDau plus one day. For example, a range from
                 // the 1st to the 4th makes three reads: 1st–2nd, 2nd–3rd and 3rd–4th.
                 var lstTinNhan = await tinhNhanMoiTiemBusiness.GetDsTinNhanTheoKhoangThoiGian(batDau, batDau.AddDays(1));
-                // The total adds every record read, whether or not its batch insert succeeds.
+                // The total adds every record read; a failed batch insert throws to the caller.
                 soluong += lstTinNhan.Count;
                 // An empty day is skipped so that no batch is sent with zero rows.
                 if (lstTinNhan != null && lstTinNhan.Count > 0)
@@ -108,6 +108,7 @@ namespace Business.Business
             catch (Exception ex)
             {
                 log.Error(ex);
+                throw;
             }
             finally
             {
@@ -138,7 +139,7 @@ namespace Business.Business
 
         /// <summary>
         /// Writes one day's reminder records in a single batch on its own connection. Errors are
-        /// logged and not passed to the caller.
+        /// logged and then passed to the caller.
         /// </summary>
         private void insertDb_tn_nhac_lich(List<LICH_NHAN_TIN> data)
         {
@@ -176,6 +177,7 @@ namespace Business.Business
             catch (Exception ex)
             {
                 log.Error(ex);
+                throw;
             }
             finally
             {
@@ -216,7 +218,7 @@ namespace Business.Business
 
         /// <summary>
         /// Writes one day's send-log records in a single batch. Insert errors are logged here and
-        /// never reach the outer try.
+        /// then passed to the outer try.
         /// </summary>
         private void insertDb_log_tin_nhan(List<LOG_TIN_NHAN> data)
         {
@@ -247,6 +249,7 @@ namespace Business.Business
             catch (Exception ex)
             {
                 log.Error(ex);
+                throw;
             }
             finally
             {
