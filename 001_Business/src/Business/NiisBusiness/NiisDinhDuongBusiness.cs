@@ -44,7 +44,7 @@ namespace Business.Business.NiisBusiness
                                             WHEN 1
                                             THEN sdct.chieu_cao
                                             WHEN 2
-                                            THEN sdct.chieu_cao * 1000
+                                            THEN sdct.chieu_cao * 100
                                             END)                AS ChieuCao,
                                             sdct.uong_vitamin_a AS UongVitaminA,
                                             sdct.bu_sua_me      AS BuSuaMe,
