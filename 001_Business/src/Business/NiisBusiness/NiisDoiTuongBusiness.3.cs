@@ -253,10 +253,9 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 TinhBusiness tinhBusiness = new TinhBusiness(context);
-                // The cast to int requires the stored registration id to have a value whenever the
-                // ids differ; a null stored id throws here. The same holds for the district and
-                // commune checks that follow.
-                string oldValue = tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID);
+                // A null stored registration id logs an empty string. The same holds for the
+                // district and commune checks that follow.
+                string oldValue = doiTuong.TINH_DANG_KY_ID != null ? tinhBusiness.GetTenTinhByTinhID((int)doiTuong.TINH_DANG_KY_ID) : string.Empty;
                 string newValue = tinhBusiness.GetTenTinhByTinhID(doiTuongBO.TAM_TRU_TINH_ID);
                 DATA_AUDIT data_audit_item = new DATA_AUDIT()
                 {
@@ -277,7 +276,7 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 HuyenBusiness huyenBusiness = new HuyenBusiness(context);
-                string oldValue = huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID);
+                string oldValue = doiTuong.HUYEN_DANG_KY_ID != null ? huyenBusiness.GetTenHuyenByHuyenID((int)doiTuong.HUYEN_DANG_KY_ID) : string.Empty;
                 string newValue = huyenBusiness.GetTenHuyenByHuyenID(doiTuongBO.TAM_TRU_HUYEN_ID);
                 DATA_AUDIT data_audit_item = new DATA_AUDIT()
                 {
@@ -298,7 +297,7 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 XaBusiness xaBusiness = new XaBusiness(context);
-                string oldValue = xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID);
+                string oldValue = doiTuong.XA_DANG_KY_ID != null ? xaBusiness.GetTenXaByXaID((int)doiTuong.XA_DANG_KY_ID) : string.Empty;
                 string newValue = xaBusiness.GetTenXaByXaID(doiTuongBO.TAM_TRU_XA_ID);
                 DATA_AUDIT data_audit_item = new DATA_AUDIT()
                 {
