@@ -59,7 +59,7 @@ namespace Business.Business.NiisBusiness
                 item.CAU_HOI_6 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 6).First()["TRA_LOI"].Value<Boolean>());
                 item.CAU_HOI_7 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 7).First()["TRA_LOI"].Value<Boolean>());
                 item.CAU_HOI_8 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 8).First()["TRA_LOI"].Value<Boolean>());
-                item.CAU_HOI_9 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 8).First()["TRA_LOI"].Value<string>()).ToString();
+                item.CAU_HOI_9 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 9).First()["TRA_LOI"].Value<Boolean>()).ToString();
                 // The free-text note is kept only when the flag is "1" and is cleared otherwise,
                 // so a stale note cannot outlive an unticked answer.
                 if (item.CAU_HOI_9 == "1")
@@ -103,7 +103,7 @@ namespace Business.Business.NiisBusiness
                 khamSangLoc.CAU_HOI_6 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 6).First()["TRA_LOI"].Value<Boolean>());
                 khamSangLoc.CAU_HOI_7 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 7).First()["TRA_LOI"].Value<Boolean>());
                 khamSangLoc.CAU_HOI_8 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 8).First()["TRA_LOI"].Value<Boolean>());
-                khamSangLoc.CAU_HOI_9 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 8).First()["TRA_LOI"].Value<string>()).ToString();
+                khamSangLoc.CAU_HOI_9 = Convert.ToInt16(KHAM_SANG_LOC.Where(x => x["ID"].Value<int>() == 9).First()["TRA_LOI"].Value<Boolean>()).ToString();
                 if (khamSangLoc.CAU_HOI_9 == "1")
                 {
                     khamSangLoc.CAU_HOI_9_GHI_CHU = noi_dung["CHONG_CHI_DINH_KHAC"].Value<string>();
