@@ -30,9 +30,9 @@ namespace Business.Business.NiisBusiness
         public DanhSachHenTiemBO LayThongTinHenTiemDoiTuong(long keHoachTiemId, long danhSachTreTiemId)
         {
             DynamicParameters dynamicParameters = new DynamicParameters();
-            // The inner joins on tinh, huyen and xa require both the home and the temporary
-            // address to carry a province, district and commune; hamlet is the only optional
-            // level, via the LEFT JOINs on thon_ap.
+            // The inner joins on tinh, huyen and xa require the home address to carry a
+            // province, district and commune; the temporary address levels and hamlet are
+            // optional, via LEFT JOINs.
             string sql = $@"SELECT
                                             k.ke_hoach_tiem_id,
                                             kct.ke_hoach_tiem_chi_tiet_id,
@@ -101,9 +101,9 @@ namespace Business.Business.NiisBusiness
                                             JOIN tinh                     t1 ON d.tinh_id = t1.tinh_id
                                             JOIN huyen                    h1 ON d.huyen_id = h1.huyen_id
                                             JOIN xa                       x1 ON d.xa_id = x1.xa_id
-                                            JOIN tinh                     t2 ON d.tinh_dang_ky_id = t2.tinh_id
-                                            JOIN huyen                    h2 ON d.huyen_dang_ky_id = h2.huyen_id
-                                            JOIN xa                       x2 ON d.xa_dang_ky_id = x2.xa_id
+                                            LEFT JOIN tinh                     t2 ON d.tinh_dang_ky_id = t2.tinh_id
+                                            LEFT JOIN huyen                    h2 ON d.huyen_dang_ky_id = h2.huyen_id
+                                            LEFT JOIN xa                       x2 ON d.xa_dang_ky_id = x2.xa_id
                                             LEFT JOIN thon_ap                  ta1 ON d.thon_ap_id = ta1.thon_ap_id
                                             LEFT JOIN thon_ap                  ta2 ON d.thon_ap_dang_ky_id = ta2.thon_ap_id
                                             LEFT JOIN danh_sach_vacxin_tiem    vt ON dstt.ke_hoach_tiem_chi_tiet_id = vt.ke_hoach_tiem_chi_tiet_id
@@ -263,7 +263,7 @@ namespace Business.Business.NiisBusiness
             // The query filters on a single danh_sach_tre_tiem_id, so at most one group is
             // expected; First throws InvalidOperationException when no row matches, e.g. an
             // inactive record, a mismatched plan id, or a missing province, district or commune on
-            // either address, since those joins are inner joins.
+            // the home address, since those joins are inner joins.
             return result.First();
         }
 
