@@ -108,9 +108,10 @@ namespace Business.Business.NiisBusiness
                     .FirstOrDefault();
 
                 var hd = hdvvbizz.Context.HUONG_DAN_VAC_XIN.FirstOrDefault(i => i.IS_ACTIVE == 1 && i.VAC_XIN_ID == vacxinTiem.vacxin_id);
-                // Dereferenced without a check, so a vaccine with no active HUONG_DAN_VAC_XIN row
-                // throws here, even when a previous dose exists and would override the value.
-                thuTuThucHien = hd.MUI_THU_MAY;
+                // A vaccine with no active HUONG_DAN_VAC_XIN row keeps the default value, which a
+                // previous dose, when one exists, overrides.
+                if (hd != null)
+                    thuTuThucHien = hd.MUI_THU_MAY;
                 if (mui_truoc_do != null)
                     thuTuThucHien = mui_truoc_do.THU_TU_MUI_TIEM == null ? 1 : mui_truoc_do.THU_TU_MUI_TIEM.Value + 1;
                 return new DanhSachVacxinTiemDto
