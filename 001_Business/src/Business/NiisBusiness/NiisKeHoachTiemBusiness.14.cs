@@ -41,8 +41,8 @@ namespace Business.Business.NiisBusiness
 
             var result = new TheoDoiSauTiemDto();
 
-            // theoDoiSauTiemEntity is not null-checked, so a child with no active follow-up record
-            // for this plan fails here rather than with a friendly message.
+            // A child with no active follow-up record for this plan gets a friendly message.
+            if (theoDoiSauTiemEntity == null) throw new UserFriendlyException("Đối tượng chưa có thông tin theo dõi sau tiêm");
             result.CanBoTheoDoiId = (long?)theoDoiSauTiemEntity.CAN_BO_THEO_DOI_ID;
             if (result.CanBoTheoDoiId != null)
             {
