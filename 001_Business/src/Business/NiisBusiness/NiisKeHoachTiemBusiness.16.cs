@@ -132,7 +132,7 @@ namespace Business.Business.NiisBusiness
                     ketQuaTiem = ((int)ETrangThaiThucHienTiem.DaTiem),
                     mui = item.MuiVacxin,
                     thucHienTiemId = thuc_hien_tiem.Id,
-                    vaccineTiemPhong = item.LoaiVacxinTiemIds.FirstOrDefault(),
+                    vaccineTiemPhong = item.LoaiVacxinTiemIds?.FirstOrDefault() ?? 0,
                     ngayTiem = ngayTiem,
                     theoLich = 1,
                     soLo = item.SoLo,
