@@ -18,7 +18,7 @@ namespace Business.Business.NiisBusiness
             var sqlQuery = @"SELECT
                                 td.tiep_don_id AS tiepdonid,
                                 td.ngay_tiep_don AS DtNgayTiepDon,
-                                to_char(td.ngay_tiep_don,'dd/mm/yyyy HH:mi') as NgayTiepDon,
+                                to_char(td.ngay_tiep_don,'dd/mm/yyyy HH24:mi') as NgayTiepDon,
                                 td.can_bo_tiep_don AS canbotiepdonid,
                                 cb.ten_can_bo AS tencanbotiepdon,
                                 dstt.doi_tuong_id AS doituongid,
