@@ -55,11 +55,11 @@ namespace Business.Business.NiisBusiness
                 paramsList.Add("ngayBatDauToiNgay", ngayBatDauToiNgay);
                 paramsListFirst.Add("ngayBatDauToiNgay", ngayBatDauToiNgay);
             }
-            // The filter compares against the raw done column. The selected value uses NVL, so
-            // rows with a null done value never match here, even when trangThai is 0.
+            // The filter uses NVL like the selected value, so rows with a null done value match
+            // when trangThai is 0.
             if (trangThai.HasValue)
             {
-                stringBuider.AppendLine($@" AND k.done = :trangThai");
+                stringBuider.AppendLine($@" AND NVL(k.done,0) = :trangThai");
                 paramsList.Add("trangThai", trangThai);
                 paramsListFirst.Add("trangThai", trangThai);
             }
