@@ -969,6 +969,7 @@ namespace Business.Business.NiisBusiness
                                     left join don_vi_tinh dvtqd on vtnsx.don_vi_tinh_quy_doi = dvtqd.don_vi_tinh_id
                                     left join chi_thi_tinh_trang_vac_xin ctdb on ctdb.chi_thi_id = pxct.chi_thi_dong_bang_id and ctdb.loai_chi_thi = 1
                                     left join chi_thi_tinh_trang_vac_xin ctnd on ctnd.chi_thi_id = pxct.chi_thi_nhiet_do_id and ctnd.loai_chi_thi = 2
+                                    left join kho kn on px.kho_nhap = kn.kho_id
                                 WHERE
                                     px.is_active = 0    
                                     AND kx.is_active = 0
@@ -976,12 +977,14 @@ namespace Business.Business.NiisBusiness
                                     AND vt.is_active = 0    
                                     AND px.loai_giao_dich = :loaigiaodich 
                                     AND px.giao_dich_id = :giaodichid
+                                    AND :cosoid IN (kn.co_so_quan_ly, kx.co_so_quan_ly)
                                     AND pxct.so_luong > 0
                                 ORDER BY
                                     vt.ten_vat_tu";
             DynamicParameters parameters = new DynamicParameters();
             parameters.Add("loaigiaodich", 4);
             parameters.Add("giaodichid", phieuXuatCapPhatId);
+            parameters.Add("cosoid", coSoId);
             parameters.Add("nguongcanhbao", cauhinh.HAN_SU_DUNG);
 
             var result = await QueryAsync<ChiTietPhieuDto>(query, parameters);
@@ -1122,7 +1125,7 @@ namespace Business.Business.NiisBusiness
                     dt.NguoiTao = userId;
                     dt.GhiChu = !string.IsNullOrEmpty(input.ghi_chu) ? input.ghi_chu.Trim() : null;
                     dt.MaGiaoDich = !string.IsNullOrEmpty(input.ma_phieu_xuat) ? input.ma_phieu_xuat : null;
-                    dt.MaGiaoDichEn = CommonConvert.ConvertToUnSign(input.ma_phieu_xuat.ToUpper());
+                    dt.MaGiaoDichEn = dt.MaGiaoDich != null ? CommonConvert.ConvertToUnSign(dt.MaGiaoDich.ToUpper()) : null;
                     decimal id_gd = khobo.ThemMoiBangGiaoDich(dt, sqlCmd);
 
                     LichSuGiaoDichDto lsgd = new LichSuGiaoDichDto();
