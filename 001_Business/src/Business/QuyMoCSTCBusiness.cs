@@ -68,10 +68,11 @@ namespace Business.Business
                   FROM 
                   cs_temp cs
                   LEFT JOIN LICH_SU_TIEM_2 ls on cs.COSO_ID = ls.co_so_id and ls.TRANG_THAI_MUI_TIEM  = 2
+                    and ls.NGAY_TIEM >= TO_DATE(:P_TU_NGAY, 'dd/MM/yyyy') and ls.NGAY_TIEM < TO_DATE(:P_DEN_NGAY, 'dd/MM/yyyy') + 1
+                    and NVL(ls.IS_ACTIVE,0) = 0
                   LEFT JOIN TCDV_THUE_BAO_PHAN_MEM tbpm on cs.COSO_ID = tbpm.CO_SO_ID
                   LEFT JOIN TCDV_DICH_VU_PHAN_MEM dvpm on tbpm.TCDV_DICH_VU_PHAN_MEM_ID = dvpm.TCDV_DICH_VU_PHAN_MEM_ID
-                  where ((ls.NGAY_TIEM >= TO_DATE(:P_TU_NGAY, 'dd/MM/yyyy') and ls.NGAY_TIEM < TO_DATE(:P_DEN_NGAY, 'dd/MM/yyyy') + 1) or ls.NGAY_TIEM is null)
-                  and NVL(ls.IS_ACTIVE,0) = 0
+                  where 1 = 1
                  
                 ";
                 // The end date is inclusive because the query compares against the end date plus
