@@ -99,7 +99,8 @@ namespace Business.Business
                 catch (Exception)
                 {
                     // Errors are not rethrown. The caller sees only the return value, which is -1
-                    // when the first insert fails.
+                    // when any insert fails.
+                    rowsAffected = -1;
                     objTran.Rollback();
                     connection.Close();
                 }
@@ -180,6 +181,7 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
+                    rowsAffected = -1;
                     objTran.Rollback();
                     connection.Close();
                 }
@@ -497,7 +499,7 @@ namespace Business.Business
                                 FROM dich_vu dv
                                 WHERE dv.IS_ACTIVE = {0} ", 0);
 
-            if (searchBO.TinhId.Value > decimal.MinusOne)
+            if (searchBO.TinhId.HasValue && searchBO.TinhId.Value > decimal.MinusOne)
             {
                 // Only the two branches below differ. When TinhId equals 701, the MA_DICH_VU
                 // exclusion is left out. Both branches apply the DICH_VU_ID exclusion and the
@@ -592,9 +594,14 @@ namespace Business.Business
                 {
                     var query = queryStart + " ORDER BY dv.TEN_DICH_VU";
 
-                    // Any parameters already added are still passed here. The query text only
-                    // binds :loaidichvu, if that filter was added.
-                    lsResult = connection.Query<DICH_VU>(query, parameters).ToList();
+                    // Only :loaidichvu is passed here, if that filter was added, as the query
+                    // text binds nothing else.
+                    var defaultParameters = new DynamicParameters();
+                    if (searchBO.LoaiDichVu > 0)
+                    {
+                        defaultParameters.Add("loaidichvu", searchBO.LoaiDichVu);
+                    }
+                    lsResult = connection.Query<DICH_VU>(query, defaultParameters).ToList();
                 }
 
                 connection.Close();
