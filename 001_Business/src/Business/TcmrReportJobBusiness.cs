@@ -52,7 +52,12 @@ namespace Business.Business
 
                 await elasticBusiness.DongBoLichSuTiemElastic(changedDoiTuongIds);
 
-                // Sync entries are cleared only after both index calls finish. If either throws,
+                await XoaDuLieuLichSuTiemFull(changedDoiTuongIds);
+                await TongHopDuLieuLichSuTiemFull(changedDoiTuongIds);
+                await XoaDuLieuTongHopLichSuTiemKhangNguyenFull(changedDoiTuongIds);
+                await TongHopDuLieuLichSuTiemKhangNguyenFull(changedDoiTuongIds);
+
+                // Sync entries are cleared only after the index calls and table rebuilds finish. If any throws,
                 // the entries stay and the same people are picked up again next run. A person
                 // changed again after currentDate loses that newer entry too, because the delete
                 // matches by id only, not by action_time.
