@@ -172,8 +172,10 @@ namespace Business.Business
                     repository.Save();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                log.Error(ex.Message + "\n" + ex.StackTrace);
+                throw;
             }
         }
     }
