@@ -25,7 +25,14 @@ namespace Business.Business
             // The query's own id is local time to the second, then the partner id, then a
             // three-digit random suffix, e.g. "240315093012" + partnerId + "047".
             string TransId = string.Format("{0}{1}{2}", DateTime.Now.ToString("yyMMddHHmmss"), partnerId, sequenceID);
-            return _paymentService.QueryResultTransaction(partnerId, passPhase, originTransId, TransId);
+            try
+            {
+                return _paymentService.QueryResultTransaction(partnerId, passPhase, originTransId, TransId);
+            }
+            finally
+            {
+                try { _paymentService.Close(); } catch { _paymentService.Abort(); }
+            }
         }
     }
 }
