@@ -278,6 +278,7 @@ namespace Business.Business
                         cmd.ExecuteNonQuery();
 
                         ///Thêm mới những mũi cùng khtc vào DSVT
+                        HashSet<int> vacxinDaThem = new HashSet<int>();
                         foreach (var item in DanhSachMuiTiem)
                         {
                             cmd.CommandText = @"Insert into DANH_SACH_VACXIN_TIEM(KE_HOACH_TIEM_CHI_TIET_ID, MUI_TIEM_ID, IS_ACTIVE, VACXIN_ID, THU_TU_MUI_TIEM) 
@@ -294,8 +295,8 @@ namespace Business.Business
                             cmd.Parameters.Add(new OracleParameter("thuTuMuiTiem", item.SO_MUI_UV));
                             cmd.ExecuteNonQuery();
                             ///Thêm mới kế hoạch tiêm vacxin
-                            KE_HOACH_TIEM_VACXIN keHoachTiemVacXin = new KeHoachTiemVacxinBusiness(this.context).GetByKeHoachTiemVaVacXin(keHoachTiemId, vacxinId);
-                            if (keHoachTiemVacXin == null)
+                            KE_HOACH_TIEM_VACXIN keHoachTiemVacXin = new KeHoachTiemVacxinBusiness(this.context).GetByKeHoachTiemVaVacXin(keHoachTiemId, Convert.ToInt32(item.VACXIN_ID));
+                            if (keHoachTiemVacXin == null && vacxinDaThem.Add(Convert.ToInt32(item.VACXIN_ID)))
                             {
                                 cmd.CommandText = @"Insert into KE_HOACH_VACXIN (VACXIN_ID, KE_HOACH_TIEM_ID, IS_ACTIVE) 
                                         values(
@@ -315,15 +316,14 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
-                    // Any failure rolls back every statement in this block and is swallowed, so
-                    // the caller still gets IdReturn, which may already hold the new plan id
-                    // assigned before the failure.
+                    // Any failure rolls back every statement in this block and is passed on to
+                    // the caller.
                     transaction.Rollback();
                     connection.Close();
+                    throw;
                 }
                 // Returns the original keHoachTiemChiTietId when nothing moved, the matched
-                // existing detail plan id, or the newly created one; callers cannot tell from the
-                // value alone whether the transaction committed.
+                // existing detail plan id, or the newly created one.
                 return IdReturn;
             }
         }//End XuLyThayDoiSoMuiUVKhiTiem
