@@ -130,7 +130,7 @@ namespace Business.Business
                                 join doi_tuong_2 dt2
                                 on ltn.doi_tuong_id = dt2.doi_tuong_2_id 
                             where 
-                                ltn.thoi_gian_gui between to_date(:tu_ngay, 'dd mm yy') and to_date(:toi_ngay, 'dd mm yy')
+                                ltn.thoi_gian_gui >= to_date(:tu_ngay, 'dd mm yy') and ltn.thoi_gian_gui < to_date(:toi_ngay, 'dd mm yy') + 1
                             ";
 
                 var parameters = new DynamicParameters();
@@ -230,7 +230,7 @@ namespace Business.Business
                                 join doi_tuong_2 dt2
                                 on ltn.doi_tuong_id = dt2.doi_tuong_2_id 
                             where 
-                                ltn.thoi_gian_gui between to_date(:tu_ngay, 'dd mm yy') and to_date(:toi_ngay, 'dd mm yy')
+                                ltn.thoi_gian_gui >= to_date(:tu_ngay, 'dd mm yy') and ltn.thoi_gian_gui < to_date(:toi_ngay, 'dd mm yy') + 1
                             ";
 
                 var parameters = new DynamicParameters();
