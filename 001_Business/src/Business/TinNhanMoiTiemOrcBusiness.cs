@@ -257,7 +257,7 @@ namespace Business.Business
                 // picks any LimitNumber matching rows, and only those rows are then sorted by
                 // NGAY_TAO. Rows whose content contains 'Covid' (a case-sensitive LIKE) are left
                 // out of this batch.
-                query += " and NGAY_DU_DINH_TIEM <= TRUNC(:endDate) and  ROWNUM <= :limitNumber and noi_dung not like '%Covid%'";
+                query += " and NGAY_DU_DINH_TIEM < TRUNC(:endDate) + 1 and  ROWNUM <= :limitNumber and noi_dung not like '%Covid%'";
                 // startDate is added even in the 08:00–14:59 branch, where the query text does not
                 // reference it.
                 dynamicParameters.Add("startDate", DateTime.Now.Date);
@@ -503,7 +503,7 @@ new OracleParameter("danhSachTreTiemId", OracleDbType.Decimal, data.Select(o => 
             catch (Exception ex)
             {
                 log.Error(ex);
-                return;
+                throw;
             }
             finally
             {
@@ -515,7 +515,7 @@ new OracleParameter("danhSachTreTiemId", OracleDbType.Decimal, data.Select(o => 
         /// <summary>
         /// This is the vitamin A batch insert. It follows the same rules as
         /// insertDb_tin_nhan_moi_tiem: parallel arrays of length data.Count, and errors that are
-        /// logged and swallowed.
+        /// logged and rethrown.
         /// </summary>
         public void insertDb_tin_nhan_moi_uong(List<BIZ.DichVuTinNhan.TinNhanMoiUongVitaminABO> data)
         {
@@ -574,7 +574,7 @@ new OracleParameter("DANH_SACH_DINH_DUONG_ID", OracleDbType.Decimal, data.Select
             catch (Exception ex)
             {
                 log.Error(ex);
-                return;
+                throw;
             }
             finally
             {
