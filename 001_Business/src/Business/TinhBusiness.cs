@@ -170,9 +170,9 @@ namespace Business.Business
                 var parameters = new DynamicParameters();
                 var thongbao = connection.Query<THONGBAOHETHONG>(sql, parameters).ToList();
                 connection.Close();
-                // Only the first row is used. This throws when no notice row exists or its
+                // Only the first row is used. Returns null when no notice row exists or its
                 // NOI_DUNG is null.
-                return thongbao[0].NOI_DUNG.ToString();
+                return thongbao.FirstOrDefault()?.NOI_DUNG?.ToString();
             }
         }
         public Model.TCMR.TINH GetTinhByGSOId(string gsoId)
