@@ -214,10 +214,9 @@ namespace Business.Business
                 }
                 catch (Exception ex)
                 {
-                    // Any error rolls back all work and returns without rethrowing, so callers see
-                    // no failure.
+                    // Any error rolls back all work and is rethrown to the caller.
                     dbContextTransaction.Rollback();
-                    return;
+                    throw;
                 }
             }
         }
@@ -300,9 +299,9 @@ namespace Business.Business
                 }
                 catch (Exception ex)
                 {
-                    // Errors are swallowed after rollback; the caller gets no signal.
+                    // Errors are rethrown after rollback so the caller sees the failure.
                     dbContextTransaction.Rollback();
-                    return;
+                    throw;
                 }
             }
         }
@@ -447,9 +446,9 @@ namespace Business.Business
                 }
                 catch (Exception ex)
                 {
-                    // Errors roll back and return silently.
+                    // Errors roll back and are rethrown.
                     dbContextTransaction.Rollback();
-                    return;
+                    throw;
 
                 }
             }
