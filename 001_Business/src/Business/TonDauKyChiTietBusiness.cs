@@ -81,11 +81,12 @@ namespace Business.Business
             }
             sql.Append("AND o.TON_DAU_KY_ID = :pTON_DAU_KY_ID ");
             sql.Append("AND o.VAT_TU_ID = :pVAT_TU_ID ");
-            sql.Append("AND o.NHA_SAN_XUAT_ID = :pNHA_SAN_XUAT_ID ");
+            sql.Append(NhaSanXuatID.HasValue ? "AND o.NHA_SAN_XUAT_ID = :pNHA_SAN_XUAT_ID " : "AND o.NHA_SAN_XUAT_ID IS NULL ");
             sql.Append("AND o.IS_ACTIVE   = " + 0);
             parameters.Add(new OracleParameter("pTON_DAU_KY_ID", TonDauKyID));
             parameters.Add(new OracleParameter("pVAT_TU_ID", VatTuID));
-            parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
+            if (NhaSanXuatID.HasValue)
+                parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
             // This returns the first matching line, or null if none matches. A duplicate key in
             // the table is not reported.
             return context.Database.SqlQuery<TON_DAU_KY_CHI_TIET>(sql.ToString(), parameters.ToArray()).FirstOrDefault();
@@ -255,11 +256,11 @@ namespace Business.Business
             // date is checked inside each CASE. A group whose movements all fall after ToiNgay
             // therefore still appears, with a quantity of 0 from this branch.
             string query = @"SELECT tbl.VAT_TU_ID, tbl.SO_LO,
-                            tbl.NGAY_SAN_XUAT, tbl.HAN_SU_DUNG,
-                            tbl.DON_GIA, tbl.CHI_THI_DONG_BANG_ID, tbl.CHI_THI_NHIET_DO_ID,
+                            tbl.NGAY_SAN_XUAT, tbl.HAN_SU_DUNG HAN_DUNG,
+                            tbl.DON_GIA, tbl.CHI_THI_DONG_BANG_ID CHI_THI_DONG_BANG, tbl.CHI_THI_NHIET_DO_ID CHI_THI_NHIET_DO,
                             tbl.NHA_SAN_XUAT_ID, SUM(tbl.SO_LUONG) SO_LUONG,
                             0 TON_DAU_KY_CHI_TIET_ID, 0 TON_DAU_KY_ID, 0 KHO_ID, null GIAO_DICH_ID, 
-                            null GHI_CHU,0 IS_ACTIVE,
+                            null GHI_CHU,0 IS_ACTIVE, null CO_SO_ID,
                             null NGAY_SUA, null NGAY_TAO, null NGUOI_SUA, null NGUOI_TAO, null NGUON_CUNG_CAP_ID, null NHA_CUNG_CAP_ID
                         FROM
                         (
@@ -305,7 +306,7 @@ namespace Business.Business
                             tbl.SO_LO, tbl.NGAY_SAN_XUAT, tbl.HAN_SU_DUNG,
                             tbl.GIA_DON_VI, tbl.CHI_THI_DONG_BANG_ID, tbl.CHI_THI_NHIET_DO_ID, tbl.NHA_SAN_XUAT_ID
                         )
-                        UNION
+                        UNION ALL
                             ( SELECT tdkct.VAT_TU_ID, tdkct.SO_LO,
                                 tdkct.NGAY_SAN_XUAT, tdkct.HAN_DUNG HAN_SU_DUNG, tdkct.DON_GIA,
                                 tdkct.CHI_THI_DONG_BANG CHI_THI_DONG_BANG_ID,
