@@ -147,9 +147,8 @@ namespace Business.Business
                 }
                 else if (SearchParam.CAP_ID == 2 && SearchParam.TINH_ID > 0)
                 {
-                    // Level 2 lists the districts of one province. DIA_PHUONG_ID here is the
-                    // province id, not HUYEN_ID, so every row in the group shares the same id.
-                    sql += @" select cs.COSO_ID , t.tinh_id as DIA_PHUONG_ID, cs.TENCOSO, t.TENHUYEN  as TEN_DIA_PHUONG
+                    // Level 2 lists the districts of one province, keyed by HUYEN_ID.
+                    sql += @" select cs.COSO_ID , t.HUYEN_ID as DIA_PHUONG_ID, cs.TENCOSO, t.TENHUYEN  as TEN_DIA_PHUONG
                             FROM HUYEN t
                             left join (select  TENCOSO, COSO_ID, HUYEN_ID from COSOTIEMCHUNG 
                             where tinh_id = " + SearchParam.TINH_ID.ToString()
