@@ -245,7 +245,7 @@ namespace Business.Business
                                                                   AND ( DS_GIAODICH_2.DON_GIA = ALL_GIAODICH.DON_GIA
                                                                        OR ( ALL_GIAODICH.DON_GIA IS NULL AND DS_GIAODICH_2.DON_GIA IS NULL )                                                                       
                                                                       )
-                                                                  AND ( trunc(DS_GIAODICH_2.HAN_DUNG) = ALL_GIAODICH.HAN_DUNG 
+                                                                  AND ( trunc(DS_GIAODICH_2.HAN_DUNG) = trunc(ALL_GIAODICH.HAN_DUNG) 
                                                                        OR ( ALL_GIAODICH.HAN_DUNG IS NULL AND DS_GIAODICH_2.HAN_DUNG IS NULL )
                                                                        )
                                                                 AND DS_GIAODICH_2.KHO_NHAP = DS_GIAODICH_2.KHO_ID
@@ -271,7 +271,7 @@ namespace Business.Business
                                                                   AND ( DS_GIAODICH_2.DON_GIA = ALL_GIAODICH.DON_GIA
                                                                        OR ( ALL_GIAODICH.DON_GIA IS NULL AND DS_GIAODICH_2.DON_GIA IS NULL )                                                                       
                                                                       )
-                                                                  AND ( trunc(DS_GIAODICH_2.HAN_DUNG) = ALL_GIAODICH.HAN_DUNG 
+                                                                  AND ( trunc(DS_GIAODICH_2.HAN_DUNG) = trunc(ALL_GIAODICH.HAN_DUNG) 
                                                                        OR ( ALL_GIAODICH.HAN_DUNG IS NULL AND DS_GIAODICH_2.HAN_DUNG IS NULL )
                                                                        )
                                                                   THEN DS_GIAODICH_2.SO_LUONG
