@@ -194,7 +194,7 @@ namespace Business.Business
                         string getTenCoSoCu = "select tencoso from cosotiemchung where xa_id =:XA_ID_CU";
                         var paramGetTenCoso = new DynamicParameters();
                         paramGetTenCoso.Add("XA_ID_CU", xaPhuongGop);
-                        string tenCosoCu = this.Query<string>(getTenCoSoCu, paramGetTenCoso).FirstOrDefault().ToString();
+                        string tenCosoCu = this.Query<string>(getTenCoSoCu, paramGetTenCoso).FirstOrDefault()?.ToString();
                         
                         string updateTenCoSo = "update cosotiemchung set tencoso = :TENCOSO_MOI where xa_id=:XA_ID_CU";
                         // The old facility keeps its name with a suffix, for example "TYT A"
@@ -235,7 +235,7 @@ namespace Business.Business
 
                             var updateTendangnhap = "update dm_nguoidung set tendangnhap = :tenDangNhapMoi where coso_id = :coSoId";
                             var param6 = new DynamicParameters();
-                            param6.Add("coSoId", csIds.FirstOrDefault().CO_SO_ID);
+                            param6.Add("coSoId", csIds.FirstOrDefault()?.CO_SO_ID);
                             param6.Add("tenDangNhapMoi", tenDangNhapMoi);
 
                             await connection.ExecuteAsync(updateTendangnhap, param6);
