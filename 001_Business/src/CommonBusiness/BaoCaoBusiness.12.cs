@@ -31,8 +31,8 @@ namespace Business.CommonBusiness
                 // with HINHTHUC above 0 is counted.
                 if (SearchParam.CAP_ID == 0)
                 {
-                    // The HINHTHUC lower bound tracks the level: CAP_ID 0, 1, 2 and 4 keep
-                    // facilities whose HINHTHUC is greater than 0, 1, 2 and 4. Receipts and issues
+                    // The HINHTHUC lower bound tracks the level: CAP_ID 0 to 4 keep
+                    // facilities whose HINHTHUC is greater than the CAP_ID. Receipts and issues
                     // must use the same bound, or the two sides of the balance would cover
                     // different facilities.
                     hinhThucDK = " AND coso.HINHTHUC IS NOT NULL AND coso.HINHTHUC > 0 ";
@@ -63,10 +63,9 @@ namespace Business.CommonBusiness
                     // Lay theo Huyen
                     whereSQL_Y_te_tu_nhan_1 = " AND coso.HUYEN_ID=:PARENTID_1 ";
 
-                    // At CAP_ID 3 the level bound is replaced by excluding one facility through a
-                    // CO_SO_ID placeholder instead of a HINHTHUC comparison.
-                    hinhThucDK = " AND coso.HINHTHUC IS NOT NULL AND coso.COSO_ID             !=:CO_SO_ID1 ";
-                    hinhThucDKCC = " AND coso.HINHTHUC IS NOT NULL AND coso.COSO_ID             !=:CO_SO_ID2 ";
+                    // At CAP_ID 3 the level bound keeps facilities whose HINHTHUC is greater than 3.
+                    hinhThucDK = " AND coso.HINHTHUC IS NOT NULL AND coso.HINHTHUC > 3 ";
+                    hinhThucDKCC = " AND coso.HINHTHUC IS NOT NULL AND coso.HINHTHUC > 3 ";
 
                 }
                 // neu la Huyen
