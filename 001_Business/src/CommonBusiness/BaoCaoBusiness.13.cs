@@ -355,6 +355,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
             return result;
