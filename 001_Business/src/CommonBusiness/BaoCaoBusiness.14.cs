@@ -32,11 +32,11 @@ namespace Business.CommonBusiness
             strQuery += " LEFT JOIN (SELECT ";
             strQuery += this.BuildQuerySelectLocationsForLichSuTiem(SearchParam);
             // Birth windows are built from YEAR. For YEAR = 2020, SO_TRE_18_THANG counts births
-            // from 01/07/2018 up to but not including 30/06/2019. SO_DOI_TUONG_TIEM_VNNB_1_2
-            // counts births from 01/01/2019 up to but not including 31/12/2019.
+            // from 01/07/2018 up to and including 30/06/2019. SO_DOI_TUONG_TIEM_VNNB_1_2
+            // counts births from 01/01/2019 up to and including 31/12/2019.
             // SO_DOI_TUONG_TIEM_VNNB_3 uses the 2018 window and counts only people who also match
             // a row in lnb.
-            strQuery += " SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/07/' || " + (SearchParam.YEAR - 2) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('30/06/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') THEN 1 ELSE 0 END) AS SO_TRE_18_THANG,   SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/01/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('31/12/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') THEN 1 ELSE 0 END) AS SO_DOI_TUONG_TIEM_VNNB_1_2,   SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/01/' || " + (SearchParam.YEAR - 2) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('31/12/' || " + (SearchParam.YEAR - 2) + " , 'dd/MM/yyyy') " +
+            strQuery += " SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/07/' || " + (SearchParam.YEAR - 2) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('01/07/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') THEN 1 ELSE 0 END) AS SO_TRE_18_THANG,   SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/01/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('01/01/' || " + (SearchParam.YEAR) + " , 'dd/MM/yyyy') THEN 1 ELSE 0 END) AS SO_DOI_TUONG_TIEM_VNNB_1_2,   SUM (CASE WHEN sdt.NGAY_SINH >= TO_DATE('01/01/' || " + (SearchParam.YEAR - 2) + " , 'dd/MM/yyyy') AND sdt.NGAY_SINH < TO_DATE('01/01/' || " + (SearchParam.YEAR - 1) + " , 'dd/MM/yyyy') " +
                 "  AND lnb.doi_tuong_id = sdt.doi_tuong_2_id THEN 1 ELSE 0 END) AS SO_DOI_TUONG_TIEM_VNNB_3  ";
             strQuery += " FROM DOI_TUONG_2 sdt ";
             strQuery += this.BuildQueryFromLocationsForLichSuTiem_Join(SearchParam);
@@ -172,7 +172,7 @@ namespace Business.CommonBusiness
             // SO_PHU_NU_DO_TUOI_SINH_DE covers ages from 5475 days (15 x 365) to 12775 days (35 x
             // 365) on TU_NGAY. SO_PHU_NU_CO_THAI counts distinct people, so several pregnancies
             // for one woman in the range count once. NULLs from the LEFT JOIN are not counted.
-            strQuery += "  0 AS SO_TRE_DUOI_1T,  0 AS SO_TRE_18_THANG,   0 AS SO_DOI_TUONG_TIEM_VNNB_1_2,   0 AS SO_DOI_TUONG_TIEM_VNNB_3,   0 AS SO_DOI_TUONG_TIEM_THUONG_HAN,   0 AS SO_DOI_TUONG_TIEM_TA,   COUNT(DISTINCT(lsmt.DOI_TUONG_ID)) AS SO_PHU_NU_CO_THAI,   SUM (CASE WHEN TO_DATE(:TU_NGAY2,'DD/MM/YYYY') - sdt.NGAY_SINH BETWEEN 5475 AND 12775 THEN 1 ELSE 0 END) AS SO_PHU_NU_DO_TUOI_SINH_DE,   0 AS DAN_SO_TRUNG_BINH ";
+            strQuery += "  0 AS SO_TRE_DUOI_1T,  0 AS SO_TRE_18_THANG,   0 AS SO_DOI_TUONG_TIEM_VNNB_1_2,   0 AS SO_DOI_TUONG_TIEM_VNNB_3,   0 AS SO_DOI_TUONG_TIEM_THUONG_HAN,   0 AS SO_DOI_TUONG_TIEM_TA,   COUNT(DISTINCT(lsmt.DOI_TUONG_ID)) AS SO_PHU_NU_CO_THAI,   COUNT (DISTINCT CASE WHEN TO_DATE(:TU_NGAY2,'DD/MM/YYYY') - sdt.NGAY_SINH BETWEEN 5475 AND 12775 THEN sdt.DOI_TUONG_2_ID END) AS SO_PHU_NU_DO_TUOI_SINH_DE,   0 AS DAN_SO_TRUNG_BINH ";
             strQuery += " FROM ";
             // The tables listed here must give alias l to the level being grouped, because the
             // WHERE clause filters on l.IS_ACTIVE. Any other CAP_ID value adds no location tables.
@@ -277,7 +277,7 @@ namespace Business.CommonBusiness
                         + " AND dt.TRE_DUOC_BAO_VE_UVSS=1 "
                         + " AND kn.KHANG_NGUYEN_ID=172 AND kn.STT=1 AND kn.NGAY_TIEM IS NOT NULL AND "
                         + " (TRUNC(kn.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') ) "
-                        + " AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY')  - TRUNC(dt.NGAY_SINH)  <= 2 * 365 "
+                        + " AND TO_DATE(:TOI_NGAY2,'DD/MM/YYYY')  - TRUNC(dt.NGAY_SINH)  <= 2 * 365 "
                         + " AND dt.XA_DANG_KY_ID= ";
             strQuery += this.BuildQueryWhereLocationsForLichSuTiem(SearchParam);
             strQuery += "GROUP BY ";
@@ -294,6 +294,7 @@ namespace Business.CommonBusiness
             // in the text.
             para.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            para.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
 
             return context.Database.SqlQuery<TCTEBVUVSS>(strQuery, para.ToArray()).ToList();
         }
