@@ -28,7 +28,7 @@ namespace Business.CommonBusiness
                 + " AND kn.STT=1 "
                 + " AND kn.NGAY_TIEM IS NOT NULL AND  EXTRACT(year FROM kn.NGAY_TIEM)=:YEAR "
                 + " AND TRUNC(kn.NGAY_TIEM) <=  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') "
-                + " AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') " + " - TRUNC(dt.NGAY_SINH) "
+                + " AND TO_DATE(:TOI_NGAY2,'DD/MM/YYYY') " + " - TRUNC(dt.NGAY_SINH) "
                 + " <= 2 * 365 "
                 + " AND dt.XA_DANG_KY_ID= ";
             query += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
@@ -47,6 +47,7 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            parameters.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
             var results = context.Database.SqlQuery<TCTEBVUVSS>(query, parameters.ToArray()).ToList();
 
             return results;
