@@ -265,6 +265,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(timeoutEx);
+                throw;
             }
             return ret;
             #endregion
@@ -317,6 +318,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(timeoutEx);
+                throw;
             }
             return ret;
             #endregion
@@ -397,9 +399,9 @@ namespace Business.CommonBusiness
                         @"  AND lst.TRANG_THAI_MUI_TIEM = 2   AND lst.NGAY_TIEM IS NOT NULL  ";
             if (SearchParam.LOAI_SO_LIEU == 1) //Nếu số liệu tính từ ngày sinh và ngày tiêm thì phải có điều kiện ngày tiêm.
             {
-                // No TRUNC is applied here, so NGAY_TIEM is compared with its time of day against
-                // midnight of each bound.
-                strQuery += " AND ((lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') ) ";
+                // TRUNC drops the time of day, so a vaccination at any hour of TOI_NGAY is
+                // included.
+                strQuery += " AND (TRUNC(lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') ) ";
             }
             // Without a birth-date range, the year rule applies instead: a child born in year
             // :P_NAM - 1 or later is kept. For example, YEAR = N keeps births from N - 1 onward.
