@@ -154,7 +154,7 @@ namespace Business.Business
                                                     ON dt2.HUYEN_DANG_KY_ID = h.HUYEN_ID 
                                                 LEFT JOIN TINH t 
                                                     ON dt2.TINH_DANG_KY_ID = t.TINH_ID 
-                                            WHERE kht.CO_SO_ID = :CO_SO_ID AND dt2.IS_ACTIVE = 0
+                                            WHERE kht.CO_SO_ID = :CO_SO_ID AND dt2.IS_ACTIVE = 0 AND kht.IS_ACTIVE = 0
                                             AND (TRUNC(kht.NGAY_BAT_DAU) = TRUNC(TO_DATE(:ngayTiem1, 'dd/mm/yyyy')) 
                                                     OR TRUNC(khct.NGAY_DU_DINH_TIEM) = TRUNC(TO_DATE(:ngayTiem2, 'dd/mm/yyyy'))) 
                                             AND khct.IS_ACTIVE = 0 
