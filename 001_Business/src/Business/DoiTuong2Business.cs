@@ -290,7 +290,7 @@ namespace Business.Business
                     parameters.Add("KHU_VUC", KHU_VUC);
                 }
 
-                strQuery = strQuery + shuttle;
+                strQuery = strQuery + (shuttle == "" ? "1 = 1" : shuttle);
 
                 var list = new List<LocTrungDoiTuongBO>();
 
