@@ -188,7 +188,7 @@ namespace Business.Business
                 // A single ID with no comma is taken as it is.
                 if(dsLichSuTiemID.Contains(","))
                 {
-                    lsIDLSTiem = dsLichSuTiemID.Split(new[] { "," }, StringSplitOptions.None).ToList();
+                    lsIDLSTiem = dsLichSuTiemID.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 else
                 {
