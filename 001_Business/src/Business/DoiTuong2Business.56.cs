@@ -193,7 +193,7 @@ namespace Business.Business
                 List<string> dsDoiTuong = new List<string>();
                 if (DoiTuongGopDTO.DANH_SACH_ID != null && DoiTuongGopDTO.DANH_SACH_ID != "")
                 {
-                    dsDoiTuong = DoiTuongGopDTO.DANH_SACH_ID.Split(',').ToList();
+                    dsDoiTuong = DoiTuongGopDTO.DANH_SACH_ID.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     foreach (string id in dsDoiTuong)
                     {
                         long doituongid = Convert.ToInt64(id);
@@ -276,7 +276,7 @@ namespace Business.Business
                 // result, so both branches produce the same list.
                 if (dsLichSuTiemID.Contains(","))
                 {
-                    id_LTs = dsLichSuTiemID.Split(',').ToList();
+                    id_LTs = dsLichSuTiemID.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 }
                 else
                 {
