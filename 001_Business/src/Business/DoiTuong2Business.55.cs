@@ -96,7 +96,7 @@ namespace Business.Business
                             userInfo.TenCoSo, doiTuongXoa.HO_TEN, doiTuongXoa.MA_DOI_TUONG);
                         }
                         //coso id thuc hien tiem != người tạo và người xóa thuộc bệnh viện tiếp nhận
-                        if (userInfo.CoSoTiemID == doiTuongXoa.CO_SO_ID && coSoId.Value != userInfo.CoSoTiemID
+                        else if (userInfo.CoSoTiemID == doiTuongXoa.CO_SO_ID && coSoId.Value != userInfo.CoSoTiemID
                             && coSoId.Value != nguodungTao?.COSO_ID)
                         {
                             // The deleter is at the record's facility. The deleter's own facility
