@@ -426,7 +426,7 @@ namespace Business.Business
                                 conn.Close();
                             }
                         }
-                        catch (DataException ex)
+                        catch (Exception ex) when (ex is DataException || ex is System.Data.Common.DbException)
                         {
 
                             transaction.Rollback();

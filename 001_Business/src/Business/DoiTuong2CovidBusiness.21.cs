@@ -595,7 +595,7 @@ namespace Business.Business
                                 connection.Close();
                             }
                         }
-                        catch (DataException ex)
+                        catch (Exception ex) when (ex is DataException || ex is System.Data.Common.DbException)
                         {
                             // The failure is logged and both inserts are discarded, and the caller
                             // receives an empty list.
