@@ -581,7 +581,10 @@ namespace Business.Business
                                 // written for a rolled-back batch. The Oracle rows are already
                                 // committed when this insert runs and are not undone by anything
                                 // that happens here.
-                                mongo.Collection.InsertMany(lstLogs);
+                                if (lstLogs.Count > 0)
+                                {
+                                    mongo.Collection.InsertMany(lstLogs);
+                                }
                                 #endregion
 
                                 isSuccess = true;
