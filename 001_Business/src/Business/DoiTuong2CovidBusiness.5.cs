@@ -390,6 +390,12 @@ namespace Business.Business
 
             }
 
+            if (!string.IsNullOrEmpty(MA_COSO_DUYET))
+            {
+                mySQL.Append(" AND DT2.MA_COSO_DUYET = :pMA_COSO_DUYET ");
+                parameters.Add("pMA_COSO_DUYET", MA_COSO_DUYET);
+            }
+
             // The sort must stay inside the inner query so that ROWNUM numbers rows after sorting.
             // DOI_TUONG_2_ID gives rows with equal birth dates a fixed order, so they keep their
             // place across page boundaries.
