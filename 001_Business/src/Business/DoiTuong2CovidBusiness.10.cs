@@ -261,8 +261,7 @@ namespace Business.Business
             }
             doiTuong.NOI_QUAN_LY = doiTuongBO.NoiQuanLyId;
 
-            // The audit text uses .Value on both sides, so both DT_T_COVID values must be non-null
-            // whenever they differ.
+            // The audit text shows a missing DT_T_COVID value on either side as an empty string.
             if (doiTuong.DT_T_COVID != doiTuongBO.DtTCovid)
             {
                 isDirty = true;
@@ -275,8 +274,8 @@ namespace Business.Business
                     CHANGED_COLUMN_DISPLAY_NAME = "DT_T_COVID",
                     CHANGED_DATE = ChangeDate,
                     CHANGED_TABLE = "DOI_TUONG_2_COVID",
-                    OLD_VALUE = doiTuong.DT_T_COVID.Value.ToString(),
-                    NEW_VALUE = doiTuongBO.DtTCovid.Value.ToString()
+                    OLD_VALUE = doiTuong.DT_T_COVID.ToString(),
+                    NEW_VALUE = doiTuongBO.DtTCovid.ToString()
                 };
                 DAL.Mongo.MongoDbRepository<DAL.Mongo.DATA_AUDIT> repoDataAudit = new DAL.Mongo.MongoDbRepository<DAL.Mongo.DATA_AUDIT>();
                 await repoDataAudit.Collection.InsertOneAsync(audit);
