@@ -75,11 +75,10 @@ namespace Business.Business
 
                 if (maDoiTuong != null)
                 {
-                    // Bumps the last four digits of the stored max code, read from index 11
-                    // onward. This assumes xaId plus the year fill exactly 11 characters. Example:
-                    // xa 12345 and year 2021 give "123452021" plus 4 digits, so Substring(11)
-                    // would not land on the counter there.
-                    string maDoiTuongMoi = string.Format("{0}{1}{2:D4}", xaId, namSinh, int.Parse(maDoiTuong.MA_DOI_TUONG_MAX.Substring(11)) + 1);
+                    // Bumps the counter of the stored max code, read after the xaId and year
+                    // prefix. Example: xa 12345 and year 2021 give "123452021" plus 4 digits, so
+                    // the counter starts at index 9 there.
+                    string maDoiTuongMoi = string.Format("{0}{1}{2:D4}", xaId, namSinh, int.Parse(maDoiTuong.MA_DOI_TUONG_MAX.Substring(string.Format("{0}{1}", xaId, namSinh).Length)) + 1);
                     // Optimistic concurrency: the update only matches if the max code and
                     // NGAY_CAP_NHAT are unchanged since the read. When another caller got there
                     // first, zero rows are affected and the loop reads the row again.
