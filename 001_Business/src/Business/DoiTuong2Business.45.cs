@@ -32,7 +32,7 @@ namespace Business.Business
                 if (model != null)
                 {
                     //Update id
-                    var newMaID = string.Format("{0}{1}{2:D4}", xaId, namSinh, int.Parse(model.MA_DOI_TUONG_MAX.Substring(11)) + 1);
+                    var newMaID = string.Format("{0}{1}{2:D4}", xaId, namSinh, int.Parse(model.MA_DOI_TUONG_MAX.Substring(string.Format("{0}{1}", xaId, namSinh).Length)) + 1);
 
                     // Optimistic concurrency: the row is updated only if it still holds the
                     // maximum and timestamp read above. If another user issued a code in the
