@@ -213,9 +213,9 @@ namespace Business.Business
             if (searchBO.NgaySinhToi != null)
             {
                 DateTime NgaySinhToi = DateTime.ParseExact(searchBO.NgaySinhToi, "dd/MM/yyyy", null);
-                // The Format string only affects how the bound is serialised. The bound itself is
-                // inclusive.
-                qContainer = (qContainer & query.DateRange(r => r.Field(f => f.NgaySinh).LessThanOrEquals(NgaySinhToi).Format("dd/MM/yyyy")));
+                // The Format string tells the server how to parse the bound; the serialised
+                // DateTime is read by the second pattern. The bound itself is inclusive.
+                qContainer = (qContainer & query.DateRange(r => r.Field(f => f.NgaySinh).LessThanOrEquals(NgaySinhToi).Format("dd/MM/yyyy||strict_date_optional_time")));
             }
 
 
