@@ -430,7 +430,7 @@ namespace Business.Business
                                 connection.Close();
                             }
                         }
-                        catch (DataException ex)
+                        catch (Exception ex) when (ex is DataException || ex is System.Data.Common.DbException)
                         {
                             transaction.Rollback();
                             isSuccess = false;
