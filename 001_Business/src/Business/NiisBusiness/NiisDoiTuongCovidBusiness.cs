@@ -242,8 +242,8 @@ namespace Business.Business.NiisBusiness
 
         /// <summary>
         /// Updates the live record matching HSSK_ID. Audit entries are written first, then the
-        /// fields are overwritten, saved and reindexed. Any failure after the audit is logged, not
-        /// thrown, so callers cannot tell a failed save from a successful one.
+        /// fields are overwritten, saved and reindexed. A save failure is logged and rethrown;
+        /// an indexing failure is only logged.
         /// </summary>
         public async Task CapNhatThongTinTreEmTiemCovid(DoiTuongCovidBO doiTuongCovidBO, string userName)
         {
@@ -386,14 +386,14 @@ namespace Business.Business.NiisBusiness
             doiTuongCovid.NGAY_SUA = DateTime.Now;
             doiTuongCovid.NGUOI_SUA = userInfo.UserID;
             doiTuongCovid.NGUON_SUA = "api";
-            // Save errors are swallowed. The indexing step below still runs and reads the unsaved
-            // entity.
+            // Save errors are logged and rethrown, so the indexing step below runs only after a
+            // successful save.
             try
             {
                 repository.Update(doiTuongCovid);
                 repository.Save();
             }
-            catch (Exception ex) { log.Error(ex); }
+            catch (Exception ex) { log.Error(ex); throw; }
             try
             {
                 var elasticsearchBusiness = new Elasticsearch.ElasticsearchBusiness();
