@@ -639,9 +639,9 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 TinhBusiness tinhBusiness = new TinhBusiness(context);
-                // TINH_DANG_KY_ID is cast with (int), so a null stored value throws once the ids
-                // differ. The same applies to the district and commune checks below.
-                var tinhDangKyTiemChungOld = tinhBusiness.GetTenTinhByTinhID((int)doiTuongCovid.TINH_DANG_KY_ID);
+                // A null stored registration id logs an empty string. The same applies to the
+                // district and commune checks below.
+                var tinhDangKyTiemChungOld = doiTuongCovid.TINH_DANG_KY_ID != null ? tinhBusiness.GetTenTinhByTinhID((int)doiTuongCovid.TINH_DANG_KY_ID) : string.Empty;
                 var tinhDangKyTiemChungNew = tinhBusiness.GetTenTinhByTinhID(doiTuongCovidBO.TAM_TRU_TINH_ID);
                 DataAudit = new DATA_AUDIT
                 {
@@ -663,7 +663,7 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 HuyenBusiness huyenBusiness = new HuyenBusiness(context);
-                var huyenDangKyTiemChungOld = huyenBusiness.GetTenHuyenByHuyenID((int)doiTuongCovid.HUYEN_DANG_KY_ID);
+                var huyenDangKyTiemChungOld = doiTuongCovid.HUYEN_DANG_KY_ID != null ? huyenBusiness.GetTenHuyenByHuyenID((int)doiTuongCovid.HUYEN_DANG_KY_ID) : string.Empty;
                 var huyenDangKyTiemChungNew = huyenBusiness.GetTenHuyenByHuyenID(doiTuongCovidBO.TAM_TRU_HUYEN_ID);
                 DataAudit = new DATA_AUDIT
                 {
@@ -685,7 +685,7 @@ namespace Business.Business.NiisBusiness
             {
                 isDirty = true;
                 XaBusiness xaBusiness = new XaBusiness(context);
-                var xaDangKyTiemChungOld = xaBusiness.GetTenXaByXaID((int)doiTuongCovid.XA_DANG_KY_ID);
+                var xaDangKyTiemChungOld = doiTuongCovid.XA_DANG_KY_ID != null ? xaBusiness.GetTenXaByXaID((int)doiTuongCovid.XA_DANG_KY_ID) : string.Empty;
                 var xaDangKyTiemChungNew = xaBusiness.GetTenXaByXaID(doiTuongCovidBO.TAM_TRU_XA_ID);
                 DataAudit = new DATA_AUDIT
                 {
