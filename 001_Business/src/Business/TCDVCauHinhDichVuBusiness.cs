@@ -88,6 +88,7 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
+                    res = -1;
                     _txn.Rollback();
                     _conn.Close();
                 }
@@ -136,6 +137,7 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
+                    res = -1;
                     _txn.Rollback();
                     _conn.Close();
                 }
@@ -220,6 +222,7 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
+                    res = -1;
                     _txn.Rollback();
                     _conn.Close();
                 }
@@ -274,6 +277,7 @@ namespace Business.Business
                 }
                 catch (Exception)
                 {
+                    res = -1;
                     _txn.Rollback();
                     _conn.Close();
                 }
@@ -918,13 +922,17 @@ namespace Business.Business
                         }
                 }
 
-                // This uses the text saved before the subquery, so no setting rows are needed. A
-                // stale dia_phuong_id value may still be in the parameters even though this text
-                // no longer uses it.
+                // This uses the text saved before the subquery, so no setting rows are needed. Only
+                // :loaidichvu is passed, if that filter was added, as this text binds nothing else.
                 if (lstDichVu.Count == 0)
                 {
                     string commandstirng = commandWithoutWhere + " ORDER BY dv.TEN_DICH_VU";
-                    lstDichVu = connection.Query<Model.TCMR.DICH_VU>(commandstirng, parameters, null, true, null, null).ToList();
+                    var defaultParameters = new DynamicParameters();
+                    if (searchBO.LoaiDichVu > 0)
+                    {
+                        defaultParameters.Add("loaidichvu", searchBO.LoaiDichVu);
+                    }
+                    lstDichVu = connection.Query<Model.TCMR.DICH_VU>(commandstirng, defaultParameters, null, true, null, null).ToList();
                 }
 
                 connection.Close();
