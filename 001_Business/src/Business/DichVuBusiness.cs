@@ -331,11 +331,17 @@ namespace Business.Business
                 }
 
                 // This is the final fallback. When no configuration row matches any level, the
-                // type and region filters alone decide the list. That list may be empty too.
+                // type and region filters alone decide the list. That list may be empty too. Only
+                // :loaidichvu is passed, if that filter was added, as this text binds nothing else.
                 if (ds.Count == 0)
                 {
                     var sql = sqlDsDvYcauHoaChat + " ORDER BY dv.TEN_DICH_VU";
-                    ds = connection.Query<DichVuBO>(sql, parameters).ToList();
+                    var defaultParameters = new DynamicParameters();
+                    if (searchBO.LoaiDichVu > 0)
+                    {
+                        defaultParameters.Add("loaidichvu", searchBO.LoaiDichVu);
+                    }
+                    ds = connection.Query<DichVuBO>(sql, defaultParameters).ToList();
                 }
                 connection.Close();
                 return ds;
