@@ -44,7 +44,15 @@ namespace Business.Business
             var tranId = string.Format("{0}{1}{2}", DateTime.Now.ToString("yyMMddHHmmss"), partnerID, randomNumber.ToString("000"));
             // Serial and card code are trimmed here and again in the history row, so the stored
             // values match what was sent.
-            TopupLoaderResult rechargeResult = paymentServiceClient.Topup(partnerID, passphase, SoSeri.Trim(), MaTheCao.Trim(), tranId, providerName, serviceName);
+            TopupLoaderResult rechargeResult;
+            try
+            {
+                rechargeResult = paymentServiceClient.Topup(partnerID, passphase, SoSeri.Trim(), MaTheCao.Trim(), tranId, providerName, serviceName);
+            }
+            finally
+            {
+                try { paymentServiceClient.Close(); } catch { paymentServiceClient.Abort(); }
+            }
 
             LichSuNapTienDaiLyBusiness LichSuNapTienBusiness = GetBusiness<LichSuNapTienDaiLyBusiness>();
             // Only the code "00" counts as success; any other code, including an empty one, takes

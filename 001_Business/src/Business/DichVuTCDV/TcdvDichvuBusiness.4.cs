@@ -333,7 +333,15 @@ namespace Business.Business.DichVuTCDV
             PaymentServiceClient client = new PaymentServiceClient();
             // The card is redeemed before anything is written, and the history row below is
             // inserted for every outcome. It keeps the full serialized result as JSON for tracing.
-            LoaderObject.TopupLoaderResult result = client.Topup2(maTheCao, soSeri);
+            LoaderObject.TopupLoaderResult result;
+            try
+            {
+                result = client.Topup2(maTheCao, soSeri);
+            }
+            finally
+            {
+                try { client.Close(); } catch { client.Abort(); }
+            }
 
             var lichSuNapTienId = this.GetNextSEQValue("TCDV_LICH_SU_NAP_TIEN_SEQ");
             string sql = @"INSERT
