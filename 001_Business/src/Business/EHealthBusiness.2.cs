@@ -34,7 +34,7 @@ namespace Business.Business
             var body = new { keHoachTiem = thongTinkeHoachTiem };
 
             var strData = JsonConvert.SerializeObject(body);
-            log.InfoFormat("Gui ke hoach tiem sang he thong HSSK: Body {0}", strData);
+            log.InfoFormat("Gui ke hoach tiem sang he thong HSSK: Ke hoach tiem id {0}, so doi tuong {1}", thongTinkeHoachTiem?.planIdTC, thongTinkeHoachTiem?.covidPlanDetailsDTOS?.Count ?? 0);
             var content = new StringContent(strData, System.Text.Encoding.UTF8, "application/json");
 
             var token = await GetToken_HSSK_New();
@@ -177,7 +177,7 @@ namespace Business.Business
                 npc = listCovidPatients2HSSK
             };
             var strData = JsonConvert.SerializeObject(body);
-            log.InfoFormat("Gui ke hoach tiem sang he thong HSSK: Body {0}", strData);
+            log.InfoFormat("Gui ke hoach tiem sang he thong HSSK: Ke hoach tiem id {0}, so doi tuong {1}", KeHoachTiemID, listCovidPatients2HSSK.Count);
             var content = new StringContent(strData, System.Text.Encoding.UTF8, "application/json");
             
 
@@ -336,7 +336,7 @@ namespace Business.Business
                     roleId = 0
                 }
             );
-            log.InfoFormat(strType + " cho ke hoach tiem sang HSSK: Body {0}", body);
+            log.InfoFormat(strType + " cho ke hoach tiem sang HSSK: Ke hoach tiem id {0}, so doi tuong {1}", KeHoachTiemID, listCovidPatients2HSSK.Count);
             var content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
 
             var token = await GetToken_HSSK_New();
