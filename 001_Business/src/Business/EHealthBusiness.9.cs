@@ -69,16 +69,16 @@ namespace Business.Business
             ekipImmunizationDTO.ekipImmunizationDTO.ekipCode = "";
             ekipImmunizationDTO.ekipImmunizationDTO.healthfacilitiesId = coSoTiemChung?.COSO_ID.ToString();
             ekipImmunizationDTO.ekipImmunizationDTO.healthfacilitiesName = coSoTiemChung?.MA_CSKCB;
-            // The pattern "yyyy-dd-MM" puts the day before the month, so a start of 5 March 2021
-            // is sent as "2021-05-03". Other dates in this payload use "dd/MM/yyyy".
+            // The pattern is year-month-day, so a start of 5 March 2021 is sent as "2021-03-05".
+            // Other dates in this payload use "dd/MM/yyyy".
             ekipImmunizationDTO.ekipImmunizationDTO.dateFrom =
-                keHoachTiem?.NGAY_BAT_DAU.GetValueOrDefault().ToString("yyyy-dd-MM");
+                keHoachTiem?.NGAY_BAT_DAU.GetValueOrDefault().ToString("yyyy-MM-dd");
             // This end date adds the full SO_NGAY_TIEM days, while injectionAppointmentToDate
             // subtracts one. With a start of 1 March and 3 days, this gives 4 March and the
             // appointment range ends on 3 March. When NGAY_BAT_DAU is null, both dates count from
             // 1 January of year 1.
             ekipImmunizationDTO.ekipImmunizationDTO.dateTo = keHoachTiem?.NGAY_BAT_DAU.GetValueOrDefault().AddDays(keHoachTiem.SO_NGAY_TIEM)
-                .ToString("yyyy-dd-MM");
+                .ToString("yyyy-MM-dd");
             ekipImmunizationDTO.ekipImmunizationDTO.immunizationPlace = coSoTiemChung?.TENCOSO;
             ekipImmunizationDTO.ekipImmunizationDTO.telephoneNumber = coSoTiemChung?.DIENTHOAI;
             ekipImmunizationDTO.ekipImmunizationDTO.provinceId = tinh?.GSO_ID;
