@@ -21,8 +21,8 @@ namespace Business.Business
     public partial class EHealthBusiness : GenericBussiness<object>
     {
         /// <summary>
-        /// Returns false only when the service answers with a non-success status; missing records,
-        /// transport exceptions and unreadable replies are logged or thrown, not turned into false.
+        /// Returns false when the plan is missing or the service answers with a non-success status;
+        /// other missing records, transport exceptions and unreadable replies are logged or thrown.
         /// </summary>
         public async Task<bool> SendCreatePlanEHealth(decimal KeHoachTiemID)
         {
@@ -50,11 +50,11 @@ namespace Business.Business
             //Map data
             CommonBusiness.EHealth.KeHoachTiemCovid data = new CommonBusiness.EHealth.KeHoachTiemCovid();
             var keHoachTiem = KeHoachTiemBusi.GetKeHoachTiemByID(KeHoachTiemID);
-            // Only logs: execution continues, so a missing plan throws a NullReferenceException at
-            // the CO_SO_ID read below.
+            // A missing plan is logged and reported as false.
             if (keHoachTiem == null)
             {
                 log.ErrorFormat("Gui ke hoach tiem import sang he thong HSSK: Khong tim thay ke hoach tiem id {0}", KeHoachTiemID);
+                return false;
             }
             // A null CO_SO_ID becomes 0, which is passed to the lookup as an ordinary id.
             var coSoTiemChung = csBusi.GetCoSoByCoSoID(keHoachTiem.CO_SO_ID ?? 0);
