@@ -223,12 +223,12 @@ namespace Business.Business
 					chiTietTienSuTiem.MO_TA_KET_QUA = chiTietTienSuTiem.MO_TA_KET_QUA.Substring(0, chiTietTienSuTiem.MO_TA_KET_QUA.Length - 2);
 				}
 				// Without CO_SO_ID, the first facility registered for the record's province,
-				// district and commune stands in. An empty match gives null, and COSO_ID below
-				// then throws.
+				// district and commune stands in. An empty match leaves the facility code and name
+				// empty.
 				COSOTIEMCHUNG cOSOTIEMCHUNG = ((!item.CO_SO_ID.HasValue) ? cosotiemchungBusiness.GetCoSoTiemByTinhHuyenXa((int?)item.TINH_DANG_KY_ID, (int?)item.HUYEN_DANG_KY_ID, (int?)item.XA_DANG_KY_ID, null, null).FirstOrDefault() : cosotiemchungBusiness.GetCoSoByCoSoID((int?)(int)item.CO_SO_ID.Value));
 				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG4 = chiTietTienSuTiem;
-				cHI_TIET_TIEN_SU_TIEM_CHUNG4.MA_NOI_TIEM = cOSOTIEMCHUNG.COSO_ID.ToString();
-				chiTietTienSuTiem.NOI_TIEM = cOSOTIEMCHUNG.TENCOSO;
+				cHI_TIET_TIEN_SU_TIEM_CHUNG4.MA_NOI_TIEM = cOSOTIEMCHUNG?.COSO_ID.ToString();
+				chiTietTienSuTiem.NOI_TIEM = cOSOTIEMCHUNG?.TENCOSO;
 				chiTietTienSuTiem.CO_SEO = item.SEO;
 				chiTietTienSuTiem.VGBSS_24H = item.VGBSS_24H;
 				// A missing dose number is sent as 1 here, but as "0" in each antigen's STT_VGB
