@@ -539,7 +539,11 @@ namespace Business.Business.Elasticsearch
             ElasticLowLevelClient client = new ElasticLowLevelClient(new ConnectionConfiguration(
                                             new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER])));
             var bulkData = BuildLichSuTiemKhangNguyenBulkData(dsDoiTuong);
-            await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
+            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
+            {
+                throw new Exception("Elasticsearch bulk request failed: " + response.DebugInformation);
+            }
         }
 
         /// <summary>
