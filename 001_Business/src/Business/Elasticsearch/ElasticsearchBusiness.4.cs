@@ -502,11 +502,10 @@ namespace Business.Business.Elasticsearch
                                         l.VGBSS_24H,
                                         l.STT_VGB,
                                         l.NGAY_TIEM
-                                    FROM LICH_SU_TIEM_SYNC es
-                                    JOIN LICH_SU_TIEM_KHANG_NGUYEN l
-                                    ON es.doi_tuong_id   = l.doi_tuong_id
+                                    FROM LICH_SU_TIEM_KHANG_NGUYEN l
+                                    WHERE l.doi_tuong_id IN (SELECT es.doi_tuong_id FROM LICH_SU_TIEM_SYNC es
                                     WHERE es.action_time > TO_DATE(:startTime,'dd/mm/yyyy hh24:mi:ss')
-                                    AND es.action_time  <= TO_DATE(:endTime,'dd/mm/yyyy hh24:mi:ss')";
+                                    AND es.action_time  <= TO_DATE(:endTime,'dd/mm/yyyy hh24:mi:ss'))";
                 var dsLichSuTiem = await connection.QueryAsync<LichSuTiemKhangNguyenBO>(query, new
                 {
                     startTime = lastSync.HasValue ? lastSync.Value.ToString("dd/MM/yyyy HH:mm:ss") : DateTime.MinValue.ToString("dd/MM/yyyy HH:mm:ss"),
