@@ -539,10 +539,20 @@ namespace Business.Business
             {
                 recommandSql.Append("AND kvt.HAN_DUNG IS NULL ");
             }
-            recommandSql.Append("and kvt.NHA_SAN_XUAT_ID=:pNHA_SAN_XUAT_ID ");
+            if (NhaSanXuatID != null)
+            {
+                recommandSql.Append("and kvt.NHA_SAN_XUAT_ID=:pNHA_SAN_XUAT_ID ");
+            }
+            else
+            {
+                recommandSql.Append("AND kvt.NHA_SAN_XUAT_ID IS NULL ");
+            }
             recommandSql.Append("and kvt.VAT_TU_ID=:pVAT_TU_ID ");
             recommandSql.Append("and lst.IS_ACTIVE=0 and kvt.IS_ACTIVE = 0");
-            parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
+            if (NhaSanXuatID != null)
+            {
+                parameters.Add(new OracleParameter("pNHA_SAN_XUAT_ID", NhaSanXuatID));
+            }
             parameters.Add(new OracleParameter("pVAT_TU_ID", VatTuID));
             return context.Database.SqlQuery<int>(recommandSql.ToString(), parameters.ToArray()).FirstOrDefault();
         }
