@@ -125,6 +125,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("XA_DANG_KY_ID", st => st
                                 .Field(f => f.XA_DANG_KY_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.XA_DANG_KY_ID)
@@ -133,9 +134,7 @@ namespace Business.Business
                             )
                         )
                     );
-                    // No Size is set on the terms aggregation, so the number of buckets returned
-                    // follows the Elasticsearch default. Areas with no matching children produce
-                    // no bucket and no entry.
+                    // Areas with no matching children produce no bucket and no entry.
                     foreach (var itemDiaChiAg in diaChiFilters.Aggregations.Terms("XA_DANG_KY_ID").Buckets)
                     {
                         var bucket = (itemDiaChiAg as Nest.KeyedBucket<string>);
@@ -158,6 +157,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("HUYEN_DANG_KY_ID", st => st
                                 .Field(f => f.HUYEN_DANG_KY_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.HUYEN_DANG_KY_ID)
@@ -309,6 +309,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("XA_ID", st => st
                                 .Field(f => f.XA_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.XA_ID)
@@ -336,6 +337,7 @@ namespace Business.Business
                         .Aggregations(aggs => aggs
                             .Terms("HUYEN_ID", st => st
                                 .Field(f => f.HUYEN_ID)
+                                .Size(int.MaxValue)
                                 .Aggregations(childaggs => childaggs
                                     .Cardinality("UNIQUE_TOTAL_SUM", sm => sm
                                         .Field(f => f.HUYEN_ID)
