@@ -51,7 +51,9 @@ namespace Business.Business
         /// </summary>
         public object SolieuNhomKhang_diaphuong_0305(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, int LoaiDuLieu, bool congDon)
         {
-            string defaultIndex = ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
+            string defaultIndex = (LoaiDuLieu >= 2 && LoaiDuLieu <= 10)
+                ? ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY.AddYears(-1), searchBO.DEN_NGAY.AddYears(1))
+                : ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
             var _client = ElasticsearchClientUtils.GetClient();
             int PageSize = 10000;
             var results = _client.Search<global::Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo>(query =>
@@ -702,7 +704,9 @@ namespace Business.Business
         public object SolieuNhomKhang_huyen(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, int LoaiDuLieu, bool congDon)
         {
             #region filter
-            string defaultIndex = ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
+            string defaultIndex = (LoaiDuLieu >= 2 && LoaiDuLieu <= 10)
+                ? ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY.AddYears(-1), searchBO.DEN_NGAY.AddYears(1))
+                : ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
             var _client = ElasticsearchClientUtils.GetClient();
             int PageSize = 10000;
             var results = _client.Search<global::Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo>(query =>
@@ -729,7 +733,9 @@ namespace Business.Business
         public object SolieuNhomKhang_huyen_0305(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, int LoaiDuLieu, bool congDon)
         {
             #region filter
-            string defaultIndex = ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
+            string defaultIndex = (LoaiDuLieu >= 2 && LoaiDuLieu <= 10)
+                ? ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY.AddYears(-1), searchBO.DEN_NGAY.AddYears(1))
+                : ElasticsearchIndexUtils.GenIndexSearch(searchBO.TU_NGAY, searchBO.DEN_NGAY);
             var _client = ElasticsearchClientUtils.GetClient();
             int PageSize = 10000;
             var results = _client.Search<global::Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo>(query =>
