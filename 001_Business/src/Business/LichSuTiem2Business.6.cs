@@ -334,8 +334,8 @@ namespace Business.Business
         #region TRUY VẤN TỔNG HỢP SỐ LIỆU TIÊM - Tra cứu kết quả tiêm chủng
 
         /// <summary>
-        /// Lists people for the full-vaccination report with a formatted address. It returns null
-        /// when the query throws, and a list (possibly empty) otherwise.
+        /// Lists people for the full-vaccination report with a formatted address. It passes on
+        /// an error of the query, and returns a list (possibly empty) otherwise.
         /// </summary>
         public List<DoiTuong_TruyVanSoLieuTiemDayDu> GetDSDoiTuongTruyVanSoLieuTiem_DayDu_Old(int LOAI_DIA_CHI, decimal? KHU_VUC_ID, decimal? TINH_ID, decimal? HUYEN_ID, decimal? XA_ID, decimal? THON_AP_ID, string TU_NGAY, string DEN_NGAY, int GIOI_TINH, int TINH_TRANG)
         {
@@ -440,8 +440,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return null;
-
+                throw;
             }
         }
 
