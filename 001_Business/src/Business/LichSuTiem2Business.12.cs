@@ -226,12 +226,8 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                // ignored
+                throw;
             }
-
-            // Any failure in the search or in reading the aggregation gives a result with all
-            // counts at their defaults.
-            return new TCTEVacXinCoBanTheoKhangNguyen();
         }
         /// <summary>
         /// Counts documents per IPV dose number within the date range and region filter.
@@ -288,19 +284,15 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                // ignored
+                throw;
             }
-
-            // Any failure gives a result with all counts at their defaults, so a region with an
-            // error looks the same as a region with no doses.
-            return new TCTEVacXinCoBanTheoKhangNguyen();
         }
 
         private QueryContainer BuildQueryContainerLichSuTiemIPV(QueryContainerDescriptor<DoiTuongLichSuTiemBo> query,
             BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon, bool IPV3 = false)
         {
             // Both dates must be in dd/MM/yyyy form. A bad or null string throws here, and the
-            // calling search then catches it and returns an all-zero result. The parsed value is
+            // calling search passes it on to its caller. The parsed value is
             // unspecified-kind, so ToUniversalTime treats it as server local time.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
 

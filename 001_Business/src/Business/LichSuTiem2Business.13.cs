@@ -22,7 +22,7 @@ namespace Business.Business
         /// <summary>
         /// Counts first hepatitis B doses in the date range, split into given after 24 hours of
         /// birth (key "1") and within 24 hours (key "0"). Any failure, including a bad date or a
-        /// missing aggregation, returns an empty result rather than throwing.
+        /// missing aggregation, is passed on to the caller.
         /// </summary>
         public async Task<TCTEVacXinCoBanTheoKhangNguyen> TimKiemDoiTuongLichSuTiemVGBSS_24HTheoDiaPhuongMau0201Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, bool congDon = false)
         {
@@ -59,7 +59,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTEVacXinCoBanTheoKhangNguyen();
+                throw;
             }
         }
         /// <summary>
@@ -75,7 +75,7 @@ namespace Business.Business
             DateTime today = DateTime.Now;
             var todayNoTime = today.Date;
             // Dates arrive as "dd/MM/yyyy" strings; a missing or differently formatted value
-            // throws here and the caller's catch turns it into an empty result.
+            // throws here and is passed on to the caller.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
             container = query.DateRange(r => r
                     .Field(f => f.NGAY_TIEM)
@@ -142,7 +142,7 @@ namespace Business.Business
         /// <summary>
         /// Counts registered children in one level below the user's unit: per commune for CAP_ID 4
         /// or 3, per district for 2, per province for 0 or 1. Any other CAP_ID returns an empty
-        /// list, and any exception also returns an empty list.
+        /// list, and any exception is passed on to the caller.
         /// </summary>
         public List<TCTESoLuongTheoDiaPhuong> TimKiemSoTreMau03TheoDiaPhuongElastic(BaoCaoSearchBO searchBO, int loaiDoiTuong)
         {
@@ -166,8 +166,7 @@ namespace Business.Business
                     {
                         TCTESoLuongTheoDiaPhuong data = new TCTESoLuongTheoDiaPhuong();
                         // Bucket keys are the locality ids as strings; a non-numeric key makes
-                        // int.Parse throw, which the catch turns into an empty list for the whole
-                        // call.
+                        // int.Parse throw, which is passed on to the caller.
                         data.DIA_PHUONG_ID = int.Parse(dataItem.Key);
                         data.SO_LUONG = dataItem.DocCount.HasValue ? (int)dataItem.DocCount.Value : 0;
                         result.Add(data);
@@ -215,7 +214,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new List<TCTESoLuongTheoDiaPhuong>();
+                throw;
             }
         }
     }

@@ -28,7 +28,7 @@ namespace Business.Business
                     .Query("0")
                 );
             // TU_NGAY and TOI_NGAY must be exactly dd/MM/yyyy. Null or any other shape throws
-            // here, and the public callers turn that into an empty list.
+            // here, and the public callers pass that on.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
             DateTime toiNgay = DateTime.ParseExact(searchBO.TOI_NGAY, "dd/MM/yyyy", null);
             var year = tuNgay.Year;
@@ -140,7 +140,7 @@ namespace Business.Business
                         var bucket = (itemDiaChiAg as Nest.KeyedBucket<string>);
                         TCTESoLuongTheoDiaPhuong item = new TCTESoLuongTheoDiaPhuong();
                         // Bucket keys are the area ids as strings. A non-numeric key throws, and
-                        // the catch below then discards every count gathered so far.
+                        // the catch below passes that on.
                         item.DIA_PHUONG_ID = int.Parse(bucket.Key);
                         // DocCount is the number of matching documents in the area. A missing
                         // value is reported as 0.
@@ -207,10 +207,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // Any failure, whether from configuration, parsing, connection or response
-                // reading, returns an empty list. Callers cannot tell an error from an area set
-                // with no children.
-                return new List<TCTESoLuongTheoDiaPhuong>();
+                throw;
             }
         }
 
@@ -322,7 +319,7 @@ namespace Business.Business
                     {
                         var bucket = (itemDiaChiAg as Nest.KeyedBucket<string>);
                         TCTESoLuongTheoDiaPhuong item = new TCTESoLuongTheoDiaPhuong();
-                        // Keys must parse as int. A failure here ends in the empty-list catch.
+                        // Keys must parse as int. A failure here is passed on to the caller.
                         item.DIA_PHUONG_ID = int.Parse(bucket.Key);
                         item.SO_LUONG = bucket.DocCount.HasValue ? (int)(bucket.DocCount.Value) : 0;
                         result.Add(item);
@@ -387,8 +384,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // Failures are swallowed the same way as in the under-one count.
-                return new List<TCTESoLuongTheoDiaPhuong>();
+                throw;
             }
         }
     }

@@ -197,7 +197,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new TCTEVacXinCoBanTheoKhangNguyen();
+                throw;
             }
         }
 
@@ -266,7 +266,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new TCTEVacXinCoBanTheoKhangNguyen();
+                throw;
             }
         }
     }

@@ -29,9 +29,8 @@ namespace Business.Business
         /// <returns></returns>
         private QueryContainer BuildQueryContainerLichSuTiem(QueryContainerDescriptor<DoiTuongLichSuTiemBo> query, BaoCaoSearchBO searchBO, decimal diaPhuongId, bool congDon, bool OPV3 = false)
         {
-            // The dates must be in dd/MM/yyyy. Any other format throws a FormatException. In the
-            // public search methods that exception is caught, so the report shows all-zero counts
-            // instead of an error.
+            // The dates must be in dd/MM/yyyy. Any other format throws a FormatException, which
+            // the public search methods pass on to their caller.
             var tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
 
             // The parsed date has Kind Unspecified, so ToUniversalTime treats it as local time
@@ -129,13 +128,12 @@ namespace Business.Business
         /// <returns></returns>
         public async Task<TCTETren1Tuoi> TimKiemDoiTuongLichSuTiemKhangNguyenSoi2TheoDiaPhuongMau0301Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, bool congDon = false)
         {
-            // Every failure ends in the catch below: a missing config key, a bad date, a
-            // connection error, or a missing aggregation. Callers cannot tell a failure apart from
-            // a real zero count.
+            // Every failure is passed on to the caller: a missing config key, a bad date, a
+            // connection error, or a missing aggregation.
             try
             {
                 // If the app setting is absent, the indexer returns null and ToString throws. That
-                // exception is swallowed by the catch.
+                // exception is passed on by the catch.
                 var defaultIndex = ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX].ToString();
 
                 var client = GetElasticClient();
@@ -188,8 +186,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // A fresh result object is returned, so every count keeps its default value.
-                return new TCTETren1Tuoi();
+                throw;
             }
         }
 
@@ -246,7 +243,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTETren1Tuoi();
+                throw;
             }
         }
 
@@ -309,7 +306,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTETren1Tuoi();
+                throw;
             }
         }
 
@@ -378,9 +375,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                // The same fallback is used as in the other search methods: an empty result with
-                // default counts.
-                return new TCTETren1Tuoi();
+                throw;
             }
         }
 

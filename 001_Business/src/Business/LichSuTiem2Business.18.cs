@@ -156,7 +156,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTEVacXinCoBanTheoKhangNguyen();
+                throw;
             }
         }
 
@@ -195,7 +195,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTEVacXinCoBanTheoKhangNguyen();
+                throw;
             }
         }
 
@@ -208,7 +208,7 @@ namespace Business.Business
         {
             QueryContainer queryContainer = new QueryContainer();
             // Both dates must be in dd/MM/yyyy form; any other format, or a null value, makes
-            // ParseExact throw. Callers in this file catch that and return an empty report.
+            // ParseExact throw. Callers in this file pass that on.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
             queryContainer &= query.DateRange(r => r
                        .Field(f => f.NGAY_TIEM)

@@ -15,7 +15,7 @@ namespace Business.Business
             // The end date is pushed forward one day so that records from the whole last day
             // count. For example, TOI_NGAY "31/12/2023" becomes an upper bound of 01/01/2024
             // 00:00. ParseExact throws if either date is not in dd/MM/yyyy form, and the calling
-            // methods turn that into an empty report.
+            // methods pass that on.
             DateTime toiNgay = DateTime.ParseExact(searchBO.TOI_NGAY, "dd/MM/yyyy", null).AddDays(1);
             Nest.QueryContainer result = query.DateRange(x => x.GreaterThanOrEquals(tuNgay).LessThanOrEquals(toiNgay));
             if (congDon)
@@ -123,8 +123,7 @@ namespace Business.Business
             )
         {
             // Any exception, whether from config lookup, date parsing, the search or reading the
-            // aggregations, is swallowed. The caller then gets an empty result that cannot be told
-            // apart from a true zero count.
+            // aggregations, is passed on to the caller.
             try
             {
                 // A missing app setting makes the indexer return null, and ToString then throws
@@ -178,8 +177,8 @@ namespace Business.Business
                 var mau03tctCS = new CommonBusiness.TCTEMau03TCMR();
 
                 // The bucket names read here must match the names given in the aggregation
-                // request. Renaming either side makes the lookup fail, and the catch then returns
-                // zeros.
+                // request. Renaming either side makes the lookup fail, and the catch passes that
+                // on.
                 var records = response.Aggregations.Nested("GroupNested");
                 var groups = records.Filter("filter_khang_nguyen_id").Terms("KHANG_NGUYEN_ID")
                     .Buckets;
@@ -208,7 +207,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new CommonBusiness.TCTEMau03TCMR();
+                throw;
             }
         }
 
@@ -297,7 +296,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new CommonBusiness.TCTEMau03TCMR();
+                throw;
             }
         }
 
@@ -399,7 +398,7 @@ namespace Business.Business
             }
             catch(Exception ex)
             {
-                return new CommonBusiness.TCTEMau03TCMR();
+                throw;
             }
         }
     }

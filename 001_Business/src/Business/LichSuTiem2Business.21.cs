@@ -81,8 +81,7 @@ namespace Business.Business
 
         /// <summary>
         /// Counts doses per vaccine and dose number for the 02/03 report forms; any failure in the
-        /// search or the bucket reading yields an empty report with every count at zero, so a
-        /// failed query and a period with no doses return the same result.
+        /// search or the bucket reading is passed on to the caller.
         /// </summary>
         public async Task<TCTEMau02TCMR> TimKiemDoiTuongLichSuTiemTheoDiaPhuongMau0203Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, bool congDon = false)
         {
@@ -177,7 +176,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new TCTEMau02TCMR();
+                throw;
             }
         }
 
@@ -186,7 +185,7 @@ namespace Business.Business
             QueryContainer container;
             var now = DateTime.Now;
             // Both dates must be in dd/MM/yyyy form; any other format throws here, and the caller
-            // turns that into an empty report.
+            // passes that on.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
             // The upper bound is the end date plus one day and inclusive, so every dose on the end
             // date is counted; with 01/03/2024 to 31/03/2024 the range runs to 01/04/2024 00:00 in

@@ -20,15 +20,14 @@ namespace Business.Business
         /// <summary>
         /// Counts approved records whose bcs vaccine date exists, in the locality, age-in-months
         /// range and birth-date range, split by the da_tiem_vacxin_bcs_sau_24h flag. Any exception,
-        /// including a failed search or a missing aggregation, yields a result with both counts
-        /// left at their defaults.
+        /// including a failed search or a missing aggregation, is passed on to the caller.
         /// </summary>
         public async Task<TCTEMau02TCMR> TimKiemDoiTuongLichSuTiemVGBSS_24HTheoDiaPhuongMau0203Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, Int16? loaiCoSo, bool congDon = false)
         {
             try
             {
                 // The index name comes from app settings; a missing key makes ToString throw,
-                // which the catch turns into empty counts.
+                // which the catch passes on.
                 var defaultIndex = ConfigurationManager.AppSettings[CommonHelper.Constant.ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX].ToString();
                 var elasticClient = GetElasticClient();
 
@@ -146,7 +145,7 @@ namespace Business.Business
                 return result;
             }catch (Exception)
             {
-                return new TCTEMau02TCMR();
+                throw;
             }
         }
     }

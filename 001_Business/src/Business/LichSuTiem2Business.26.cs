@@ -58,7 +58,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new TCTEMau02TCMR();
+                throw;
             }
         }
 
@@ -72,8 +72,7 @@ namespace Business.Business
             DateTime toiNgay;
 
             // Both dates must be in dd/MM/yyyy form. ParseExact throws on any other shape. That
-            // exception reaches the caller's catch, and the report then comes back with every
-            // count at zero.
+            // exception reaches the caller's catch, which passes it on.
             tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
 
             // The +07:00 time zone makes the parsed local midnight be read as Vietnam time rather
@@ -302,7 +301,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new UonVanPhuNu();
+                throw;
             }
         }
 
@@ -351,7 +350,7 @@ namespace Business.Business
             }
             catch (Exception)
             {
-                return new UonVanPhuNu();
+                throw;
             }
         }
 

@@ -23,8 +23,8 @@ namespace Business.Business
     {
         private QueryContainer BuildQuerySoMuiUVMau04(QueryContainerDescriptor<global::Business.CommonBusiness.Elasticsearch.DoiTuongLichSuTiemBo> query, BaoCaoSearchBO searchBO, decimal diaPhuongId, int? uvplus, bool phuNu1535 = false)
         {
-            // ParseExact throws on a null or non-"dd/MM/yyyy" date. The callers catch this and
-            // return an empty model. The parsed date has an unspecified kind, so ToUniversalTime
+            // ParseExact throws on a null or non-"dd/MM/yyyy" date. The callers pass this on.
+            // The parsed date has an unspecified kind, so ToUniversalTime
             // treats it as local time.
             DateTime tuNgay = DateTime.ParseExact(searchBO.TU_NGAY, "dd/MM/yyyy", null);
 
@@ -160,9 +160,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                // Any failure, such as a missing index setting, a bad date or a search error,
-                // yields a model with all counts left at their defaults.
-                return new UonVanPhuNu();
+                throw;
             }
 
         }
@@ -194,7 +192,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new UonVanPhuNu();
+                throw;
             }
         }
 
@@ -225,7 +223,7 @@ namespace Business.Business
             }
             catch (Exception ex)
             {
-                return new UonVanPhuNu();
+                throw;
             }
         }
     }
