@@ -159,7 +159,7 @@ namespace Business.Business
                         .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
-                       .Aggregations(a => a.Terms("XA_DANG_KY_ID", value => value.Field(f => f.XA_DANG_KY_ID)))
+                       .Aggregations(a => a.Terms("XA_DANG_KY_ID", value => value.Field(f => f.XA_DANG_KY_ID).Size(int.MaxValue)))
                        );
                     var dataList = ((MultiBucketAggregate<KeyedBucket<string>>)response.Aggregations.Terms("XA_DANG_KY_ID")).Buckets;
                     foreach (var dataItem in dataList)
@@ -180,7 +180,7 @@ namespace Business.Business
                         .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
-                       .Aggregations(a => a.Terms("HUYEN_DANG_KY_ID", value => value.Field(f => f.HUYEN_DANG_KY_ID)))
+                       .Aggregations(a => a.Terms("HUYEN_DANG_KY_ID", value => value.Field(f => f.HUYEN_DANG_KY_ID).Size(int.MaxValue)))
                        );
                     var dataList = ((MultiBucketAggregate<KeyedBucket<string>>)response.Aggregations.Terms("HUYEN_DANG_KY_ID")).Buckets;
                     foreach (var dataItem in dataList)
@@ -199,7 +199,7 @@ namespace Business.Business
                         .Query(query => BuildQueryContainerSoTreMau03(query, searchBO, loaiDoiTuong))
                        .From(0)
                        .Size(pageSize)
-                       .Aggregations(a => a.Terms("TINH_DANG_KY_ID", value => value.Field(f => f.TINH_DANG_KY_ID)))
+                       .Aggregations(a => a.Terms("TINH_DANG_KY_ID", value => value.Field(f => f.TINH_DANG_KY_ID).Size(int.MaxValue)))
                        );
                     var dataList = ((MultiBucketAggregate<KeyedBucket<string>>)response.Aggregations.Terms("TINH_DANG_KY_ID")).Buckets;
                     foreach (var dataItem in dataList)
