@@ -331,8 +331,8 @@ namespace Business.Business
                                             (SELECT 1 FROM COSO_TEMPT  where LocationId = lst.co_so_id 
                                               " + queryAndWithConditionCoSoTemp + @" --Trường hợp Chọn Tỉnh thì phải thêm điều kiện lấy những bệnh viện thuộc những huyện của Tỉnh đó quản lý
                                             )
-            JOIN Lich_Su_Mang_Thai lsmt ON dt.Doi_Tuong_2_Id       = lsmt.Doi_Tuong_Id
-            AND lsmt.Is_Active           = 0
+            AND EXISTS (SELECT 1 FROM Lich_Su_Mang_Thai lsmt WHERE dt.Doi_Tuong_2_Id       = lsmt.Doi_Tuong_Id
+            AND lsmt.Is_Active           = 0)
               AND dt.Gioi_Tinh           = 1
               WHERE dt.Is_Active         = 0
               AND dt.Gioi_Tinh           = 1
@@ -617,6 +617,9 @@ namespace Business.Business
                     0 AS QUAN_LY
                   FROM Dtngoai_Temp t
                   WHERE t.Coso_Dk   != t.Coso_Tiem
+                  AND NOT EXISTS (SELECT 1 FROM Coso_Tempt cs WHERE cs.Coso_Id = t.Coso_Dk)
+                  AND EXISTS (SELECT 1 FROM Doi_Tuong_2 d2 WHERE d2.Doi_Tuong_2_Id = t.Doi_Tuong_Id
+                  AND :p_Nam - Extract(YEAR FROM d2.Ngay_Sinh) BETWEEN 15 AND 35)
                   ) Ls
                 JOIN DOI_TUONG_2 d
                 ON d.DOI_TUONG_2_ID = ls.Doi_Tuong_Id
@@ -875,8 +878,8 @@ namespace Business.Business
                                             (SELECT 1 FROM COSO_TEMPT  where LocationId = lst.co_so_id 
                                               " + queryAndWithConditionCoSoTemp + @" --Trường hợp Chọn Tỉnh thì phải thêm điều kiện lấy những bệnh viện thuộc những huyện của Tỉnh đó quản lý
                                             )
-            JOIN Lich_Su_Mang_Thai lsmt ON dt.Doi_Tuong_2_Id       = lsmt.Doi_Tuong_Id
-            AND lsmt.Is_Active           = 0
+            AND EXISTS (SELECT 1 FROM Lich_Su_Mang_Thai lsmt WHERE dt.Doi_Tuong_2_Id       = lsmt.Doi_Tuong_Id
+            AND lsmt.Is_Active           = 0)
               AND dt.Gioi_Tinh           = 1
               WHERE dt.Is_Active         = 0
               AND dt.Gioi_Tinh           = 1
