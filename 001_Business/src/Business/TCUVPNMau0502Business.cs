@@ -1151,6 +1151,9 @@ namespace Business.Business
                     0 AS QUAN_LY
                   FROM Dtngoai_Temp t
                   WHERE t.Coso_Dk   != t.Coso_Tiem
+                  AND NOT EXISTS (SELECT 1 FROM Coso_Tempt cs WHERE cs.Coso_Id = t.Coso_Dk)
+                  AND EXISTS (SELECT 1 FROM Doi_Tuong_2 d2 WHERE d2.Doi_Tuong_2_Id = t.Doi_Tuong_Id
+                  AND :p_Nam - Extract(YEAR FROM d2.Ngay_Sinh) BETWEEN 15 AND 35)
                   ) Ls
                 JOIN DOI_TUONG_2 d
                 ON d.DOI_TUONG_2_ID = ls.Doi_Tuong_Id
