@@ -201,7 +201,7 @@ namespace Business.Business
         public List<TON_DAU_KY_CHI_TIET> GetByGiaoDichTrongThang(decimal KhoID, string TuNgay, string ToiNgay)
         {
             string query = @"SELECT tbl.VAT_TU_ID, 0 TON_DAU_KY_CHI_TIET_ID, 0 TON_DAU_KY_ID, 0 KHO_ID, null GIAO_DICH_ID, 
-                             null CHI_THI_DONG_BANG, null CHI_THI_NHIET_DO, null DON_GIA, null GHI_CHU,0 IS_ACTIVE,
+                             null CHI_THI_DONG_BANG, null CHI_THI_NHIET_DO, null DON_GIA, null GHI_CHU,0 IS_ACTIVE, null CO_SO_ID,
                                 null NGAY_SUA, null NGAY_TAO, null NGUOI_SUA, null NGUOI_TAO, null NGUON_CUNG_CAP_ID, null NHA_CUNG_CAP_ID,
                             (SUM(
                             CASE
