@@ -58,8 +58,7 @@ namespace Business.CommonBusiness
                 para.Add("PARENTID", this.BuildQueryGetParentId(SearchParam));
             }
             var lstData = new List<BaoCaoSoDoiTuongBO>();
-            // Any error, including a timeout, is written to the console and an empty list is
-            // returned. Callers therefore see the same result for a failure and for no data.
+            // Any error, including a timeout, is written to the console and rethrown.
             try
             {
                 lstData = this.Query<BaoCaoSoDoiTuongBO>(strQuery, cnn.NIIS_VALUE, para,commandType:CommandType.Text).ToList();
@@ -68,6 +67,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return lstData;
         }

@@ -22,7 +22,7 @@ namespace Business.CommonBusiness
             // groups a district's facilities by commune, 2 groups a province's facilities by
             // district, 1 groups a region's facilities by province, and 0 groups the whole country
             // by province. With any other value cs_temp stays empty and the SQL cannot run, so the
-            // catch below returns an empty list.
+            // catch below rethrows the error.
             if (SearchParam.CAP_ID == 4)
             {
                 coso_condition = @"SELECT COSO_ID,
@@ -1051,7 +1051,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<TCTEMau02TCMR>();
+                throw;
             }
             return data;
         }

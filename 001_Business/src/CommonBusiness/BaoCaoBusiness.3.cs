@@ -19,7 +19,7 @@ namespace Business.CommonBusiness
         /// district, 3 commune, 4 a single XA_ID). Doses are counted per facility in data_temp and
         /// summed per location ID. Target and completion counts come from dt_1t and are joined on
         /// the same ID. A CAP_ID outside 0 to 4 leaves the facility query empty, which yields
-        /// invalid SQL and an empty list.
+        /// invalid SQL, and the error is rethrown.
         /// </summary>
         public List<TCTEMau02TCMR> LayDuLieuBaoCao_02TCMR_03_New(BaoCaoSearchBO SearchParam)
         {
@@ -491,8 +491,7 @@ namespace Business.CommonBusiness
             p.Add("P_HUYEN_ID", SearchParam.HUYEN_ID);
             p.Add("P_VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID);
             List<TCTEMau02TCMR> results = new List<TCTEMau02TCMR>();
-            // Any exception, not only a timeout, is written to the console and turns into an empty
-            // list. Callers cannot tell a failure apart from a period with no data.
+            // Any exception, not only a timeout, is written to the console and rethrown.
             try
             {
                 results = Query<TCTEMau02TCMR>(q, p).ToList();
@@ -501,7 +500,7 @@ namespace Business.CommonBusiness
             {
                 System.Console.WriteLine("Got expected SqlException due to command timeout ");
                 System.Console.WriteLine(e);
-                return new List<TCTEMau02TCMR>();
+                throw;
             }
 
             return results;
@@ -560,8 +559,7 @@ namespace Business.CommonBusiness
                 p.Add("PARENTID", BuildQueryGetParentId(SearchParam));
             }
             List<BaoCaoSoDoiTuongBO> results = new List<BaoCaoSoDoiTuongBO>();
-            // On any exception the list stays empty and is still returned, the same as the dose
-            // report.
+            // Any exception is written to the console and rethrown, the same as the dose report.
             try
             {
                 results = Query<BaoCaoSoDoiTuongBO>(q, p).ToList();
@@ -570,6 +568,7 @@ namespace Business.CommonBusiness
             {
                 System.Console.WriteLine("Got expected SqlException due to command timeout ");
                 System.Console.WriteLine(e);
+                throw;
             }
             return results;
         }

@@ -120,8 +120,7 @@ namespace Business.CommonBusiness
                 parameters.Add("TOI_NGAY", SearchParam.TOI_NGAY);
             }
             List<TCTETren1Tuoi> result = new List<TCTETren1Tuoi>();
-            // On any failure the error is written to the console and an empty list is returned, so
-            // callers cannot tell a failed query from a report with no data.
+            // On any failure the error is written to the console and rethrown.
             try
             {
                 result = Query<TCTETren1Tuoi>(sql, parameters).ToList();
@@ -130,6 +129,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return result;
         }

@@ -287,7 +287,7 @@ namespace Business.CommonBusiness
             try
             {
                 // The command timeout is 20 seconds. On a timeout or any other failure, the error
-                // is written to the console and an empty list is returned instead of throwing.
+                // is written to the console and rethrown.
                 vals1 = Query<BaoCaoSoDoiTuongBO>(sql, parameters, null, true, 20, CommandType.Text).ToList();
             }
             catch (Exception e)
@@ -295,6 +295,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
 
@@ -359,6 +360,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
 

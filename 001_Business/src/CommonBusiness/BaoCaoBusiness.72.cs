@@ -91,14 +91,14 @@ namespace Business.CommonBusiness
             try
             {
                 // The command timeout is 20 seconds. Any exception, not only a timeout, is written
-                // to the console and an empty list is returned, so callers see a failed query the
-                // same way as a query with no rows.
+                // to the console and rethrown.
                 lstCoVerageRateEntityModel = this.Query<TCTE_LOAI_IPV>(SqlQuery, cnn.NIIS_VALUE, Params, null, buffered: true, 20, CommandType.Text).ToList();
             }
             catch (Exception x)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(x);
+                throw;
             }
 
             return lstCoVerageRateEntityModel;
@@ -159,14 +159,15 @@ namespace Business.CommonBusiness
             List<TCTE_LOAI_IPV> lstCoVerageRateEntityModel = new List<TCTE_LOAI_IPV>();
             try
             {
-                // The command timeout is 20 seconds. Any exception is swallowed here and an empty
-                // list is returned.
+                // The command timeout is 20 seconds. Any exception is written to the console and
+                // rethrown.
                 lstCoVerageRateEntityModel = this.Query<TCTE_LOAI_IPV>(SqlQuery, Params, null, buffered: true, 20, CommandType.Text).ToList();
             }
             catch (Exception x)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(x);
+                throw;
             }
 
             return lstCoVerageRateEntityModel;

@@ -288,9 +288,8 @@ namespace Business.CommonBusiness
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e.ToString());
                 // Any failure, including a TU_NGAY that is not in dd/MM/yyyy form or a failure in
-                // the year-to-date query, returns an empty list. Per-facility rows that were
-                // already loaded are discarded.
-                return new System.Collections.Generic.List<BaoCaoTT34BOMau3>();
+                // the year-to-date query, is rethrown.
+                throw;
             }
             return lstBaoCao;
         }
@@ -480,13 +479,12 @@ namespace Business.CommonBusiness
             }
             catch (Exception e)
             {
-                // Errors are only written to the console, and the caller cannot tell a failed
-                // total from an empty one.
+                // Errors are written to the console and rethrown.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e.ToString());
+                throw;
             }
-            // On failure this returns the object built above, with its default values, not null.
-            // The per-facility method then appends it as the total row.
+            // The per-facility method appends this as the total row.
             return baoCao;
         }
     }

@@ -153,8 +153,8 @@ namespace Business.CommonBusiness
             {
                 lstResult = (await QueryAsync<BaoCaoTT34BOMau2>(sqlQuery, dynamicParameters, null, 360, CommandType.Text)).ToList();
 
-                // TU_NGAY must be dd/MM/yyyy or ParseExact throws. The outer catch then returns an
-                // empty list, even though the main query already succeeded. Example: "15/05/2024"
+                // TU_NGAY must be dd/MM/yyyy or ParseExact throws, and the outer catch rethrows
+                // it, even though the main query already succeeded. Example: "15/05/2024"
                 // becomes "01/01/2024".
                 DateTime dt = DateTime.ParseExact(SearchParam.TU_NGAY, "dd/MM/yyyy", System.Globalization.CultureInfo.CurrentCulture);
                 // This overwrites the caller's SearchParam, so anything reading TU_NGAY after this
@@ -163,8 +163,8 @@ namespace Business.CommonBusiness
 
                 var conDon = await LayDuLieuBaoCao_TT34_Mau02_ConDon_Async(SearchParam);
                 // The totals row is always appended last, after the facility rows in PHANLOAI,
-                // coso_id order. Its TEN_DIA_PHUONG is an empty string. If the totals query fails,
-                // the helper returns null and a null entry is added here.
+                // coso_id order. Its TEN_DIA_PHUONG is an empty string. If the totals query
+                // returns no row, the helper returns null and a null entry is added here.
                 lstResult.Add(conDon);
 
 
@@ -172,11 +172,10 @@ namespace Business.CommonBusiness
             catch (Exception ex)
             {
 
-                // Every exception ends here, not only timeouts. The caller gets an empty list and
-                // cannot tell a failure from an area with no facilities.
+                // Every exception ends here, not only timeouts, and is rethrown to the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<BaoCaoTT34BOMau2>();
+                throw;
             }
             return lstResult;
 
@@ -316,7 +315,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return result;
+                throw;
             }
             return result;
 

@@ -215,8 +215,8 @@ namespace Business.CommonBusiness
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
                 // Any exception from either query or from the date parse ends up here, not only a
-                // timeout. The caller then gets an empty list with no totals row.
-                return new List<BaoCaoTT34BOMau1>();
+                // timeout, and is rethrown to the caller.
+                throw;
             }
             return resultQuery;
         }
@@ -370,6 +370,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
             return resultQuery;
         }

@@ -1011,8 +1011,7 @@ namespace Business.CommonBusiness
             Paras.Add("P_VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID);
             List<TCTEMau02TCMR> res = new List<TCTEMau02TCMR>();
             // Any failure, including a timeout after 30 seconds, is written to the console and
-            // returns an empty list. Callers cannot tell a failed query from a report with no
-            // rows.
+            // rethrown.
             try
             {
                 // Set command timeout 30 seconds
@@ -1022,7 +1021,7 @@ namespace Business.CommonBusiness
             {
                 System.Console.WriteLine("Got expected SqlException due to command timeout ");
                 System.Console.WriteLine(ee);
-                return new List<TCTEMau02TCMR>();
+                throw;
             }
             return res;
         }
