@@ -1218,7 +1218,7 @@ namespace Business.Business.NiisBusiness
                     px.NguoiSua = userId;
                     px.GhiChu = input.ghi_chu;
                     px.MaGiaoDich = input.ma_phieu_xuat;
-                    px.MaGiaoDichEn = CommonConvert.ConvertToUnSign(input.ma_phieu_xuat.ToUpper());
+                    px.MaGiaoDichEn = input.ma_phieu_xuat != null ? CommonConvert.ConvertToUnSign(input.ma_phieu_xuat.ToUpper()) : null;
                     khobo.CapNhatBangGiaoDich(px, sqlCmd);
 
                     LichSuGiaoDichDto lsgd = new LichSuGiaoDichDto();
