@@ -359,7 +359,7 @@ namespace Business.Business
     /// <summary>
     /// One row per stock record, ordered by item name and then by expiry. SO_LUONG_LO divides the
     /// quantity by the conversion factor; for example, 50 with a factor of 10 gives 5. The database
-    /// returns NULL when the factor is NULL, and NVL turns that into 0.
+    /// returns NULL when the factor is NULL or 0, and NVL turns that into 0.
     /// </summary>
     public List<CommonBusiness.KhoVatTuBO> GetDanhSachVacXinTonKhoRawQuery(int LOAI_VAT_TU, decimal KhoID, decimal HANSUDUNG_KHO , decimal MUCTOITHIEU_KHO , decimal MUCTOIDA_KHO  )
     {
@@ -372,7 +372,7 @@ namespace Business.Business
       eSql.Append("  kvt.SO_LO,kvt.DON_GIA, ");
       eSql.Append("  TO_CHAR(NVL(kvt.SO_LUONG,0)) SO_LIEU_STRING, ");
       eSql.Append("  vtnsx.SO_LUONG_QUY_DOI, ");
-      eSql.Append("  TO_CHAR(NVL((kvt.SO_LUONG / vtnsx.SO_LUONG_QUY_DOI), 0)) SO_LUONG_LO, ");
+      eSql.Append("  TO_CHAR(NVL((kvt.SO_LUONG / NULLIF(vtnsx.SO_LUONG_QUY_DOI, 0)), 0)) SO_LUONG_LO, ");
       eSql.Append("  kvt.NGAY_SAN_XUAT, ");
       eSql.Append("  kvt.HAN_DUNG, ");
       eSql.Append("  vtnsx.DON_VI_TINH_QUY_DOI, ");
@@ -447,7 +447,7 @@ namespace Business.Business
         eSqlKhoChiTiet.Append("  NVL(tdkct.SO_LUONG, 0) SO_LIEU_HIEN_CON, ");
         eSqlKhoChiTiet.Append("  TO_CHAR(NVL(tdkct.SO_LUONG, 0)) SO_LIEU_STRING, ");
         eSqlKhoChiTiet.Append("  vtnsx.SO_LUONG_QUY_DOI, ");
-        eSqlKhoChiTiet.Append("  TO_CHAR(NVL((tdkct.SO_LUONG / vtnsx.SO_LUONG_QUY_DOI), 0)) SO_LUONG_LO, ");
+        eSqlKhoChiTiet.Append("  TO_CHAR(NVL((tdkct.SO_LUONG / NULLIF(vtnsx.SO_LUONG_QUY_DOI, 0)), 0)) SO_LUONG_LO, ");
         eSqlKhoChiTiet.Append("  tdkct.NGAY_SAN_XUAT, ");
         eSqlKhoChiTiet.Append("  tdkct.HAN_DUNG, ");
         eSqlKhoChiTiet.Append("  vtnsx.DON_VI_TINH_QUY_DOI, ");
@@ -697,7 +697,7 @@ namespace Business.Business
       eSql.Append("  gdvt.SO_LO, ");
       eSql.Append("  TO_CHAR(NVL(gdvt.SO_LUONG,0)) SO_LIEU_STRING, ");
       eSql.Append("  vtnsx.SO_LUONG_QUY_DOI, ");
-      eSql.Append("  TO_CHAR(NVL((gdvt.SO_LUONG / vtnsx.SO_LUONG_QUY_DOI), 0)) SO_LUONG_LO, ");
+      eSql.Append("  TO_CHAR(NVL((gdvt.SO_LUONG / NULLIF(vtnsx.SO_LUONG_QUY_DOI, 0)), 0)) SO_LUONG_LO, ");
       eSql.Append("  gdvt.NGAY_SAN_XUAT, ");
       eSql.Append("  gdvt.HAN_DUNG, ");
       eSql.Append("  vtnsx.DON_VI_TINH_QUY_DOI, ");

@@ -45,10 +45,10 @@ namespace Business.Business.KhoVatTu
                     // Lot-level listing with one row per stock detail record. TinhTrangSuDung is 1
                     // when expired, 2 when expiring within the window (today counts), and 0
                     // otherwise. QuyCachDongGoi divides the quantity by the manufacturer's
-                    // conversion factor and shows 0 when that factor is null.
+                    // conversion factor and shows 0 when that factor is null or 0.
                     sql = "SELECT  ROW_NUMBER () OVER(ORDER BY vt.TEN_VAT_TU, kvt.HAN_DUNG) as RowNo,\r\n" +
                                          "vt.VAT_TU_ID VatTuId,vt.LOAI_VAT_TU_ID LoaiVatTuId, vt.TEN_VAT_TU TenVatTu, kvt.SO_LO SoLo, kvt.DON_GIA DonGia,\r\n" +
-                                         "NVL(kvt.SO_LUONG,0) SoLuong, TO_CHAR(NVL((kvt.SO_LUONG / vtnsx.SO_LUONG_QUY_DOI), 0)) QuyCachDongGoi,\r\n" +
+                                         "NVL(kvt.SO_LUONG,0) SoLuong, TO_CHAR(NVL((kvt.SO_LUONG / NULLIF(vtnsx.SO_LUONG_QUY_DOI, 0)), 0)) QuyCachDongGoi,\r\n" +
                                          "kvt.HAN_DUNG HanSuDung,  nsx.TEN_NHA_SAN_XUAT as NhaSanXuat, ncc.TEN_NGUON_CUNG_CAP as NguonCungCap,\r\n" +
                                          "CASE WHEN TRUNC(SYSDATE) > kvt.HAN_DUNG THEN 1\r\n" +
                                          "WHEN (kvt.HAN_DUNG - TRUNC(SYSDATE) >= 0 AND kvt.HAN_DUNG - TRUNC(SYSDATE) <= :hanSuDungKho) THEN 2\r\n" +
@@ -181,7 +181,7 @@ namespace Business.Business.KhoVatTu
                     sql = "SELECT  ROW_NUMBER () OVER(ORDER BY vt.TEN_VAT_TU, gdvt.HAN_DUNG) AS RowNo,\r\n" +
                                       " vt.VAT_TU_ID VatTuId, vt.LOAI_VAT_TU_ID LoaiVatTuId, vt.TEN_VAT_TU TenVatTu,\r\n" +
                                       "gdvt.SO_LO SoLo, NVL(gdvt.SO_LUONG,0) SoLuong,\r\n" +
-                                      "TO_CHAR(NVL((gdvt.SO_LUONG / vtnsx.SO_LUONG_QUY_DOI), 0)) QuyCachDongGoi,\r\n" +
+                                      "TO_CHAR(NVL((gdvt.SO_LUONG / NULLIF(vtnsx.SO_LUONG_QUY_DOI, 0)), 0)) QuyCachDongGoi,\r\n" +
                                       "gdvt.HAN_DUNG HanSuDung,\r\n" +
                                       "CASE WHEN TRUNC(SYSDATE) > gdvt.HAN_DUNG THEN 1\r\n" +
                                       "WHEN (gdvt.HAN_DUNG - TRUNC(SYSDATE) >= 0 AND gdvt.HAN_DUNG - TRUNC(SYSDATE) <= :hanSuDungKho) THEN 2\r\n" +
