@@ -25,10 +25,10 @@ public class DinhDuongJobsTests
             gioiTinh, loai, thang, m, m - 1, m - 2, m - 3, m + 1, m + 2, m + 3, l, m, s);
     }
 
-    private static void SoDo(long doiTuongId, DateTime ngayDo, decimal canNang, short donViCanNang, decimal chieuCao, short isActive = 0)
+    private static void SoDo(long doiTuongId, DateTime ngayDo, decimal canNang, short donViCanNang, decimal chieuCao, short isActive = 0, short donViChieuCao = 1)
     {
         Exec(@"INSERT INTO SO_DO_CO_THE (DOI_TUONG_ID, NGAY_DO, CAN_NANG, DON_VI_CAN_NANG, CHIEU_CAO, DON_VI_CHIEU_CAO, BU_SUA_ME, UONG_VITAMIN_A, IS_ACTIVE)
-            VALUES (:a, :b, :c, :d, :e, 1, 1, 0, :f)", doiTuongId, ngayDo, canNang, donViCanNang, chieuCao, isActive);
+            VALUES (:a, :b, :c, :d, :e, :f, 1, 0, :g)", doiTuongId, ngayDo, canNang, donViCanNang, chieuCao, donViChieuCao, isActive);
     }
 
     [Fact]
@@ -60,6 +60,9 @@ public class DinhDuongJobsTests
         Assert.Equal("Chiều dài/cao bình thường", (string)sau["hfastatus"]);
         Assert.Equal(1, (int)sau["bu_sua_me"]);
         Assert.Equal(ngaySinh.AddDays(3).ToString("dd/MM/yyyy"), (string)r.Data[2]["ngay_do"]);
+
+        SoDo(id, ngaySinh.AddDays(186), 6, 2, 0.726m, donViChieuCao: 2);   // the same height in metres
+        Assert.Equal(2.5, (double)site.Get("dinh_duong/DD" + site.Name).Data[0]["hfascore"], 6);
 
         Assert.Equal(HttpStatusCode.InternalServerError, site.Get("dinh_duong/khong" + site.Name).Status);
     }

@@ -116,6 +116,7 @@ public class KeHoachTiemJobsTests
         Assert.Equal("Vacxin " + p.Site.Name, (string)plan["vacxin"]);
         Assert.Equal(0, (int)p.Site.Get("ke_hoach_tiem?ngay_bat_dau_tu_ngay=06/03/2024&ngay_bat_dau_toi_ngay=&page_number=1&page_size=10&trang_thai=").Data["total_items"]);
         Assert.Equal(0, (int)p.Site.Get("ke_hoach_tiem?ngay_bat_dau_tu_ngay=01/03/2024&ngay_bat_dau_toi_ngay=&page_number=1&page_size=10&trang_thai=1").Data["total_items"]);
+        Assert.Equal(1, (int)p.Site.Get("ke_hoach_tiem?ngay_bat_dau_tu_ngay=01/03/2024&ngay_bat_dau_toi_ngay=&page_number=1&page_size=10&trang_thai=0").Data["total_items"]);
     }
 
     [Fact]
@@ -218,6 +219,8 @@ public class KeHoachTiemJobsTests
         Assert.Equal("Me Be An", (string)r.Data["doi_tuong"]["ds_nguoi_cham_soc"].Single()["ho_ten"]);
         Assert.Equal("Vacxin " + p.Site.Name, (string)r.Data["ds_vacxin"].Single()["ten_vacxin"]);
         Assert.Equal(500, p.Site.Get(p.Url + "/danh_sach_hen_tiem/0").Code);
+        Exec("UPDATE DOI_TUONG_2 SET TINH_DANG_KY_ID = NULL, HUYEN_DANG_KY_ID = NULL, XA_DANG_KY_ID = NULL WHERE DOI_TUONG_2_ID = :a", p.DoiTuongId);
+        Assert.Equal("Be An", (string)p.Site.Get(p.Tre).Data["doi_tuong"]["ho_ten"]);
     }
 
     [Fact]

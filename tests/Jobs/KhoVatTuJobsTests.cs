@@ -327,6 +327,13 @@ public class KhoVatTuJobsTests
         Assert.Equal(70m, SoLuong(lot));
         var xsd = Sql<decimal>("SELECT GIAO_DICH_ID FROM GIAO_DICH WHERE KHO_XUAT = :a AND LOAI_GIAO_DICH = 5", k.KhoId);
         Assert.Equal(30m, Sql<decimal>("SELECT SO_LUONG FROM GIAO_DICH_VAT_TU WHERE GIAO_DICH_ID = :a AND IS_ACTIVE = 0", xsd));
+        r = k.Site.Post("kho_vat_tu/xuat_su_dung", new
+        {
+            ngay_xuat = DateTime.Today.ToString("dd/MM/yyyy") + " 10:00",
+            ds_chi_tiet = new[] { new { kho_chi_tiet_id = lot, so_luong = 30, ten_vat_tu = k.Ten } }
+        });
+        Assert.Equal(100, r.Code);
+        Assert.Equal(40m, SoLuong(lot));
     }
 
     [Fact]
