@@ -419,10 +419,7 @@ namespace Business.Business.Elasticsearch
                 return;
             }
             var response = await lowLevelClient.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
-            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
-            {
-                throw new InvalidOperationException("Elasticsearch bulk request failed: " + response.Body);
-            }
+            KiemTraKetQuaBulk(response);
         }
 
         /// <summary>

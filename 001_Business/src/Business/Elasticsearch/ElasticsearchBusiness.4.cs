@@ -394,10 +394,7 @@ namespace Business.Business.Elasticsearch
             // The response is read, so a failed request or per-item failures inside the bulk reply
             // raise here.
             var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
-            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
-            {
-                throw new Exception("Elasticsearch bulk request failed: " + response.DebugInformation);
-            }
+            KiemTraKetQuaBulk(response);
         }
 
         /// <summary>
@@ -539,10 +536,7 @@ namespace Business.Business.Elasticsearch
                                             new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER])));
             var bulkData = BuildLichSuTiemKhangNguyenBulkData(dsDoiTuong);
             var response = await client.BulkAsync<StringResponse>(PostData.MultiJson(bulkData));
-            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
-            {
-                throw new Exception("Elasticsearch bulk request failed: " + response.DebugInformation);
-            }
+            KiemTraKetQuaBulk(response);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Business.Business.Elasticsearch
         {
             if (!response.Success || (!string.IsNullOrEmpty(response.Body) && (bool?)JObject.Parse(response.Body)["errors"] == true))
             {
-                throw new Exception("Bulk request failed: " + response.DebugInformation);
+                throw new Exception("Bulk request failed: " + response.DebugInformation, response.OriginalException);
             }
         }
 

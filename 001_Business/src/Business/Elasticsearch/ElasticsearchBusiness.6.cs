@@ -65,11 +65,7 @@ namespace Business.Business.Elasticsearch
 
             // A failed request, or per-item failures reported by the bulk endpoint, raise an
             // exception here so the caller does not treat the sync as done.
-            var indexResponse = await client.BulkAsync<StringResponse>(PostData.MultiJson(body));
-            if (!indexResponse.Success || (indexResponse.Body != null && indexResponse.Body.Contains("\"errors\":true")))
-            {
-                throw new Exception("Bulk index request failed: " + indexResponse.DebugInformation, indexResponse.OriginalException);
-            }
+            KiemTraKetQuaBulk(await client.BulkAsync<StringResponse>(PostData.MultiJson(body)));
         }
 
         /// <summary>

@@ -352,11 +352,7 @@ namespace Business.Business.Elasticsearch
             // PostData.MultiJson writes each item as its own newline-delimited line, which is the
             // shape the bulk endpoint expects. A bulk request can succeed overall while single
             // items fail. Those item errors appear only inside the response body.
-            var response = await clientX.BulkAsync<StringResponse>(PostData.MultiJson(tasks));
-            if (!response.Success || (response.Body != null && response.Body.Contains("\"errors\":true")))
-            {
-                throw new Exception("Bulk request to the search server did not complete for every item: " + response.DebugInformation);
-            }
+            KiemTraKetQuaBulk(await clientX.BulkAsync<StringResponse>(PostData.MultiJson(tasks)));
         }
 
     }
