@@ -286,6 +286,10 @@ namespace Business.CommonBusiness
             }
             ListParam.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             ListParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                ListParam.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             return context.Database.SqlQuery<TCTEMau03TCMR>(query, ListParam.ToArray()).ToList();
         }
 
@@ -433,6 +437,10 @@ namespace Business.CommonBusiness
             }
             ListParam.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             ListParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                ListParam.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             return context.Database.SqlQuery<TCTEMau03TCMR>(query, ListParam.ToArray()).ToList();
         }
 
