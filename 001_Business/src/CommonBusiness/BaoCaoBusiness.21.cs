@@ -199,6 +199,8 @@ namespace Business.CommonBusiness
                                             AND lst.DOI_TUONG_ID NOT IN (SELECT DISTINCT DOI_TUONG_ID FROM SO_MUI_UV_PNMT_TN_tbl)
                                             AND TRUNC(lst.NGAY_TIEM) BETWEEN TRUNC(TO_DATE(:TU_NGAY_9,'DD/MM/YYYY')) AND TRUNC(TO_DATE(:TOI_NGAY_7,'DD/MM/YYYY')) 
                                             AND (TRUNC(TO_DATE(:TU_NGAY_10,'DD/MM/YYYY')) - TRUNC(dt.NGAY_SINH)) >= 15*365 AND (TRUNC(TO_DATE(:TOI_NGAY_8,'DD/MM/YYYY')) - TRUNC(dt.NGAY_SINH)) <= 35*365
+                                            AND dt.GIOI_TINH = 1
+                                            AND dt.IS_ACTIVE = 0
                                             AND kn.KHANGNGUYEN_ID = 291
                                             AND lst.TRANG_THAI_MUI_TIEM = 2
                                             AND lst.IS_ACTIVE = 0
