@@ -70,6 +70,11 @@ namespace Business.CommonBusiness
                         // Names are matched after upper-casing and removing all spaces on both
                         // sides, so "Vac xin A" and "VACXINA" land on the same row.
                         int index = result.FindIndex(item => item.LoaiVacXinVatTu.ToUpper().Replace(" ", "") == itemVacxin.Name.ToUpper().Trim().Replace(" ",""));
+                        if (index == -1)
+                        {
+                            result.Add(new TinhHinhSuDungVacxinDungCuTiemChung { LoaiVacXinVatTu = itemVacxin.Name });
+                            index = result.Count - 1;
+                        }
                         result[index].SoTonCuTaiKhoDonVi += itemVacxin.Value;
                     }
                 }
