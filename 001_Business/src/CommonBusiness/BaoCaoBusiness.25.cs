@@ -499,12 +499,19 @@ namespace Business.CommonBusiness
                              AND v.loai_vat_tu_id = 1
                 ";
                 // The vaccinated count is limited to a single facility only when CO_SO_ID is set.
-                // The other levels do not filter this branch by area.
+                // The other levels limit this branch to the facilities in CS_TEMP_ALL.
                 if (SearchParam.CO_SO_ID > 0)
                 {
                     sSQL +=
                 $@"
                              and l.CO_SO_ID = :P_COSO_ID
+                         ";
+                }
+                else
+                {
+                    sSQL +=
+                $@"
+                             and l.CO_SO_ID IN (SELECT COSO_ID FROM CS_TEMP_ALL)
                          ";
                 }
                 // The branch for types 2, 3 and 4 adds only zero-valued rows. Sodoituongduoctiem
