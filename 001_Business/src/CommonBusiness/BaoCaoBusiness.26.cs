@@ -22,11 +22,11 @@ namespace Business.CommonBusiness {
             }
             else if (SearchParam.CAP_ID == 3) {
                 // At CAP_ID 3 each row is one facility of the district, limited to PHANLOAI 0 and
-                // HINHTHUC 4. The row ID comes from XA_ID, so facilities sharing a commune share
-                // an ID, and dt_1t groups them together.
+                // HINHTHUC 4. The row ID comes from COSO_ID, so each facility keeps its own
+                // figures in dt_1t.
                 coso = @"SELECT COSO_ID,
                                 TENCOSO,   
-                                XA_ID ID
+                                COSO_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
                               AND HUYEN_ID    = :P_HUYEN_ID
@@ -681,21 +681,21 @@ ORDER BY a.id";
     CASE
       WHEN d.TIEM_CHUNG_DAY_DU           = 1
       AND trunc(d.NGAY_TIEM_CHUNG_DAY_DU) - trunc(d.ngay_sinh) < 365
-      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + INTERVAL '1' DAY
+      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')
       THEN 1
       ELSE 0
     END) tcdd,
     SUM(
     CASE
       WHEN d.TIEM_CHUNG_DAY_DU = 1
-      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + INTERVAL '1' DAY
+      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')
       THEN 1
       ELSE 0
     END) tcdd_ng,
     SUM(
     CASE
       WHEN d.TRE_DUOC_BAO_VE_UVSS                = 1
-      AND TRUNC(d.ngay_sinh) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + INTERVAL '1' DAY
+      AND TRUNC(d.ngay_sinh) BETWEEN To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')
       THEN 1
       ELSE 0
     END) dpv,
