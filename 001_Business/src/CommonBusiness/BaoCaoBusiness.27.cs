@@ -10,9 +10,8 @@ namespace Business.CommonBusiness
     {
         /// <summary>
         /// Builds the coverage report rows, one per area plus a final total row, for the level in
-        /// SearchParam.CAP_ID (4 commune, 3 district, 2 province, 1 region, 0 national). Returns an
-        /// empty list when the query throws, so callers cannot tell a failed query from an area
-        /// with no data.
+        /// SearchParam.CAP_ID (4 commune, 3 district, 2 province, 1 region, 0 national). When the
+        /// query throws, the error is written to the console and then rethrown to the caller.
         /// </summary>
         public List<TCTEMau02TCMR> LayDuLieuBaoCao_02TCMR_02_New(BaoCaoSearchBO SearchParam)
         {
@@ -1016,11 +1015,11 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Got expected SqlException due to command timeout ");
+                Console.WriteLine("Report query failed ");
                 Console.WriteLine($"{ex}");
-                // Any exception, not only a timeout, ends here and returns an empty list. The
-                // error goes only to the console.
-                return new List<TCTEMau02TCMR>();
+                // Any exception, not only a timeout, ends here, is written to the console and is
+                // rethrown to the caller.
+                throw;
             }
             return lstData;
         }
