@@ -300,7 +300,7 @@ dt_temp AS
     SUM(
     CASE
       WHEN l.vacxin_id = 9
-      AND l.co_so_id   = d.co_so_id
+      AND l.co_so_id   = c.coso_id
       THEN 1
       ELSE 0
     END) thuonghan_CS
@@ -561,7 +561,7 @@ dt_temp AS
     SUM(
     CASE
       WHEN l.vacxin_id = 9
-      AND l.co_so_id   = d.co_so_id
+      AND l.co_so_id   = c.coso_id
       THEN 1
       ELSE 0
     END) thuonghan_CS
