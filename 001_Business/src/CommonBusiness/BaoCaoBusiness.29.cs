@@ -27,7 +27,7 @@ namespace Business.CommonBusiness
             {
                 coso_condition = @"SELECT COSO_ID,
                                 TENCOSO,   
-                                XA_ID ID
+                                COSO_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
                               AND COSOTIEMCHUNG.XA_ID = :P_XA_ID";
