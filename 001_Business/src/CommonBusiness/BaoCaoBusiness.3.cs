@@ -34,7 +34,7 @@ namespace Business.CommonBusiness
             {
                 strCoSoQuery = @"SELECT COSO_ID,
                                 TENCOSO,   TINH_ID, HUYEN_ID,
-                                XA_ID ID,
+                                XA_ID ID, XA_ID,
                                 phanloai
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
@@ -51,7 +51,7 @@ namespace Business.CommonBusiness
                 strCoSoQuery = @"SELECT cs.COSO_ID,
                                 (Case when cs.phanloai = 0 then x.TENXA
                                 else cs.tencoso end) TENCOSO, 
-                                x.XA_ID ID,
+                                x.XA_ID ID, cs.TINH_ID, cs.HUYEN_ID, cs.XA_ID,
                                 cs.phanloai
                               FROM COSOTIEMCHUNG cs, XA x
                               WHERE cs.XA_ID = x.XA_ID
@@ -85,7 +85,7 @@ namespace Business.CommonBusiness
                 strCoSoQuery = @"SELECT COSOTIEMCHUNG.COSO_ID,
                                 (Case when COSOTIEMCHUNG.phanloai = 0 then HUYEN.TENHUYEN
                                 else COSOTIEMCHUNG.tencoso end) TENCOSO,
-                                HUYEN.HUYEN_ID ID,
+                                HUYEN.HUYEN_ID ID, COSOTIEMCHUNG.TINH_ID, COSOTIEMCHUNG.HUYEN_ID, COSOTIEMCHUNG.XA_ID,
                                 COSOTIEMCHUNG.phanloai
                               FROM COSOTIEMCHUNG, HUYEN
                               WHERE COSOTIEMCHUNG.HUYEN_ID    = HUYEN.HUYEN_ID
@@ -119,7 +119,7 @@ namespace Business.CommonBusiness
                 strCoSoQuery = @"SELECT COSOTIEMCHUNG.COSO_ID,
                                 (Case when COSOTIEMCHUNG.phanloai = 0 then TINH.TENTINH
                                 else COSOTIEMCHUNG.tencoso end) TENCOSO,
-                                TINH.TINH_ID ID, 
+                                TINH.TINH_ID ID, COSOTIEMCHUNG.TINH_ID, COSOTIEMCHUNG.HUYEN_ID, COSOTIEMCHUNG.XA_ID,
                                 COSOTIEMCHUNG.phanloai
 
                             FROM COSOTIEMCHUNG, TINH
@@ -155,7 +155,7 @@ namespace Business.CommonBusiness
                 strCoSoQuery = @"SELECT COSOTIEMCHUNG.COSO_ID,
                                 (Case when COSOTIEMCHUNG.phanloai = 0 then TINH.TENTINH
                                 else COSOTIEMCHUNG.tencoso end) TENCOSO, 
-                            TINH.TINH_ID ID, COSOTIEMCHUNG.phanloai
+                            TINH.TINH_ID ID, COSOTIEMCHUNG.TINH_ID, COSOTIEMCHUNG.HUYEN_ID, COSOTIEMCHUNG.XA_ID, COSOTIEMCHUNG.phanloai
                             FROM COSOTIEMCHUNG, TINH
                             WHERE COSOTIEMCHUNG.IS_ACTIVE =0
                                 AND COSOTIEMCHUNG.TINH_ID    = TINH.TINH_ID
@@ -180,8 +180,8 @@ namespace Business.CommonBusiness
 
             string q = "";
             // The facility query chosen above becomes the cs_temp CTE, so every branch must return
-            // COSO_ID, TENCOSO, ID and PHANLOAI. The join in dt_1t also reads tinh_id and huyen_id
-            // from it, and only the CAP_ID 4 query selects those two columns.
+            // COSO_ID, TENCOSO, ID and PHANLOAI. The join in dt_1t also reads tinh_id, huyen_id and
+            // xa_id from it, so every branch selects those three columns too.
             q = @"WITH cs_temp AS -- Copy thay cac cau lenh tuy tung cap
                   (" + strCoSoQuery + @"
                   ),
@@ -238,7 +238,7 @@ namespace Business.CommonBusiness
                         doi_tuong_2   d,
                         cs_temp       c
                     WHERE
-                        d.co_so_id = c.coso_id and d.tinh_dang_ky_id = c.tinh_id and d.huyen_dang_ky_id = c.huyen_id and d.xa_dang_ky_id = c.id
+                        d.co_so_id = c.coso_id and d.tinh_dang_ky_id = c.tinh_id and d.huyen_dang_ky_id = c.huyen_id and d.xa_dang_ky_id = c.xa_id
                         AND d.is_active = 0
                         AND nvl(d.ngung_theo_doi, 0) = 0
                     GROUP BY
