@@ -147,10 +147,10 @@ namespace Business.CommonBusiness
                         TRUNC(l.ngay_tiem) ngay_tiem,
                         SUM(
                         CASE
-                          WHEN (l.vacxin_id     = 6
+                          WHEN ((l.vacxin_id     = 6
                           AND l.thu_tu_mui_tiem = 2)
                           OR (l.vacxin_id       = 10
-                          AND l.thu_tu_mui_tiem = 1)";
+                          AND l.thu_tu_mui_tiem = 1))";
                 // When no birth-date range is given, each column filters on HINH_THUC_TIEM_CHUNG.
                 // Value 1 also requires a birth year of at least P_Nam - 2 (P_Nam - 5 for the JE
                 // columns), value 2 has no age limit, and any other LOAI_BAO_CAO accepts either of
@@ -480,10 +480,10 @@ namespace Business.CommonBusiness
                         0 soi2,
                         SUM(
                         CASE
-                          WHEN (l.vacxin_id     = 6
+                          WHEN ((l.vacxin_id     = 6
                           AND l.thu_tu_mui_tiem = 2)
                           OR (l.vacxin_id       = 10
-                          AND l.thu_tu_mui_tiem = 1)
+                          AND l.thu_tu_mui_tiem = 1))
 ";
                 if (SearchParam.LOAI_NGAY_SINH != 1)
                 {
@@ -615,7 +615,7 @@ namespace Business.CommonBusiness
                         SUM(
                         CASE
                           WHEN l.vacxin_id = 9
-                          AND l.co_so_id   = d.co_so_id
+                          AND l.co_so_id  != d.co_so_id
                           THEN 1
                           ELSE 0
                         END) thuonghan_CS
@@ -663,10 +663,10 @@ namespace Business.CommonBusiness
                         TRUNC(l.ngay_tiem) ngay_tiem,
                         SUM(
                         CASE
-                          WHEN (l.vacxin_id     = 6
+                          WHEN ((l.vacxin_id     = 6
                           AND l.thu_tu_mui_tiem = 2)
                           OR (l.vacxin_id       = 10
-                          AND l.thu_tu_mui_tiem = 1)
+                          AND l.thu_tu_mui_tiem = 1))
                 ";
                 if (SearchParam.LOAI_NGAY_SINH != 1)
                 {
@@ -971,10 +971,10 @@ namespace Business.CommonBusiness
                         0 soi2,
                         SUM(
                         CASE
-                          WHEN (l.vacxin_id     = 6
+                          WHEN ((l.vacxin_id     = 6
                           AND l.thu_tu_mui_tiem = 2)
                           OR (l.vacxin_id       = 10
-                          AND l.thu_tu_mui_tiem = 1)
+                          AND l.thu_tu_mui_tiem = 1))
 ";
                 if (SearchParam.LOAI_NGAY_SINH != 1)
                 {
@@ -1103,7 +1103,7 @@ namespace Business.CommonBusiness
                         SUM(
                         CASE
                           WHEN l.vacxin_id = 9
-                          AND l.co_so_id   = d.co_so_id
+                          AND l.co_so_id  != d.co_so_id
                           THEN 1
                           ELSE 0
                         END) thuonghan_CS
