@@ -979,7 +979,7 @@ namespace Business.CommonBusiness
                                 sum(VNNB2_CS) VNNB2_CS, sum(SO_DOI_TUONG_TIEM_VNNB_3) SO_DOI_TUONG_TIEM_VNNB_3,
                                 sum(VNNB3) VNNB3, sum(VNNB3_CS) VNNB3_CS
                                 from (
-                                SELECT c.COSO_ID ID,
+                                SELECT " + (SearchParam.CAP_ID == 4 ? "c.COSO_ID" : "c.ID") + @" ID,
                                   c.TENCOSO TEN_DIA_PHUONG,
                                   NVL(dt_2.SO_TRE_18_THANG,0) SO_TRE_18_THANG,
                                   NVL(a.MR,0) MR,
