@@ -498,15 +498,14 @@ namespace Business.CommonBusiness
                 listParam.Add(new OracleParameter("pCoSoId", coSoId));
                 // Runs the query through the Entity Framework context rather than Dapper, binding
                 // parameters in order as OracleParameter objects. FirstOrDefault yields 0 when no
-                // row comes back. SUM over an empty set gives NULL, which does not map to a
-                // non-nullable decimal and ends in the catch.
-                return this.context.Database.SqlQuery<decimal>(strQuery.ToString(), listParam.ToArray()).FirstOrDefault();
+                // row comes back. SUM over an empty set gives NULL, which is also read as 0.
+                return this.context.Database.SqlQuery<decimal?>(strQuery.ToString(), listParam.ToArray()).FirstOrDefault() ?? 0;
             }
             catch (Exception)
             {
-                // Any failure, including a bad date string, a NULL sum or a connection error, is
-                // reported as a balance of 0. A caller cannot tell a real zero from an error.
-                return 0;
+                // Any failure, including a bad date string or a connection error, is passed on
+                // to the caller so that it is not mistaken for a real zero balance.
+                throw;
             }
         }
     }
