@@ -86,7 +86,7 @@ namespace Business.CommonBusiness
                                                         WHEN ds_nhap_xuat.LOAI_GIAO_DICH =7
                                                         THEN ds_nhap_xuat.SO_LUONG
                                                         ELSE 0
-                                                      END) AS SO_XUAT_H ,
+                                                      END) AS SO_XUAT_TL ,
                                                       SUM (
                                                       CASE
                                                         WHEN ds_nhap_xuat.LOAI_GIAO_DICH =8
@@ -168,7 +168,7 @@ namespace Business.CommonBusiness
             }
             // This closes the balance subquery and starts the list of transactions that become the
             // report rows. In the row list, KHO is joined only on the receiving warehouse for
-            // types 1 to 3 and on the issuing warehouse for types 4 to 6.
+            // types 1 to 3 and on the issuing warehouse for types 4 to 8.
             strQuery.Append(@" ORDER BY gd.NGAY_GIAO_DICH DESC, gd.GIAO_DICH_ID DESC
                                                         ) DS_GIAODICH_2
                                                       ) AS SO_HIEN_CO
@@ -204,7 +204,7 @@ namespace Business.CommonBusiness
                                                       AND ((k.KHO_ID         = gd.KHO_NHAP
                                                       AND gd.loai_giao_dich IN (1, 2, 3))
                                                       OR (k.KHO_ID           = gd.KHO_XUAT
-                                                      AND gd.loai_giao_dich IN (4, 5, 6)) )
+                                                      AND gd.loai_giao_dich IN (4, 5, 6, 7, 8)) )
                                                       JOIN COSOTIEMCHUNG cs
                                                       ON cs.COSO_ID    = k.CO_SO_QUAN_LY 
                                                       LEFT JOIN XA x
@@ -321,7 +321,7 @@ namespace Business.CommonBusiness
             // VAT_TU_ID of each item line.
             int vatTuID = Int32.Parse(SearchParam.VAT_TU_ID);
             // The Should holds a single bool clause, so a document must match it. This selects
-            // every transaction up to toiNgay that has at least one line for this vaccine,
+            // every transaction from tuNgay through toiNgay that has at least one line for this vaccine,
             // whatever warehouse it touches.
             var giaoDichs = esClient.Search<GiaoDichElasticBO>(s => s
             .Index("tc_gd")
@@ -330,7 +330,7 @@ namespace Business.CommonBusiness
                     .Should(sh => sh.
                         Bool(mu => mu
                             .Must(
-                                (m => m.DateRange(dr => dr.Field(f => f.NGAY_GIAO_DICH).LessThanOrEquals(toiNgay.ToUniversalTime()))),
+                                (m => m.DateRange(dr => dr.Field(f => f.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay.ToUniversalTime()).LessThanOrEquals(toiNgay.ToUniversalTime()))),
                                 (m => m.Terms(x => x.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Terms(vatTuID)))
                             )
                         )
@@ -358,7 +358,7 @@ namespace Business.CommonBusiness
                         // HAN_DUNG and NGAY_GIAO_DICH are formatted as dd/MM/yyyy to match the
                         // text dates the SQL path returns.
                         giaoDichSoQuanLyBO.HAN_SU_DUNG = vt.HAN_DUNG.ToString("dd/MM/yyyy");
-                        giaoDichSoQuanLyBO.TEN_NHA_SAN_XUAT = vt.NHA_SAN_XUAT.TEN_NHA_SAN_XUAT;
+                        giaoDichSoQuanLyBO.TEN_NHA_SAN_XUAT = vt.NHA_SAN_XUAT?.TEN_NHA_SAN_XUAT;
                         giaoDichSoQuanLyBO.SO_NHAP_CP = Decimal.Zero;
                         giaoDichSoQuanLyBO.SO_NHAP_NCC = Decimal.Zero;
                         giaoDichSoQuanLyBO.SO_NHAP_TL = Decimal.Zero;
@@ -405,7 +405,7 @@ namespace Business.CommonBusiness
                             giaoDichSoQuanLyBO.SO_XUAT_TL = vt.SO_LUONG;
                         }
                         // This adds up inflow. It covers every transaction up to toiNgay with this
-                        // vaccine whose issuing warehouse is not the facility's warehouse. The
+                        // vaccine received by the facility's warehouse and not issued by it. The
                         // query does not depend on the current row, so each row gets the same
                         // balance.
                         var giaoDichsNhap = esClient.Search<GiaoDichElasticBO>(s => s
@@ -416,7 +416,8 @@ namespace Business.CommonBusiness
                                     Bool(mu => mu
                                         .Must(
                                             (m => m.DateRange(dr => dr.Field(f => f.NGAY_GIAO_DICH).LessThanOrEquals(toiNgay.ToUniversalTime()))),
-                                            (m => m.Terms(x => x.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Terms(vatTuID)))
+                                            (m => m.Terms(x => x.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Terms(vatTuID))),
+                                            (m => m.Term(x => x.KHO_NHAP_ID, kho.KHO_ID))
                                         ).MustNot(
                                             (m => m.Term(x => x.KHO_XUAT_ID, kho.KHO_ID))
                                         )
@@ -442,7 +443,7 @@ namespace Business.CommonBusiness
                             }
                         }
                         // This is the mirror query for outflow. It covers transactions whose
-                        // receiving warehouse is not the facility's warehouse.
+                        // issuing warehouse is the facility's warehouse and receiving warehouse is not.
                         var giaoDichsXuat = esClient.Search<GiaoDichElasticBO>(s => s
                         .Index("tc_gd")
                         .Query(q => q
@@ -451,7 +452,8 @@ namespace Business.CommonBusiness
                                     Bool(mu => mu
                                         .Must(
                                             (m => m.DateRange(dr => dr.Field(f => f.NGAY_GIAO_DICH).LessThanOrEquals(toiNgay.ToUniversalTime()))),
-                                            (m => m.Terms(x => x.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Terms(vatTuID)))
+                                            (m => m.Terms(x => x.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Terms(vatTuID))),
+                                            (m => m.Term(x => x.KHO_XUAT_ID, kho.KHO_ID))
                                         ).MustNot(
                                             (m => m.Term(x => x.KHO_NHAP_ID, kho.KHO_ID))
                                         )
