@@ -141,7 +141,7 @@ namespace Business.CommonBusiness
                                &&
                                 fq.Term(q => q.Field("di.kho_den_id").Value(kho.CO_SO_QUAN_LY))
                                 && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThan(fih.thangNam))
-                             && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(elasticBO.thangNam))
+                             && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(DateTime.MinValue))
                                 && fq.Nested(nd => nd.Path("di.danh_sach_vat_tu_so").Query(q => q.Bool(b => b.Must(bm => bm.Term(b2 => b2.Field("di.danh_sach_vat_tu_so.vat_tu_id").Value(vt.VAT_TU_ID))))))
                                )
 
@@ -181,7 +181,7 @@ namespace Business.CommonBusiness
                 fq.Term(q => q.Field("nhap.kho_nhap_id").Value(kho.CO_SO_QUAN_LY))
 
                 && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThan(fih.thangNam))
-             && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(elasticBO.thangNam))
+             && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(DateTime.MinValue))
                 && fq.Nested(nd => nd.Path("nhap.danh_sach_vat_tu_so").Query(q => q.Bool(b => b.Must(bm => bm.Term(b2 => b2.Field("nhap.danh_sach_vat_tu_so.vat_tu_id").Value(vt.VAT_TU_ID))))))
                )
 
@@ -222,7 +222,7 @@ namespace Business.CommonBusiness
                &&
                 fq.Term(q => q.Field("di.kho_den_id").Value(kho.CO_SO_QUAN_LY))
                 && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(fih.thangNam))
-                && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThanOrEquals(fih.toiNgay))
+                && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThan(fih.toiNgay.AddDays(1)))
                 && fq.Nested(nd => nd.Path("di.danh_sach_vat_tu_so").Query(q => q.Bool(b => b.Must(bm => bm.Term(b2 => b2.Field("di.danh_sach_vat_tu_so.vat_tu_id").Value(vt.VAT_TU_ID))))))
                )
 
@@ -267,7 +267,7 @@ namespace Business.CommonBusiness
                     fq.Term(q => q.Field("tiem.ds_kho_id").Value(kho.CO_SO_QUAN_LY))
                 )
 
-                    && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThan(fih.thangNam))
+                    && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).LessThan(fih.thangNam.AddMonths(1)))
                  && fq.DateRange(c => c.Field(co => co.THOI_GIAN_NHAP).GreaterThanOrEquals(elasticBO.thangNam))
                   && fq.Nested(c => c.Path(t => t.DANH_SACH_VAC_XIN_VAT_TU_SO).Query(q => q
                   .Bool(b => b.Must(bm => bm
@@ -318,7 +318,7 @@ namespace Business.CommonBusiness
 
                            )))
                 )
-                    && fq.LongRange(c => c.Field(co => co.THANG_NAM).LessThan(THOI_GIAN.convertMONTH_YEAR(fih.thangNam)))
+                    && fq.LongRange(c => c.Field(co => co.THANG_NAM).LessThanOrEquals(THOI_GIAN.convertMONTH_YEAR(fih.thangNam)))
                  && fq.LongRange(c => c.Field(co => co.THANG_NAM).GreaterThanOrEquals(THOI_GIAN.convertMONTH_YEAR(elasticBO.thangNam)))
                )
 
