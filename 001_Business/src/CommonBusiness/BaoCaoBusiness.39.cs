@@ -522,7 +522,7 @@ namespace Business.CommonBusiness
 
                         decimal valueHuy = 0;
 
-                        foreach (var itemhuy in dtDung)
+                        foreach (var itemhuy in searchResponse4.Documents)
                         {
                             foreach (var vatt in itemhuy.DANH_SACH_GIAO_DICH_VAT_TU)
                             {
