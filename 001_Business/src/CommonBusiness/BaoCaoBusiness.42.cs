@@ -413,6 +413,7 @@ namespace Business.CommonBusiness
             str.Append("LEFT JOIN tbl3 ");
             str.Append("ON temp.COSO_ID    = tbl3.COSO_ID ");
             str.Append("AND temp.VAT_TU_ID = tbl3.VAT_TU_ID ");
+            str.Append("AND temp.KHO_ID    = tbl3.KHO_ID ");
             str.Append("LEFT JOIN tbl4 ");
             str.Append("ON temp.COSO_ID    = tbl4.COSO_ID_CHA ");
             str.Append("AND temp.VAT_TU_ID = tbl4.VAT_TU_ID ");
