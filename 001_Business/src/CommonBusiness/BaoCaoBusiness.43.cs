@@ -176,10 +176,10 @@ namespace Business.CommonBusiness
                 List<int> list = Query<int>(queryy, x).ToList();
                 foreach (int lus in list)
                 {
-                    // FindIndex returns -1 when a child warehouse has no report row. The indexing
-                    // below then throws, so every warehouse listed here must also appear in
-                    // listDataExcel.
+                    // FindIndex returns -1 when a child warehouse has no report row, and such a
+                    // warehouse is skipped.
                     int index = listDataExcel.FindIndex((item => item.KHO_ID== lus));
+                    if (index < 0) continue;
                     searchObj.KHO_ID = lus;
                    // searchObj is shared and reused. KHO_ID is overwritten for each warehouse
                    // before the lookup, while TOI_NGAY stays fixed at the month's last day.
@@ -340,6 +340,7 @@ namespace Business.CommonBusiness
                     foreach (int lus in listKhoTinh)
                     {
                         int index = listDataExcel.FindIndex((item => item.KHO_ID == lus));
+                        if (index < 0) continue;
                         searchObj.KHO_ID = lus;
                         ketQuaTinhNhap = LayDuLieuBaoCaoSuDungVacXinVatTuElastic(searchObj);
 
