@@ -54,8 +54,8 @@ namespace Business.CommonBusiness
                   ON h.HUYEN_ID = tcdd.HUYEN_DANG_KY_ID
                   AND h.TINH_ID = tcdd.TINH_DANG_KY_ID
 
-                  WHERE h.TINH_ID = :P_TINH_ID
                   AND tcdd.NGAY_TIEM_CHUNG_DAY_DU >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') AND tcdd.NGAY_TIEM_CHUNG_DAY_DU <  To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
+                  WHERE h.TINH_ID = :P_TINH_ID
                   GROUP BY h.TENHUYEN,
                     h.HUYEN_ID
                   ),
@@ -71,8 +71,8 @@ namespace Business.CommonBusiness
                   ON h.HUYEN_ID = tcdd.HUYEN_DANG_KY_ID
                   AND h.TINH_ID = tcdd.TINH_DANG_KY_ID
 
-                  WHERE h.TINH_ID = :P_TINH_ID
                   AND tcdd.NGAY_TIEM_CHUNG_DAY_DU >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') AND tcdd.NGAY_TIEM_CHUNG_DAY_DU < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
+                  WHERE h.TINH_ID = :P_TINH_ID
                   GROUP BY h.TENHUYEN,
                     h.HUYEN_ID
                   ),
@@ -100,14 +100,14 @@ namespace Business.CommonBusiness
                     and (pu.NGAY_PHAN_UNG >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
                     then 1 else 0 end ) as PU_NHE,
                     SUM(CASE when phan_ung_id in (5,6,7)
-                    and (pu.NGAY_PHAN_UNG >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
+                    and (pu.NGAY_PHAN_UNG >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
                     then 1 else 0 end ) as PU_NHE_CD,
                     
                     SUM(CASE when phan_ung_id in (8,9,10,11,12,13,14)
                     and (pu.NGAY_PHAN_UNG >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
                     then 1 else 0 end ) as PU_NANG,
                     SUM(CASE when phan_ung_id in (8,9,10,11,12,13,14)
-                    and (pu.NGAY_PHAN_UNG >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
+                    and (pu.NGAY_PHAN_UNG >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') AND pu.NGAY_PHAN_UNG < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1)
                     then 1 else 0 end ) as PU_NANG_CD
                     
                   FROM HUYEN h
@@ -179,6 +179,7 @@ namespace Business.CommonBusiness
                     CASE
                       WHEN l.vacxin_id      = 3
                       AND l.thu_tu_mui_tiem = 1
+                      AND l.Ngay_tiem >= To_Date(:p_Tu_Ngay, 'DD/MM/RRRR') AND l.Ngay_tiem < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
                       THEN l.lich_su_tiem_id
                       ELSE NULL
                     END) Q1,
@@ -320,7 +321,7 @@ namespace Business.CommonBusiness
                   WHERE l.tinh_id           = :P_TINH_ID
                   AND l.trang_thai_mui_tiem = 2
                   AND l.is_active           = 0
-                  AND l.Ngay_tiem BETWEEN TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'), 'year') AND To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
+                  AND l.Ngay_tiem >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'), 'year') AND l.Ngay_tiem < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
                   GROUP BY l.huyen_id
                   )
   
