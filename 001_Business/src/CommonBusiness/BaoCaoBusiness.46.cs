@@ -101,7 +101,7 @@ namespace Business.CommonBusiness
                     CASE
                       WHEN d.TIEM_CHUNG_DAY_DU = 1
                       AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') 
-                      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') 
+                      AND TRUNC(d.NGAY_TIEM_CHUNG_DAY_DU) < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
                       THEN 1
                       ELSE 0
                     END) tcdd_ng,
@@ -109,7 +109,7 @@ namespace Business.CommonBusiness
                     CASE
                       WHEN d.TRE_DUOC_BAO_VE_UVSS = 1
                       AND TRUNC(d.ngay_sinh) >= TRUNC(To_Date(:p_Tu_Ngay, 'DD/MM/RRRR'),'year') 
-                      AND TRUNC(d.ngay_sinh) < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR')
+                      AND TRUNC(d.ngay_sinh) < To_Date(:p_Toi_Ngay, 'DD/MM/RRRR') + 1
                       THEN 1
                       ELSE 0
                     END) dpv,
