@@ -435,7 +435,6 @@ namespace Business.CommonBusiness
                             SUM(
                             CASE
                               WHEN l.vacxin_id = 9
-                              AND l.co_so_id   = d.co_so_id
                               THEN 1
                               ELSE 0
                             END) thuonghan_CS
