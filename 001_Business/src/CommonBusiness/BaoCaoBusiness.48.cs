@@ -267,7 +267,7 @@ namespace Business.CommonBusiness
             // Children born after the end of the reporting period are excluded. With TOI_NGAY
             // 31/12/2020, a birth on 01/01/2021 is dropped even if the polio date somehow falls in
             // range.
-            cauTruyVan += " AND TRUNC(c.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY')  ";
+            cauTruyVan += " AND TRUNC(c.NGAY_SINH) <= TO_DATE(:TOI_NGAY_2,'DD/MM/YYYY')  ";
             cauTruyVan += " AND NVL(c.NGUNG_THEO_DOI,0) = 0  AND c.XA_DANG_KY_ID= ";
             cauTruyVan += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
             cauTruyVan += "GROUP BY ";
@@ -293,6 +293,7 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            parameters.Add(new OracleParameter("TOI_NGAY_2", SearchParam.TOI_NGAY));
 
             #endregion
             return context.Database.SqlQuery<TCTEIPV>(cauTruyVan, parameters.ToArray()).ToList();
@@ -340,7 +341,6 @@ namespace Business.CommonBusiness
             else
             {
                 cauTruyVan += " AND EXTRACT (YEAR FROM c.NGAY_SINH) >= :P_NAM - 1  ";
-                parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
             }
             cauTruyVan += " AND NVL(c.NGUNG_THEO_DOI,0) = 0  AND c.XA_DANG_KY_ID= ";
             cauTruyVan += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
@@ -367,6 +367,10 @@ namespace Business.CommonBusiness
             {
                 parameters.Add(new OracleParameter("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
                 parameters.Add(new OracleParameter("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY));
+            }
+            else
+            {
+                parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
             }
 
             #endregion
