@@ -153,7 +153,7 @@ namespace Business.CommonBusiness
                                         0 DPV
                                       FROM COSO_TEMP_ALL CAP
                                       LEFT JOIN LICH_SU_TIEM_2 LST 
-                                      ON LST.CO_SO_ID = CAP.DIA_PHUONG_ID
+                                      ON LST.CO_SO_ID = CAP.COSO_ID
                                       LEFT JOIN DOI_TUONG_2 DT
                                       ON LST.DOI_TUONG_ID                            = DT.DOI_TUONG_2_ID
                                       WHERE DT.IS_ACTIVE                             = 0
@@ -394,7 +394,7 @@ namespace Business.CommonBusiness
                                         0 DPV
                                       FROM COSO_TEMP_ALL CAP
                                       LEFT JOIN LICH_SU_TIEM_2 LST 
-                                      ON LST.CO_SO_ID = CAP.DIA_PHUONG_ID
+                                      ON LST.CO_SO_ID = CAP.COSO_ID
                                       LEFT JOIN DOI_TUONG_2 DT
                                       ON LST.DOI_TUONG_ID                            = DT.DOI_TUONG_2_ID
                                       WHERE DT.IS_ACTIVE                             = 0
