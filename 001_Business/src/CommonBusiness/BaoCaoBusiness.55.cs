@@ -333,11 +333,9 @@ namespace Business.CommonBusiness
         {
             DynamicParameters param = new DynamicParameters();
             // COSO_TEMP_ALL maps every site in the subtree to the direct child it rolls up to. The
-            // hierarchical part emits COSO_ID_CHA as DIA_PHUONG_ID, which is the immediate parent
-            // and not the top-level child. For sites two or more levels down, their counts land on
-            // an intermediate id that has no row in COSO_TEMP. Those counts then drop out of the
-            // per-site rows but still reach the totals. A site with PHANLOAI 0 is named after its
-            // district from HUYEN.
+            // hierarchical part emits the root row's COSO_ID_CHA as DIA_PHUONG_ID, which is the
+            // top-level child, so sites at any depth are counted in that child's row. A site with
+            // PHANLOAI 0 is named after its district from HUYEN.
             string temp_dm_xa = @" COSO_TEMP AS
                               (SELECT cs.COSO_ID, cs.COSO_ID DIA_PHUONG_ID, CASE WHEN cs.PHANLOAI = 0 
                                 THEN (SELECT TENHUYEN FROM HUYEN WHERE HUYEN_ID = cs.HUYEN_ID AND IS_ACTIVE = 0) 
@@ -348,7 +346,7 @@ namespace Business.CommonBusiness
                               COSO_TEMP_ALL AS (
                               SELECT COSO_ID, DIA_PHUONG_ID FROM COSO_TEMP
                               UNION ALL
-                              SELECT COSO_ID, COSO_ID_CHA DIA_PHUONG_ID
+                              SELECT COSO_ID, CONNECT_BY_ROOT COSO_ID_CHA DIA_PHUONG_ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE = 0
                               CONNECT BY PRIOR COSO_ID = COSO_ID_CHA
