@@ -60,11 +60,11 @@ namespace Business.CommonBusiness
                             lst.SO_MUI_UV,
                             lsmt.NGAY_MANG_THAI
                           FROM COSO_TEMP_ALL c
-                          LEFT JOIN LICH_SU_TIEM_2 lst
-                          ON lst.CO_SO_ID = c.COSO_ID
-                          AND lst.IS_ACTIVE = 0
+                          LEFT JOIN LICH_SU_TIEM_2 lst_cs
+                          ON lst_cs.CO_SO_ID = c.COSO_ID
+                          AND lst_cs.IS_ACTIVE = 0
                           JOIN DOI_TUONG_2 d
-                          ON lst.DOI_TUONG_ID = d.DOI_TUONG_2_ID
+                          ON lst_cs.DOI_TUONG_ID = d.DOI_TUONG_2_ID
                           AND d.GIOI_TINH = 1
                           AND d.IS_ACTIVE    = 0
                           LEFT JOIN LICH_SU_MANG_THAI lsmt
@@ -91,11 +91,11 @@ namespace Business.CommonBusiness
                             lst.SO_MUI_UV,
                             lsmt.NGAY_MANG_THAI
                           FROM COSO_TEMP_ALL c
-                          LEFT JOIN LICH_SU_TIEM_2 lst
-                          ON lst.CO_SO_ID = c.COSO_ID
-                          AND lst.IS_ACTIVE = 0
+                          LEFT JOIN LICH_SU_TIEM_2 lst_cs
+                          ON lst_cs.CO_SO_ID = c.COSO_ID
+                          AND lst_cs.IS_ACTIVE = 0
                           JOIN DOI_TUONG_2 d
-                          ON lst.DOI_TUONG_ID = d.DOI_TUONG_2_ID
+                          ON lst_cs.DOI_TUONG_ID = d.DOI_TUONG_2_ID
                           AND d.GIOI_TINH = 1
                           AND d.IS_ACTIVE    = 0
                           LEFT JOIN LICH_SU_MANG_THAI lsmt
@@ -206,9 +206,9 @@ namespace Business.CommonBusiness
                           FROM PN_MT_CD
                           GROUP BY DIA_PHUONG_ID
                           ), ");
-            // DATA_CD sums the year-to-date counts over all areas into one row. Its inner JOIN
-            // keeps only areas present in both PN_UV_CD and PN_UV2P_CD, so an area with no woman
-            // at two or more doses adds nothing to the total even if it has single-dose women.
+            // DATA_CD sums the year-to-date counts over all areas into one row. Its LEFT JOIN
+            // keeps every area of PN_UV_CD, so an area with no woman at two or more doses still
+            // adds its dose counts to the total.
             sql.Append(@"DATA_CD AS
                           (SELECT 0 SO_DOI_TUONG,
                             SUM(UV1) UV1,
@@ -226,7 +226,7 @@ namespace Business.CommonBusiness
                               p.UV5,
                               n.UV2P
                             FROM PN_UV_CD p
-                            JOIN PN_UV2P_CD n
+                            LEFT JOIN PN_UV2P_CD n
                             ON p.DIA_PHUONG_ID = n.DIA_PHUONG_ID
                             )
                           )
