@@ -18,7 +18,7 @@ namespace Business.CommonBusiness
         /// <summary>
         /// Returns one row per area at the level below the most specific area id given. Each row
         /// holds the births in the date range and the dose counts per antigen and dose number. Any
-        /// exception gives an empty list, so callers cannot tell a failure from an area with no
+        /// exception is passed on to the caller, so a failure is not mistaken for an area with no
         /// data.
         /// </summary>
         public List<MienDichCongDongBO> GetSoLieuBaoCaoMDCD(GetMdcdInputViewBO SearchParam)
@@ -436,9 +436,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception)
             {
-                // Any failure is swallowed here, including bad date text and SQL errors, and the
-                // caller sees an empty report.
-                return new List<MienDichCongDongBO>();
+                // Any failure, including bad date text and SQL errors, is passed on to the
+                // caller.
+                throw;
             }
         }
     }
