@@ -42,6 +42,7 @@ namespace Business.CommonBusiness
              + "  WHERE dt2.IS_ACTIVE=" + 0
              + " AND l.IS_ACTIVE=" + 0
              + "  AND dt2.XA_DANG_KY_ID                      = " + BuildQueryWhereLocationsForLichSuTiem_03TTTCTE01(SearchParam)
+             + " AND " + BuildQueryLocationIdColumn_03TTTCTE01(SearchParam) + " = AllLocation.LocationId "
              + "  AND ((EXTRACT (YEAR FROM sysdate) = :YEAR1 AND EXTRACT(YEAR FROM dt2.NGAY_SINH) = :YEAR2 - 1)"
              + "   OR (EXTRACT (YEAR FROM sysDATE) != :YEAR3 AND EXTRACT(YEAR FROM dt2.NGAY_SINH) = :YEAR4))"
              + "   ) AS SO_TRE_DUOI_1_TUOI,"
@@ -86,7 +87,7 @@ namespace Business.CommonBusiness
             + "ON DATA2.LocationId=AllLocation.LocationId ";
             // COSO_ID is bound only when the SQL contains :COSO_ID. That happens in facility mode
             // with CO_SO_ID > -1, and in the CAP_ID 4 facility list.
-            if (SearchParam.LOAI_SO_LIEU == 0 && SearchParam.CO_SO_ID > -1)
+            if (SearchParam.LOAI_SO_LIEU == 0 && (SearchParam.CO_SO_ID > -1 || SearchParam.CAP_ID == 4))
             {
                 args.Add("COSO_ID", SearchParam.CO_SO_ID);
             }
@@ -150,6 +151,19 @@ namespace Business.CommonBusiness
                        + " SUM (CASE WHEN lst.VACXIN_ID= 52 AND lst.THU_TU_MUI_TIEM= 1 THEN 1 ELSE 0 END) AS IPV, "
                        + " SUM (CASE WHEN lst.VACXIN_ID = 8 AND lst.THU_TU_MUI_TIEM = 1 THEN 1 ELSE 0 END) AS SOI ";
             return sql;
+        }
+        /// <summary>
+        /// Returns the column that holds the LocationId for the current mode and level.
+        /// </summary>
+        private String BuildQueryLocationIdColumn_03TTTCTE01(BaoCaoSearchBO SearchParam)
+        {
+            if (SearchParam.LOAI_SO_LIEU != 1)
+                return "cs.COSO_ID";
+            if (SearchParam.CAP_ID == 0 || SearchParam.CAP_ID == 1)
+                return "l.TINH_ID";
+            if (SearchParam.CAP_ID == 2)
+                return "l.HUYEN_ID";
+            return "l.XA_ID";
         }
         /// <summary>
         /// Xây dựng mệnh đề SELECT dành cho vùng miền,tỉnh,huyện,xã
@@ -363,15 +377,15 @@ namespace Business.CommonBusiness
             {
                 if (SearchParam.CAP_ID == 0 || SearchParam.CAP_ID == 1) // 'ALL|| 'VUNG MIEN
                 {
-                    sql += ",XA x,HUYEN h,VUNG_MIEN m, TINH l, COSOTIEMCHUNG cs ";
+                    sql += ",VUNG_MIEN m, TINH l, COSOTIEMCHUNG cs ";
                 }
                 else if (SearchParam.CAP_ID == 2) // 'TINH
                 {
-                    sql += ",XA x,HUYEN h,TINH l, COSOTIEMCHUNG cs ";
+                    sql += ",TINH l, COSOTIEMCHUNG cs ";
                 }
                 else if (SearchParam.CAP_ID == 3) // 'HUYEN
                 {
-                    sql += ",XA x,HUYEN l, COSOTIEMCHUNG cs ";
+                    sql += ",HUYEN l, COSOTIEMCHUNG cs ";
                 }
                 else if (SearchParam.CAP_ID == 4) //'XA
                 {
@@ -415,7 +429,7 @@ namespace Business.CommonBusiness
             {
                 if (SearchParam.CAP_ID == 0 || SearchParam.CAP_ID == 1) // 'ALL|| 'VUNG MIEN
                 {
-                    sql += " cs.COSO_ID AND h.TINH_ID=l.TINH_ID AND l.VUNG_MIEN=m.VUNG_MIEN_ID AND cs.TINH_ID = l.TINH_ID ";
+                    sql += " cs.COSO_ID AND l.VUNG_MIEN=m.VUNG_MIEN_ID AND cs.TINH_ID = l.TINH_ID ";
                     if (SearchParam.CAP_ID == 1)
                         sql += " AND m.VUNG_MIEN_ID=:PARENTID ";
                 }
