@@ -14,8 +14,8 @@ namespace Business.CommonBusiness {
     public partial class BaoCaoBusiness : GenericBussiness<TinhHinhSuDungVacxinDungCuTiemChung> {
         /// <summary>
         /// Builds one row per child, with the date of each recorded dose, for children whose doses
-        /// fall inside the selected facility scope. Any exception is caught and an empty list is
-        /// returned, so a failure looks the same to callers as a search with no matches.
+        /// fall inside the selected facility scope. Any exception is logged and passed on to the
+        /// caller, so a failure is not mistaken for a search with no matches.
         /// </summary>
         public List<DSTRETIEMCHUNGTAIBENHVIEN> LayDSDoiTuongTiemPhongSinhThemNgaySinh(GetKetQuaTiemVGBViewBO SearchParam) {
             // Each constant is compared with VACXIN_ID below, and the comment on each branch names
@@ -338,8 +338,9 @@ namespace Business.CommonBusiness {
                 //data final
                 return ResultsBD;
             }
-            catch (Exception) {
-                return new List<DSTRETIEMCHUNGTAIBENHVIEN>();
+            catch (Exception ex) {
+                LogManager.GetLogger(typeof(BaoCaoBusiness)).Error("LayDSDoiTuongTiemPhongSinhThemNgaySinh failed", ex);
+                throw;
             }
         }
     }
