@@ -310,9 +310,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
+                throw;
             }
-            // Reached only when the query throws. The caller then gets an empty list, the same
-            // result as when there are no child facilities.
+            // Not reached, because a query failure is passed on to the caller.
             return new List<KetQuaTiemVGBBO>();
         }
 
@@ -616,9 +616,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
+                throw;
             }
-            // Reached only after an exception. The caller then gets an empty list, the same as
-            // when no facility matches.
+            // Not reached, because an exception is passed on to the caller.
             return new List<KetQuaTiemVGBBO>();
         }
     }
