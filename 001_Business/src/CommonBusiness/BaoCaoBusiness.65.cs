@@ -185,9 +185,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                // Any failure, including a bad date string or an SQL error, comes back as an empty
-                // list, so callers cannot tell an error apart from a report with no rows.
-                return new List<VxcbBM04BO>();
+                // Any failure, including a bad date string or an SQL error, is passed on to the
+                // caller, so an error stays distinct from a report with no rows.
+                throw;
             }
         }
 
@@ -305,7 +305,7 @@ namespace Business.CommonBusiness
                 spParams.Add("p_co_so_id", SearchParam.CoSoId);
                 
                 // LoaiCoSo must be a non-empty comma-separated list of integers; a blank entry or
-                // non-number makes int.Parse throw, and that ends in the empty result below.
+                // non-number makes int.Parse throw, and that exception reaches the caller.
                 var loaiCoSo = SearchParam.LoaiCoSo.Split(',');
                 spParams.Add("p_phan_loai", loaiCoSo.Select(int.Parse).ToArray());
                 spParams.Add("p_tu_ngay1", SearchParam.TuNgay);
@@ -320,7 +320,7 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                return new List<VxcbBM04BO>();
+                throw;
             }
         }
     }
