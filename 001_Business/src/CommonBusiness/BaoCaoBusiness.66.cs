@@ -39,7 +39,7 @@ namespace Business.CommonBusiness
                 cs_temp_all as (
                                     SELECT coso_id, coso_id COSO_ID_CHA  from cs_temp
                                         UNION ALL
-                                    SELECT coso_id, COSO_ID_CHA
+                                    SELECT coso_id, CONNECT_BY_ROOT COSO_ID_CHA COSO_ID_CHA
                                          FROM COSOTIEMCHUNG
                                          WHERE IS_ACTIVE            = 0
                                            CONNECT BY PRIOR COSO_ID = COSO_ID_CHA
