@@ -245,7 +245,7 @@ namespace Business.CommonBusiness
         /// <summary>
         /// Builds the variant report. Its date and birth filters depend on LOAI_SO_LIEU and
         /// LOAI_BAO_CAO. It adds the HOGA and UONVAN columns and returns no DIA_PHUONG_ID column.
-        /// Any query failure, including the 20-second timeout, yields an empty list.
+        /// Any query failure, including the 20-second timeout, is written to the console and rethrown.
         /// </summary>
         public List<TCTEVacXinCoBanTheoKhangNguyen> LayDuLieuBaoCao_VacXinXinCoBanTheoKhangNguyen_02(Model.TCMR.TCMR_TYPE cnn,
             BaoCaoSearchBO SearchParam)
@@ -508,21 +508,21 @@ namespace Business.CommonBusiness
                 param.Add("PARENTID", BuildQueryGetParentId(SearchParam));
             }
 
-            // The list is created first so that a failed query returns an empty list rather than
-            // null.
+            // The list is created first and is then filled by the query below.
             var model = new List<TCTEVacXinCoBanTheoKhangNguyen>();
             try
             {
                 // The command timeout is 20 seconds. Any exception, not only a timeout, is caught
-                // below, and the method then returns an empty list.
+                // below, written to the console and rethrown to the caller.
                 model = this.Query<TCTEVacXinCoBanTheoKhangNguyen>(sqlString, cnn.NIIS_VALUE, param, commandTimeout: 20, commandType: System.Data.CommandType.Text).ToList();
             }
             catch (Exception ex)
             {
-                // The error is written only to the console. The caller gets an empty list, the
-                // same as when there is no data.
+                // The error is written to the console and then passed on to the caller, so a
+                // failure is not mistaken for a report with no data.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             
             return model;
