@@ -106,9 +106,8 @@ namespace Business.CommonBusiness
 
 
             var results_list = new List<TCTEVacXinCoBanTheoKhangNguyen>();
-            // Any failure, including the 20-second command timeout, is written to the console, and
-            // an empty list is returned instead of an exception. Callers cannot tell an error from
-            // a result with no rows.
+            // Any failure, including the 20-second command timeout, is written to the console and
+            // then rethrown to the caller.
             try
             {
 
@@ -124,6 +123,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return results_list;
         }
