@@ -252,9 +252,9 @@ namespace Business.CommonBusiness
             if (SearchParam.LOAI_SO_LIEU == 1)
             {
                 // TRUNC(..., 'year') moves the start back to the first of January, so this is
-                // year-to-date. The "+ 1" with "<=" keeps doses that carry a time of day on
-                // TOI_NGAY, and also one at exactly the next midnight.
-                sqlStr += @" AND lst.NGAY_TIEM >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') AND lst.NGAY_TIEM <=  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 ";
+                // year-to-date. The "+ 1" with "<" keeps doses that carry a time of day on
+                // TOI_NGAY.
+                sqlStr += @" AND lst.NGAY_TIEM >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') AND lst.NGAY_TIEM <  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 ";
                 dParam.Add("TU_NGAY", SearchParam.TU_NGAY);
                 dParam.Add("TOI_NGAY", SearchParam.TOI_NGAY);
             }
@@ -395,7 +395,7 @@ namespace Business.CommonBusiness
 
             // The dose window starts on the first of January of TU_NGAY's year and ends at
             // TOI_NGAY + 1, the same limits as the main report when LOAI_SO_LIEU is 1.
-            sqlStr += " WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0  AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lst.LICH_SU_TIEM_ID=ipv.LICH_SU_TIEM_ID AND  lst.NGAY_TIEM >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') AND lst.NGAY_TIEM <=  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1  AND dt.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') "+ 
+            sqlStr += " WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0  AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lst.LICH_SU_TIEM_ID=ipv.LICH_SU_TIEM_ID AND  lst.NGAY_TIEM >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') AND lst.NGAY_TIEM <  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1  AND dt.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') "+ 
                              " AND dt.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 "+
                              " AND NVL(dt.NGUNG_THEO_DOI,0) = 0 "+
                              " AND dt.XA_DANG_KY_ID= ";
