@@ -218,15 +218,15 @@ namespace Business.CommonBusiness
                       and lich_su_tiem_2.co_so_id in 
                       (SELECT COSO_ID FROM COSOTIEMCHUNG WHERE IS_ACTIVE =0 AND vung_mien_id = :vung_mien_id)
                       and lich_su_tiem_2.ngay_tiem >= TO_DATE(:tu_ngay,'dd/mm/yyyy') 
-                      and lich_su_tiem_2.ngay_tiem <= TO_DATE(:den_ngay,'dd/mm/yyyy') 
+                      and trunc(lich_su_tiem_2.ngay_tiem) <= TO_DATE(:den_ngay,'dd/mm/yyyy') 
                       )group by ten_vat_tu,stt_tcmr,loai_vat_tu_id  ";
 
 
             //Tồn đầu tháng:Bao gồm số nhập, số xuất, số thanh lý tính trước thời điểm báo cáo
             query += @" UNION ALL
                             select ten_vat_tu,0 doi_tuong_tiem,
-                            sum(CASE WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' || :thang_nam,'dd/mm/yyyy') and Loai_giao_dich in(1,2,3) then so_luong else 0 end -
-                            CASE WHEN     TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' || :thang_nam,'dd/mm/yyyy') and Loai_giao_dich in(4,5,6,7,8) then so_luong else 0 end) ton_thang_truoc,
+                            sum(CASE WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' || :thang_nam,'dd/mm/yyyy') and Loai_giao_dich in(1,2,3) then so_luong else 0 end -
+                            CASE WHEN     TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' || :thang_nam,'dd/mm/yyyy') and Loai_giao_dich in(4,5,6,7,8) then so_luong else 0 end) ton_thang_truoc,
                             sum(CASE WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') BETWEEN TO_DATE(:tu_ngay,'dd/mm/yyyy') and TO_DATE(:den_ngay,'dd/mm/yyyy') and  Loai_giao_dich in(1,2,3) then so_luong else 0 end) so_moi_nhan,
                             sum(CASE WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') BETWEEN TO_DATE(:tu_ngay,'dd/mm/yyyy') and TO_DATE(:den_ngay,'dd/mm/yyyy') and Loai_giao_dich in(4,5,6,7,8) then so_luong else 0 end) so_moi_xuat,
                             sum(CASE WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') BETWEEN TO_DATE(:tu_ngay,'dd/mm/yyyy') and TO_DATE(:den_ngay,'dd/mm/yyyy') and Loai_giao_dich =5 then so_luong else 0 end)so_su_dung,
@@ -269,13 +269,7 @@ namespace Business.CommonBusiness
             query += @" UNION ALL
                                 select  ten_vat_tu,0 doi_tuong_tiem,
                                 0 ton_thang_truoc,0 so_moi_nhan,0 so_moi_xuat,0 so_su_dung,
-                                sum(CASE WHEN co_so_quan_ly in (SELECT DISTINCT COSOTIEMCHUNG.COSO_ID FROM COSOTIEMCHUNG
-                                WHERE IS_ACTIVE =0 and cosotiemchung.hinhthuc = 1 
-                                AND vung_mien_id = :vung_mien_id) then  so_luong else 0 end ) huy_kho_don_vi,
-                                sum(CASE WHEN co_so_quan_ly in (select COSOTIEMCHUNG.COSO_ID from COSOTIEMCHUNG where is_active=0 and  
-                                coso_id_cha in( SELECT DISTINCT COSOTIEMCHUNG.COSO_ID FROM COSOTIEMCHUNG
-                                WHERE IS_ACTIVE =0 and cosotiemchung.hinhthuc = 1 
-                                AND vung_mien_id = :vung_mien_id)) then  so_luong else 0 end ) huy_kho_tuyen_duoi,
+                                0 huy_kho_don_vi,0 huy_kho_tuyen_duoi,
                                 (sum(CASE WHEN co_so_quan_ly in (SELECT DISTINCT COSOTIEMCHUNG.COSO_ID FROM COSOTIEMCHUNG
                                 WHERE IS_ACTIVE =0 and cosotiemchung.hinhthuc = 1 
                                 AND vung_mien_id = :vung_mien_id) and  Loai_giao_dich in(1,2,3) then so_luong else 0 end) -
