@@ -355,21 +355,21 @@ namespace Business.CommonBusiness
             List<BaoCaoSuDungVacXinVatTu> SuDungVacXinVatTu = new List<BaoCaoSuDungVacXinVatTu>();
             try
             {
-                // If the query fails, the list stays empty and the merge loops below have no rows
-                // to match.
+                // If the query fails, the error is printed and passed on to the caller.
                 SuDungVacXinVatTu = Query<BaoCaoSuDungVacXinVatTu>(query, param).ToList();
             }
             catch (Exception e)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
 
 
             // The position of each list in the search result decides its meaning. 0 is received, 1
-            // is issued, 2 is used, 3 is destroyed, and 4 and 5 are added straight to the regional
-            // balance further down. The loops below depend on this order.
+            // is issued, 2 is used, 3 is destroyed, and 4 and 5 are subtracted straight from the
+            // regional balance further down. The loops below depend on this order.
             List<List<ResultLine>> LstsolieuTraVe = new List<List<ResultLine>>();
             //số mới nhạn
             if (SearchParam.VUNG_MIEN_ID != 0)
@@ -541,14 +541,14 @@ namespace Business.CommonBusiness
                 item.ton_khu_vuc = item.ton_thang_truoc + item.so_moi_nhan - item.so_moi_xuat;
             }
 
-            // This assumes LstsolieuTraVe has at least six lists. Lists 4 and 5 are added after
+            // This assumes LstsolieuTraVe has at least six lists. Lists 4 and 5 are subtracted after
             // the balance formula has run, so they are not part of the issued total.
             for (int i = 4; i <= 5; i++)
             {
                 foreach (var item in LstsolieuTraVe[i])
                 {
                     int index = SuDungVacXinVatTu.FindIndex(item1 => item1.ten_vat_tu.ToUpper().Replace(" ", "") == item.Name.ToUpper().Replace(" ", ""));
-                    SuDungVacXinVatTu[index].ton_khu_vuc = SuDungVacXinVatTu[index].ton_khu_vuc + (long)item.Value;
+                    SuDungVacXinVatTu[index].ton_khu_vuc = SuDungVacXinVatTu[index].ton_khu_vuc - (long)item.Value;
                 }
             }
             // gọp tồn tuyến tỉnh
