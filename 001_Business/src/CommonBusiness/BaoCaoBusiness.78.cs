@@ -34,10 +34,12 @@ namespace Business.CommonBusiness
                 string defaultIndex = "tc_gd";
                 // The unit filter is an exact term on DVT.ID, while the store fields use match
                 // phrase. A store ID is converted with ToString, so a value of zero still searches
-                // for "0" and is not a wildcard. No size is set, so only the search's default
-                // number of hits comes back.
-                IEnumerable<GIAODICH> giaodich = GetElasticClient().Search<GIAODICH>(s => s
+                // for "0" and is not a wildcard. The hits are read in pages of 1000 through a
+                // scroll until every matching document is read.
+                var res = GetElasticClient().Search<GIAODICH>(s => s
                     .Index(defaultIndex)
+                    .Size(1000)
+                    .Scroll("1m")
                     .Query(q => q
                         .Bool(b => b
                             .Must(mb => mb
@@ -64,7 +66,17 @@ namespace Business.CommonBusiness
                                 )
                             )
                         )
-                    ).Documents;
+                    );
+                List<GIAODICH> giaodich = new List<GIAODICH>(res.Documents);
+                while (res.Documents.Any())
+                {
+                    res = GetElasticClient().Scroll<GIAODICH>("1m", res.ScrollId);
+                    giaodich.AddRange(res.Documents);
+                }
+                if (!string.IsNullOrEmpty(res.ScrollId))
+                {
+                    GetElasticClient().ClearScroll(c => c.ScrollId(res.ScrollId));
+                }
                 // Only the transaction kind and its item rows are kept. Every other field of the
                 // indexed document is not needed below.
                 IEnumerable<DANHSACHGIAODICH> DSGD = giaodich.Select(l => new DANHSACHGIAODICH
