@@ -43,7 +43,7 @@ namespace Business.CommonBusiness
                                                                     .Index("tc_gd")
                                                                     .Query(q => q
                                                                         .Bool(r => r
-                                                                             .Should(s => s
+                                                                             .Filter(s => s
                                                                                  .Range(c => c
                                                                                      .Field(f => f.NGAY_PHAT_SINH)
                                                                                      .GreaterThanOrEquals(SearchParam.FromDate)
