@@ -28,7 +28,9 @@ namespace Business.CommonBusiness
                      .From(0)
                      .Size(1000)
                      .Source(so => so.Includes(i => i.Fields(
-                         fs => fs.LOAI_GIAO_DICH
+                         fs => fs.LOAI_GIAO_DICH,
+                         fs => fs.KHO_NHAP_ID,
+                         fs => fs.DANH_SACH_GIAO_DICH_VAT_TU
                          ))));
 
                 var list = from item in res.Documents
@@ -50,9 +52,9 @@ namespace Business.CommonBusiness
                         {
                             list_dshh[0].DANH_SACH_GIAO_DICH_VAT_TU.AddRange(item.DANH_SACH_GIAO_DICH_VAT_TU);
                         }
-                        else
+                        else if (item.LOAI_GIAO_DICH == 3)
                         {
-                            // Every type other than 4 lands in slot 1, not only type 3.
+                            // Only type 3 lands in slot 1.
                             list_dshh[1].DANH_SACH_GIAO_DICH_VAT_TU.AddRange(item.DANH_SACH_GIAO_DICH_VAT_TU);
                         }
                     }
@@ -60,18 +62,18 @@ namespace Business.CommonBusiness
                     if (list_dshh[0].DANH_SACH_GIAO_DICH_VAT_TU.Count() > 0)
                     {
                         // Keeps only vaccine lines of group NHAPVANGMAT with a manufacturer
-                        // country, one row per manufacturer.
+                        // country, one row per manufacturer and lot.
                         var listLoai4 = from item in list_dshh[0].DANH_SACH_GIAO_DICH_VAT_TU
                                         where item.LOAI_HANG_HOA_ID == (int)Common.LoaiHangHoaAfter.VACXIN
                                         where item.NHOM_HANG_HOA != null &&
                                         item.NHOM_HANG_HOA == "NHAPVANGMAT"
                                         where !string.IsNullOrEmpty(item.NUOC_NHA_SAN_XUAT)
-                                        group item by item.HANG_SAN_XUAT_ID
+                                        group item by new { item.HANG_SAN_XUAT_ID, item.SO_LO }
                into g
                                         select new ResultLine
                                         {
                                             // Lot, expiry, name and unit come from the first
-                                            // record of each manufacturer group, while Value sums
+                                            // record of each manufacturer and lot group, while Value sums
                                             // all its records.
                                             KhoID = KhoID,
                                             HangSanXuatID = Convert.ToInt32(g.First().HANG_SAN_XUAT_ID),
@@ -98,7 +100,7 @@ namespace Business.CommonBusiness
                                         where item.NHOM_HANG_HOA != null &&
                                         item.NHOM_HANG_HOA == "NHAPVANGMAT"
                                         where !string.IsNullOrEmpty(item.NUOC_NHA_SAN_XUAT)
-                                        group item by item.HANG_SAN_XUAT_ID
+                                        group item by new { item.HANG_SAN_XUAT_ID, item.SO_LO }
                into g
                                         select new ResultLine
                                         {
@@ -116,9 +118,8 @@ namespace Business.CommonBusiness
 
                         foreach (var item in listLoai3)
                         {
-                            // Matches on manufacturer, goods type, lot and group. Since each side
-                            // takes the lot of its first record, a manufacturer whose receipts and
-                            // issues start with different lots is not subtracted.
+                            // Matches on manufacturer, goods type, lot and group. Each side holds
+                            // one row per manufacturer and lot.
                             var index = lis_nhoa.FindIndex(f => f.HangSanXuatID == item.HangSanXuatID && f.LoaiHangHoaID == item.LoaiHangHoaID && f.SoLo == item.SoLo && f.NhomHangHoa == item.NhomHangHoa);
                             // Issues with no matching receipt row are dropped, not reported as
                             // negative stock.
@@ -138,10 +139,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                // Any failure returns the warehouse lists built so far, so a partial report looks
-                // the same as a complete one to the caller.
+                // Any failure is passed on to the caller.
                 _ = ex.Message;
-                return result;
+                throw;
             }
             #endregion
 
