@@ -229,7 +229,7 @@ namespace Business.CommonBusiness
                 parameters.Add("PARENTID", BuildQueryGetParentId(SearchParam));
             // Year_2 is YEAR + 1 because the window's upper bound excludes that date. It ends
             // before 1 January of the year after YEAR.
-            parameters.Add("Year_1", SearchParam.YEAR - 1);
+            parameters.Add("Year_1", SearchParam.YEAR);
             parameters.Add("Year_2", SearchParam.YEAR + 1);
             return Query<TCTEBVUVSS>(query, cnn.NIIS_VALUE, parameters, commandType: CommandType.Text).ToList();
         }
