@@ -77,7 +77,7 @@ namespace Business.CommonBusiness
                         SUM (
                         CASE
                           WHEN kn.KHANG_NGUYEN_ID=3                          
-                          AND ( kn.VGBSS_24H       =1 and kn.NGAY_TIEM <> dt.NGAY_SINH )
+                          AND ( kn.VGBSS_24H       =1 and trunc(dt.ngay_sinh) <> trunc(lst.ngay_tiem) )
                           THEN 1
                           ELSE 0
                         END) AS VGBSS_SAU_24,
