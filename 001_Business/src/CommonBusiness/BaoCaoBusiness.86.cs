@@ -242,7 +242,7 @@ namespace Business.CommonBusiness
                         temp.ten_dia_phuong
                      ) DATA4 ON DATA4.LocationId=AllLocation.LocationId ";
             // DATA5 and DATA6 differ only in vx.duong_dung (1 here, 2 below) and in how the
-            // vaccine is reached: through LICH_SU_IPV here, and through VACXIN_KHANG_NGUYEN there.
+            // vaccine is reached: through LICH_SU_IPV here, and through LICH_SU_TIEM_2 there.
             // Both count only antigen id 2.
             sql += " LEFT JOIN (SELECT " + BuildQuerySelectLocationsForLichSuTiem(SearchParam);
             // These columns count injection rows, not distinct children. Dose numbers 3 and above
@@ -252,7 +252,7 @@ namespace Business.CommonBusiness
                        count (CASE WHEN lstkn.stt >= 3 THEN dt.doi_tuong_2_id END) AS IPV3_PLUS ";
             sql += " FROM DOI_TUONG_2 dt, LICH_SU_TIEM_2 lst , LICH_SU_TIEM_KHANG_NGUYEN lstkn, LICH_SU_IPV ipv, VACXIN_KHANG_NGUYEN vx_kn,VACXIN_2 vx";
             sql += BuildQueryFromLocationsForLichSuTiem(SearchParam);
-            sql += @" WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0  AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lstkn.lich_su_tiem_id= lst.lich_su_tiem_id AND lst.LICH_SU_TIEM_ID=ipv.LICH_SU_TIEM_ID AND lstkn.khang_nguyen_id = vx_kn.khang_nguyen_id   AND vx_kn.is_active = 0 AND ipv.vacxin_id = vx.vacxin_id and vx.is_active = 0 and vx.duong_dung = 1 and EXTRACT (YEAR FROM dt.NGAY_SINH) >= :P_NAM - 1 AND TRUNC(dt.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY') AND   (TRUNC(lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') )  AND vx_kn.khang_nguyen_id = 2 AND NVL(dt.NGUNG_THEO_DOI,0) = 0  AND dt.XA_DANG_KY_ID= ";
+            sql += @" WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0  AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lstkn.lich_su_tiem_id= lst.lich_su_tiem_id AND lst.LICH_SU_TIEM_ID=ipv.LICH_SU_TIEM_ID AND lstkn.khang_nguyen_id = vx_kn.khang_nguyen_id   AND vx_kn.is_active = 0 AND vx_kn.vacxin_id = vx.vacxin_id AND ipv.vacxin_id = vx.vacxin_id and vx.is_active = 0 and vx.duong_dung = 1 and EXTRACT (YEAR FROM dt.NGAY_SINH) >= :P_NAM - 1 AND TRUNC(dt.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY') AND   (TRUNC(lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') )  AND vx_kn.khang_nguyen_id = 2 AND NVL(dt.NGUNG_THEO_DOI,0) = 0  AND dt.XA_DANG_KY_ID= ";
             sql += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
             sql += "GROUP BY ";
             sql += BuildQueryGroupByLocationsForLichSuTiem(SearchParam);
@@ -271,7 +271,7 @@ namespace Business.CommonBusiness
                             ) AS OPV3_PLUS ";
             sql += " FROM DOI_TUONG_2 dt, LICH_SU_TIEM_2 lst , LICH_SU_TIEM_KHANG_NGUYEN lstkn, VACXIN_KHANG_NGUYEN vx_kn,VACXIN_2 vx";
             sql += BuildQueryFromLocationsForLichSuTiem(SearchParam);
-            sql += @" WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0 AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lstkn.lich_su_tiem_id= lst.lich_su_tiem_id AND lstkn.khang_nguyen_id = vx_kn.khang_nguyen_id  AND vx_kn.is_active = 0 AND vx_kn.vacxin_id = vx.vacxin_id and vx.is_active = 0 and vx.duong_dung = 2 and EXTRACT (YEAR FROM dt.NGAY_SINH) >= :P_NAM - 1 AND TRUNC(dt.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY') AND   (TRUNC(lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') )  AND vx_kn.khang_nguyen_id = 2 AND NVL(dt.NGUNG_THEO_DOI,0) = 0  AND dt.XA_DANG_KY_ID= ";
+            sql += @" WHERE dt.IS_ACTIVE=0 AND l.IS_ACTIVE=0  AND lst.IS_ACTIVE=0 AND lst.TRANG_THAI_MUI_TIEM = 2 AND dt.DOI_TUONG_2_ID=lst.DOI_TUONG_ID  AND lst.NGAY_TIEM IS NOT NULL AND lstkn.lich_su_tiem_id= lst.lich_su_tiem_id AND lstkn.khang_nguyen_id = vx_kn.khang_nguyen_id  AND vx_kn.is_active = 0 AND vx_kn.vacxin_id = vx.vacxin_id AND lst.vacxin_id = vx.vacxin_id and vx.is_active = 0 and vx.duong_dung = 2 and EXTRACT (YEAR FROM dt.NGAY_SINH) >= :P_NAM - 1 AND TRUNC(dt.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY') AND   (TRUNC(lst.NGAY_TIEM) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') )  AND vx_kn.khang_nguyen_id = 2 AND NVL(dt.NGUNG_THEO_DOI,0) = 0  AND dt.XA_DANG_KY_ID= ";
             sql += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
             sql += "GROUP BY ";
             sql += BuildQueryGroupByLocationsForLichSuTiem(SearchParam);
