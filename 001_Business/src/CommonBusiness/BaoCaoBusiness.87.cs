@@ -229,7 +229,8 @@ namespace Business.CommonBusiness
                                         AND bc_tcmr06_uvss.is_active = 0
                                         AND bc_tcmr06_uvss_chi_tiet.is_active = 0
     WHERE
-         trunc(bc_tcmr06_uvss_chi_tiet.ngay_chet) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy')
+         (trunc(bc_tcmr06_uvss_chi_tiet.ngay_chet) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy')
+          OR trunc(bc_tcmr06_uvss_chi_tiet.ngay_sinh) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy'))
     GROUP BY
         bc_tcmr06_uvss." + idLocationSearch + @"
     )
@@ -440,7 +441,8 @@ namespace Business.CommonBusiness
                                                 AND bc_tcmr06_uvss.is_active = 0
                                                 AND bc_tcmr06_uvss_chi_tiet.is_active = 0
             WHERE
-                trunc(bc_tcmr06_uvss_chi_tiet.ngay_chet) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy')
+                (trunc(bc_tcmr06_uvss_chi_tiet.ngay_chet) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy')
+                 OR trunc(bc_tcmr06_uvss_chi_tiet.ngay_sinh) BETWEEN TO_DATE(:P_TU_NGAY, 'dd/mm/yyyy') AND TO_DATE(:P_TOI_NGAY, 'dd/mm/yyyy'))
             )
             SELECT
                 '' AS TEN_DIA_PHUONG,
