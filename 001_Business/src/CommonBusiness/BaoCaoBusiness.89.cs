@@ -310,11 +310,11 @@ namespace Business.CommonBusiness
                                     CASE
                                         WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) = :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam - 1
-                                             AND d.xa_dang_ky_id = c.id THEN
+                                             THEN
                                             d.doi_tuong_2_id
                                         WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) != :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam
-                                             AND d.xa_dang_ky_id = c.id THEN
+                                              THEN
                                             d.doi_tuong_2_id
                                     END
                                 ) sodt,
