@@ -36,7 +36,7 @@ namespace Business.CommonBusiness
                 query_xa_2 = @"(:p_huyen IS NULL OR h.huyen_id = :p_huyen) and ";
                 dic.Add("p_huyen", SearchParam.HUYEN_ID);
             }
-            else if (SearchParam.VUNG_MIEN_ID >= 0 || SearchParam.TINH_ID > 0)
+            else
             {
                 query_xa = @"LEFT JOIN tinh t ON dt.tinh_dang_ky_id = t.tinh_id AND t.is_active = 0 where ";
                 query_xa_2 = @"(:p_vungmien IS NULL OR t.vung_mien = :p_vungmien ) AND ( :p_tinh IS NULL OR t.tinh_id = :p_tinh) and ";
@@ -112,14 +112,16 @@ namespace Business.CommonBusiness
                                 vx.vacxin_id
                         ), data3 AS(
                             SELECT
-                                vtn.han_dung,
-                                vtn.so_dang_ky,
+                                MAX(vtn.han_dung) han_dung,
+                                MAX(vtn.so_dang_ky) so_dang_ky,
                                 vtn.so_lo,
-                                nsx.ten_nha_san_xuat
+                                MAX(nsx.ten_nha_san_xuat) ten_nha_san_xuat
                             FROM
                                 temp_data
                                 JOIN giao_dich_vat_tu_nhap vtn ON vtn.so_lo = temp_data.lo_vacxin
                                 JOIN nha_san_xuat nsx ON nsx.nha_san_xuat_id = vtn.nha_san_xuat_id
+                            GROUP BY
+                                vtn.so_lo
                         )
                         SELECT
                             data2.loai_vac_xin,
@@ -186,7 +188,7 @@ namespace Business.CommonBusiness
                 dic.Add("p_vungmien", null);
                 dic.Add("p_tinh", null);
             }
-            else if (SearchParam.VUNG_MIEN_ID >= 0 || SearchParam.TINH_ID > 0)
+            else
             {
                 dic.Add("p_xa", null);
                 dic.Add("p_huyen", null);
@@ -197,7 +199,7 @@ namespace Business.CommonBusiness
             }
 
             // ngay_tiem is returned as DD/MM/YYYY text, not as a date value. Here the date range
-            // compares lst.ngay_tiem without trunc.
+            // compares trunc(lst.ngay_tiem).
             string query = @"WITH temp_dt AS (
                                 SELECT
                                 dt.doi_tuong_2_id,
@@ -234,8 +236,8 @@ namespace Business.CommonBusiness
                                       OR h.huyen_id = :p_huyen )
                                 AND ( :p_xa IS NULL
                                       OR x.xa_id = :p_xa )
-                                AND lst.ngay_tiem >= TO_DATE(:p_tungay, 'dd/mm/yyyy')
-                                AND lst.ngay_tiem <= TO_DATE(:p_denngay, 'dd/mm/yyyy')
+                                AND trunc(lst.ngay_tiem) >= TO_DATE(:p_tungay, 'dd/mm/yyyy')
+                                AND trunc(lst.ngay_tiem) <= TO_DATE(:p_denngay, 'dd/mm/yyyy')
                                 AND ( :p_vacxin IS NULL
                                       OR lst.vacxin_id = :p_vacxin )
                                 AND ( :p_loaipu IS NULL
@@ -265,14 +267,16 @@ namespace Business.CommonBusiness
                                     vx.vacxin_id
                             ), data3 AS (
                                 SELECT
-                                    vtn.han_dung,
-                                    vtn.so_dang_ky,
+                                    MAX(vtn.han_dung) han_dung,
+                                    MAX(vtn.so_dang_ky) so_dang_ky,
                                     vtn.so_lo,
-                                    nsx.ten_nha_san_xuat
+                                    MAX(nsx.ten_nha_san_xuat) ten_nha_san_xuat
                                 FROM
                                     temp_dt
                                     JOIN giao_dich_vat_tu_nhap vtn ON vtn.so_lo = temp_dt.lo_vacxin
                                     JOIN nha_san_xuat nsx ON nsx.nha_san_xuat_id = vtn.nha_san_xuat_id
+                                GROUP BY
+                                    vtn.so_lo
                             )
                             SELECT
                                 tdt.*,
