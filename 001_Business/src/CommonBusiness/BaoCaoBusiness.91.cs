@@ -156,8 +156,8 @@ namespace Business.CommonBusiness
             objParam.Add("p_loaipu", SearchParam.LOAI_PHAN_UNG <= 0 ? null : (int?)SearchParam.LOAI_PHAN_UNG);
 
             List<DanhSachThongKePhanUngThongThuongSauTiem> listData = new List<DanhSachThongKePhanUngThongThuongSauTiem>();
-            // Any failure of the query, not only a timeout, is caught here. The caller then gets
-            // an empty list, which cannot be told apart from "no matching cases".
+            // Any failure of the query, not only a timeout, is written to the console and then
+            // passed on to the caller.
             try
             {
                 listData = Query<DanhSachThongKePhanUngThongThuongSauTiem>(sql_dataDetail, objParam, null, true, 10, CommandType.Text).ToList();
@@ -166,6 +166,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listData;
         }
@@ -299,16 +300,17 @@ namespace Business.CommonBusiness
                                 SELECT
                                     nsx.ten_nha_san_xuat,
                                     vtn.so_dang_ky,
-                                    tdt.lo_vacxin,
+                                    vtn.so_lo AS lo_vacxin,
                                     vtn.han_dung,
                                     ncc.ten_nha_cung_cap
                                 FROM
                                     nha_san_xuat nsx
                                     JOIN giao_dich_vat_tu_nhap vtn ON vtn.nha_san_xuat_id = nsx.nha_san_xuat_id
                                                                       AND vtn.is_active = 0
-                                    JOIN temp_dt tdt ON vtn.so_lo = tdt.lo_vacxin
                                     JOIN nha_cung_cap ncc ON ncc.nha_cung_cap_id = vtn.nha_cung_cap_id
                                                              AND ncc.is_active = 0
+                                WHERE
+                                    vtn.so_lo IN (SELECT tdt.lo_vacxin FROM temp_dt tdt)
                             ), temp_xutri AS (
                                 SELECT
                                     temp_dt.theo_doi_sau_tiem_id,
@@ -371,8 +373,8 @@ namespace Business.CommonBusiness
             objParam.Add("p_loaipu", SearchParam.LOAI_PHAN_UNG <= 0 ? null : (int?)SearchParam.LOAI_PHAN_UNG);
 
             List<ThongKePhanUngNang> listData = new List<ThongKePhanUngNang>();
-            // Any exception is caught and written to the console. The caller then receives an
-            // empty list.
+            // Any exception is caught and written to the console, then passed on to the
+            // caller.
             try
             {
                 listData = Query<ThongKePhanUngNang>(sql_dataDetail, objParam, null, true, 10, CommandType.Text).ToList();
@@ -381,6 +383,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listData;
         }
