@@ -87,9 +87,9 @@ namespace Business.CommonBusiness
                       ) group by ten_co_so,id  ";
             // This branch covers the unit's own stock, taken from warehouses the unit manages.
             // Receipts (loai 1, types 1–3) count up and issues (loai 0, types 4–8) count down.
-            // Opening stock counts everything dated on or before the first of month thang_nam.
-            // Closing stock counts up to the first of the next month. For example, with receipts
-            // of 500 and issues of 320 before that cut-off, ton_don_vi is 180.
+            // Opening stock counts everything dated before the first of month thang_nam.
+            // Closing stock counts everything before the first of the next month. For example,
+            // with receipts of 500 and issues of 320 before that cut-off, ton_don_vi is 180.
             sql = sql + @" UNION ALL
                         --tuyến trên
                         SELECT
@@ -97,12 +97,12 @@ namespace Business.CommonBusiness
                             ten_co_so,
                             0 doi_tuong_tiem,
                             SUM(CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
                                      AND loai_giao_dich IN(1,2,3) and loai = 1
                                 THEN so_luong
                                 ELSE 0
                             END - CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
                                      AND loai_giao_dich IN(4,5,6,7,8) and loai = 0
                                 THEN so_luong
                                 ELSE 0
@@ -134,12 +134,12 @@ namespace Business.CommonBusiness
                             END) huy_don_vi,
                             0 huy_tuyen_duoi,
                             SUM(CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
                                      AND loai_giao_dich IN(1,2,3) and loai = 1
                                 THEN so_luong
                                 ELSE 0
                             END - CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
                                      AND loai_giao_dich IN(4,5,6,7,8) and loai = 0
                                 THEN so_luong
                                 ELSE 0
@@ -209,12 +209,12 @@ namespace Business.CommonBusiness
                             0 doi_tuong_tiem,
                             0 ton_cu_don_vi,
                             SUM(CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
                                      AND loai_giao_dich IN(1,2,3) and loai = 1
                                 THEN so_luong
                                 ELSE 0
                             END - CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy')
                                      AND loai_giao_dich IN(4,5,6,7,8) and loai = 0
                                 THEN so_luong
                                 ELSE 0
@@ -232,12 +232,12 @@ namespace Business.CommonBusiness
                             0 ton_don_vi,
                             NULL hsd_don_vi,
                             SUM(CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
                                      AND loai_giao_dich IN(1,2,3) and loai = 1
                                 THEN so_luong
                                 ELSE 0
                             END - CASE
-                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') <= add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
+                                WHEN TO_DATE(ngay_giao_dich,'dd/mm/yyyy') < add_months(TO_DATE('01/' ||:thang_nam,'dd/mm/yyyy'),1)
                                      AND loai_giao_dich IN(4,5,6,7,8) and loai = 0
                                 THEN so_luong
                                 ELSE 0
@@ -266,7 +266,7 @@ namespace Business.CommonBusiness
                                             b.id
                                         FROM cosotiemchung a
                                             JOIN ( " + strQueryCoSo + @" ) b ON b.coso_id = a.coso_id_cha
-                                                   AND a.tinh_id = b.id
+                                                   AND a." + (SearchParam.CAP_ID == 3 ? "xa_id" : SearchParam.CAP_ID == 2 ? "huyen_id" : "tinh_id") + @" = b.id
                                         WHERE
                                             a.is_active = 0
                                     ) cs ON cs.coso_id = kho.co_so_quan_ly
@@ -299,7 +299,7 @@ namespace Business.CommonBusiness
                                             b.id
                                         FROM cosotiemchung a
                                             JOIN ( " + strQueryCoSo + @" ) b ON b.coso_id = a.coso_id_cha
-                                                   AND a.tinh_id = b.id
+                                                   AND a." + (SearchParam.CAP_ID == 3 ? "xa_id" : SearchParam.CAP_ID == 2 ? "huyen_id" : "tinh_id") + @" = b.id
                                         WHERE
                                             a.is_active = 0
                                     ) cs ON cs.coso_id = kho.co_so_quan_ly
