@@ -36,10 +36,9 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Nhap;
                 // The index name comes from the log group and the receipt subgroup. The type name
-                // uses the current year, not the year of tuNgay, so a range in an earlier year
-                // searches only this year's type.
+                // lists every year from the year of tuNgay up to the current year.
                 string index = "sso_" + group + "_" + subgroup;
-                string type = DateTime.Now.Year + "_" + group;
+                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -138,8 +137,8 @@ namespace Business.CommonBusiness
         }
 
         /// <summary>
-        /// Builds issue rows from the issue index, keyed on KHO_EXPORT. Neither search filters on
-        /// status, so trangThai is not used. The supplier column is always blank for issues.
+        /// Builds issue rows from the issue index, keyed on KHO_EXPORT. The search does not filter
+        /// on status, so trangThai is not used. The supplier column is always blank for issues.
         /// </summary>
         public List<GiaoDichNhapKhoVatTu> getListGiaoDichXuatKho(DateTime tuNgay, DateTime toiNgay, KHO kho, VAT_TU vatTu, List<APP_DANH_MUC> trangThai)
         {
@@ -148,7 +147,7 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Xuat;
                 string index = "sso_" + group + "_" + subgroup;
-                // As with receipts, the type is tied to the current year.
+                // The type is tied to the current year.
                 string type = DateTime.Now.Year + "_" + group;
 
                 var client = db.GetElasticOriginClient(index);
@@ -182,35 +181,6 @@ namespace Business.CommonBusiness
                         DON_VI_TINH = ten != null ? ten.DON_VI_TINH : ""
                     })
                     .ToList();
-
-                var gdSearchCDM2 = client.Search<GiaoDichElasticBO>(s => s
-                .Index(Indices.Index(index))
-                .Type(Types.Type(type))
-                .Size(100)
-                .Query(q =>
-                       q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay))
-                       && q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).LessThan(toiNgay))
-                       && q.Term(c => c.Field("KHO_EXPORT").Value(kho.KHO_ID))
-                       && q.Term(c => c.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Value(vatTu.VAT_TU_ID))
-                ));
-                var gdSearchCDM = gdSearchCDM2.Documents.ToList();
-
-
-                var giaoDCH = gds
-                    .Select(p => new GiaoDichNhapKhoVatTu
-                    {
-                        NGAY_NHAP = p.NGAY_THANH_TOAN == null ? ( p.NGAY_TAO == null ? new DateTime(1900, 01, 01, 0, 0, 0) :  p.NGAY_TAO.GetValueOrDefault()) >  p.NGAY_THANH_TOAN.GetValueOrDefault() ? ( p.NGAY_TAO == null ? new DateTime(1900, 01, 01, 0, 0, 0) : p.NGAY_TAO.GetValueOrDefault()) : p.NGAY_THANH_TOAN.GetValueOrDefault() : p.NGAY_THANH_TOAN.GetValueOrDefault(),
-                        SO_CHUNG_TU_NHAP = p.SO_THAU,
-                        TU_NHA_CUNG_CAP = "",
-                        NDD = p.TEN_NGUOI_NHAN,
-
-                        TON = p.TON.GetValueOrDefault(),
-                        SL_KE_HOACH = p.SO_LUONG != null ? p.SO_LUONG.GetValueOrDefault() : 0,
-                        SL_NHAP = p.SO_LUONG_THUC_TE != null ? p.SO_LUONG_THUC_TE.GetValueOrDefault() : 0,
-                        DON_VI_TINH = ten != null ? ten.DON_VI_TINH : ""
-                    })
-                    .ToList();
-                gdctrvts.AddRange(giaoDCH);
 
                 return gdctrvts;
             }
@@ -294,8 +264,6 @@ namespace Business.CommonBusiness
                             KE_HOACH = dao.SL_KE_HOACH,
                             NHAP_KHO = dao.SL_NHAP
                         });
-
-                        model.BaoCao.Add(info);
                     }
                 }
 
@@ -315,10 +283,10 @@ namespace Business.CommonBusiness
                             KE_HOACH = pxk.SL_KE_HOACH,
                             XUAT_KHO = pxk.SL_NHAP
                         });
-
-                        model.BaoCao.Add(info);
                     }
                 }
+
+                model.BaoCao.Add(info);
             }
 
             KeHoachXuatNhapExcel npoiExcel = new KeHoachXuatNhapExcel();
@@ -470,8 +438,8 @@ namespace Business.CommonBusiness
 
                 var client = db.GetElasticOriginClient(index);
 
-                // Same cap of 100 hits, the same current-year type, and the same half-open date
-                // range.
+                // Same cap of 100 hits, a type tied to the current year, and the same half-open
+                // date range.
                 var gds2 = client.Search<GiaoDichElasticBO>(s => s
                 .Index(Indices.Index(index))
                 .Type(Types.Type(type))
@@ -594,36 +562,6 @@ namespace Business.CommonBusiness
                    })
                    .ToList();
 
-
-
-                var gdSearchCDM2 = client.Search<GiaoDichElasticBO>(s => s
-                .Index(Indices.Index(index))
-                .Type(Types.Type(type))
-                .Size(100)
-                .Query(q => 
-                q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay))
-                       && q.DateRange(c => c.Field(p => p.NGAY_GIAO_DICH).LessThan(toiNgay))
-                       && q.Term(c => c.Field("KHO_EXPORT").Value(kho.KHO_ID))
-                       && q.Term(c => c.Field("DANH_SACH_GIAO_DICH_VAT_TU.VAT_TU_ID").Value(vatTu.VAT_TU_ID))
-
-                ));
-                var gdSearchCDM = gdSearchCDM2.Documents.ToList();
-
-                var giaoDCH = gds
-                    .Select(p => new GiaoDichNhapKhoVatTu
-                    {
-                        NGAY_NHAP = p.NGAY_THANH_TOAN == null ? (p.NGAY_TAO == null ? new DateTime(1900, 01, 01, 0, 0, 0) : p.NGAY_TAO.GetValueOrDefault()) > p.NGAY_THANH_TOAN.GetValueOrDefault() ? (p.NGAY_TAO == null ? new DateTime(1900, 01, 01, 0, 0, 0) : p.NGAY_TAO.GetValueOrDefault()) : p.NGAY_THANH_TOAN.GetValueOrDefault() : p.NGAY_THANH_TOAN.GetValueOrDefault(),
-                        SO_CHUNG_TU_NHAP = p.SO_THAU,
-                        TU_NHA_CUNG_CAP = "",
-                        NDD = p.TEN_NGUOI_NHAN,
-
-                        TON = p.TON.GetValueOrDefault(),
-                        SL_KE_HOACH = p.SO_LUONG != null ? p.SO_LUONG.GetValueOrDefault() : 0,
-                        SL_NHAP = p.SO_LUONG_THUC_TE != null ? p.SO_LUONG_THUC_TE.GetValueOrDefault() : 0
-                    })
-                    .ToList();
-                gdctrvts.AddRange(giaoDCH);
-
                 return gdctrvts;
             }
         }
@@ -643,7 +581,7 @@ namespace Business.CommonBusiness
             }
         }
         /// <summary>
-        /// Fills the supplies template. The day count is one shorter than in the vaccine export.
+        /// Fills the supplies template. The day count matches the vaccine export.
         /// </summary>
         public byte[] ExportKeHoachXuatNhapDungCu(DateTime tuNgay, DateTime toiNgay, KHO kho, VAT_TU vatTu, string templatePath,
                                                 List<Int32> trangThaiNhap, List<APP_DANH_MUC> trangThaiXuat)
@@ -657,9 +595,9 @@ namespace Business.CommonBusiness
             model.NhaCungCap = "";
             model.BaoCao = new List<KHXNInfo>();
 
-            // One day is taken off before counting. From 1 Mar to 4 Mar gives 2, so rows are made
-            // only for 1 and 2 Mar.
-            TimeSpan ts = toiNgay - tuNgay.AddDays(1);
+            // Days truncates partial days. From 1 Mar to 4 Mar gives 3, so rows are made for 1, 2
+            // and 3 Mar.
+            TimeSpan ts = toiNgay - tuNgay;
             int soNgay = ts.Days;
             for (int i = 0; i < soNgay; i++)
             {
@@ -690,9 +628,6 @@ namespace Business.CommonBusiness
 
                        
                     }
-                    // The day block is added after its receipt lines, whether or not any were
-                    // found.
-                    model.BaoCao.Add(info);
                 }
 
                 if (xuat != null)
@@ -710,8 +645,11 @@ namespace Business.CommonBusiness
                         });
                        
                     }
-                    model.BaoCao.Add(info);
                 }
+
+                // The day block is added once, after its receipt and issue lines, whether or not
+                // any were found.
+                model.BaoCao.Add(info);
             }
 
             KeHoachXuatNhapDungCuExcel npoiExcel = new KeHoachXuatNhapDungCuExcel();
