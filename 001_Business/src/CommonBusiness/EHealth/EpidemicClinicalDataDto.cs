@@ -345,7 +345,7 @@ namespace Business.CommonBusiness.EHealth
         /// Thời gian khám khám bệnh
         /// “examinationDate” : 1560916169000
         /// </summary>
-        public int examinationDate { get; set; }
+        public long examinationDate { get; set; }
 
         /// <summary>
         /// plan_EpiClientId
