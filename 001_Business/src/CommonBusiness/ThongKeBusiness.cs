@@ -48,24 +48,24 @@ namespace Business.CommonBusiness
             // stops the province, district and commune checks.
             if (SearchParam.CAP_ID != 0)
             {
-                // The branch tests compare the id fields with fixed numbers, and the chosen branch
+                // The branch tests compare CAP_ID with the level numbers, and the chosen branch
                 // decides which placeholder appears in sWhere. The parameter block further down
                 // repeats exactly these tests so the placeholder gets a value.
-                if (SearchParam.VUNG_MIEN_ID == 1)
+                if (SearchParam.CAP_ID == 1)
                 {
                     sWhere = " WHERE cstc.VUNG_MIEN_ID = :VUNG_MIEN_ID AND cstc.IS_ACTIVE = 0 ";
                 }
-                else if (SearchParam.TINH_ID == 2)
+                else if (SearchParam.CAP_ID == 2)
                 {
                     //toan tinh
                     sWhere = " WHERE cstc.TINH_ID = :TINH_DANG_KY_ID AND cstc.IS_ACTIVE = 0 ";
                 }
-                else if (SearchParam.HUYEN_ID == 3)
+                else if (SearchParam.CAP_ID == 3)
                 {
                     //toan huyen
                     sWhere = " WHERE cstc.HUYEN_ID = :HUYEN_DANG_KY_ID AND cstc.IS_ACTIVE = 0 ";
                 }
-                else if (SearchParam.XA_ID == 4)
+                else if (SearchParam.CAP_ID == 4)
                 {
                     //toan xa
                     //neu xa + tenCS
@@ -129,21 +129,21 @@ namespace Business.CommonBusiness
             lstParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             if (SearchParam.CAP_ID != 0)
             {
-                if (SearchParam.VUNG_MIEN_ID == 1)
+                if (SearchParam.CAP_ID == 1)
                 {
                     lstParam.Add(new OracleParameter("VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID));
                 }
-                else if (SearchParam.TINH_ID == 2)
+                else if (SearchParam.CAP_ID == 2)
                 {
                     //toan tinh
                     lstParam.Add(new OracleParameter("TINH_DANG_KY_ID", SearchParam.TINH_ID));
                 }
-                else if (SearchParam.HUYEN_ID == 3)
+                else if (SearchParam.CAP_ID == 3)
                 {
                     //toan huyen
                     lstParam.Add(new OracleParameter("HUYEN_DANG_KY_ID", SearchParam.HUYEN_ID));
                 }
-                else if (SearchParam.XA_ID == 4)
+                else if (SearchParam.CAP_ID == 4)
                 {
                     //toan xa
                     if (SearchParam.CO_SO_ID > 0)
@@ -369,27 +369,27 @@ namespace Business.CommonBusiness
 
                     if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("TRE_DUOI_1_TUOI"))//trẻ < 1 tuổi
                     {
-                        sSelectDoiTuong += "," + QueryKiemTraDoiTuongTrung("duoi_1") + " as DUOI_1T_SO_TRUNG_LAP, "
-                                           + QueryLayDOITUONG("ngung_goi_tiem", "duoi_1") + " as DUOI_1T_SO_NGUNG_GOI_TIEM, "
-                                           + QueryLayDOITUONG("bi_xoa", "duoi_1") + " as DUOI_1T_SO_BI_XOA, "
-                                           + QueryLayDOITUONG("tong_so", "duoi_1") + " as DUOI_1T_TONG_SO_DOI_TUONG ";
+                        sSelectDoiTuong += "," + QueryKiemTraDoiTuongTrung("duoi_1") + " as DUOI_1_TUOI_TL, "
+                                           + QueryLayDOITUONG("ngung_goi_tiem", "duoi_1") + " as DUOI_1_TUOI_SO_NGT, "
+                                           + QueryLayDOITUONG("bi_xoa", "duoi_1") + " as DUOI_1_TUOI_BI_XOA, "
+                                           + QueryLayDOITUONG("tong_so", "duoi_1") + " as DUOI_1_TUOI_TONG_SO ";
                     }
 
                     if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("TRE_TU_1T_5T"))//trẻ từ 1 tuổi - 5 tuổi
                     {
-                        sSelectDoiTuong += "," + QueryKiemTraDoiTuongTrung("tu_1_den_5") + " as  TU_1T_5T_SO_TRUNG_LAP,"
-                                           + QueryLayDOITUONG("ngung_goi_tiem", "tu_1_den_5") + " as TU_1T_5T_SO_NGUNG_GOI_TIEM, "
-                                           + QueryLayDOITUONG("bi_xoa", "tu_1_den_5") + " as TU_1T_5T_SO_BI_XOA, "
-                                           + QueryLayDOITUONG("tong_so", "tu_1_den_5") + " as TU_1T_5T_TONG_SO_DOI_TUONG ";
+                        sSelectDoiTuong += "," + QueryKiemTraDoiTuongTrung("tu_1_den_5") + " as  TU_1_DEN_5_TUOI_TL,"
+                                           + QueryLayDOITUONG("ngung_goi_tiem", "tu_1_den_5") + " as TU_1_DEN_5_TUOI_NGT, "
+                                           + QueryLayDOITUONG("bi_xoa", "tu_1_den_5") + " as TU_1_DEN_5_TUOI_BI_XOA, "
+                                           + QueryLayDOITUONG("tong_so", "tu_1_den_5") + " as TU_1_DEN_5_TUOI_TONG_SO ";
                     }
 
                     if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("PHU_NU_CO_THAI"))//phụ nữ có thai
                     {
                         sSelectDoiTuong +=
-                            "," + QueryKiemTraDoiTuongTrung("pn_mang_thai") + " as  PN_CO_THAI_SO_TRUNG_LAP,"
-                            + QueryLayDOITUONG("ngung_goi_tiem", "pn_mang_thai") + " as PN_CO_THAI_SO_NGUNG_GOI_TIEM, "
-                            + QueryLayDOITUONG("bi_xoa", "pn_mang_thai") + " as PN_CO_THAI_SO_BI_XOA, "
-                            + QueryLayDOITUONG("tong_so", "pn_mang_thai") + " as PN_CO_THAI_TONG_SO_DOI_TUONG ";
+                            "," + QueryKiemTraDoiTuongTrung("pn_mang_thai") + " as  PHU_NU_CO_THAI_TL,"
+                            + QueryLayDOITUONG("ngung_goi_tiem", "pn_mang_thai") + " as PHU_NU_CO_THAI_NGT, "
+                            + QueryLayDOITUONG("bi_xoa", "pn_mang_thai") + " as PHU_NU_CO_THAI_BI_XOA, "
+                            + QueryLayDOITUONG("tong_so", "pn_mang_thai") + " as PHU_NU_CO_THAI_TONG_SO ";
                     }
 
                     string sqlWhere = "";
@@ -400,7 +400,7 @@ namespace Business.CommonBusiness
 
                     // SYSDATE stamps the row with the database server's time, not the application
                     // server's.
-                    string sql = "select cstc.tinh_id, cstc.huyen_id, cstc.phanloai AS LOAI_CO_SO, cstc.vung_mien_id AS KHU_VUC, SYSDATE AS NGAY_TAO, cstc.COSO_ID AS CO_SO_ID, cstc.TENCOSO AS BC_DIA_PHUONG " + sSelectDoiTuong +
+                    string sql = "select cstc.tinh_id, cstc.huyen_id, cstc.phanloai AS LOAI_CO_SO, cstc.vung_mien_id AS KHU_VUC, SYSDATE AS NGAY_TAO, cstc.COSO_ID AS CO_SO_ID, cstc.HINHTHUC AS HINHTHUC, cstc.TENCOSO AS BC_DIA_PHUONG " + sSelectDoiTuong +
                                 " FROM COSOTIEMCHUNG cstc WHERE cstc.IS_ACTIVE=" + 0
                                 + "  AND " + BuildQueryAllLocationsTHQLDTCS(SearchParam) + sqlWhere
                                 + " ORDER by CO_SO_ID";
@@ -483,20 +483,24 @@ namespace Business.CommonBusiness
                                        SYSDATE,
                                        :P_BC_DIA_PHUONG,
                                        :P_DUOI_1_TUOI_TRUNG_LAP ,
+                                       :P_DUOI_1_TUOI_TL_DA_XOA,
                                        :P_DUOI_1_TUOI_SO_NGUNG_GOI_TIEM,
                                        :P_DUOI_1_TUOI_BI_XOA,
                                        :P_DUOI_1_TUOI_TONG_SO,
                                        :P_TU_1_DEN_5_TUOI_TRUNG_LAP ,
+                                       :P_TU_1_DEN_5_TUOI_TL_DA_XOA,
                                        :P_TU_1_DEN_5_TUOI_NGUNG_GOI_TIEM ,
                                        :P_TU_1_DEN_5_TUOI_BI_XOA ,
                                        :P_TU_1_DEN_5_TUOI_TONG_SO,
                                        :P_PHU_NU_CO_THAI_TRUNG_LAP,
+                                       :P_PHU_NU_CO_THAI_TL_DA_XOA,
                                        :P_PHU_NU_CO_THAI_NGUNG_GOI_TIEM,
                                        :P_PHU_NU_CO_THAI_BI_XOA,
-                                       :P_PHU_NU_CO_THAI_TONG_SO
+                                       :P_PHU_NU_CO_THAI_TONG_SO,
+                                       :P_HINHTHUC
                                        )";
                 // Parameters are added in the order of the placeholders in VALUES, from :P_ID to
-                // :P_PHU_NU_CO_THAI_TONG_SO.
+                // :P_HINHTHUC.
                 List<OracleParameter> lstParam = new List<OracleParameter>();
                 lstParam.Add(new OracleParameter("P_ID", newId));
                 lstParam.Add(new OracleParameter("P_KHU_VUC", data.KHU_VUC));
@@ -507,17 +511,21 @@ namespace Business.CommonBusiness
                 lstParam.Add(new OracleParameter("P_LOAI_DOI_TUONG", data.LOAI_DOI_TUONG));
                 lstParam.Add(new OracleParameter("P_BC_DIA_PHUONG", data.BC_DIA_PHUONG));
                 lstParam.Add(new OracleParameter("P_DUOI_1_TUOI_TRUNG_LAP", data.DUOI_1_TUOI_TL));
+                lstParam.Add(new OracleParameter("P_DUOI_1_TUOI_TL_DA_XOA", data.DUOI_1_TUOI_TL_DA_XOA));
                 lstParam.Add(new OracleParameter("P_DUOI_1_TUOI_SO_NGUNG_GOI_TIEM", data.DUOI_1_TUOI_SO_NGT));
                 lstParam.Add(new OracleParameter("P_DUOI_1_TUOI_BI_XOA", data.DUOI_1_TUOI_BI_XOA));
                 lstParam.Add(new OracleParameter("P_DUOI_1_TUOI_TONG_SO", data.DUOI_1_TUOI_TONG_SO));
                 lstParam.Add(new OracleParameter("P_TU_1_DEN_5_TUOI_TRUNG_LAP", data.TU_1_DEN_5_TUOI_TL));
+                lstParam.Add(new OracleParameter("P_TU_1_DEN_5_TUOI_TL_DA_XOA", data.TU_1_DEN_5_TUOI_TL_DA_XOA));
                 lstParam.Add(new OracleParameter("P_TU_1_DEN_5_TUOI_NGUNG_GOI_TIEM", data.TU_1_DEN_5_TUOI_NGT));
                 lstParam.Add(new OracleParameter("P_TU_1_DEN_5_TUOI_BI_XOA", data.TU_1_DEN_5_TUOI_BI_XOA));
                 lstParam.Add(new OracleParameter("P_TU_1_DEN_5_TUOI_TONG_SO", data.TU_1_DEN_5_TUOI_TONG_SO));
                 lstParam.Add(new OracleParameter("P_PHU_NU_CO_THAI_TRUNG_LAP", data.PHU_NU_CO_THAI_TL));
+                lstParam.Add(new OracleParameter("P_PHU_NU_CO_THAI_TL_DA_XOA", data.PHU_NU_CO_THAI_TL_DA_XOA));
                 lstParam.Add(new OracleParameter("P_PHU_NU_CO_THAI_NGUNG_GOI_TIEM", data.PHU_NU_CO_THAI_NGT));
                 lstParam.Add(new OracleParameter("P_PHU_NU_CO_THAI_BI_XOA", data.PHU_NU_CO_THAI_BI_XOA));
                 lstParam.Add(new OracleParameter("P_PHU_NU_CO_THAI_TONG_SO", data.PHU_NU_CO_THAI_TONG_SO));
+                lstParam.Add(new OracleParameter("P_HINHTHUC", data.HINHTHUC));
                 // SqlQuery is deferred. ToList is what actually sends the INSERT to the database.
                 var lstdata = context.Database.SqlQuery<int>(query, lstParam.ToArray()).ToList();
                 return true;
@@ -552,6 +560,7 @@ namespace Business.CommonBusiness
             if(SearchParam.VUNG_MIEN_ID == 0)
             {
                 hinhThuc = 2;
+                whereCS = " cs.HINHTHUC = :P_HINHTHUC";
             }
             // Kiểm tra khu vực
             if (SearchParam.VUNG_MIEN_ID != 0)
@@ -587,7 +596,7 @@ namespace Business.CommonBusiness
             // Kiểm tra loại xã phường
             if (SearchParam.LOAI_CO_SO != -1)
             {
-                whereCS += " AND d.LOAI_CO_SO = :P_LOAI_CO_SO";
+                whereCS += " AND cs.PHANLOAI = :P_LOAI_CO_SO";
                 wherevl += " AND bc.LOAI_CO_SO = :P_LOAI_CO_SO";
                 lstParams.Add(new OracleParameter("P_LOAI_CO_SO", SearchParam.LOAI_CO_SO));
             }
@@ -912,8 +921,8 @@ namespace Business.CommonBusiness
         {
             string sSelectDoiTuong = string.Empty;
 
-            // The three fragments are written to follow each other in this order. The first begins
-            // with a comma, and the first two end with one. Their comma placement must be kept in
+            // The three fragments are written to follow each other in this order. Each begins
+            // with a comma and none ends with one. Their comma placement must be kept in
             // step when one is changed.
             if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("TRE_DUOI_1_TUOI"))//trẻ < 1 tuổi
             {
@@ -939,12 +948,12 @@ namespace Business.CommonBusiness
                                                      AND months_between(dt.ngay_tao, dt.ngay_sinh) < 12 THEN
                                                     1
                                             END
-                                        ) AS DUOI_1_TUOI_TONG_SO,";
+                                        ) AS DUOI_1_TUOI_TONG_SO";
             }
 
             if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("TRE_TU_1T_5T"))//trẻ từ 1 tuổi - 5 tuổi
             {
-                sSelectDoiTuong += @" COUNT(CASE WHEN trunc(dt.ngay_tao) BETWEEN trunc(TO_DATE(:tu_ngay, 'DD/MM/YYYY')) AND trunc(TO_DATE(:toi_ngay, 'DD/MM/YYYY'))
+                sSelectDoiTuong += @", COUNT(CASE WHEN trunc(dt.ngay_tao) BETWEEN trunc(TO_DATE(:tu_ngay, 'DD/MM/YYYY')) AND trunc(TO_DATE(:toi_ngay, 'DD/MM/YYYY'))
                                                      AND MONTHS_BETWEEN(dt.NGAY_TAO, dt.NGAY_SINH) >= 12 AND MONTHS_BETWEEN(dt.NGAY_TAO, dt.NGAY_SINH) <= 60
                                                      AND dt.ngung_theo_doi = 1 AND dt.IS_ACTIVE = 0 THEN 1 END
                                         ) AS TU_1_DEN_5_TUOI_NGT,
@@ -954,13 +963,13 @@ namespace Business.CommonBusiness
                                         ) AS TU_1_DEN_5_TUOI_BI_XOA,
                                         COUNT( CASE WHEN trunc(dt.ngay_tao) BETWEEN trunc(TO_DATE(:tu_ngay, 'DD/MM/YYYY')) AND trunc(TO_DATE(:toi_ngay, 'DD/MM/YYYY'))
                                                 AND MONTHS_BETWEEN(dt.NGAY_TAO, dt.NGAY_SINH) >= 12 AND MONTHS_BETWEEN(dt.NGAY_TAO, dt.NGAY_SINH) <= 60 THEN 1 END
-                                        ) AS TU_1_DEN_5_TUOI_TONG_SO,";
+                                        ) AS TU_1_DEN_5_TUOI_TONG_SO";
             }
 
             if (!string.IsNullOrEmpty(SearchParam.LOAI_DOI_TUONG) && SearchParam.LOAI_DOI_TUONG.Contains("PHU_NU_CO_THAI"))//phụ nữ có thai
             {
                 sSelectDoiTuong +=
-                    @" COUNT( CASE WHEN trunc(dt.ngay_tao) BETWEEN trunc(TO_DATE(:tu_ngay, 'DD/MM/YYYY')) AND trunc(TO_DATE(:toi_ngay, 'DD/MM/YYYY'))
+                    @", COUNT( CASE WHEN trunc(dt.ngay_tao) BETWEEN trunc(TO_DATE(:tu_ngay, 'DD/MM/YYYY')) AND trunc(TO_DATE(:toi_ngay, 'DD/MM/YYYY'))
                                                 AND TRUNC(lsmt.ngay_sinh_em_be) BETWEEN TRUNC(TO_DATE(:TU_NGAY,'DD/MM/YYYY')) AND TRUNC(TO_DATE(:TOI_NGAY,'DD/MM/YYYY'))
                                                 AND dt.ngung_theo_doi = 1 AND dt.IS_ACTIVE = 0 THEN 1 END
                                         ) AS PHU_NU_CO_THAI_NGT,
