@@ -460,7 +460,7 @@ namespace Business.CommonBusiness
                             left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID
                             left join kho k on gd.kho_nhap = k.kho_id
                             Where gd.is_active = 0 and cs.is_active = 0 
-                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')   Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId )";
+                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')   Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId )";
             }
             else if (SearchParam.CAP_ID == 1)
             {
@@ -471,7 +471,7 @@ namespace Business.CommonBusiness
                             left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID
                             left join kho k on gd.kho_nhap = k.kho_id
                             Where gd.is_active = 0 and cs.is_active = 0 
-                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0 And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')   Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId )";
+                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0 And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')   Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId )";
             }
             else if (SearchParam.CAP_ID == 2)
             {
@@ -485,7 +485,7 @@ namespace Business.CommonBusiness
                             left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID
                             left join kho k on gd.kho_nhap = k.kho_id
                             Where gd.is_active = 0 and cs.is_active = 0 
-                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')  Group by x.xa_id, x.HUYEN_id ) where HUYEN_id =  AllLocation.LocationId )";
+                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY')  Group by x.xa_id, x.HUYEN_id ) where HUYEN_id =  AllLocation.LocationId )";
                 }
                 else
                 {
@@ -497,7 +497,7 @@ namespace Business.CommonBusiness
                             left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID
                             left join kho k on gd.kho_nhap = k.kho_id
                             Where x.huyen_id = AllLocation.LocationId and gd.is_active = 0 and cs.is_active = 0 
-                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY') ) ";
+                            And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0  And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY') ) ";
                 }
             }
             else if (SearchParam.CAP_ID == 3)
@@ -510,7 +510,7 @@ namespace Business.CommonBusiness
                             left join kho k on gd.kho_nhap = k.kho_id
                             Where x.Xa_id = AllLocation.LocationId and gd.is_active = 0 and cs.is_active = 0 
                             And gd.loai_giao_dich = " + type2 + @" and k.is_active = 0 
-                            And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY') ) ";
+                            And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type.ToString() + @", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type.ToString() + @", 'DD/MM/YYYY') ) ";
             }
 
             return select;
