@@ -104,8 +104,8 @@ namespace Business.CommonBusiness
         /// <summary>
         /// Builds an OR of per-antigen dose conditions. Dose n must be given at an age from
         /// (n+1)*30 up to under (n+2)*30 days; for example, dose 2 gives an age range of 90 to
-        /// under 120 days. Antigens with any other id are skipped, but they still add an OR if they
-        /// are not first, leaving an empty term. The date arguments are unused.
+        /// under 120 days. Antigens with any other id are skipped and add no term. The date
+        /// arguments are unused.
         /// </summary>
         public string DieuKienTimKiemTheoVacxin(List<KHANG_NGUYEN_INFO> dsVacxin, DateTime tuNgay, DateTime toiNgay)
         {
@@ -114,10 +114,12 @@ namespace Business.CommonBusiness
             {
                 for (int i = 0; i < dsVacxin.Count; i++)
                 {
-                    if (i > 0)
+                    int doDaiTruoc = builder.Length;
+                    if (builder.Length > 0)
                     {
                         builder.Append(" OR ");
                     }
+                    int doDaiSauOr = builder.Length;
                     if (dsVacxin[i].KHANG_NGUYEN_ID == 5 || dsVacxin[i].KHANG_NGUYEN_ID == 290 || dsVacxin[i].KHANG_NGUYEN_ID == 291
                         || dsVacxin[i].KHANG_NGUYEN_ID == 2 || dsVacxin[i].KHANG_NGUYEN_ID == 172)
                     {
@@ -177,6 +179,10 @@ namespace Business.CommonBusiness
                                                 dsVacxin[i].LAN_TIEM,
                                                 1 * 30,
                                                 0 * 30);
+                    }
+                    if (builder.Length == doDaiSauOr)
+                    {
+                        builder.Length = doDaiTruoc;
                     }
                 }
             }
