@@ -198,7 +198,7 @@ namespace Business.CommonBusiness
                 ON dt.THON_AP_DANG_KY_ID = ta.THON_AP_ID
                 WHERE dt.IS_ACTIVE       = 0
                 AND lst.IS_ACTIVE        = 0
-                AND dt.ngay_sinh between TO_DATE(:p_tu_ngay,'DD/MM/YYYY') AND (TO_DATE(:p_den_ngay,'DD/MM/YYYY') + 1)
+                AND dt.ngay_sinh >= TO_DATE(:p_tu_ngay,'DD/MM/YYYY') AND dt.ngay_sinh < (TO_DATE(:p_den_ngay,'DD/MM/YYYY') + 1)
                 AND lst.TRANG_THAI_MUI_TIEM = 2
                 ";
 
