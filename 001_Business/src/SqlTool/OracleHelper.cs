@@ -85,6 +85,7 @@ namespace SqlTool
             if (trans != null)
             {
                 trans.Commit();
+                trans = null;
             }
            
 
@@ -100,6 +101,7 @@ namespace SqlTool
             if (trans != null)
             {
                 trans.Commit();
+                trans = null;
             }
         }
 
@@ -112,6 +114,7 @@ namespace SqlTool
             if (trans != null)
             {
                 trans.Rollback();
+                trans = null;
             }
             _conn.Close();
         }
@@ -125,6 +128,7 @@ namespace SqlTool
             if (trans != null)
             {
                 trans.Rollback();
+                trans = null;
             }
         }
         public bool ExecuteSqlBatch(string mySql, List<OracleParameter> commandParameters, int batchSize)
