@@ -6,18 +6,19 @@ using System.Data.Entity.Spatial;
 namespace Model.TCMR
 {
     /// <summary>
-    /// The key is DAI_LY_ID alone, so the model allows only one value row per agent even though
-    /// ATTRIBUTE_ID varies.
+    /// The key is DAI_LY_ID together with ATTRIBUTE_ID, so the model allows one value row per
+    /// attribute for each agent.
     /// </summary>
     [Table("CAU_HINH_DAI_LY_VALUE", Schema = "TCMR")]
     public class CAU_HINH_DAI_LY_VALUE
     {
-        [Key]
+        [Key, Column(Order = 0)]
         public decimal DAI_LY_ID { get; set; }
         /// <summary>
         /// A string here, while CAU_HINH_DAI_LY_ATTRIBUTE.ATTRIBUTE_ID is decimal, so joins need
         /// conversion.
         /// </summary>
+        [Key, Column(Order = 1)]
         public string ATTRIBUTE_ID { get; set; }
         /// <summary>
         /// Only one of the typed value columns is expected to be filled, chosen by the attribute's
