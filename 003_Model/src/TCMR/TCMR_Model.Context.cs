@@ -41,6 +41,7 @@ namespace Model.TCMR
         public static string GetConnString(string entitiesName = "Entities")
         {
             // A cached null is treated as a miss and resolved again.
+            lock (CnnStr)
             if (CnnStr.ContainsKey(entitiesName) && CnnStr[entitiesName] != null)
                 return CnnStr[entitiesName];
             else
