@@ -143,9 +143,12 @@ namespace NiisApiGateway.Controllers
                 TokenType = result.TokenType,
             };
             resultData.Data = data;
-            // Dereferences user.co_so, so this line depends on the account having a facility; the
-            // login history is written only after the token is built.
-            Get<LichSuDangNhapBusiness>().ThemMoiLichSuDangNhapNew(userLogin.usr, (int)user.co_so.co_so_id);
+            // The login history needs a facility id, so it is written only for accounts with a
+            // facility; it is written only after the token is built.
+            if (user.co_so != null)
+            {
+                Get<LichSuDangNhapBusiness>().ThemMoiLichSuDangNhapNew(userLogin.usr, (int)user.co_so.co_so_id);
+            }
 
             return resultData;
         }
