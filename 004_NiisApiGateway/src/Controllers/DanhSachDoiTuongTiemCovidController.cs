@@ -20,7 +20,6 @@ namespace NiisApiGateway.Controllers
     {
         [Route("ds_doi_tuong_tiem_covid")]
         [HttpGet]
-        [AllowAnonymous]
         [Authorize]
         public async Task<HttpResponseMessage> getDSDTTiemCovid()
         {
