@@ -126,6 +126,8 @@ namespace NiisApiGateway.Controllers
             // This keeps only antigens with IS_ACTIVE equal to 0 and the requested id.
             // FirstOrDefault yields null when no antigen matches.
             KHANGNGUYEN khang_nguyen = knBus.All.Where(k => k.IS_ACTIVE == 0 && k.KHANGNGUYEN_ID == khang_nguyen_id).FirstOrDefault();
+            if (khang_nguyen == null)
+                return InitialResponse(500, NiisResources.ERROR_SERVER, null, HttpStatusCode.OK);
             List<BieuDoTiemChungKhangNguyenOutput> _output = new List<BieuDoTiemChungKhangNguyenOutput>();
             Random rd = new Random();
             foreach (var item in _hList)
@@ -193,7 +195,7 @@ namespace NiisApiGateway.Controllers
                 _bieudo.TCCD = rd.Next(10, 120);
                 // The upper bound grows with the span of months. For example, months 3 to 5 give
                 // an upper bound of 120 * 2 = 240.
-                _bieudo.TongSoDoiTuong = rd.Next(_bieudo.TCCD, 120 * (denngayMonth - tungayMonth));
+                _bieudo.TongSoDoiTuong = rd.Next(_bieudo.TCCD, Math.Max(_bieudo.TCCD, 120 * (denngayMonth - tungayMonth)));
                 _output.Add(_bieudo);
             }
             return InitialResponse(100, NiisResources.SUCCESS, _output, HttpStatusCode.OK);
@@ -228,6 +230,8 @@ namespace NiisApiGateway.Controllers
             }
             KhangnguyenBusiness knBus = Get<KhangnguyenBusiness>();
             KHANGNGUYEN khang_nguyen = knBus.All.Where(k => k.IS_ACTIVE == 0 && k.KHANGNGUYEN_ID == khang_nguyen_id).FirstOrDefault();
+            if (khang_nguyen == null)
+                return InitialResponse(500, NiisResources.ERROR_SERVER, null, HttpStatusCode.OK);
             HuyenBusiness _hBus = Get<HuyenBusiness>();
             // Take keeps the first `top` districts in the order GetHuyenByTinhId returns them. A
             // value of zero or less yields an empty list.
@@ -294,6 +298,8 @@ namespace NiisApiGateway.Controllers
                 // The id is matched against the rows already loaded, so there is no query per
                 // item.
                 KHANGNGUYEN kh = _khList.Where(k => k.KHANGNGUYEN_ID == ds_khang_nguyen[i]).FirstOrDefault();
+                if (kh == null || ds_thu_tu_mui_tiem == null || i >= ds_thu_tu_mui_tiem.Length)
+                    return InitialResponse(500, NiisResources.ERROR_SERVER, null, HttpStatusCode.OK);
                 BieuDoTiemKhangNguyenLoaiHinhDichVuOutput _item = new BieuDoTiemKhangNguyenLoaiHinhDichVuOutput()
                 {
                     KHANG_NGUYEN_ID = kh.KHANGNGUYEN_ID,
@@ -362,13 +368,13 @@ namespace NiisApiGateway.Controllers
                 if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap != (int)CommonConstants.DiaDiemHanhChinh.Huyen && data.cap != (int)CommonConstants.DiaDiemHanhChinh.Xa)
                     return InitialResponse(500, NiisResources.ERROR_NOT_AUTHORIZED, null, HttpStatusCode.OK);
                 // The requested commune must belong to the facility's own district.
-                if (data.cap == (int)CommonConstants.DiaDiemHanhChinh.Xa)
+                if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap == (int)CommonConstants.DiaDiemHanhChinh.Xa)
                 {
                     var _xa = _xaBus.GetXaByGSOID(data.diaBanID);
                     if (cosotiemchung.HUYEN_ID != _xa.HUYEN_ID)
                         return InitialResponse(500, NiisResources.ERROR_NOT_AUTHORIZED, null, HttpStatusCode.OK);
                 }
-                if (data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
+                if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
                 {
                     var _huyen = _huyenBus.GetHuyenByGSOID(data.diaBanID);
                     if (cosotiemchung.HUYEN_ID != _huyen.HUYEN_ID)
@@ -378,7 +384,7 @@ namespace NiisApiGateway.Controllers
                 // checked next.
                 if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Xa && data.cap != (int)CommonConstants.DiaDiemHanhChinh.Xa)
                     return InitialResponse(500, NiisResources.ERROR_NOT_AUTHORIZED, null, HttpStatusCode.OK);
-                if (data.cap == (int)CommonConstants.DiaDiemHanhChinh.Xa)
+                if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Xa && data.cap == (int)CommonConstants.DiaDiemHanhChinh.Xa)
                 {
                     var _xa = _xaBus.GetXaByGSOID(data.diaBanID);
                     if (cosotiemchung.XA_ID != _xa.XA_ID)
@@ -510,7 +516,7 @@ namespace NiisApiGateway.Controllers
                 // to its own.
                 if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap != (int)CommonConstants.DiaDiemHanhChinh.Huyen)
                     return InitialResponse(500, NiisResources.ERROR_NOT_AUTHORIZED, null, HttpStatusCode.OK);
-                if (data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
+                if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
                 {
                     var _huyen = _huyenBus.GetHuyenByGSOID(data.diaBanID);
                     if (cosotiemchung.HUYEN_ID != _huyen.HUYEN_ID)
