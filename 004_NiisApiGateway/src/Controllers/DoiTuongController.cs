@@ -803,6 +803,10 @@ namespace NiisApiGateway.Controllers
                         dsDoiTuong = niisDoiTuongBusiness.TimKiemElastic(searchBO, userId);
                     }
                 }
+                else
+                {
+                    dsDoiTuong = niisDoiTuongBusiness.TimKiemElastic(searchBO, userId);
+                }
                 #endregion
 
                 return InitialResponse(100, NiisResources.SUCCESS, dsDoiTuong, HttpStatusCode.OK);
@@ -1028,7 +1032,8 @@ namespace NiisApiGateway.Controllers
             }
             catch (Exception e)
             {
-                return InitialResponse(500, NiisResources.ERROR_SERVER, e, HttpStatusCode.OK);
+                log.Error(e);
+                return InitialResponse(500, NiisResources.ERROR_SERVER, null, HttpStatusCode.OK);
             }
         }
         #endregion
@@ -1200,7 +1205,7 @@ namespace NiisApiGateway.Controllers
                     lstMessages.Add("Trường tên vacxin không tồn tại trong hệ thống.");
                     isValid = false;
                 }
-                else if (!csTiemChung.ContainsKey(doiTuong.MA_COSO_DUYET.ToUpper().Trim()))
+                else if (!csTiemChung.ContainsKey((doiTuong.MA_COSO_DUYET ?? string.Empty).ToUpper().Trim()))
                 {
                     lstMessages.Add("Trường mã cơ sở duyệt không tồn tại trong hệ thống.");
                     isValid = false;
