@@ -246,7 +246,7 @@ namespace NiisApiGateway.Controllers
                 var doiTuongBusiness = Get<NiisDoiTuongBusiness>();
                 var keHoachTiemBusiness = Get<NiisKeHoachTiemBusiness>();
                 var ruleSoCmnd = new Regex(@"\d{15,}");
-                var matchSoCmnd = ruleSoCmnd.Match(input.TuKhoa);
+                var matchSoCmnd = ruleSoCmnd.Match(input.TuKhoa ?? string.Empty);
                 if (matchSoCmnd.Success)
                 {
                     dsDoiTuong.DataList = await doiTuongBusiness.TimKiem(searchBO, userId);
