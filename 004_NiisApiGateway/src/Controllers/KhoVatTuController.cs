@@ -134,7 +134,7 @@ namespace NiisApiGateway.Controllers
                     return InitialResponse(500, NiisResources.INVENTORY_FROM_DATE_SHOULD_BE_LESS_THAN_TO_DATE, null, HttpStatusCode.OK);
                 }
             }
-            else
+            else if (string.IsNullOrEmpty(input.TuNgay) && string.IsNullOrEmpty(input.ToiNgay))
             {
                 return InitialResponse(500, NiisResources.INVENTORY_ONE_OF_FROM_DATE_OR_TO_DATE_IS_REQUIRED, null, HttpStatusCode.OK);
             }
@@ -202,7 +202,7 @@ namespace NiisApiGateway.Controllers
                     return InitialResponse(500, NiisResources.INVENTORY_FROM_DATE_SHOULD_BE_LESS_THAN_TO_DATE, null, HttpStatusCode.OK);
                 }
             }
-            else
+            else if (string.IsNullOrEmpty(input.TuNgay) && string.IsNullOrEmpty(input.ToiNgay))
             {
                 return InitialResponse(500, NiisResources.INVENTORY_ONE_OF_FROM_DATE_OR_TO_DATE_IS_REQUIRED, null, HttpStatusCode.OK);
             }
