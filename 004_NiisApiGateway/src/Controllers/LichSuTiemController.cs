@@ -202,7 +202,9 @@ namespace NiisApiGateway.Controllers
             {
                 return InitialResponse(500, NiisResources.PARAM_INVALID, null, HttpStatusCode.OK);
             }
-            if (!KiemTraTinhHopLichSuTiem(lichSuTiem, out List<string> messages))
+            KiemTraTinhHopLichSuTiem(lichSuTiem, out List<string> messages);
+            messages.Remove(NiisResources.IMMUNIZATION_RECORD_COVID_VACCINE_IS_NOT_ALLOWED);
+            if (messages.Count > 0)
             {
                 return InitialResponse(500, NiisResources.PARAM_INVALID, messages, HttpStatusCode.OK);
             }
