@@ -36,7 +36,8 @@ namespace NiisApiGateway.Controllers
                 if (khamSangLoc.examinationDate != null)
                 {
                     DateTime clinicalDate;
-                    DateTime.TryParseExact(khamSangLoc.examinationDate, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out clinicalDate);
+                    if (!DateTime.TryParseExact(khamSangLoc.examinationDate, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out clinicalDate))
+                        return Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Invalid examination date format.");
 
                     var DOI_TUONG_ID = dSDoiTuongTiemCovidBusiness.GetDoiTuongCovidID(khamSangLoc.personalId);
                     var TRANG_THAI_TIEM = dSDoiTuongTiemCovidBusiness.GetTrangThaiTiem(DOI_TUONG_ID, khamSangLoc.planIdTC);
@@ -86,8 +87,9 @@ namespace NiisApiGateway.Controllers
             }
             catch (Exception)
             {
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "The screening result could not be recorded.");
             }
-            return null;
+            return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "The screening result was not recorded.");
 
         }
 
@@ -200,7 +202,7 @@ namespace NiisApiGateway.Controllers
                 nguoiDung.co_so.cap_co_so = dmCSTC.HINHTHUC;
             }
 
-            if (dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE
+            if (dmCSTC != null && dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE
             {
                 if (dmCSTC.HINHTHUC == 2)    //Tỉnh
                 {
