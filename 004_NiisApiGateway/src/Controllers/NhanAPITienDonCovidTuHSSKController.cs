@@ -37,12 +37,14 @@ namespace NiisApiGateway.Controllers
                 if (tiepDon.NGAY_TIEP_DON != null && tiepDon.HSSK_ID != 0 && tiepDon.CAN_BO_TIEP_DON != 0 && tiepDon.KE_HOACH_TIEM_ID != 0)
                 {
                     var doiTuongId = dsDoiTuongTiemCovidBusiness.GetDoiTuongCovidID(tiepDon.HSSK_ID);
-                    // If the date string does not match exactly, TryParseExact leaves
-                    // convertedDate as DateTime.MinValue and the record is still written with it.
-                    // An example that matches is "05/08/2021 14:30".
+                    // If the date string does not match exactly, nothing is written and an error
+                    // is returned. An example that matches is "05/08/2021 14:30".
                     DateTime convertedDate;
-                    DateTime.TryParseExact(tiepDon.NGAY_TIEP_DON, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture,
-                        DateTimeStyles.None, out convertedDate);
+                    if (!DateTime.TryParseExact(tiepDon.NGAY_TIEP_DON, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture,
+                        DateTimeStyles.None, out convertedDate))
+                    {
+                        return InitialResponse(500, "Sai định dạng trường: ngay_tiep_don", null, HttpStatusCode.OK);
+                    }
                     // An existing check-in for the same plan and person is updated in place rather
                     // than duplicated, so a repeated call only refreshes the staff ID and time.
                     var tiepDonBo = dsDoiTuongTiemCovidBusiness.KiemTraDoiTuongDaTiepDon(tiepDon.KE_HOACH_TIEM_ID, doiTuongId);
