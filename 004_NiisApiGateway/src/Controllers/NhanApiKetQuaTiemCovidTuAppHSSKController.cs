@@ -184,7 +184,7 @@ namespace NiisApiGateway.Controllers
                 nguoiDung.co_so.cap_co_so = dmCSTC.HINHTHUC;
             }
 
-            if (dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE
+            if (dmCSTC != null && dmCSTC.PHANLOAI == 0)   //Là cơ sở Cha -> trả IMR_GEO_CODE
             {
                 if (dmCSTC.HINHTHUC == 2)    //Tỉnh
                 {
