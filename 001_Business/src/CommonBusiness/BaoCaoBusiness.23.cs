@@ -478,11 +478,17 @@ namespace Business.CommonBusiness
                              AND v.loai_vat_tu_id = 1
                 ";
                 // With a single facility selected, doses are limited to that facility's
-                // injections. Otherwise this part is not filtered by area.
+                // injections. Otherwise they are limited to the facilities in CS_TEMP_ALL.
                 if (SearchParam.CO_SO_ID > 0)
                 {
                     sql += @"
                              and l.CO_SO_ID = :P_COSO_ID
+                         ";
+                }
+                else
+                {
+                    sql += @"
+                             and l.CO_SO_ID IN (SELECT COSO_ID FROM CS_TEMP_ALL)
                          ";
                 }
 
