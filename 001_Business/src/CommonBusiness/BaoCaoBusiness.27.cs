@@ -16,13 +16,13 @@ namespace Business.CommonBusiness
         public List<TCTEMau02TCMR> LayDuLieuBaoCao_02TCMR_02_New(BaoCaoSearchBO SearchParam)
         {
             string cs_temp = "";
-            // CAP_ID 4 lists each active facility of the commune, all carrying the commune ID, so
-            // the commune's facilities collapse into a single report row.
+            // CAP_ID 4 lists each active facility of the commune under its own facility ID, so
+            // each facility keeps its own figures in dt_1t.
             if (SearchParam.CAP_ID == 4)
             {
                 cs_temp = @"SELECT COSO_ID,
                                 TENCOSO,   
-                                XA_ID ID
+                                COSO_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
                               AND COSOTIEMCHUNG.XA_ID = :P_XA_ID";

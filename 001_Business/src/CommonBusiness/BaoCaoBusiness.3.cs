@@ -34,7 +34,7 @@ namespace Business.CommonBusiness
             {
                 strCoSoQuery = @"SELECT COSO_ID,
                                 TENCOSO,   TINH_ID, HUYEN_ID,
-                                XA_ID ID, XA_ID,
+                                COSO_ID ID, XA_ID,
                                 phanloai
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0

@@ -42,7 +42,7 @@ namespace Business.CommonBusiness
                 // alongside the district filter.
                 filter_coSo = @"SELECT COSO_ID,
                                 TENCOSO,   
-                                XA_ID ID
+                                COSO_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
                               AND HUYEN_ID    = :P_HUYEN_ID

@@ -15,7 +15,7 @@ namespace Business.CommonBusiness
         {
             string sLocTheoDiaBan = "", sBaoCao = "";
             // CAP_ID picks the level at which rows are grouped. At 4, each row is a facility in
-            // the commune, with ID = XA_ID. At 3, each row is a commune in the district, limited
+            // the commune, with ID = COSO_ID. At 3, each row is a commune in the district, limited
             // to PHANLOAI 0 and HINHTHUC 4. At 2, each row is a district in the province. At 1,
             // each row is a province in the region. At 0, each row is any active province. Each
             // level binds only the parameters its own SQL names.
@@ -23,7 +23,7 @@ namespace Business.CommonBusiness
             {
                 sLocTheoDiaBan = @"SELECT COSO_ID,
                                 TENCOSO,   
-                                XA_ID ID
+                                COSO_ID ID
                               FROM COSOTIEMCHUNG
                               WHERE IS_ACTIVE =0
                               AND COSOTIEMCHUNG.XA_ID = :P_XA_ID";
