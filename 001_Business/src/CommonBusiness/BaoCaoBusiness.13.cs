@@ -262,6 +262,8 @@ namespace Business.CommonBusiness
                 sqlParams.Add(new OracleParameter("PARENTID", this.BuildQueryGetParentId(SearchParam)));//STT Vùng miền -> Id nếu ch?n c?p c? th?
             sqlParams.Add(new OracleParameter("TU_NGAY1", SearchParam.TU_NGAY));
             sqlParams.Add(new OracleParameter("TU_NGAY2", SearchParam.TU_NGAY));
+            if (SearchParam.CAP_ID > 0)
+                sqlParams.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
 
             return this.context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(queryDataCanhBao, sqlParams.ToArray()).ToList();
         }
@@ -311,6 +313,8 @@ namespace Business.CommonBusiness
 
             sqlParams.Add(new OracleParameter("TU_NGAY2", SearchParam.TU_NGAY));
             sqlParams.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+                sqlParams.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
 
             return this.context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(queryDataCanhBao, sqlParams.ToArray()).ToList();
         }
@@ -343,6 +347,8 @@ namespace Business.CommonBusiness
             //Tham số nếu chọn Cấp cụ thể
             if (SearchParam.CAP_ID > 0)
                 sqlParams.Add(new OracleParameter("PARENTID", this.BuildQueryGetParentId(SearchParam)));//STT Vùng miền -> Id nếu ch?n c?p c? th?
+            if (SearchParam.CAP_ID > 0)
+                sqlParams.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
 
             List<BaoCaoSoDoiTuongBO> result = new List<BaoCaoSoDoiTuongBO>();
             try

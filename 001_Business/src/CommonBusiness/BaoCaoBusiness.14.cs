@@ -107,6 +107,10 @@ namespace Business.CommonBusiness
             // TO_DATE using that mask.
             para.Add(new OracleParameter("TU_NGAY1", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TOI_NGAY1", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                para.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
+            }
 
 
             return context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(strQuery, para.ToArray()).ToList();
@@ -155,6 +159,10 @@ namespace Business.CommonBusiness
             para.Add(new OracleParameter("TOI_NGAY1", SearchParam.TOI_NGAY));
             para.Add(new OracleParameter("TU_NGAY2", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                para.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
+            }
 
 
             return context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(strQuery, para.ToArray()).ToList();
@@ -208,6 +216,10 @@ namespace Business.CommonBusiness
             para.Add(new OracleParameter("TU_NGAY2", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TU_NGAY1", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                para.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
+            }
 
 
             return context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(strQuery, para.ToArray()).ToList();
@@ -245,6 +257,10 @@ namespace Business.CommonBusiness
                 para.Add(new OracleParameter("PARENTID", this.BuildQueryGetParentId(SearchParam)));
             }
             para.Add(new OracleParameter("YEAR", SearchParam.YEAR));
+            if (SearchParam.CAP_ID > 0)
+            {
+                para.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
+            }
 
 
             return context.Database.SqlQuery<BaoCaoSoDoiTuongBO>(strQuery, para.ToArray()).ToList();
@@ -295,6 +311,10 @@ namespace Business.CommonBusiness
             para.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             para.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             para.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                para.Add(new OracleParameter("PARENTID2", this.BuildQueryGetParentId(SearchParam)));
+            }
 
             return context.Database.SqlQuery<TCTEBVUVSS>(strQuery, para.ToArray()).ToList();
         }

@@ -48,6 +48,10 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY2", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTEBVUVSS>(query, parameters.ToArray()).ToList();
 
             return results;
@@ -90,6 +94,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTEPUST>(query, parameters.ToArray()).ToList();
 
             return results;
@@ -129,6 +137,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTEPUST>(query, parameters.ToArray()).ToList();
 
             return results;
@@ -164,6 +176,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTETCDD>(query, parameters.ToArray()).ToList();
 
             return results;
@@ -196,6 +212,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTETCDD>(query, parameters.ToArray()).ToList();
 
             return results;
@@ -232,6 +252,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             var results = context.Database.SqlQuery<TCTEMau02TCMR>(query, parameters.ToArray()).ToList();
             return results;
         }

@@ -92,6 +92,10 @@ namespace Business.CommonBusiness
             // TOI_NGAY is passed as given and parsed by TO_DATE with 'DD/MM/YYYY', so it must
             // already be in that form.
             sqlParams.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                sqlParams.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             
             return context.Database.SqlQuery<TCTEMau02TCMR>(sQuery, sqlParams.ToArray()).ToList();
         }
@@ -219,6 +223,10 @@ namespace Business.CommonBusiness
             }
             sqlParams.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             sqlParams.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                sqlParams.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             
             return context.Database.SqlQuery<TCTEDuoi1Tuoi>(sQuery, sqlParams.ToArray()).ToList();
         }

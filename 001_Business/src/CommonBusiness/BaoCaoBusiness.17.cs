@@ -210,6 +210,7 @@ namespace Business.CommonBusiness
             if (SearchParam.CAP_ID > 0) ListParam.Add(new OracleParameter("PARENTID", BuildQueryGetParentId(SearchParam)));
             ListParam.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             ListParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0) ListParam.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
 
             return context.Database.SqlQuery<TCTEDuoi1Tuoi>(strQuery, ListParam.ToArray()).ToList();
 
@@ -253,6 +254,7 @@ namespace Business.CommonBusiness
 
             ListParam.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             ListParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0) ListParam.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
             List<TCTETren1Tuoi> ret = new List<TCTETren1Tuoi>();
             try
             {
@@ -359,8 +361,8 @@ namespace Business.CommonBusiness
             strQuery += @") DATA2  ON DATA2.LocationId=AllLocation.LocationId ";
 
             List<OracleParameter> ListParam = new List<OracleParameter>();
-            // PARENTID must stay first, then the birth dates, then TU_NGAY and TOI_NGAY, matching
-            // the order the placeholders appear in the text.
+            // PARENTID must stay first, then the birth dates, then TU_NGAY and TOI_NGAY, then
+            // PARENTID2, matching the order the placeholders appear in the text.
             if (SearchParam.CAP_ID > 0) ListParam.Add(new OracleParameter("PARENTID", BuildQueryGetParentId(SearchParam)));
 
             ListParam.Add(new OracleParameter("NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
@@ -370,6 +372,7 @@ namespace Business.CommonBusiness
                 ListParam.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
                 ListParam.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             }
+            if (SearchParam.CAP_ID > 0) ListParam.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
             return context.Database.SqlQuery<TCTETren1Tuoi>(strQuery, ListParam.ToArray()).ToList();
 
             #endregion

@@ -64,11 +64,16 @@ namespace Business.CommonBusiness
 
 
             // ODP.NET binds by position unless BindByName is set, so the order here must follow
-            // the order of the placeholders in sql: PARENTID first, then :YEAR, then :TOI_NGAY.
+            // the order of the placeholders in sql: PARENTID first, then :YEAR, then :TOI_NGAY,
+            // then PARENTID2 for the location filter.
             lstParams.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             // TOI_NGAY is a string parsed by TO_DATE with the pattern DD/MM/YYYY, so it must use
             // that layout.
             lstParams.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                lstParams.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             
             //GetData
             List<TCTETren1Tuoi> lstReturn = context.Database.SqlQuery<TCTETren1Tuoi>(sql, lstParams.ToArray()).ToList();   
@@ -130,6 +135,10 @@ namespace Business.CommonBusiness
 
             lstParams.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             lstParams.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                lstParams.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             
             //GetData
             return context.Database.SqlQuery<TCTETren1Tuoi>(sql, lstParams.ToArray()).ToList();

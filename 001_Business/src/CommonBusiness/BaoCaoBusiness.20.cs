@@ -94,6 +94,10 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TU_NGAY1", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             #endregion
     
             return context.Database.SqlQuery<BaoCaoTiemVXUVvaTinhHinhBenhUVSS>(sql, parameters.ToArray()).ToList();
@@ -236,10 +240,15 @@ namespace Business.CommonBusiness
             {
                 parameters.Add(new OracleParameter("PARENTID", BuildQueryGetParentId(SearchParam)));
             }
-            // The order PARENTID, TU_NGAY1, YEAR, TOI_NGAY follows the placeholders in the text.
+            // The order PARENTID, TU_NGAY1, YEAR, TOI_NGAY, PARENTID2 follows the placeholders in
+            // the text.
             parameters.Add(new OracleParameter("TU_NGAY1", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("YEAR", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             #endregion
 
             return context.Database.SqlQuery<BaoCaoTiemVXUVvaTinhHinhBenhUVSS>(sql, parameters.ToArray()).ToList();

@@ -583,6 +583,10 @@ namespace Business.CommonBusiness
             prms.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             prms.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             prms.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            if (SearchParam.CAP_ID > 0)
+            {
+                prms.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
             // Parameters go through Entity Framework as OracleParameter objects. The name keys
             // here must match the :TU_NGAY, :TOI_NGAY and :P_NAM placeholders above.
             return context.Database.SqlQuery<TCTETCDD>(sSQL, prms.ToArray()).ToList();

@@ -65,12 +65,16 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
 
             #endregion
             // PARENTID is added only when CAP_ID is above 0, so the location builders are expected
             // to emit the :PARENTID placeholder only in that case. The list is filled in the order
-            // the placeholders appear in the text: PARENTID, TU_NGAY, TOI_NGAY, P_NAM.
+            // the placeholders appear in the text: PARENTID, TU_NGAY, TOI_NGAY, P_NAM, PARENTID2.
             return context.Database.SqlQuery<TCTETCDD>(cauTruyVan, parameters.ToArray()).ToList();
         }
 
@@ -130,6 +134,10 @@ namespace Business.CommonBusiness
                 // later.
                 cauTruyVan += "  AND EXTRACT (YEAR FROM c.NGAY_SINH) >= :P_NAM - 1 ";
                 parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            }
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
             }
             cauTruyVan += " AND NVL(c.NGUNG_THEO_DOI,0) = 0  AND c.XA_DANG_KY_ID= ";
             cauTruyVan += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
@@ -294,6 +302,10 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
             parameters.Add(new OracleParameter("TOI_NGAY_2", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
             #endregion
             return context.Database.SqlQuery<TCTEIPV>(cauTruyVan, parameters.ToArray()).ToList();
@@ -371,6 +383,10 @@ namespace Business.CommonBusiness
             else
             {
                 parameters.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            }
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
             }
 
             #endregion

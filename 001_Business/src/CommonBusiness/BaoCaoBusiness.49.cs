@@ -58,6 +58,10 @@ namespace Business.CommonBusiness
             // 2024-12-31.
             parameters.Add(new OracleParameter("Year_1", SearchParam.YEAR - 1));
             parameters.Add(new OracleParameter("Year_2", SearchParam.YEAR + 1));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
             return context.Database.SqlQuery<TCTETCDD>(sql, parameters.ToArray()).ToList<TCTETCDD>();
         }
@@ -96,6 +100,10 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
             parameters.Add(new OracleParameter("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
             return context.Database.SqlQuery<TCTETCDD>(sql, parameters.ToArray()).ToList<TCTETCDD>();
         }
@@ -130,6 +138,10 @@ namespace Business.CommonBusiness
             }
             parameters.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
             return context.Database.SqlQuery<TCTEIPV>(sql, parameters.ToArray()).ToList<TCTEIPV>();
         }
@@ -168,6 +180,10 @@ namespace Business.CommonBusiness
             parameters.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             parameters.Add(new OracleParameter("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
             parameters.Add(new OracleParameter("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY));
+            if (SearchParam.CAP_ID > 0)
+            {
+                parameters.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
+            }
 
             return context.Database.SqlQuery<TCTEIPV>(sql, parameters.ToArray()).ToList<TCTEIPV>();
         }
