@@ -560,7 +560,7 @@ namespace Business.CommonBusiness
                     + "  AND c.NGAY_TIEM_CHUNG_DAY_DU IS NOT NULL"
                     +  " AND (TRUNC(c.NGAY_TIEM_CHUNG_DAY_DU) BETWEEN TO_DATE(:TU_NGAY,'DD/MM/YYYY') AND TO_DATE(:TOI_NGAY,'DD/MM/YYYY') ) "
                     +" and EXTRACT (YEAR FROM c.NGAY_SINH) >= :P_NAM - 1 "
-                    +" AND TRUNC(c.NGAY_SINH) <= TO_DATE(:TOI_NGAY,'DD/MM/YYYY')"
+                    +" AND TRUNC(c.NGAY_SINH) <= TO_DATE(:TOI_NGAY_2,'DD/MM/YYYY')"
                     + " AND NVL(c.NGUNG_THEO_DOI,0) = 0"
                     + " AND c.tiem_chung_day_du = 1" +
                     "  AND c.XA_DANG_KY_ID= ";
@@ -583,12 +583,13 @@ namespace Business.CommonBusiness
             prms.Add(new OracleParameter("TU_NGAY", SearchParam.TU_NGAY));
             prms.Add(new OracleParameter("TOI_NGAY", SearchParam.TOI_NGAY));
             prms.Add(new OracleParameter("P_NAM", SearchParam.YEAR));
+            prms.Add(new OracleParameter("TOI_NGAY_2", SearchParam.TOI_NGAY));
             if (SearchParam.CAP_ID > 0)
             {
                 prms.Add(new OracleParameter("PARENTID2", BuildQueryGetParentId(SearchParam)));
             }
             // Parameters go through Entity Framework as OracleParameter objects. The name keys
-            // here must match the :TU_NGAY, :TOI_NGAY and :P_NAM placeholders above.
+            // here must match the :TU_NGAY, :TOI_NGAY, :P_NAM and :TOI_NGAY_2 placeholders above.
             return context.Database.SqlQuery<TCTETCDD>(sSQL, prms.ToArray()).ToList();
         }
 
