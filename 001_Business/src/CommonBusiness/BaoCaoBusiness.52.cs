@@ -291,13 +291,14 @@ namespace Business.CommonBusiness
             }
 
             // The first branch maps each child facility to itself. The hierarchical branch adds
-            // active descendants below the children, each keyed to its direct parent id. Duplicate
-            // paths are harmless because doses are counted with COUNT(DISTINCT).
+            // active descendants below the children, each keyed to the child it rolls up to (the
+            // root row's parent id). Duplicate paths are harmless because doses are counted with
+            // COUNT(DISTINCT).
             CS_FILTER += @"), COSO_TEMP_ALL AS
                           ( SELECT DIA_PHUONG_ID COSO_ID, DIA_PHUONG_ID FROM COSO_TEMP
                           UNION ALL
                           SELECT COSO_ID,
-                            COSO_ID_CHA DIA_PHUONG_ID
+                            CONNECT_BY_ROOT COSO_ID_CHA DIA_PHUONG_ID
                           FROM COSOTIEMCHUNG
                           WHERE IS_ACTIVE            = 0
                             CONNECT BY PRIOR COSO_ID = COSO_ID_CHA
