@@ -418,7 +418,7 @@ namespace Business.CommonBusiness
                               NVL(scss.SO_UVSS,0) SO_UVSS,
                               NVL(scss.SO_UVSS_DIEU_TRA,0) SO_UVSS_DIEU_TRA
                             FROM PN_UV_CD p
-                            JOIN PN_UV2P_CD n
+                            LEFT JOIN PN_UV2P_CD n
                             ON p.DIA_PHUONG_ID = n.DIA_PHUONG_ID
                             LEFT JOIN PN_SDT_CD s
                             ON s.DIA_PHUONG_ID = p.DIA_PHUONG_ID
