@@ -284,8 +284,7 @@ namespace Business.CommonBusiness
                 params1.Add("NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY);
             }
             List<TCTEMau03TCMR> list = new List<TCTEMau03TCMR>();
-            // Any failure, including a timeout, is caught and returns an empty list. Callers
-            // cannot tell an error from an area with no data.
+            // Any failure, including a timeout, is written to the console and rethrown.
             try
             {
                 list = Query<TCTEMau03TCMR>(sql, params1, null, true, 30, CommandType.Text).ToList();
@@ -295,7 +294,7 @@ namespace Business.CommonBusiness
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
 
-                return new List<TCTEMau03TCMR>();
+                throw;
             }
 
             return list;

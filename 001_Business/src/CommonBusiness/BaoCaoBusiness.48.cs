@@ -161,6 +161,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listResult;
         }
@@ -227,7 +228,7 @@ namespace Business.CommonBusiness
             var listResult = new List<TCTETCDD>();
             try
             {
-                // Runs the query with a 20-second timeout. Any exception yields an empty list, as
+                // Runs the query with a 20-second timeout. Any exception is logged and rethrown, as
                 // in the overload above.
                 return Query<TCTETCDD>(cauTruyVan, cnn.NIIS_VALUE, parameters, null, true, 20, System.Data.CommandType.Text).ToList();
             }
@@ -236,6 +237,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listResult;
         }
@@ -401,6 +403,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listResult;
         }
@@ -471,7 +474,7 @@ namespace Business.CommonBusiness
             var listResult = new List<TCTEIPV>();
             try
             {
-                // Failures are written to the console and an empty list is returned instead.
+                // Failures are written to the console and rethrown.
                 return Query<TCTEIPV>(cauTruyVan, cnn.NIIS_VALUE, parameters, null, true, 20, System.Data.CommandType.Text).ToList();
             }
             catch (System.Exception ex)
@@ -479,6 +482,7 @@ namespace Business.CommonBusiness
 
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return listResult;
         }

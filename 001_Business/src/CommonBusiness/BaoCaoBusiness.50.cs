@@ -107,14 +107,14 @@ namespace Business.CommonBusiness
             try
             {
                 // Runs with a 20-second command timeout. Any exception, including a timeout, is
-                // written to the console and swallowed, so callers get an empty list rather than
-                // an error.
+                // written to the console and rethrown.
                 data = this.Query<TCTEBVUVSS>(query, param, null, true, 20).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return data;
         }
@@ -162,6 +162,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return data;
         }

@@ -317,13 +317,14 @@ namespace Business.CommonBusiness
             try
             {
                 // The command timeout is 10 seconds. Any exception, including a timeout, is
-                // written to the console and an empty list is returned.
+                // written to the console and rethrown.
                 rs = this.Query<BaoCaoSoDoiTuongBO>(query, parameters, commandTimeout: 10).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
             return rs;

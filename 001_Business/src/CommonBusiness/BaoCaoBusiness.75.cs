@@ -334,8 +334,7 @@ namespace Business.CommonBusiness
             List<BaoCaoSuDungVacXinVatTu> list = new List<BaoCaoSuDungVacXinVatTu>();
 
 
-            // Any failure, timeout or otherwise, is written to the console and an empty list is
-            // returned, so callers cannot tell "no data" from "query failed".
+            // Any failure, timeout or otherwise, is written to the console and rethrown.
             try
             {
                 list = this.Query<BaoCaoSuDungVacXinVatTu>(query, parameters, null, true, null, CommandType.Text).ToList();
@@ -344,6 +343,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             return list;
         }

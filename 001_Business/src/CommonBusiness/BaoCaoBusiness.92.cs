@@ -380,9 +380,7 @@ namespace Business.CommonBusiness
                 // Any exception during the query, timeout or not, ends up here.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                // An empty list is returned on failure, so callers cannot tell a failed query from
-                // a report with no rows.
-                return new List<BaoCaoSuDungVacXinVatTuTungLoai>();
+                throw;
             }
             return listResult;
         }
