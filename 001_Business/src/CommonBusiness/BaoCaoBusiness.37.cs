@@ -102,8 +102,7 @@ namespace Business.CommonBusiness
                 var listVatTu = this.GetBusiness<VatTuBusiness>().GetLoaiVatTu34MoRong().ToList();
                 var khoBusiness = this.GetBusiness<KhoBusiness>();
 
-                // ParseExact throws on any other format. The outer catch then turns that into an
-                // empty result.
+                // ParseExact throws on any other format, and the exception reaches the caller.
                 elasticBO.thangNam = DateTime.ParseExact(SearchParam.THANG_NAM, "MM/yyyy", null);
                 // Last day of the month at midnight. For example, "02/2024" gives thangNam
                 // 2024-02-01 and toiNgay 2024-02-29.
@@ -371,7 +370,7 @@ namespace Business.CommonBusiness
             }
             catch
             {
-                return new List<SoLieuBomKimTiemBO>();
+                throw;
             }
 
 

@@ -149,8 +149,7 @@ namespace Business.CommonBusiness
         public List<SoLieuBomKimTiemBO> LayDuLieuBaoCaoSuDungVacXinElastiscSearch(BaoCaoSearchBO SearchParam)
         {
             // Any exception anywhere, including a bad THANG_NAM or a facility with no warehouse,
-            // makes the whole report come back as an empty list. A failure therefore looks the
-            // same to callers as a month with no data.
+            // is passed on to the caller.
             try
             {
                 var result = new List<SoLieuBomKimTiemBO>();
@@ -264,7 +263,7 @@ namespace Business.CommonBusiness
                 {
                     var ketqua = new SoLieuBomKimTiemBO();
                     // GetKhoByCoSoID must return a warehouse for every listed facility. A null
-                    // here ends in the catch block and empties the whole report.
+                    // here fails the whole report.
                     var itemkho = kho.GetKhoByCoSoID(item.COSO_ID);
                     var danhsach = item.COSO_CON;
                     Console.WriteLine(danhsach);
@@ -585,7 +584,7 @@ namespace Business.CommonBusiness
             }
             catch
             {
-                return new List<SoLieuBomKimTiemBO>();
+                throw;
             }
         }
     }
