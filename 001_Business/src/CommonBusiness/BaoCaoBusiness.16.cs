@@ -39,6 +39,7 @@ namespace Business.CommonBusiness
                 + " AND l.IS_ACTIVE=0"
                 + "  AND dt2.XA_DANG_KY_ID                      = "
                 + BuildQueryWhereLocationsForLichSuTiemNew(SearchParam)
+                + " AND " + (SearchParam.CAP_ID < 2 ? "l.TINH_ID" : SearchParam.CAP_ID == 2 ? "l.HUYEN_ID" : "l.XA_ID") + " = AllLocation.LocationId "
                 + "  AND TRUNC(sysdate)                     - TRUNC(dt2.NGAY_SINH) >= 270 "
                 + "  AND TO_DATE(:NGAY_DAU_NAM,'DD/MM/YYYY') - TRUNC(dt2.NGAY_SINH) <= 365 "
                 + "  ) AS SO_TRE_DUOI_1_TUOI, ";

@@ -178,7 +178,8 @@ namespace Business.CommonBusiness
             string strQuery = @"SELECT AllLocation.TEN_DIA_PHUONG AS TEN_DIA_PHUONG,  (SELECT COUNT(*) FROM DOI_TUONG_2 dt2 " +
                  BuildQueryFromLocationsForLichSuTiem(SearchParam)
               + @"  WHERE dt2.IS_ACTIVE=" + (short)ActiveType.ACTIVE + @" AND l.IS_ACTIVE=" + (short)ActiveType.ACTIVE + @"  AND dt2.XA_DANG_KY_ID                      = "
-              + BuildQueryWhereLocationsForLichSuTiemNew(SearchParam) + @"  AND TRUNC(sysdate)                     - TRUNC(dt2.NGAY_SINH) >= 270 "
+              + BuildQueryWhereLocationsForLichSuTiemNew(SearchParam) + " AND " + (SearchParam.CAP_ID < 2 ? "l.TINH_ID" : SearchParam.CAP_ID == 2 ? "l.HUYEN_ID" : "l.XA_ID") + " = AllLocation.LocationId "
+              + @"  AND TRUNC(sysdate)                     - TRUNC(dt2.NGAY_SINH) >= 270 "
               + @"  AND TO_DATE(:NGAY_DAU_NAM,'DD/MM/YYYY') - TRUNC(dt2.NGAY_SINH) <= 365   ) AS SO_TRE_DUOI_1_TUOI,"
               + @"  0 AS SO_TCDD , 0 AS SO_TIEM_DU_8MUI, 0 AS SO_TRE_DUOC_BAO_VE_UVSS , 0 AS PU_NHE , 0 AS PU_NANG , ";
             strQuery += BuildQuerySelectDataTCTEDuoi1TuoiFromJoin();

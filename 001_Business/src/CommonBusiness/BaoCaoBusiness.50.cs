@@ -310,6 +310,7 @@ namespace Business.CommonBusiness
             query += " AND l.IS_ACTIVE=" + (short)ActiveType.HOAT_DONG + "";
             query += "  AND dt2.XA_DANG_KY_ID                      = ";
             query += BuildQueryWhereLocationsForLichSuTiemNew(SearchParam);
+            query += " AND " + (SearchParam.CAP_ID < 2 ? "l.TINH_ID" : SearchParam.CAP_ID == 2 ? "l.HUYEN_ID" : "l.XA_ID") + " = AllLocation.LocationId ";
             // When YEAR is the current calendar year, the cohort is children born the previous
             // year. Otherwise it is children born in YEAR. For example, with the current year
             // 2024, YEAR 2024 counts births in 2023 and YEAR 2022 counts births in 2022.
