@@ -294,9 +294,9 @@ namespace Business.CommonBusiness
         }
       }
 
-      // COSO_ID is bound only for site-based data with a selected site (CO_SO_ID of 0 or more),
-      // which must match when the helpers reference :COSO_ID.
-      if (SearchParam.LOAI_SO_LIEU == 0 && SearchParam.CO_SO_ID > -1)
+      // COSO_ID is bound only for site-based data with a selected site (CO_SO_ID of 0 or more)
+      // or at level 4, which must match when the helpers reference :COSO_ID.
+      if (SearchParam.LOAI_SO_LIEU == 0 && (SearchParam.CO_SO_ID > -1 || SearchParam.CAP_ID == 4))
       {
         parameters.Add("COSO_ID", SearchParam.CO_SO_ID);
       }
@@ -357,7 +357,7 @@ namespace Business.CommonBusiness
         }
       }
 
-      if (SearchParam.LOAI_SO_LIEU == 0 && SearchParam.CO_SO_ID > -1)
+      if (SearchParam.LOAI_SO_LIEU == 0 && (SearchParam.CO_SO_ID > -1 || SearchParam.CAP_ID == 4))
       {
         parameters.Add("COSO_ID", SearchParam.CO_SO_ID);
       }
@@ -415,7 +415,7 @@ namespace Business.CommonBusiness
         }
       }
 
-      if (SearchParam.LOAI_SO_LIEU == 0 && SearchParam.CO_SO_ID > -1)
+      if (SearchParam.LOAI_SO_LIEU == 0 && (SearchParam.CO_SO_ID > -1 || SearchParam.CAP_ID == 4))
       {
         parameters.Add("COSO_ID", SearchParam.CO_SO_ID);
       }
@@ -482,7 +482,7 @@ namespace Business.CommonBusiness
         }
       }
 
-      if (SearchParam.LOAI_SO_LIEU == 0 && SearchParam.CO_SO_ID > -1)
+      if (SearchParam.LOAI_SO_LIEU == 0 && (SearchParam.CO_SO_ID > -1 || SearchParam.CAP_ID == 4))
       {
         parameters.Add("COSO_ID", SearchParam.CO_SO_ID);
       }
