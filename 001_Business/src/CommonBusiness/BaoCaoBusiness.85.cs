@@ -433,12 +433,12 @@ namespace Business.CommonBusiness
 	            }
 	            return data;
 	        }
-	        catch (Exception)
+	        catch (Exception ex)
 	        {
 	            // Any failure, whether in building the SQL, the database call or the mapping,
-	            // yields an empty list. Callers cannot tell an error apart from a scope with no
-	            // children.
-	            return new List<DSTRETIEMCHUNGTAIBENHVIEN>();
+	            // is logged and passed on to the caller.
+	            log4net.LogManager.GetLogger(typeof(BaoCaoBusiness)).Error("LayDSDoiTuongTiemPhongSinhThemNgaySinh failed", ex);
+	            throw;
 	        }
 	    }
 	}

@@ -339,8 +339,8 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-
-                return new List<DSTRETIEMCHUNGTAIBENHVIEN>();
+                log4net.LogManager.GetLogger(typeof(BaoCaoBusiness)).Error("LayDSDoiTuongTiemPhongSinh failed", ex);
+                throw;
             }
         }
     }
