@@ -46,7 +46,7 @@ namespace Business.CommonBusiness
                         cs_temp_all as (
                                     SELECT coso_id, coso_id COSO_ID_CHA, TENTINH, TENHUYEN, TENXA  from cs_temp
                                         UNION ALL
-                                    SELECT c.coso_id, c.COSO_ID_CHA, t.TENTINH, h.TENHUYEN, x.TENXA
+                                    SELECT c.coso_id, CONNECT_BY_ROOT c.COSO_ID_CHA COSO_ID_CHA, t.TENTINH, h.TENHUYEN, x.TENXA
                                          FROM COSOTIEMCHUNG c
                                              LEFT JOIN Tinh t on t.TINH_ID = c.TINH_ID
                                              LEFT JOIN Huyen h on h.HUYEN_ID = c.HUYEN_ID
