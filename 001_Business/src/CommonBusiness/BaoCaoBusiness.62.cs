@@ -22,9 +22,9 @@ namespace Business.CommonBusiness
         /// </summary>
         public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapTinh(GetKetQuaTiemVGBViewBO SearchParam)
         {
-            // Any failure, whether a bad date string, an SQL error or a mapping error, gives an
-            // empty list. Callers therefore see the same result for an error as for a province
-            // with no child facilities.
+            // Any failure, whether a bad date string, an SQL error or a mapping error, is passed
+            // on to the caller, so an error is not mistaken for a province with no child
+            // facilities.
             try
             {
                 /*--load co so tiem chung theo so lieu*/
@@ -231,7 +231,7 @@ namespace Business.CommonBusiness
                  "                            AND trunc(dt.ngay_sinh) between TO_DATE(:p_tu_ngay,'DD/MM/YYYY') AND TO_DATE(:p_den_ngay,'DD/MM/YYYY')";
                 // These names have no colon, and Dapper binds them to the :name placeholders in
                 // the SQL. Every placeholder in the final text needs a matching Add, or Oracle
-                // raises a missing-bind error and the catch returns an empty list.
+                // raises a missing-bind error.
                 dynamicParameters.Add("p_co_so_id", SearchParam.CoSoId);
                 dynamicParameters.Add("p_tu_ngay", SearchParam.TuNgay);
                 dynamicParameters.Add("p_den_ngay", SearchParam.ToiNgay);
@@ -290,9 +290,9 @@ namespace Business.CommonBusiness
                 // SQL needs the same change on that class.
                 return Query<KetQuaTiemVGBBO>(query, dynamicParameters, null, true, null, CommandType.Text).ToList();
             }
-            catch (Exception)   //Trả ra ds trống khi lỗi
+            catch (Exception)
             {
-                return new List<KetQuaTiemVGBBO>();
+                throw;
             }
         }
 
@@ -303,7 +303,7 @@ namespace Business.CommonBusiness
         /// </summary>
         public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapTinhThemNgaySinh(GetKetQuaTiemVGBViewBO SearchParam)
         {
-            // Any failure gives an empty list, the same as an empty province.
+            // Any failure is passed on to the caller.
             try
             {
                 /*--load co so tiem chung theo so lieu*/
@@ -567,9 +567,9 @@ namespace Business.CommonBusiness
                 // The column aliases must match the KetQuaTiemVGBBO property names.
                 return Query<KetQuaTiemVGBBO>(query, dynamicParameters, null, true, null, CommandType.Text).ToList();
             }
-            catch (Exception)   //Trả ra ds trống khi lỗi
+            catch (Exception)
             {
-                return new List<KetQuaTiemVGBBO>();
+                throw;
             }
         }
     }

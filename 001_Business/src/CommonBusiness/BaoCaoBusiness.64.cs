@@ -25,8 +25,8 @@ namespace Business.CommonBusiness
         /// </summary>
         public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapKVTWThemNgaySinh(GetKetQuaTiemVGBViewBO SearchParam)
         {
-            // Any failure, whether in SQL, a bind or a connection, is swallowed below. Callers get
-            // an empty list, so an error looks the same as a region with no units.
+            // Any failure, whether in SQL, a bind or a connection, is passed on to the caller, so
+            // an error is not mistaken for a region with no units.
             try
             {
                 // Binds are matched by name, not by the order they are added. So a name added once
@@ -346,8 +346,7 @@ namespace Business.CommonBusiness
             }
             catch (Exception)
             {
-                // An exception is turned into an empty list and not passed on.
-                return new List<KetQuaTiemVGBBO>();
+                throw;
             }
         }
         /// <summary>
@@ -643,12 +642,11 @@ namespace Business.CommonBusiness
                                 ORDER BY
                                     cs.phanloai,
                                     nlssort(cs.tencoso,'NLS_SORT=vietnamese')";
-                // Errors below produce an empty list, the same as having no rows.
                 return Query<KetQuaTiemVGBBO>(sql, cnn.NIIS_VALUE, p).ToList();
             }
             catch (Exception)
             {
-                return new List<KetQuaTiemVGBBO>();
+                throw;
             }
         }
     }
