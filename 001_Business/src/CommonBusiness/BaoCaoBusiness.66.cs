@@ -14,8 +14,8 @@ namespace Business.CommonBusiness
         /// Builds the BM04 figures for one parent unit, with one row per direct active child whose
         /// phanloai is in LoaiCoSo. Each row totals doses given anywhere in that child's subtree.
         /// The TuNgay, ToiNgay and Year values are passed as strings and parsed by Oracle as
-        /// DD/MM/YYYY, so any other format makes the query fail. On failure this method returns an
-        /// empty list, which the caller cannot tell apart from "no units".
+        /// DD/MM/YYYY, so any other format makes the query fail. A failure is passed on to the
+        /// caller, so it is not mistaken for "no units".
         /// </summary>
         public List<VxcbBM04BO> GetSoLieuBaoCaoVxcbBM04TiemDuocCapTinh(GetVxcbBM04InputViewBO SearchParam)
         {
@@ -137,8 +137,8 @@ namespace Business.CommonBusiness
 
                 p.Add("p_co_so_id", SearchParam.CoSoId);
                 // LoaiCoSo must be a comma-separated list of integers with no blanks, for example
-                // "1,2" gives [1, 2]. A value like "1,,2" makes int.Parse throw, and the method
-                // then returns an empty list. Dapper expands the array into an IN list, so an
+                // "1,2" gives [1, 2]. A value like "1,,2" makes int.Parse throw, and that
+                // exception reaches the caller. Dapper expands the array into an IN list, so an
                 // empty array is not expected here.
                 string[] loaiCoSoList = SearchParam.LoaiCoSo.Split(',').ToArray();
                 p.Add("p_phan_loai", loaiCoSoList.Select(int.Parse).ToArray());
@@ -162,8 +162,8 @@ namespace Business.CommonBusiness
             catch (Exception)
             {
                 // Any error, including a bad date string, a parse failure or a database fault, is
-                // swallowed and reported as an empty result.
-                return new List<VxcbBM04BO>();
+                // passed on to the caller.
+                throw;
             }
         }
 
@@ -171,7 +171,7 @@ namespace Business.CommonBusiness
         /// Builds the same BM04 figures, but lists province-level units (hinhthuc = 2, phanloai =
         /// 0), optionally limited to one region. Figures are grouped by tinh_id. The query also
         /// requires phanloai IN LoaiCoSo, so a LoaiCoSo list that lacks 0 returns no rows. As with
-        /// the provincial version, any exception yields an empty list.
+        /// the provincial version, any exception is passed on to the caller.
         /// </summary>
         public List<VxcbBM04BO> GetSoLieuBaoCaoVxcbBM04TiemDuocCapKVTW(GetVxcbBM04InputViewBO SearchParam)
         {
@@ -327,7 +327,7 @@ namespace Business.CommonBusiness
             }
             catch (Exception)
             {
-                return new List<VxcbBM04BO>();
+                throw;
             }
         }
     }
