@@ -69,7 +69,7 @@ namespace Business.CommonBusiness
                                         AND (:vung_mien_id is null or vung_mien_id =:vung_mien_id)
                                 )
                                 AND lst.ngay_tiem >= TO_DATE(:tu_ngay,'dd/mm/yyyy')
-                                AND lst.ngay_tiem <= TO_DATE(:den_ngay,'dd/mm/yyyy')
+                                AND trunc(lst.ngay_tiem) <= TO_DATE(:den_ngay,'dd/mm/yyyy')
                         )
                     GROUP BY
                         ten_vat_tu,

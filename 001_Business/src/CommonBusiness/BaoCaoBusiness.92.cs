@@ -83,7 +83,7 @@ namespace Business.CommonBusiness
                       and vacxin_2.vat_tu_id=:vat_tu_id
                       and LICH_SU_TIEM_2.trang_thai_mui_tiem = 2
                       and lich_su_tiem_2.ngay_tiem >= TO_DATE(:tu_ngay,'dd/mm/yyyy') 
-                      and lich_su_tiem_2.ngay_tiem <= TO_DATE(:den_ngay,'dd/mm/yyyy') 
+                      and trunc(lich_su_tiem_2.ngay_tiem) <= TO_DATE(:den_ngay,'dd/mm/yyyy') 
                       ) group by ten_co_so,id  ";
             // This branch covers the unit's own stock, taken from warehouses the unit manages.
             // Receipts (loai 1, types 1–3) count up and issues (loai 0, types 4–8) count down.
