@@ -122,7 +122,7 @@ namespace Business.CommonBusiness
             sql += "  AND c.IS_ACTIVE=" + 0;
             sql += "  AND c.NGAY_DU_MUI_BAI_LIET IS NOT NULL AND "
                 + " c.NGAY_DU_MUI_BAI_LIET >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') "
-                + "AND c.NGAY_DU_MUI_BAI_LIET <=  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 "
+                + "AND c.NGAY_DU_MUI_BAI_LIET <  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 "
                 + " AND NVL(c.NGUNG_THEO_DOI,0) = 0 "
                 + " AND c.XA_DANG_KY_ID= ";
             sql += BuildQueryWhereLocationsForLichSuTiem(SearchParam);
@@ -160,7 +160,7 @@ namespace Business.CommonBusiness
             sql += "  AND c.IS_ACTIVE=" + 0;
             sql += "  AND c.NGAY_DU_MUI_BAI_LIET IS NOT NULL AND "
                 + " c.NGAY_DU_MUI_BAI_LIET >= TRUNC(To_Date(:TU_NGAY, 'DD/MM/YYYY'),'year') "
-                + "AND c.NGAY_DU_MUI_BAI_LIET <=  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 "
+                + "AND c.NGAY_DU_MUI_BAI_LIET <  TO_DATE(:TOI_NGAY,'DD/MM/YYYY') + 1 "
                 + " AND c.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') "
                 + "AND c.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 "
                 + " AND NVL(c.NGUNG_THEO_DOI,0) = 0 "
