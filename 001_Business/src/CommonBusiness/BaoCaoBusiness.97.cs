@@ -147,8 +147,9 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Xuat;
                 string index = "sso_" + group + "_" + subgroup;
-                // The type is tied to the current year.
-                string type = DateTime.Now.Year + "_" + group;
+                // As with receipts, the type lists every year from the year of tuNgay up to the
+                // current year.
+                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -434,12 +435,12 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Nhap;
                 string index = "sso_" + group + "_" + subgroup;
-                string type = DateTime.Now.Year + "_" + group;
+                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
 
                 var client = db.GetElasticOriginClient(index);
 
-                // Same cap of 100 hits, a type tied to the current year, and the same half-open
-                // date range.
+                // Same cap of 100 hits, the same years of types, and the same half-open date
+                // range.
                 var gds2 = client.Search<GiaoDichElasticBO>(s => s
                 .Index(Indices.Index(index))
                 .Type(Types.Type(type))
@@ -530,7 +531,7 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Xuat;
                 string index = "sso_" + group + "_" + subgroup;
-                string type = DateTime.Now.Year + "_" + group;
+                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
 
                 var client = db.GetElasticOriginClient(index);
 
