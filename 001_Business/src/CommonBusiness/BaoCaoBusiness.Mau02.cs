@@ -1019,7 +1019,7 @@ namespace Business.CommonBusiness
             }
             catch (System.Exception ee)
             {
-                System.Console.WriteLine("Got expected SqlException due to command timeout ");
+                System.Console.WriteLine("Query for report 02 TCMR failed");
                 System.Console.WriteLine(ee);
                 throw;
             }
