@@ -42,7 +42,7 @@ namespace Business.CommonBusiness
                 objParam.Add("p_vungmien", null);
                 objParam.Add("p_tinh", null);
             }
-            else if (SearchParam.VUNG_MIEN_ID >= 0 || SearchParam.TINH_ID > 0)
+            else
             {
                 objParam.Add("p_xa", null);
                 objParam.Add("p_huyen", null);
@@ -195,7 +195,7 @@ namespace Business.CommonBusiness
                 objParam.Add("p_vungmien", null);
                 objParam.Add("p_tinh", null);
             }
-            else if (SearchParam.VUNG_MIEN_ID >= 0 || SearchParam.TINH_ID > 0)
+            else
             {
                 objParam.Add("p_xa", null);
                 objParam.Add("p_huyen", null);
