@@ -148,7 +148,7 @@ namespace Business.CommonBusiness
             // condition passes and that filter is off.
             dic.Add("p_vacxin", (SearchParam.VACXIN_ID <= 0) ? (int?)null : (int?)SearchParam.VACXIN_ID);
             dic.Add("p_loaipu", (SearchParam.LOAI_PHAN_UNG <= 0) ? (int?)null : (int?)SearchParam.LOAI_PHAN_UNG);
-            // Starts as an empty list, so a failed query still returns a list and not null.
+            // A failed query is written to the console and then passed on to the caller.
             var queryResult = new List<ThongKePhanUngThongThuongSauTiem>();
             
             try
@@ -159,6 +159,7 @@ namespace Business.CommonBusiness
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
             
             return queryResult;
@@ -302,14 +303,15 @@ namespace Business.CommonBusiness
             var queryResult = new List<DanhSachNgayPhanUng>();
             try
             {
-                // As in the count report, a failure is logged to the console and an empty list is
-                // returned.
+                // As in the count report, a failure is logged to the console and then passed on
+                // to the caller.
                 queryResult = Query<DanhSachNgayPhanUng>(query, dic, null, true, 10).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
             return queryResult;
