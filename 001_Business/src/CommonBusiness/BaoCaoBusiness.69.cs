@@ -81,7 +81,7 @@ namespace Business.CommonBusiness
                         WHEN kn.khang_nguyen_id = 3
                             and kn.STT = 1
                             and kn.vgbss_24h = 1
-                            and lst.ngay_tiem - dt.ngay_sinh > 0  and lst.ngay_tiem - dt.ngay_sinh <= 7 -- điều kiện bổ sung
+                            and trunc(lst.ngay_tiem) - trunc(dt.ngay_sinh) > 0  and lst.ngay_tiem - dt.ngay_sinh <= 7 -- điều kiện bổ sung
                            THEN 1
                         ELSE 0
                     END) AS vgbss_sau_24,
