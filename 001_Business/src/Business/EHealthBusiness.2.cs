@@ -637,7 +637,7 @@ namespace Business.Business
                 injectionEligible = tiepDon.DU_DIEU_KIEN_TIEM,
                 reason = tiepDon.LY_DO,
                 doctorUsername = doctorName,
-                examinationDate = (int)convertDateTimeToLongMilliseconds((DateTime)tiepDon.NGAY_KHAM_SANG_LOC),
+                examinationDate = convertDateTimeToLongMilliseconds((DateTime)tiepDon.NGAY_KHAM_SANG_LOC),
                 planIdTC = (int)KeHoachTiemID,
                 allergicReaction = tiepDon.CAU_HOI_COVID_V2_2,
                 allergyHistory = tiepDon.DI_UNG,
