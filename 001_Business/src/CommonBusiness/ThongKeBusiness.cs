@@ -1786,7 +1786,7 @@ namespace Business.CommonBusiness
                             " left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID " +
                             "left join kho k on gd.kho_nhap = k.kho_id " +
                             "Where gd.is_active = 0 and cs.is_active = 0 " +
-                            "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0  And gd.NGAY_TAO " +
+                            "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0  And TRUNC(gd.NGAY_TAO) " +
                             "between TO_DATE(:TU_NGAY" + type + ", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type + ", 'DD/MM/YYYY') " +
                             " Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId ) ";
             }
@@ -1798,7 +1798,7 @@ namespace Business.CommonBusiness
                            " left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID " +
                            "left join kho k on gd.kho_nhap = k.kho_id " +
                            "Where gd.is_active = 0 and cs.is_active = 0 " +
-                           "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0 And gd.NGAY_TAO " +
+                           "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0 And TRUNC(gd.NGAY_TAO) " +
                        "between TO_DATE(:TU_NGAY" + type + ", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type + ", 'DD/MM/YYYY') " +
                            " Group by x.HUYEN_id,x.Tinh_id ) where Tinh_id =  AllLocation.LocationId ) ";
             }
@@ -1810,7 +1810,7 @@ namespace Business.CommonBusiness
                              " left join giao_dich gd on gd.nguoi_tao = nd.DM_NGUOIDUNG_ID " +
                              "left join kho k on gd.kho_nhap = k.kho_id " +
                              "Where gd.is_active = 0 and cs.is_active = 0 " +
-                             "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0  And gd.NGAY_TAO " +
+                             "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0  And TRUNC(gd.NGAY_TAO) " +
                          "between TO_DATE(:TU_NGAY" + type + ", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type + ", 'DD/MM/YYYY') " +
                              " Group by x.xa_id, x.HUYEN_id ) where HUYEN_id =  AllLocation.LocationId ) ";
 
@@ -1826,7 +1826,7 @@ namespace Business.CommonBusiness
                              "left join kho k on gd.kho_nhap = k.kho_id " +
                              "Where x.Xa_id = AllLocation.LocationId and gd.is_active = 0 and cs.is_active = 0 " +
                              "And gd.loai_giao_dich = " + sWhere + " and k.is_active = 0 " +
-                             "And gd.NGAY_TAO between TO_DATE(:TU_NGAY" + type + ", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type + ", 'DD/MM/YYYY') ) ";
+                             "And TRUNC(gd.NGAY_TAO) between TO_DATE(:TU_NGAY" + type + ", 'DD/MM/YYYY') And TO_DATE(:TOI_NGAY" + type + ", 'DD/MM/YYYY') ) ";
             }
 
             return sReturn;
