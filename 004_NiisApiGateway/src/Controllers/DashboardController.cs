@@ -604,7 +604,7 @@ namespace NiisApiGateway.Controllers
                 }
                 if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap != (int)CommonConstants.DiaDiemHanhChinh.Huyen)
                     return InitialResponse(500, NiisResources.ERROR_NOT_AUTHORIZED, null, HttpStatusCode.OK);
-                if (data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
+                if (cosotiemchung.HINHTHUC == (int)CommonConstants.CoSoTiemHinhThuc.Huyen && data.cap == (int)CommonConstants.DiaDiemHanhChinh.Huyen)
                 {
                     var _huyen = _huyenBus.GetHuyenByGSOID(data.diaBanID);
                     if (cosotiemchung.HUYEN_ID != _huyen.HUYEN_ID)
