@@ -46,6 +46,10 @@ public class AccountJobsTests
         site.Token = (string)r.Data["token"];
         Assert.Equal(site.UserId, (decimal)site.Get("tai_khoan").Data["nguoi_dung_id"]);
         Assert.Equal(1, Sql<int>("SELECT COUNT(*) FROM LICH_SU_DANG_NHAP_2 WHERE TENDANGNHAP = :a AND COSO_ID = :b", site.UserName.ToUpper(), site.CoSoId));
+        // an account without a facility signs in too
+        var noFacility = JobSite.New(new string[0]);
+        Exec("UPDATE DM_NGUOIDUNG SET COSO_ID = NULL WHERE DM_NGUOIDUNG_ID = :a", noFacility.UserId);
+        Assert.Equal(100, Login(noFacility.UserName, JobSite.MatKhau).Code);
     }
 
     [Fact]

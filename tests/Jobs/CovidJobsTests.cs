@@ -50,9 +50,9 @@ public class CovidJobsTests
         return string.Join(" ", message.Substring(message.IndexOf(':') + 1).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
     }
 
-    private static object Screening(Plan p, decimal temperature)
+    private static object Screening(Plan p, decimal temperature, string examinationDate = "02/09/2024 09:45")
     {
-        return new { examinationDate = "02/09/2024 09:45", personalId = p.Hssk, planIdTC = p.KeHoachId, doctorid = 7, isDiseases = 0, isallergyHistory = 1,
+        return new { examinationDate = examinationDate, personalId = p.Hssk, planIdTC = p.KeHoachId, doctorid = 7, isDiseases = 0, isallergyHistory = 1,
             allergyHistory = "penicillin", injectionEligible = 1, bodyTemperature = temperature, pulse = 80, bloodPressureMax = 120, bloodPressureMin = 80, breath = 18, spo2Score = 98 };
     }
 
@@ -61,6 +61,7 @@ public class CovidJobsTests
     {
         var site = JobSite.Create(new string[0]);
         var p = NewPlan(site);
+        Assert.Equal(HttpStatusCode.Unauthorized, JobSite.Send(HttpMethod.Get, "ds_doi_tuong_tiem_covid", null, null).Status);
         var r = site.Get("ds_doi_tuong_tiem_covid");
         Assert.Equal(100, r.Code);
         var row = r.Data.Single(d => (string)d["ma_doi_tuong"] == p.Ma);
@@ -171,6 +172,9 @@ public class CovidJobsTests
         var site = JobSite.Create(new string[0]);
         var p = NewPlan(site);
         site.Post("nhan_tiep_don", new { ngay_tiep_don = "02/09/2024 08:30", can_bo_tiep_don_id = 7, hssk_id = p.Hssk, ke_hoach_tiem_id = p.KeHoachId });
+        // a date in another format is refused, not stored as the first day of year 1
+        Assert.Equal(HttpStatusCode.BadRequest, site.Post("nhan_kham_sang_loc", Screening(p, 36.8m, "2024-09-02 09:45")).Status);
+        Assert.Equal(0, Sql<int>("SELECT COUNT(*) FROM KHAM_SANG_LOC WHERE DOI_TUONG_ID = :a", p.DoiTuongId));
         Assert.Equal(100, site.Post("nhan_kham_sang_loc", Screening(p, 36.8m)).Code);
         Assert.Equal("1,5", Sql<string>("SELECT LISTAGG(CAST(PHAN_LOAI AS INT), ',') WITHIN GROUP (ORDER BY PHAN_LOAI) FROM KHAM_SANG_LOC WHERE DOI_TUONG_ID = :a AND KE_HOACH_TIEM_ID = :b AND HUYET_AP = '120/80' AND THAN_NHIET = 36.8 AND CAN_BO_KHAM_SANG_LOC_ID = 7", p.DoiTuongId, p.KeHoachId));
         Assert.Equal(2, Sql<short>("SELECT TRANG_THAI FROM DANH_SACH_TRE_TIEM WHERE DANH_SACH_TRE_TIEM_ID = :a", p.DsttId));

@@ -223,6 +223,7 @@ public class KhoVatTuJobsTests
     {
         var k = NewKho();
         Fails(k.Site.Post("kho_vat_tu/nhap_cap_phat/tim_kiem", new { page_size = 10, page_number = 1 }), NiisResources.INVENTORY_ONE_OF_FROM_DATE_OR_TO_DATE_IS_REQUIRED);
+        Assert.Equal(100, k.Site.Post("kho_vat_tu/nhap_cap_phat/tim_kiem", new { tu_ngay = Ngay(-1), page_size = 10, page_number = 1 }).Code);
         Fails(k.Site.Post("kho_vat_tu/xuat_su_dung/tim_kiem", new { tu_ngay = "2020-12-17", toi_ngay = Ngay(0) }), NiisResources.INVENTORY_INVALID_FROM_DATE_FORMAT);
         Fails(k.Site.Post("kho_vat_tu/xuat_su_dung/tim_kiem", new { tu_ngay = Ngay(0), toi_ngay = "x" }), NiisResources.INVENTORY_INVALID_TO_DATE_FORMAT);
         Fails(k.Site.Post("kho_vat_tu/xuat_cap_phat/tim_kiem", new { tu_ngay = Ngay(1), toi_ngay = Ngay(0) }), NiisResources.INVENTORY_FROM_DATE_SHOULD_BE_LESS_THAN_TO_DATE);

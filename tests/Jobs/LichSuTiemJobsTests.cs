@@ -143,6 +143,9 @@ public class LichSuTiemJobsTests
         Assert.Equal(100, r.Code);
         Assert.Equal(s.Id, (long)r.Data["doi_tuong_id"]);
         Assert.Equal(3, (int)r.Data["hinh_thuc_tiem_chung"]);
+        // a COVID vaccine is what this route is for
+        var covid = s.Site.Post("lich_su_tiem_covid/" + hssk + "/vacxin", new { vacxin_id = Vacxin("Covid " + s.Ma, 1), trang_thai = 2, ngay_tiem = DateTime.Today.AddDays(-2).ToString("10:00 dd/MM/yyyy"), thu_tu_mui_tiem = 1, loai_co_so = 0, co_so_id = s.Site.CoSoId, lo_vacxin = "LO1" });
+        Assert.Equal(100, covid.Code);
         Assert.Equal(500, s.Site.Post("lich_su_tiem_covid/" + (hssk + 1) + "/vacxin", Dose(s, 1, DateTime.Today.ToString("10:00 dd/MM/yyyy"))).Code);
     }
 
