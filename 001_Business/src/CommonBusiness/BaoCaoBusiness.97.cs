@@ -38,7 +38,7 @@ namespace Business.CommonBusiness
                 // The index name comes from the log group and the receipt subgroup. The type name
                 // lists every year from the year of tuNgay up to the current year.
                 string index = "sso_" + group + "_" + subgroup;
-                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
+                string type = LoaiTheoNam(tuNgay, group);
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -149,7 +149,7 @@ namespace Business.CommonBusiness
                 string index = "sso_" + group + "_" + subgroup;
                 // As with receipts, the type lists every year from the year of tuNgay up to the
                 // current year.
-                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
+                string type = LoaiTheoNam(tuNgay, group);
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -435,7 +435,7 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Nhap;
                 string index = "sso_" + group + "_" + subgroup;
-                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
+                string type = LoaiTheoNam(tuNgay, group);
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -531,7 +531,7 @@ namespace Business.CommonBusiness
                 var group = ConstantLog.GiaoDich;
                 var subgroup = ConstantLog.Xuat;
                 string index = "sso_" + group + "_" + subgroup;
-                string type = string.Join(",", Enumerable.Range(Math.Min(tuNgay.Year, DateTime.Now.Year), DateTime.Now.Year - Math.Min(tuNgay.Year, DateTime.Now.Year) + 1).Select(y => y + "_" + group));
+                string type = LoaiTheoNam(tuNgay, group);
 
                 var client = db.GetElasticOriginClient(index);
 
@@ -658,5 +658,15 @@ namespace Business.CommonBusiness
             return npoiExcel.Export(model, templatePath);
         }
         #endregion
+
+        /// <summary>
+        /// The type names of every year from the year of tuNgay up to the current year, comma
+        /// separated.
+        /// </summary>
+        private static string LoaiTheoNam(DateTime tuNgay, string group)
+        {
+            int tuNam = Math.Min(tuNgay.Year, DateTime.Now.Year);
+            return string.Join(",", Enumerable.Range(tuNam, DateTime.Now.Year - tuNam + 1).Select(y => y + "_" + group));
+        }
     }
 }
