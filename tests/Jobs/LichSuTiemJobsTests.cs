@@ -112,9 +112,9 @@ public class LichSuTiemJobsTests
         return Sql<long>("SELECT PHAN_UNG_SAU_TIEM_ID FROM PHAN_UNG_SAU_TIEM WHERE MO_TA = :a", moTa);
     }
 
-    private static object Dose(Subject s, short stt, string ngay, object phanUng = null)
+    private static object Dose(Subject s, short stt, string ngay, object phanUng = null, int? vacxin = null)
     {
-        return new { vacxin_id = s.Vacxin, trang_thai = 2, ngay_tiem = ngay, thu_tu_mui_tiem = stt, loai_co_so = 0, co_so_id = s.Site.CoSoId, lo_vacxin = "LO1", phan_ung_sau_tiem = phanUng };
+        return new { vacxin_id = vacxin ?? s.Vacxin, trang_thai = 2, ngay_tiem = ngay, thu_tu_mui_tiem = stt, loai_co_so = 0, co_so_id = s.Site.CoSoId, lo_vacxin = "LO1", phan_ung_sau_tiem = phanUng };
     }
 
     [Fact]
@@ -144,7 +144,7 @@ public class LichSuTiemJobsTests
         Assert.Equal(s.Id, (long)r.Data["doi_tuong_id"]);
         Assert.Equal(3, (int)r.Data["hinh_thuc_tiem_chung"]);
         // a COVID vaccine is what this route is for
-        var covid = s.Site.Post("lich_su_tiem_covid/" + hssk + "/vacxin", new { vacxin_id = Vacxin("Covid " + s.Ma, 1), trang_thai = 2, ngay_tiem = DateTime.Today.AddDays(-2).ToString("10:00 dd/MM/yyyy"), thu_tu_mui_tiem = 1, loai_co_so = 0, co_so_id = s.Site.CoSoId, lo_vacxin = "LO1" });
+        var covid = s.Site.Post("lich_su_tiem_covid/" + hssk + "/vacxin", Dose(s, 1, DateTime.Today.AddDays(-2).ToString("10:00 dd/MM/yyyy"), vacxin: Vacxin("Covid " + s.Ma, 1)));
         Assert.Equal(100, covid.Code);
         Assert.Equal(500, s.Site.Post("lich_su_tiem_covid/" + (hssk + 1) + "/vacxin", Dose(s, 1, DateTime.Today.ToString("10:00 dd/MM/yyyy"))).Code);
     }
