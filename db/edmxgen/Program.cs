@@ -1,5 +1,5 @@
 // Writes the EDMX metadata of Model.TCMR.Entities (csdl/ssdl/msl, from the entity classes of its DbSets)
-// into 003_Model/src/TCMR and the tables of db/schema.sql from the same store model.
+// into Model/src/TCMR and the tables of db/schema.sql from the same store model.
 // Run: dotnet build db/edmxgen && mono db/edmxgen/bin/Debug/net48/EdmxGen.exe .
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -27,7 +27,7 @@ static class Program
         // Oracle NUMBER keys and references stay whole numbers; other NUMBERs keep their digits
         mb.Properties<decimal>().Configure(c => { if (c.ClrPropertyInfo.Name.EndsWith("ID")) c.HasPrecision(18, 0); else c.HasPrecision(38, 8); });
         // a single numeric key that the code never sets is numbered by the database (Oracle: a trigger), so EF reads it back
-        var code = string.Concat(new[] { "001_Business", "004_NiisApiGateway" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)).Select(File.ReadAllText));
+        var code = string.Concat(new[] { "Business", "NiisApiGateway" }.SelectMany(d => Directory.GetFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories)).Select(File.ReadAllText));
         // only the code's own assignments count: not SQL text in strings, nor comments
         code = Regex.Replace(code, @"'(?:[^'\\\n]|\\.)+'|(?:@\$?|\$@)""(?:[^""]|"""")*""|\$?""(?:[^""\\\n]|\\.)*""|//[^\n]*", "\"\"");
         mb.Properties().Where(p => SingleNumericKey(p)).Configure(c => c.HasDatabaseGeneratedOption(
@@ -45,7 +45,7 @@ static class Program
         foreach (var a in edmx.Descendants().Attributes().Where(x => x.Name.LocalName == "ClrType" || x.Name.LocalName == "UseClrTypes").ToList()) a.Remove();
         var rt = edmx.Root.Element(edmx.Root.Name.Namespace + "Runtime");
         foreach (var s in new[] { "ConceptualModels:csdl", "StorageModels:ssdl", "Mappings:msl" })
-            new XDocument(rt.Element(edmx.Root.Name.Namespace + s.Split(':')[0]).Elements().First()).Save(Path.Combine(root, "003_Model/src/TCMR/TCMR_Model." + s.Split(':')[1]));
+            new XDocument(rt.Element(edmx.Root.Name.Namespace + s.Split(':')[0]).Elements().First()).Save(Path.Combine(root, "Model/src/TCMR/TCMR_Model." + s.Split(':')[1]));
 
         var store = (StoreItemCollection)model.Compile().CreateObjectContext<System.Data.Entity.Core.Objects.ObjectContext>(
             new Oracle.ManagedDataAccess.Client.OracleConnection()).MetadataWorkspace.GetItemCollection(DataSpace.SSpace);

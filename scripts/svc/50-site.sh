@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# The site (004_NiisApiGateway, IIS's stand-in): fastcgi-mono-server4 on 127.0.0.1:9000 behind
+# The site (NiisApiGateway, IIS's stand-in): fastcgi-mono-server4 on 127.0.0.1:9000 behind
 # nginx on 127.0.0.1:8091. Usage: 50-site.sh start|stop
 source "$(dirname "$0")/../lib.sh"
 URL=http://127.0.0.1:8091
@@ -7,7 +7,7 @@ case "$1" in
   start)
     mkdir -p "$RUN/nginx"
     sed -e "s|@ROOT@|$ROOT|g" -e "s|@RUN@|$RUN|g" "$ROOT/scripts/site/nginx.conf" > "$RUN/nginx/nginx.conf"
-    bg_start fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/004_NiisApiGateway" /socket=tcp:127.0.0.1:9000 \
+    bg_start fastcgi fastcgi-mono-server4 /applications=/:"$ROOT/NiisApiGateway" /socket=tcp:127.0.0.1:9000 \
       /logfile="$RUN/logs/fastcgi-server.log"
     wait_port 9000 || exit 1
     [ -f "$RUN/nginx.pid" ] && kill -0 "$(cat "$RUN/nginx.pid")" 2>/dev/null || nginx -c "$RUN/nginx/nginx.conf" || exit 1

@@ -1,4 +1,4 @@
-// Stand-in for a MongoDB server, written from the project's callers (002_DALMongo's
+// Stand-in for a MongoDB server, written from the project's callers (DAL.Mongo's
 // MongoDbRepository<T> and the business classes, through the real MongoDB.Driver 2.30). It speaks
 // the wire protocol over an in-memory store: OP_QUERY for the driver's first handshake, OP_MSG for
 // the rest (hello heartbeats, insert, find, count, update, delete). A find answers in one
