@@ -41,22 +41,19 @@ namespace Business.Business
 			LichSuTiemKhangNguyenBusiness lichSuTiemKhangNguyenBusiness = new LichSuTiemKhangNguyenBusiness(context);
 			XuTriSauTiemBusiness xuTriSauTiemBusiness = new XuTriSauTiemBusiness(context);
 			SoDoCoTheBusiness soDoCoTheBusiness = new SoDoCoTheBusiness(context);
-			TINH tinh = tinhBusiness.GetTinhById((int?)doiTuong.TINH_ID);
-			HUYEN hUYENById = huyenBusiness.GetHuyenById((int?)doiTuong.HUYEN_ID);
-			XA xA = xaBusiness.GetXaById((int?)doiTuong.XA_ID);
+			TINH tinh = tinhBusiness.GetTinhById(doiTuong.TINH_ID);
+			HUYEN hUYENById = huyenBusiness.GetHuyenById(doiTuong.HUYEN_ID);
+			XA xA = xaBusiness.GetXaById(doiTuong.XA_ID);
 			if (doiTuong.THON_AP_ID.HasValue)
 			{
 				// The returned hamlet is discarded, so hamlets never appear in either address.
 				thonApBusiness.GetThonApById(doiTuong.THON_AP_ID.Value);
 			}
-			decimal? tINH_DANG_KY_ID = doiTuong.TINH_DANG_KY_ID;
 			// The registered province, district and commune IDs are read with .Value, so a null in
 			// any of them throws InvalidOperationException before anything is sent.
-			TINH tinh2 = tinhBusiness.GetTinhById((int?)(int)tINH_DANG_KY_ID.Value);
-			tINH_DANG_KY_ID = doiTuong.HUYEN_DANG_KY_ID;
-			HUYEN hUYENById2 = huyenBusiness.GetHuyenById((int?)(int)tINH_DANG_KY_ID.Value);
-			tINH_DANG_KY_ID = doiTuong.XA_DANG_KY_ID;
-			XA xA2 = xaBusiness.GetXaById((int?)(int)tINH_DANG_KY_ID.Value);
+			TINH tinh2 = tinhBusiness.GetTinhById((int)doiTuong.TINH_DANG_KY_ID.Value);
+			HUYEN hUYENById2 = huyenBusiness.GetHuyenById((int)doiTuong.HUYEN_DANG_KY_ID.Value);
+			XA xA2 = xaBusiness.GetXaById((int)doiTuong.XA_DANG_KY_ID.Value);
 			if (doiTuong.THON_AP_DANG_KY_ID.HasValue)
 			{
 				thonApBusiness.GetThonApById(doiTuong.THON_AP_DANG_KY_ID.Value);
@@ -225,7 +222,7 @@ namespace Business.Business
 				// Without CO_SO_ID, the first facility registered for the record's province,
 				// district and commune stands in. An empty match leaves the facility code and name
 				// empty.
-				COSOTIEMCHUNG cOSOTIEMCHUNG = ((!item.CO_SO_ID.HasValue) ? cosotiemchungBusiness.GetCoSoTiemByTinhHuyenXa((int?)item.TINH_DANG_KY_ID, (int?)item.HUYEN_DANG_KY_ID, (int?)item.XA_DANG_KY_ID, null, null).FirstOrDefault() : cosotiemchungBusiness.GetCoSoByCoSoID((int?)(int)item.CO_SO_ID.Value));
+				COSOTIEMCHUNG cOSOTIEMCHUNG = ((!item.CO_SO_ID.HasValue) ? cosotiemchungBusiness.GetCoSoTiemByTinhHuyenXa((int?)item.TINH_DANG_KY_ID, (int?)item.HUYEN_DANG_KY_ID, (int?)item.XA_DANG_KY_ID, null, null).FirstOrDefault() : cosotiemchungBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID.Value));
 				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG4 = chiTietTienSuTiem;
 				cHI_TIET_TIEN_SU_TIEM_CHUNG4.MA_NOI_TIEM = cOSOTIEMCHUNG?.COSO_ID.ToString();
 				chiTietTienSuTiem.NOI_TIEM = cOSOTIEMCHUNG?.TENCOSO;
@@ -233,7 +230,7 @@ namespace Business.Business
 				chiTietTienSuTiem.VGBSS_24H = item.VGBSS_24H;
 				// A missing dose number is sent as 1 here, but as "0" in each antigen's STT_VGB
 				// above.
-				chiTietTienSuTiem.SO_THU_TU_MUI = (short)(item.THU_TU_MUI_TIEM ?? 1);
+				chiTietTienSuTiem.SO_THU_TU_MUI = item.THU_TU_MUI_TIEM ?? 1;
 				XU_TRI_SAU_TIEM xuTriSauTiemByLichSuTiemId = xuTriSauTiemBusiness.GetXuTriSauTiemByLichSuTiemId(item.LICH_SU_TIEM_ID);
 				if (xuTriSauTiemByLichSuTiemId != null)
 				{
