@@ -62,39 +62,33 @@ namespace Business.Business
 			List<LICH_SU_TIEM_2> dsLichSuTiemByDoiTuongId = lichSuTiem2Business.GetDsLichSuTiemByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
 			string text = "";
 			short? num = null;
-			short? nGUOI_CHAM_SOC = doiTuong.NGUOI_CHAM_SOC;
 			// NGUOI_CHAM_SOC selects whose phone becomes the guardian phone and which relation
 			// code is sent: 1 sends the mother's phone with code 3, 2 the father's with code 2, 3
 			// the guardian's with code 13. Any other value, or null, leaves the phone empty and
 			// the relation code unset.
-			if (nGUOI_CHAM_SOC.HasValue)
+			switch (doiTuong.NGUOI_CHAM_SOC)
 			{
-				switch (nGUOI_CHAM_SOC.GetValueOrDefault())
-				{
-				case 1:
-					text = ((doiTuong.DIEN_THOAI_ME == null) ? "" : doiTuong.DIEN_THOAI_ME);
-					num = 3;
-					break;
-				case 2:
-					text = ((doiTuong.DIEN_THOAI_BO == null) ? "" : doiTuong.DIEN_THOAI_BO);
-					num = 2;
-					break;
-				case 3:
-					text = ((doiTuong.DIEN_THOAI_NGUOI_BAO_HO == null) ? "" : doiTuong.DIEN_THOAI_NGUOI_BAO_HO);
-					num = 13;
-					break;
-				}
+			case 1:
+				text = ((doiTuong.DIEN_THOAI_ME == null) ? "" : doiTuong.DIEN_THOAI_ME);
+				num = 3;
+				break;
+			case 2:
+				text = ((doiTuong.DIEN_THOAI_BO == null) ? "" : doiTuong.DIEN_THOAI_BO);
+				num = 2;
+				break;
+			case 3:
+				text = ((doiTuong.DIEN_THOAI_NGUOI_BAO_HO == null) ? "" : doiTuong.DIEN_THOAI_NGUOI_BAO_HO);
+				num = 13;
+				break;
 			}
 			HO_SO_SUC_KHOE obj = new HO_SO_SUC_KHOE();
 			ThongTinBenhNhan thongTinBenhNhan = new ThongTinBenhNhan();
 			thongTinBenhNhan.MA_DINH_DANH_Y_TE = doiTuong.PID;
 			thongTinBenhNhan.HO_TEN = doiTuong.HO_TEN;
 			thongTinBenhNhan.NGAY_SINH = (doiTuong.NGAY_SINH.HasValue ? doiTuong.NGAY_SINH.Value.ToString("yyyyMMdd") : "");
-			nGUOI_CHAM_SOC = doiTuong.GIOI_TINH;
-			int? num2 = ((!nGUOI_CHAM_SOC.HasValue) ? ((int?)null) : new int?((int)nGUOI_CHAM_SOC.GetValueOrDefault()));
 			// Only a GIOI_TINH of exactly 0 maps to "male"; null and every other value map to
 			// "female".
-			thongTinBenhNhan.MA_GIOI_TINH = (((num2.GetValueOrDefault() == 0) && num2.HasValue) ? "male" : "female");
+			thongTinBenhNhan.MA_GIOI_TINH = doiTuong.GIOI_TINH == 0 ? "male" : "female";
 			// GIOI_TINH falls back to "0" when null, while MA_GIOI_TINH above treats null as
 			// "female". The two fields can therefore disagree for a missing value.
 			thongTinBenhNhan.GIOI_TINH = doiTuong.GIOI_TINH.GetValueOrDefault().ToString();
@@ -128,20 +122,12 @@ namespace Business.Business
 			}
 			thongTinBenhNhan.SO_CMND_NGUOI_BAO_HO = doiTuong.CMT_NGUOI_BAO_HO;
 			thongTinBenhNhan.TRANG_THAI_LIEN_THONG = "1";
-			ThongTinBenhNhan thongTinBenhNhan2 = thongTinBenhNhan;
-			nGUOI_CHAM_SOC = doiTuong.SO_MUI_UVSS_ME_TIEM;
-			thongTinBenhNhan2.SO_MUI_UV = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
-			ThongTinBenhNhan thongTinBenhNhan3 = thongTinBenhNhan;
-			nGUOI_CHAM_SOC = doiTuong.TRE_DUOC_BAO_VE_UVSS;
-			thongTinBenhNhan3.TRE_DUOC_BAO_VE_UVSS = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.SO_MUI_UV = doiTuong.SO_MUI_UVSS_ME_TIEM.GetValueOrDefault().ToString();
+			thongTinBenhNhan.TRE_DUOC_BAO_VE_UVSS = doiTuong.TRE_DUOC_BAO_VE_UVSS.GetValueOrDefault().ToString();
 			thongTinBenhNhan.NGAY_BVUVSS = (doiTuong.NGAY_BVUVSS.HasValue ? doiTuong.NGAY_BVUVSS.Value.ToString("yyyyMMdd") : "");
-			ThongTinBenhNhan thongTinBenhNhan4 = thongTinBenhNhan;
-			nGUOI_CHAM_SOC = doiTuong.TIEM_CHUNG_DAY_DU;
-			thongTinBenhNhan4.TIEM_CHUNG_DAY_DU = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.TIEM_CHUNG_DAY_DU = doiTuong.TIEM_CHUNG_DAY_DU.GetValueOrDefault().ToString();
 			thongTinBenhNhan.NGAY_TIEM_CHUNG_DAY_DU = (doiTuong.NGAY_TIEM_CHUNG_DAY_DU.HasValue ? doiTuong.NGAY_TIEM_CHUNG_DAY_DU.Value.ToString("yyyyMMdd") : "");
-			ThongTinBenhNhan thongTinBenhNhan5 = thongTinBenhNhan;
-			nGUOI_CHAM_SOC = doiTuong.DU_MUI_BAI_LIET;
-			thongTinBenhNhan5.DU_MUI_BAI_LIET = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+			thongTinBenhNhan.DU_MUI_BAI_LIET = doiTuong.DU_MUI_BAI_LIET.GetValueOrDefault().ToString();
 			thongTinBenhNhan.NGAY_DU_MUI_BAI_LIET = (doiTuong.NGAY_DU_MUI_BAI_LIET.HasValue ? doiTuong.NGAY_DU_MUI_BAI_LIET.Value.ToString("yyyyMMdd") : "");
 			List<CHI_TIET_TIEN_SU_TIEM_CHUNG> list = new List<CHI_TIET_TIEN_SU_TIEM_CHUNG>();
 			foreach (LICH_SU_TIEM_2 item in dsLichSuTiemByDoiTuongId)
@@ -161,30 +147,20 @@ namespace Business.Business
 					KHANG_NGUYEN kHANG_NGUYEN = new KHANG_NGUYEN();
 					kHANG_NGUYEN.MA = item2.KHANG_NGUYEN_ID.ToString();
 					kHANG_NGUYEN.TEN = item2.TEN_KHANG_NGUYEN;
-					KHANG_NGUYEN kHANG_NGUYEN2 = kHANG_NGUYEN;
-					nGUOI_CHAM_SOC = item.THU_TU_MUI_TIEM;
-					kHANG_NGUYEN2.STT_VGB = nGUOI_CHAM_SOC.GetValueOrDefault().ToString();
+					kHANG_NGUYEN.STT_VGB = item.THU_TU_MUI_TIEM.GetValueOrDefault().ToString();
 					KHANG_NGUYEN kHANG_NGUYEN3 = kHANG_NGUYEN;
 					kHANG_NGUYEN3.VGBSS_24H = item2.VGBSS_24h.ToString();
 					list2.Add(kHANG_NGUYEN);
 				}
 				chiTietTienSuTiem.MUI_TIEM_ID = item.LICH_SU_TIEM_ID.ToString();
 				chiTietTienSuTiem.DS_KHANG_NGUYEN = list2;
-				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG2 = chiTietTienSuTiem;
-				nGUOI_CHAM_SOC = item.TRANG_THAI_MUI_TIEM;
 				// A status of 0 or null is sent as code 1; any other value is sent unchanged.
-				cHI_TIET_TIEN_SU_TIEM_CHUNG2.MA_TRANG_THAI = ((!(nGUOI_CHAM_SOC.GetValueOrDefault() == 0)) ? item.TRANG_THAI_MUI_TIEM.GetValueOrDefault() : 1);
-				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG3 = chiTietTienSuTiem;
-				nGUOI_CHAM_SOC = item.TRANG_THAI_MUI_TIEM;
-				num2 = ((!nGUOI_CHAM_SOC.HasValue) ? ((int?)null) : new int?((int)nGUOI_CHAM_SOC.GetValueOrDefault()));
-				int? num3 = num2;
-				int? num4 = 2;
+				chiTietTienSuTiem.MA_TRANG_THAI = item.TRANG_THAI_MUI_TIEM.GetValueOrDefault() == 0 ? 1 : item.TRANG_THAI_MUI_TIEM.GetValueOrDefault();
 				// Only status 2 is labelled as vaccinated; null and every other value get the
 				// not-vaccinated text.
-				cHI_TIET_TIEN_SU_TIEM_CHUNG3.TRANG_THAI = ((num3.GetValueOrDefault() == num4.GetValueOrDefault() && num3.HasValue == num4.HasValue) ? "Đã chủng ngừa" : "Chưa chủng ngừa");
+				chiTietTienSuTiem.TRANG_THAI = item.TRANG_THAI_MUI_TIEM == 2 ? "Đã chủng ngừa" : "Chưa chủng ngừa";
 				chiTietTienSuTiem.LOAI_VAC_XIN = vacXinByID.TCMR.GetValueOrDefault();
-				nGUOI_CHAM_SOC = item.HINH_THUC_TIEM_CHUNG;
-				int? hinhThucTiem = nGUOI_CHAM_SOC.GetValueOrDefault();
+				int? hinhThucTiem = item.HINH_THUC_TIEM_CHUNG.GetValueOrDefault();
 				// Only delivery forms 1, 2 and 3 are sent. Anything else, including a null read as
 				// 0, becomes null.
 				if (hinhThucTiem != 1 && hinhThucTiem != 2 && hinhThucTiem != 3)
