@@ -133,13 +133,10 @@ namespace Business.Business
 			foreach (LICH_SU_TIEM_2 item in dsLichSuTiemByDoiTuongId)
 			{
 				CHI_TIET_TIEN_SU_TIEM_CHUNG chiTietTienSuTiem = new CHI_TIET_TIEN_SU_TIEM_CHUNG();
-				VacXin2Business vacXin2Business = vacXinBusiness;
 				// A null VACXIN_ID is looked up as ID 0, and LOAI_VAC_XIN below dereferences the
 				// result without a null check.
-				VACXIN_2 vacXinByID = vacXin2Business.GetVacXinByID(item.VACXIN_ID.GetValueOrDefault());
-				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG = chiTietTienSuTiem;
-				int? vACXIN_ID = item.VACXIN_ID;
-				cHI_TIET_TIEN_SU_TIEM_CHUNG.MA_VAC_XIN = vACXIN_ID.ToString();
+				VACXIN_2 vacXinByID = vacXinBusiness.GetVacXinByID(item.VACXIN_ID.GetValueOrDefault());
+				chiTietTienSuTiem.MA_VAC_XIN = item.VACXIN_ID.ToString();
 				chiTietTienSuTiem.TEN_VAC_XIN = vacXinBusiness.GetTenVacxinById(item.VACXIN_ID);
 				List<KHANG_NGUYEN> list2 = new List<KHANG_NGUYEN>();
 				foreach (LichSuTiemKhangNguyenBO item2 in lichSuTiemKhangNguyenBusiness.GetDsLstKnByLichSuTiemId(item.LICH_SU_TIEM_ID))
@@ -148,8 +145,7 @@ namespace Business.Business
 					kHANG_NGUYEN.MA = item2.KHANG_NGUYEN_ID.ToString();
 					kHANG_NGUYEN.TEN = item2.TEN_KHANG_NGUYEN;
 					kHANG_NGUYEN.STT_VGB = item.THU_TU_MUI_TIEM.GetValueOrDefault().ToString();
-					KHANG_NGUYEN kHANG_NGUYEN3 = kHANG_NGUYEN;
-					kHANG_NGUYEN3.VGBSS_24H = item2.VGBSS_24h.ToString();
+					kHANG_NGUYEN.VGBSS_24H = item2.VGBSS_24h.ToString();
 					list2.Add(kHANG_NGUYEN);
 				}
 				chiTietTienSuTiem.MUI_TIEM_ID = item.LICH_SU_TIEM_ID.ToString();
@@ -199,8 +195,7 @@ namespace Business.Business
 				// district and commune stands in. An empty match leaves the facility code and name
 				// empty.
 				COSOTIEMCHUNG cOSOTIEMCHUNG = ((!item.CO_SO_ID.HasValue) ? cosotiemchungBusiness.GetCoSoTiemByTinhHuyenXa((int?)item.TINH_DANG_KY_ID, (int?)item.HUYEN_DANG_KY_ID, (int?)item.XA_DANG_KY_ID, null, null).FirstOrDefault() : cosotiemchungBusiness.GetCoSoByCoSoID((int)item.CO_SO_ID.Value));
-				CHI_TIET_TIEN_SU_TIEM_CHUNG cHI_TIET_TIEN_SU_TIEM_CHUNG4 = chiTietTienSuTiem;
-				cHI_TIET_TIEN_SU_TIEM_CHUNG4.MA_NOI_TIEM = cOSOTIEMCHUNG?.COSO_ID.ToString();
+				chiTietTienSuTiem.MA_NOI_TIEM = cOSOTIEMCHUNG?.COSO_ID.ToString();
 				chiTietTienSuTiem.NOI_TIEM = cOSOTIEMCHUNG?.TENCOSO;
 				chiTietTienSuTiem.CO_SEO = item.SEO;
 				chiTietTienSuTiem.VGBSS_24H = item.VGBSS_24H;
@@ -233,12 +228,11 @@ namespace Business.Business
 			if (sODOCOTHE != null)
 			{
 				result3.NGAY_DO = sODOCOTHE.NGAY_DO.GetValueOrDefault().ToString("yyyyMMddHHmmss");
-				ChiTietSoDoCoThe result4 = result3;
 				// The age in months counts calendar months only, ignoring days. For example, born
 				// 2020-01-31 and measured 2020-02-01 gives (0*12)+2-1 = 1. A missing birth date
 				// counts from year 1.
 				int num9 = (sODOCOTHE.NGAY_DO.GetValueOrDefault().Year - doiTuong.NGAY_SINH.GetValueOrDefault().Year) * 12 + sODOCOTHE.NGAY_DO.GetValueOrDefault().Month - doiTuong.NGAY_SINH.GetValueOrDefault().Month;
-				result4.THANG_TUOI = num9.ToString();
+				result3.THANG_TUOI = num9.ToString();
 				result3.CAN_NANG = sODOCOTHE.CAN_NANG;
 				result3.DON_VI_CAN_NANG = sODOCOTHE.DON_VI_CAN_NANG;
 				result3.CHIEU_CAO = sODOCOTHE.CHIEU_CAO;
