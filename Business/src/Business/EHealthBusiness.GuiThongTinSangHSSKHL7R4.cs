@@ -35,7 +35,7 @@ namespace Business.Business
             TinhBusiness tinhBusiness = new TinhBusiness(context);
             HuyenBusiness huyenBusiness = new HuyenBusiness(context);
             XaBusiness xaBusiness = new XaBusiness(context);
-            ThonApBusiness thonAoBusiness = new ThonApBusiness(context);
+            ThonApBusiness thonApBusiness = new ThonApBusiness(context);
             DanTocBusiness danTocBusiness = new DanTocBusiness(context);
 
             DoiTuong2Business doiTuongBusiness = new DoiTuong2Business(context);
@@ -48,13 +48,12 @@ namespace Business.Business
 
             // The results are dereferenced later without checks, so each id must resolve to an
             // existing row.
-            var tinh = tinhBusiness.GetTinhById((int?)doiTuong.TINH_ID);
-            var huyen = huyenBusiness.GetHuyenById((int?)doiTuong.HUYEN_ID);
-            var xa = xaBusiness.GetXaById((int?)doiTuong.XA_ID);
+            var tinh = tinhBusiness.GetTinhById(doiTuong.TINH_ID);
+            var huyen = huyenBusiness.GetHuyenById(doiTuong.HUYEN_ID);
+            var xa = xaBusiness.GetXaById(doiTuong.XA_ID);
 
             if (doiTuong.THON_AP_ID != null)
             {
-                ThonApBusiness thonApBusiness = thonAoBusiness;
                 thonApBusiness.GetThonApById((int)doiTuong.THON_AP_ID);
             }
 
@@ -67,7 +66,6 @@ namespace Business.Business
 
             if (doiTuong.THON_AP_DANG_KY_ID != null)
             {
-                ThonApBusiness thonApBusiness = thonAoBusiness;
                 thonApBusiness.GetThonApById((int)doiTuong.THON_AP_DANG_KY_ID);
             }
             var danToc = danTocBusiness.GetDanTocById(doiTuong.DAN_TOC_ID);
