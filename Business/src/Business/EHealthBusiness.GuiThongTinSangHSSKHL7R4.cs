@@ -69,12 +69,12 @@ namespace Business.Business
                 thonApBusiness.GetThonApById((int)doiTuong.THON_AP_DANG_KY_ID);
             }
             var danToc = danTocBusiness.GetDanTocById(doiTuong.DAN_TOC_ID);
-            DuLieuLienThongYTeDuPhong duLieuLienThongYTeDuPhong2 = new DuLieuLienThongYTeDuPhong();
+            DuLieuLienThongYTeDuPhong duLieuLienThong = new DuLieuLienThongYTeDuPhong();
             // The returned code is used below as the MaBenhNhan identifier on the Patient.
-            string text = await GetMaCSKCB(doiTuong.CO_SO_ID);
-            if (string.IsNullOrEmpty(duLieuLienThongYTeDuPhong2.MaCSKCB))
+            string maCSKCB = await GetMaCSKCB(doiTuong.CO_SO_ID);
+            if (string.IsNullOrEmpty(duLieuLienThong.MaCSKCB))
             {
-                duLieuLienThongYTeDuPhong2.MaCSKCB = string.Empty;
+                duLieuLienThong.MaCSKCB = string.Empty;
             }
             doiTuongBusiness.GetDsLichSuTiemChung(doiTuong.DOI_TUONG_2_ID, false);
             List<Model.TCMR.LICH_SU_TIEM_2> dsLichSuTiem = lichSuTiem2Business.GetDsLichSuTiemByDoiTuongId(doiTuong.DOI_TUONG_2_ID);
@@ -194,7 +194,7 @@ namespace Business.Business
             patient.Extension.Add(extension_NDMBL);
 
             //Mã bệnh nhân
-            patient.Identifier.Add(new Identifier("https://www.moh.gov.vn/identifier/MaBenhNhan", text));
+            patient.Identifier.Add(new Identifier("https://www.moh.gov.vn/identifier/MaBenhNhan", maCSKCB));
 
             /// Tên đối tượng
             HumanName patientName = new HumanName();
