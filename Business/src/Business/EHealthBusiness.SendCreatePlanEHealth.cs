@@ -108,7 +108,7 @@ namespace Business.Business
             // in covidPositionPlanDTOS.
             var danhSachCanBoModels = listCanbo.Select(c => new CommonBusiness.CAN_BO_MODEL { CAN_BO_ID = c.CAN_BO_ID, TEN_CAN_BO = c.TEN_CAN_BO }).ToList();
 
-            var e_KIP_TIEM_DICH_VU = new CommonBusiness.E_KIP_TIEM_DICH_VU
+            var ekipTiemDichVu = new CommonBusiness.E_KIP_TIEM_DICH_VU
             {
                 ListCanBoTiepDon = danhSachCanBoModels,
                 ListCanBoSangLoc = danhSachCanBoModels,
@@ -124,14 +124,14 @@ namespace Business.Business
             var hssk = new List<CommonBusiness.EHealth.CovidPositionPlanDTOS>();
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
-                item.doctorId = e_KIP_TIEM_DICH_VU?.CanBoPhuTrach?.CAN_BO_ID?.ToString();
-                item.doctorName = e_KIP_TIEM_DICH_VU?.CanBoPhuTrach?.TEN_CAN_BO;
+                item.doctorId = ekipTiemDichVu?.CanBoPhuTrach?.CAN_BO_ID?.ToString();
+                item.doctorName = ekipTiemDichVu?.CanBoPhuTrach?.TEN_CAN_BO;
                 item.isDelete = false;
                 item.position = 1;
                 hssk.Add(item);
             }
 
-            foreach (var can in e_KIP_TIEM_DICH_VU.ListCanBoTiepDon)
+            foreach (var can in ekipTiemDichVu.ListCanBoTiepDon)
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
                 item.doctorId = can?.CAN_BO_ID?.ToString();
@@ -140,7 +140,7 @@ namespace Business.Business
                 item.position = 2;
                 hssk.Add(item);
             }
-            foreach (var can in e_KIP_TIEM_DICH_VU.ListCanBoSangLoc)
+            foreach (var can in ekipTiemDichVu.ListCanBoSangLoc)
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
                 item.doctorId = can?.CAN_BO_ID?.ToString();
@@ -149,7 +149,7 @@ namespace Business.Business
                 item.position = 3;
                 hssk.Add(item);
             }
-            foreach (var can in e_KIP_TIEM_DICH_VU.ListCanBoTiem)
+            foreach (var can in ekipTiemDichVu.ListCanBoTiem)
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
                 item.doctorId = can?.CAN_BO_ID?.ToString();
@@ -158,7 +158,7 @@ namespace Business.Business
                 item.position = 4;
                 hssk.Add(item);
             }
-            foreach (var can in e_KIP_TIEM_DICH_VU.ListCanBoSauTiem)
+            foreach (var can in ekipTiemDichVu.ListCanBoSauTiem)
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
                 item.doctorId = can?.CAN_BO_ID?.ToString();
@@ -169,8 +169,8 @@ namespace Business.Business
             }
             {
                 var item = new CommonBusiness.EHealth.CovidPositionPlanDTOS();
-                item.doctorId = e_KIP_TIEM_DICH_VU?.CanBoKyThuMoi?.CAN_BO_ID?.ToString();
-                item.doctorName = e_KIP_TIEM_DICH_VU?.CanBoKyThuMoi?.TEN_CAN_BO;
+                item.doctorId = ekipTiemDichVu?.CanBoKyThuMoi?.CAN_BO_ID?.ToString();
+                item.doctorName = ekipTiemDichVu?.CanBoKyThuMoi?.TEN_CAN_BO;
                 item.isDelete = false;
                 item.position = 6;
                 hssk.Add(item);
