@@ -5,7 +5,7 @@ namespace Business.Business
 {
     /// <summary>
     /// Screening records (KHAM_SANG_LOC) of a vaccination plan. Written from its callers: the plan
-    /// and eHealth jobs save screenings and ask whether a subject was already screened.
+    /// and eHealth classes save screenings and ask whether a subject was already screened.
     /// </summary>
     public class KhamSangLocBusiness : GenericBussiness<KHAM_SANG_LOC>
     {

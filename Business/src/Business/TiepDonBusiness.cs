@@ -5,7 +5,7 @@ namespace Business.Business
 {
     /// <summary>
     /// Intake records (TIEP_DON) of a vaccination plan. Written from its callers: the plan and
-    /// eHealth jobs save intakes and ask whether a subject already went through intake.
+    /// eHealth classes save intakes and ask whether a subject already went through intake.
     /// </summary>
     public class TiepDonBusiness : GenericBussiness<TIEP_DON>
     {

@@ -9,8 +9,8 @@ using Model.TCMR;
 namespace Business.Business.NiisBusiness
 {
     /// <summary>
-    /// The session steps the plan controller calls that no piece of the class held: the staff of a
-    /// session, adding children, a child's screening, vaccine list and follow-up.
+    /// The session steps the plan controller calls: the staff of a session, adding children, a
+    /// child's screening, vaccine list and follow-up.
     /// </summary>
     public partial class NiisKeHoachTiemBusiness : GenericBussiness<KE_HOACH_TIEM>
     {
