@@ -9,7 +9,7 @@ using System.Web.Http.Controllers;
 using NiisApiGateway;
 using Xunit;
 
-// Every attribute route of the controllers (shared jobs list), with the query values their actions
+// Every attribute route of the controllers, with the query values their actions
 // need to be selected: it reaches its own action through the routes Startup gives the site, and in
 // the site that scripts/start.sh runs an unauthenticated call to an [Authorize] action gets 401.
 public class RouteTests

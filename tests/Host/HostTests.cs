@@ -123,7 +123,7 @@ public class BearerTests
         Assert.Equal(401, Status(resign("iss", "http://another-issuer", Jwt.Key)));
     }
 
-    // Stays beside AccountJobsTests.PhanQuyenApi_RefusesEveryActionItGuards_ToAUserWithoutItsGrant
+    // Beside AccountJobsTests.PhanQuyenApi_RefusesEveryActionItGuards_ToAUserWithoutItsGrant
     // (a user with no grant at all): only this case fails if the filter honours a grant switched off
     // (IS_ACTIVE 1) or a user whose API permission (PHANQUYEN_API) is off.
     [Fact]

@@ -9,7 +9,7 @@ using NiisCore.SmsBrandname;
 using Oracle.ManagedDataAccess.Client;
 using Xunit;
 
-/// <summary>Rows of the message-service jobs: an agent (TCDV_DAI_LY) of the site's facility, a subject, a package.</summary>
+/// <summary>Rows of the message-service tests: an agent (TCDV_DAI_LY) of the site's facility, a subject, a package.</summary>
 internal static class Tcdv
 {
     public static T Sql<T>(string sql, params object[] values)
