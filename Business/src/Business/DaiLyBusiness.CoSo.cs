@@ -11,7 +11,7 @@ namespace Business.Business
         /// </summary>
         public DAI_LY GetDaiLyByCoSoID(decimal? coSoId)
         {
-            return All.Where(o => o.CO_SO_ID == coSoId && o.IS_ACTIVE == 0).FirstOrDefault();
+            return All.Where(o => o.CO_SO_ID == coSoId && o.IS_ACTIVE == Constants.ACTIVE).FirstOrDefault();
         }
     }
 }

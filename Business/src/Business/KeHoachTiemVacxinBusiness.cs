@@ -18,7 +18,7 @@ namespace Business.Business
         /// </summary>
         public KE_HOACH_TIEM_VACXIN GetByKeHoachTiemVaVacXin(decimal keHoachTiemId, int vacxinId)
         {
-            return All.Where(o => o.KE_HOACH_TIEM_ID == keHoachTiemId && o.VACXIN_ID == vacxinId && o.IS_ACTIVE == 0).FirstOrDefault();
+            return All.Where(o => o.KE_HOACH_TIEM_ID == keHoachTiemId && o.VACXIN_ID == vacxinId && o.IS_ACTIVE == Constants.ACTIVE).FirstOrDefault();
         }
     }
 }

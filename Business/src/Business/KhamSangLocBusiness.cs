@@ -27,7 +27,7 @@ namespace Business.Business
         /// </summary>
         public KHAM_SANG_LOC KiemTraDoiTuongDaKhamSangloc(decimal KeHoachTiemID, decimal DoiTuongID)
         {
-            return this.All.Where(o => o.KE_HOACH_TIEM_ID == KeHoachTiemID && o.DOI_TUONG_ID == DoiTuongID && o.IS_ACTIVE == 0).FirstOrDefault();
+            return this.All.Where(o => o.KE_HOACH_TIEM_ID == KeHoachTiemID && o.DOI_TUONG_ID == DoiTuongID && o.IS_ACTIVE == Constants.ACTIVE).FirstOrDefault();
         }
     }
 }
