@@ -27,8 +27,7 @@ class Program
             var ctx = listener.GetContext();
             try
             {
-                string reply = Handle(ctx.Request, log);
-                var bytes = Encoding.UTF8.GetBytes(reply);
+                var bytes = Encoding.UTF8.GetBytes(Handle(ctx.Request, log));
                 ctx.Response.ContentType = ctx.Request.HttpMethod == "GET" ? "application/xml" : "text/xml; charset=utf-8";
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             }
