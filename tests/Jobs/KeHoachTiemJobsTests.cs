@@ -18,16 +18,16 @@ public class KeHoachTiemJobsTests
 
     // A plan of the site's facility starting 05/03/2024 with one day, a vaccine planned for the plan
     // and the day (dose 1), two staff and one child (not yet received) on the day's list.
-    class P
+    class KeHoach
     {
         public JobSite Site;
         public long Id, NgayId, DsId, DoiTuongId, VacxinId, CanBo1, CanBo2;
         public string Ma, Url, Tre;
     }
 
-    static P NewPlan()
+    static KeHoach NewPlan()
     {
-        var p = new P { Site = JobSite.Create(Routes) };
+        var p = new KeHoach { Site = JobSite.Create(Routes) };
         var s = p.Site;
         var ngay = new DateTime(2024, 3, 5);
         using (var db = new Entities())
@@ -86,19 +86,19 @@ public class KeHoachTiemJobsTests
         CHONG_CHI_DINH_KHAC = "Di ung", DE_NGHI_KHAM_SANG_LOC_TAI_BENH_VIEN = false, LY_DO_KHAM_SANG_LOC_TAI_BENH_VIEN = (string)null
     });
 
-    static object KhamSangLoc(P p, int phanLoai = 5) => new
+    static object KhamSangLoc(KeHoach p, int phanLoai = 5) => new
     {
         KE_HOACH_TIEM_ID = p.Id, DANH_SACH_TRE_TIEM_ID = p.DsId, NOI_DUNG = NoiDung(phanLoai),
         ngay_kham_sang_loc = "05/03/2024 09:00", can_bo_kham_sang_loc_id = p.CanBo2, du_dieu_kien_tiem = 1
     };
 
-    static object ThucHien(P p, string thoiGian = "05/03/2024 10:30") => new
+    static object ThucHien(KeHoach p, string thoiGian = "05/03/2024 10:30") => new
     {
         hoan_thanh_tiem = true, thoi_gian_hoan_thanh = thoiGian, can_bo_tiem_id = p.CanBo1,
         ds_vacxin = new[] { new { vacxin_id = p.VacxinId, thu_tu_mui_tiem = 1, trang_thai_mui_tiem = 2, so_lo_vat_tu_vacxin = "LO1" } }
     };
 
-    static int TrangThai(P p) => Sql<int>("SELECT TRANG_THAI FROM DANH_SACH_TRE_TIEM WHERE DANH_SACH_TRE_TIEM_ID = :a", p.DsId);
+    static int TrangThai(KeHoach p) => Sql<int>("SELECT TRANG_THAI FROM DANH_SACH_TRE_TIEM WHERE DANH_SACH_TRE_TIEM_ID = :a", p.DsId);
 
     [Fact]
     public void TimKiem_ListsTheFacilitysPlansStartingInTheRange_WithTheirCountsAndVaccines()
@@ -566,7 +566,7 @@ public class KeHoachTiemJobsTests
                 id, "Phan ung " + id, id);
     }
 
-    static object TheoDoi(P p) => new
+    static object TheoDoi(KeHoach p) => new
     {
         can_bo_theo_doi_id = p.CanBo2,
         phan_ung_sau_tiem = new { loai_phan_ung = 2, phan_ung_thong_thuong = new { ngay_phan_ung = "11:00 05/03/2024", ket_qua = new[] { new { ma_ket_qua = 5 }, new { ma_ket_qua = 7 } }, ket_qua_khac = "Quay khoc" } }
