@@ -14,7 +14,7 @@ case "$1" in
     wait_port 8091 || exit 1
     # The first request starts the application (Global.Application_Start, OWIN Startup).
     curl -s -o /dev/null --max-time 120 "$URL/" || true
-    echo "site: $URL (token: POST $URL/oauth/token)" ;;
+    echo "site: $URL (token: POST $URL/auth)" ;;
   stop)
     pid_stop nginx -QUIT
     pid_stop fastcgi ;;

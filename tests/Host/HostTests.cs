@@ -37,7 +37,7 @@ public class HostTests
     [Fact]
     public void TokenEndpoint_IssuesJwtSignedWithTheSubscriberSecret()
     {
-        var answer = PostToken("grant_type=password&username=cb_hanoi&password=secret&client_id=42");
+        var answer = PostToken("grant_type=password&username=cb_hanoi&password=secret&client_id=42&client_secret=" + Jwt.Secret);
         Assert.Equal(HttpStatusCode.OK, answer.Item1);
         Assert.Equal("bearer", (string)answer.Item2["token_type"]);
         var parts = ((string)answer.Item2["access_token"]).Split('.');
@@ -55,14 +55,23 @@ public class HostTests
     }
 
     [Fact]
-    public void TokenEndpoint_AnswersTheOAuthError_ForNoClientIdOrAnotherGrant()
+    public void TokenEndpoint_AnswersTheOAuthError_ForNoClientIdOrSecretOrAnotherGrant()
     {
-        var noClient = PostToken("grant_type=password&username=cb_hanoi&password=secret");
+        var noClient = PostToken("grant_type=password&username=cb_hanoi&password=secret&client_secret=" + Jwt.Secret);
         Assert.Equal(HttpStatusCode.BadRequest, noClient.Item1);
         Assert.Equal("invalid", (string)noClient.Item2["error"]);
         Assert.Equal("Invalid data", (string)noClient.Item2["error_description"]);
 
-        var otherGrant = PostToken("grant_type=client_credentials&client_id=42");
+        // Any user name and password with a client id but without the subscriber secret, or with
+        // another one, get no token.
+        foreach (var secret in new[] { "", "&client_secret=another" })
+        {
+            var noSecret = PostToken("grant_type=password&username=cb_hanoi&password=anything&client_id=42" + secret);
+            Assert.Equal(HttpStatusCode.BadRequest, noSecret.Item1);
+            Assert.Equal("invalid", (string)noSecret.Item2["error"]);
+        }
+
+        var otherGrant = PostToken("grant_type=client_credentials&client_id=42&client_secret=" + Jwt.Secret);
         Assert.Equal(HttpStatusCode.BadRequest, otherGrant.Item1);
         Assert.Equal("unsupported_grant_type", (string)otherGrant.Item2["error"]);
     }
@@ -84,7 +93,7 @@ public class BearerTests
 
     private static string[] Token(decimal userId = 42)
     {
-        var body = Send("POST", "/oauth/token", "grant_type=password&username=cb_hanoi&password=secret&client_id=" + userId).Item2;
+        var body = Send("POST", "/oauth/token", "grant_type=password&username=cb_hanoi&password=secret&client_id=" + userId + "&client_secret=" + Jwt.Secret).Item2;
         return ((string)JObject.Parse(body)["access_token"]).Split('.');
     }
 
@@ -223,7 +232,8 @@ public class BearerTestController : ApiController
 internal static class Jwt
 {
     public static readonly string Audience = ConfigurationManager.AppSettings["as:SubscriberId"];
-    public static readonly byte[] Key = Convert.FromBase64String(Base64(ConfigurationManager.AppSettings["as:SubscriberSecret"]));
+    public static readonly string Secret = ConfigurationManager.AppSettings["as:SubscriberSecret"];
+    public static readonly byte[] Key = Convert.FromBase64String(Base64(Secret));
 
     private static string Base64(string base64Url)
     {

@@ -11,7 +11,8 @@ namespace NiisApiGateway.FwCore
 {
     /// <summary>
     /// Gets a login's token from this service's own OAuth endpoint (OAUTH_URL:OAUTH_PORT/oauth/token,
-    /// password grant): the client id is the user's id, which the token carries as its userId claim.
+    /// password grant): the client id is the user's id, which the token carries as its userId claim;
+    /// the client secret is the subscriber secret, which the token endpoint asks of every caller.
     /// </summary>
     public static class Authenticate
     {
@@ -26,7 +27,8 @@ namespace NiisApiGateway.FwCore
                 { "grant_type", "password" },
                 { "username", user.ten_dang_nhap },
                 { "password", password ?? string.Empty },
-                { "client_id", user.nguoi_dung_id.ToString() }
+                { "client_id", user.nguoi_dung_id.ToString() },
+                { "client_secret", AppSettingsHelper.Get<string>("as:SubscriberSecret") }
             });
             var response = await Client.PostAsync(url, form).ConfigureAwait(false);
             var json = JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));

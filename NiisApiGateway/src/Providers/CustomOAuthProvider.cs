@@ -1,6 +1,7 @@
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OAuth;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Security.Claims;
 using System.Threading.Tasks;
 
@@ -20,7 +21,9 @@ namespace NiisApiGateway.Providers
                 context.TryGetFormCredentials(out clientId, out clientSecret);
             }
 
-            if (clientId == null)
+            // Only a caller that holds the subscriber secret (this service's own Authenticate, after
+            // it has checked the login) gets a token.
+            if (clientId == null || clientSecret != ConfigurationManager.AppSettings["as:SubscriberSecret"])
             {
                 context.SetError("invalid", "Invalid data");
                 return Task.FromResult<object>(null);
