@@ -1,4 +1,5 @@
 using NiisCore.SmsVasService;
+using System.Configuration;
 namespace NiisCore
 {
     //this wrapper used for smsws service from SMS Vas Service
@@ -29,12 +30,13 @@ namespace NiisCore
 
 
         /// <summary>
-        /// All credentials and the short code are fixed here, not read from configuration.
+        /// The account comes from the settings WSSms_UserName and WSSms_Password; the short code is
+        /// fixed here.
         /// </summary>
         public WSSms()
         {
-            this.UserName = "sms_user";
-            this.Password = "<password>";
+            this.UserName = ConfigurationManager.AppSettings["WSSms_UserName"];
+            this.Password = ConfigurationManager.AppSettings["WSSms_Password"];
             this.ShortCode = "5055";
             this.serviceClient = new smswsPortTypeClient();
         }

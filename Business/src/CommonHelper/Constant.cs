@@ -14,9 +14,12 @@ namespace Business.CommonHelper
         public const int IS_ACTIVE = 0;
 
         /// <summary>
-        /// Names of the appSettings entries that hold the Elasticsearch server and index names.
+        /// Names of the appSettings entries that hold the Elasticsearch server, its account and
+        /// index names.
         /// </summary>
         public const string ELASTICSEARCH_SERVER = "ELASTICSEARCH_SERVER";
+        public const string ELASTICSEARCH_USERNAME = "ELASTICSEARCH_USERNAME";
+        public const string ELASTICSEARCH_PASSWORD = "ELASTICSEARCH_PASSWORD";
         public const string ELASTICSEARCH_DEFAULT_INDEX = "ELASTICSEARCH_DEFAULT_INDEX";
         public const string ELASTICSEARCH_DEFAULT_COVID_INDEX = "ELASTICSEARCH_DEFAULT_COVID_INDEX";
         public const string ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX = "ELASTICSEARCH_DEFAULT_LICH_SU_TIEM_INDEX";

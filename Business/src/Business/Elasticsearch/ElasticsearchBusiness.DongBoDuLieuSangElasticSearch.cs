@@ -398,13 +398,13 @@ namespace Business.Business.Elasticsearch
         }
 
         /// <summary>
-        /// Builds a fresh client from the configured server URI on every call. The URI must be
-        /// present and absolute, or the Uri constructor throws before any request is made.
+        /// Builds a fresh client from the configured server URI and account on every call. The URI
+        /// must be present and absolute, or the Uri constructor throws before any request is made.
         /// </summary>
         public async Task DongBoDuLieuSangElasticSearch(List<DoiTuongBO> dsDoiTuong)
         {
             var settings = new ConnectionConfiguration(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]))
-                                    .BasicAuthentication("elastic", "<elastic-password>");
+                                    .BasicAuthentication(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_USERNAME], ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_PASSWORD]);
 
             var lowLevelClient = new ElasticLowLevelClient(settings);
 
@@ -429,7 +429,7 @@ namespace Business.Business.Elasticsearch
         public async Task CovidDongBoDuLieuSangElasticSearch(List<DoiTuongCovidBO> dsDoiTuong)
         {
             var settings = new ConnectionConfiguration(new Uri(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_SERVER]))
-                                    .BasicAuthentication("elastic", "<elastic-password>");
+                                    .BasicAuthentication(ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_USERNAME], ConfigurationManager.AppSettings[Constant.ELASTICSEARCH_PASSWORD]);
 
             var lowLevelClient = new ElasticLowLevelClient(settings);
 
