@@ -37,9 +37,9 @@ namespace Business.Business
                     cmd.Parameters.Add(new OracleParameter("P_ORDER_ID", order_Id));
                     object amount = cmd.ExecuteScalar();
 
-                    //update TCMR_LICH_SU_NAP_TIEN_VTPAY
+                    //update TCMR_LICH_SU_NAP_TIEN_VTPAY: một đơn đã thanh toán (PAYMENT_STATUS = 1) không được cập nhật lại
                     cmd.CommandText = @"update TCMR_LICH_SU_NAP_TIEN_VTPAY set ERROR_CODE = :ERROR_CODE, PAYMENT_STATUS = :PAYMENT_STATUS, VT_TRANSACTION_ID = :VT_TRANSACTION_ID,
-                            CHECK_SUM = :CHECK_SUM, MA_CONG_TAC_VIEN = :MA_CONG_TAC_VIEN where ID = :P_ORDER_ID and DAI_LY_ID = :DAI_LY_ID ";
+                            CHECK_SUM = :CHECK_SUM, MA_CONG_TAC_VIEN = :MA_CONG_TAC_VIEN where ID = :P_ORDER_ID and DAI_LY_ID = :DAI_LY_ID and NVL(PAYMENT_STATUS, 0) <> 1 ";
                     cmd.Parameters.Clear();
                     cmd.Parameters.Add(new OracleParameter("ERROR_CODE", errorcode));
                     cmd.Parameters.Add(new OracleParameter("PAYMENT_STATUS", paystatus));
@@ -48,14 +48,14 @@ namespace Business.Business
                     cmd.Parameters.Add(new OracleParameter("MA_CONG_TAC_VIEN", mactv));
                     cmd.Parameters.Add(new OracleParameter("P_ORDER_ID", order_Id));
                     cmd.Parameters.Add(new OracleParameter("DAI_LY_ID", dlid));
-                    cmd.ExecuteNonQuery();
+                    int soDonCapNhat = cmd.ExecuteNonQuery();
 
-                    //update DAI_LY: cộng số dư tài khoản VTPay
+                    //update DAI_LY: cộng số dư tài khoản VTPay, chỉ khi đơn chưa thanh toán nay thanh toán thành công
                     cmd.CommandText = @"update DAI_LY set SO_DU_TAI_KHOAN_VTPAY = SO_DU_TAI_KHOAN_VTPAY + :amount where DAI_LY_ID = :DAI_LY_ID ";
                     cmd.Parameters.Clear();
                     cmd.Parameters.Add(new OracleParameter("amount", amount));
                     cmd.Parameters.Add(new OracleParameter("DAI_LY_ID", dlid));
-                    cmd.ExecuteNonQuery();
+                    if (paystatus == 1 && soDonCapNhat > 0) cmd.ExecuteNonQuery();
                     trans.Commit();
                     cn.Close();
                     return true;

@@ -96,10 +96,6 @@ namespace Business.Business
                     new OracleParameter("daiLyId", userInfo.DAI_LY_ID)
                 };
                 var result = await context.Database.ExecuteSqlCommandAsync(executeSql, parameters.ToArray());
-                // The balance-change record is written before the row count is checked, so it is
-                // added even when the UPDATE matched no row; the exception below is thrown only
-                // afterwards.
-                ThemMoiBangBienDongSoDu(rechargeResult.Amount, sodutruockhinap, userInfo, lichSuNapTienItem.LICH_SU_NAP_TIEN_DAI_LY_ID);
                 // Exactly one agent row must match; zero means the agent id did not match or the
                 // agent is not flagged IS_ACTIVE = 0, and the card has already been charged and
                 // logged as success.
@@ -107,6 +103,8 @@ namespace Business.Business
                 {
                     throw new Exception("Không thể cộng tiền vào tài khoản đại lý. Vui lòng liên hệ với Norrodor để được hỗ trợ nếu mã thẻ là hợp lệ.");
                 }
+                // The balance-change record is written only once the balance was updated.
+                ThemMoiBangBienDongSoDu(rechargeResult.Amount, sodutruockhinap, userInfo, lichSuNapTienItem.LICH_SU_NAP_TIEN_DAI_LY_ID);
             }
             else
             {

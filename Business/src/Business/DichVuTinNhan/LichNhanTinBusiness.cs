@@ -60,10 +60,6 @@ namespace Business.Business.DichVuTinNhan
         }
         public async Task<List<LichNhanTinBO>> SinhLaiLichNhanTin(decimal dichVuDangKyId)
         {
-            // Existing Mongo reminders for this subscription are deleted before the Oracle query
-            // runs, so if the query returns no rows or the rebuild throws, the subscription is
-            // left with no Mongo reminders.
-            await Collection.DeleteManyAsync(Builders<LICH_NHAN_TIN>.Filter.Eq(a => a.DICH_VU_DANG_KY_ID, dichVuDangKyId));
             // THOI_GIAN_NHAC is the birth date plus TUOI_TIEM in the unit DON_VI_TUOI_TIEM: 0
             // means days, 1 months, 2 years, and any other value is treated as days. For example,
             // a birth date of 2020-01-31 with TUOI_TIEM 1 and unit 1 gives 2020-02-29, because
@@ -160,6 +156,9 @@ namespace Business.Business.DichVuTinNhan
                         lntBusiness.InsertOne(lichNhanTin);
                         dsLichNhanTin.Add(lichNhanTin);
                     }
+                    // The subscription's existing Mongo reminders are deleted only once the
+                    // rebuild has succeeded, so an empty query or a failed rebuild keeps them.
+                    await Collection.DeleteManyAsync(Builders<LICH_NHAN_TIN>.Filter.Eq(a => a.DICH_VU_DANG_KY_ID, dichVuDangKyId));
                     return dsLichNhanTin;
                 }
                 catch (Exception ex)
