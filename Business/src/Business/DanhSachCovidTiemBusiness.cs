@@ -964,8 +964,8 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// Counts history records with a nonzero status that match the plan and one of the vaccines
-        /// on the booking's plan day. A result above zero means the person was already vaccinated
+        /// Counts history records of the booked person with a nonzero status that match the plan and
+        /// one of the vaccines on the booking's plan day. A result above zero means the person was already vaccinated
         /// under this plan.
         /// </summary>
         public int CovidCheckDoiTuongDaTiemTheoKeHoach(decimal DanhSachTreTiemId, DateTime NgayDuDinhTiem)
@@ -974,7 +974,7 @@ namespace Business.Business
             string sql = @"select count(lst.LICH_SU_TIEM_ID) from DANH_SACH_TRE_TIEM dstt 
                         join KE_HOACH_TIEM_CHI_TIET kct on kct.IS_ACTIVE = 0 and kct.KE_HOACH_TIEM_CHI_TIET_ID = dstt.KE_HOACH_TIEM_CHI_TIET_ID
                         join DANH_SACH_VACXIN_TIEM vx on vx.IS_ACTIVE = 0 and vx.KE_HOACH_TIEM_CHI_TIET_ID = kct.KE_HOACH_TIEM_CHI_TIET_ID
-                        join LICH_SU_TIEM_2 lst on lst.IS_ACTIVE = 0 and lst.KE_HOACH_TIEM_ID = kct.KE_HOACH_TIEM_ID and lst.VACXIN_ID = vx.VACXIN_ID
+                        join LICH_SU_TIEM_2 lst on lst.IS_ACTIVE = 0 and lst.KE_HOACH_TIEM_ID = kct.KE_HOACH_TIEM_ID and lst.VACXIN_ID = vx.VACXIN_ID and lst.DOI_TUONG_ID = dstt.DOI_TUONG_ID
                         where dstt.IS_ACTIVE = 0 and lst.TRANG_THAI_MUI_TIEM != 0
                         and dstt.DANH_SACH_TRE_TIEM_ID = :danhSachTreTiemId
                         and TRUNC(kct.NGAY_DU_DINH_TIEM) = TO_DATE(:ngayDuDinhTiem, 'dd/MM/yyyy')";

@@ -266,13 +266,13 @@ namespace Business.Business
             var parameters = new DynamicParameters();
 
             // The count is of vaccination-history rows, not of people. Each vaccine on the session
-            // day that has a history row for the same plan, with TRANG_THAI_MUI_TIEM other than 0,
-            // adds one. A person given two vaccines of that session can therefore return 2.
+            // day that has a history row of this person for the same plan, with TRANG_THAI_MUI_TIEM
+            // other than 0, adds one. A person given two vaccines of that session can therefore return 2.
             // Callers should test for a value greater than 0.
             var sql = @"select count(lst.LICH_SU_TIEM_ID) from DANH_SACH_TRE_TIEM dstt 
                         join KE_HOACH_TIEM_CHI_TIET kct on kct.IS_ACTIVE = 0 and kct.KE_HOACH_TIEM_CHI_TIET_ID = dstt.KE_HOACH_TIEM_CHI_TIET_ID
                         join DANH_SACH_VACXIN_TIEM vx on vx.IS_ACTIVE = 0 and vx.KE_HOACH_TIEM_CHI_TIET_ID = kct.KE_HOACH_TIEM_CHI_TIET_ID
-                        join LICH_SU_TIEM_2 lst on lst.IS_ACTIVE = 0 and lst.KE_HOACH_TIEM_ID = kct.KE_HOACH_TIEM_ID and lst.VACXIN_ID = vx.VACXIN_ID
+                        join LICH_SU_TIEM_2 lst on lst.IS_ACTIVE = 0 and lst.KE_HOACH_TIEM_ID = kct.KE_HOACH_TIEM_ID and lst.VACXIN_ID = vx.VACXIN_ID and lst.DOI_TUONG_ID = dstt.DOI_TUONG_ID
                         where dstt.IS_ACTIVE = 0 and lst.TRANG_THAI_MUI_TIEM != 0
                         and dstt.DANH_SACH_TRE_TIEM_ID = :danhSachTreTiemId
                         and TRUNC(kct.NGAY_DU_DINH_TIEM) = TO_DATE(:ngayDuDinhTiem, 'dd/MM/yyyy')";

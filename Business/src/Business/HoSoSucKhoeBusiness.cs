@@ -106,7 +106,7 @@ namespace Business.Business
             param.Add("P_CAP_ID", CAP_ID);
             param.Add("P_DIA_PHUONG_ID", DIA_PHUONG_ID);
 
-            int resultRowAffected = QueryFirst<int>(query, param);
+            int resultRowAffected = Execute(query, param);
             return resultRowAffected;
         }
 
@@ -137,7 +137,7 @@ namespace Business.Business
             var query = @" DELETE EHEALTH_CAU_HINH_DONG_BO where EHEALTH_CAU_HINH_DONG_BO_ID = :P_EHEALTH_CAU_HINH_DONG_BO_ID ";
             var param = new DynamicParameters();
             param.Add("P_EHEALTH_CAU_HINH_DONG_BO_ID", EHEALTH_CAU_HINH_DONG_BO_ID);
-            int resultRowAffected = QueryFirst<int>(query, param);
+            int resultRowAffected = Execute(query, param);
             return resultRowAffected;
         }
 

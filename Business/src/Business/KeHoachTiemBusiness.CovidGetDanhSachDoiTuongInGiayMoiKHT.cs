@@ -365,7 +365,12 @@ namespace Business.Business
                             ON khct.KE_HOACH_TIEM_CHI_TIET_ID = dstt.KE_HOACH_TIEM_CHI_TIET_ID
                             JOIN DOI_TUONG_2_COVID dt2
                             ON dstt.DOI_TUONG_ID = dt2.DOI_TUONG_2_ID
-                            
+                            LEFT JOIN
+                              (SELECT DISTINCT DOI_TUONG_ID DOI_TUONG_ID_DSDK
+                              FROM dich_vu_dang_ky
+                              WHERE IS_ACTIVE = 0
+                              ) dvdk
+                            ON dvdk.DOI_TUONG_ID_DSDK = dt2.DOI_TUONG_2_ID
                             LEFT JOIN THON_AP ta
                             ON dt2.THON_AP_DANG_KY_ID = ta.THON_AP_ID
                             LEFT JOIN XA x
