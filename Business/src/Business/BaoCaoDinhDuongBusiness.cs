@@ -465,7 +465,7 @@ namespace Business.Business
                 // with a strict "less than". With 1825, a child born exactly 1825 days before the
                 // reference date is excluded. The same text is reused with 730, 181 and 30 days
                 // and with different sex lists.
-                string sqlsoTreDuoi5Tuoi = @"SELECT COUNT(*) FROM DOI_TUONG_2 WHERE IS_ACTIVE = 0 AND NGUNG_THEO_DOI != 1 AND XA_DANG_KY_ID = :xaId AND TRUNC(to_date(:ngayBaoCao,'dd/mm/yyyy')) - TRUNC(NGAY_SINH) < :soTuoi AND GIOI_TINH IN :gioiTinh";
+                string sqlsoTreDuoi5Tuoi = @"SELECT COUNT(*) FROM DOI_TUONG_2 WHERE IS_ACTIVE = 0 AND NVL(NGUNG_THEO_DOI, 0) != 1 AND XA_DANG_KY_ID = :xaId AND TRUNC(to_date(:ngayBaoCao,'dd/mm/yyyy')) - TRUNC(NGAY_SINH) < :soTuoi AND GIOI_TINH IN :gioiTinh";
 
                 int soTreDuoi5Tuoi = QueryFirst<int>(sqlsoTreDuoi5Tuoi,
                         new { xaId = cstc.XA_ID, soTuoi = 1825, ngayBaoCao = ngayBaoCao.ToString("dd/MM/yyyy"), gioiTinh = new Constant.GIOI_TINH[] { Constant.GIOI_TINH.NAM, Constant.GIOI_TINH.NU, Constant.GIOI_TINH.KHONG_XAC_DINH } });
@@ -496,7 +496,7 @@ namespace Business.Business
                 string sqlBaBaDanhGiaDinhDuong = @"SELECT COUNT (*)
                                                           FROM DOI_TUONG_2
                                                          WHERE     IS_ACTIVE = 0
-                                                               AND NGUNG_THEO_DOI != 1
+                                                               AND NVL(NGUNG_THEO_DOI, 0) != 1
                                                                AND XA_DANG_KY_ID = :xaId
                                                                AND EXTRACT (YEAR FROM to_date(:ngayBaoCao,'dd/mm/yyyy')) - EXTRACT (YEAR FROM NGAY_SINH) >= :tuoiMin
                                                                AND EXTRACT (YEAR FROM to_date(:ngayBaoCao,'dd/mm/yyyy')) - EXTRACT (YEAR FROM NGAY_SINH) <= :tuoiMax
@@ -513,7 +513,7 @@ namespace Business.Business
                 string sqlSoTreChoBo = @"SELECT COUNT(*)
                                                       FROM DOI_TUONG_2 d
                                                      WHERE     d.IS_ACTIVE = 0
-                                                           AND d.NGUNG_THEO_DOI != 1
+                                                           AND NVL(d.NGUNG_THEO_DOI, 0) != 1
                                                            AND d.XA_DANG_KY_ID = :xaId
                                                            AND EXISTS
                                                                   (SELECT *
@@ -569,7 +569,7 @@ namespace Business.Business
                                                                     AND csdd.loai_chi_so = :loaiChiSo
                                                                     AND d.gioi_tinh = csdd.gioi_tinh)
                                                         WHERE     d.is_active = 0
-                                                                AND d.NGUNG_THEO_DOI != 1
+                                                                AND NVL(d.NGUNG_THEO_DOI, 0) != 1
                                                                 AND sdct.is_active = 0
                                                                 AND d.xa_dang_ky_id = :xaId
                                                                 AND ROUND (
@@ -648,7 +648,7 @@ namespace Business.Business
                                                                                     AND csdd.loai_chi_so = :loaiChiSo
                                                                                     AND d.gioi_tinh = csdd.gioi_tinh)
                                                                        WHERE     d.is_active = 0
-                                                                             AND d.NGUNG_THEO_DOI != 1
+                                                                             AND NVL(d.NGUNG_THEO_DOI, 0) != 1
                                                                              AND sdct.is_active = 0
                                                                              AND d.xa_dang_ky_id = :xaId
                                                                              AND ROUND (
@@ -723,7 +723,7 @@ namespace Business.Business
                                                                         AND csdd.loai_chi_so = :loaiChiSo
                                                                         AND d.gioi_tinh = csdd.gioi_tinh)
                                                             WHERE     d.is_active = 0
-                                                                    AND d.NGUNG_THEO_DOI != 1
+                                                                    AND NVL(d.NGUNG_THEO_DOI, 0) != 1
                                                                     AND sdct.is_active = 0
                                                                     AND d.xa_dang_ky_id = :xaId
                                                                     AND ROUND (
@@ -1094,7 +1094,7 @@ namespace Business.Business
                     AND csdd.loai_chi_so                                            = 2 -- 2 la can nang
                     AND d.gioi_tinh                                                 = csdd.gioi_tinh)
                     WHERE d.is_active                                               = 0
-                    AND d.NGUNG_THEO_DOI                                           != 1
+                    AND NVL(d.NGUNG_THEO_DOI, 0)                                           != 1
                     AND sdct.is_active                                              = 0
                     ORDER BY d.doi_tuong_2_id
                     ) d2
@@ -1151,7 +1151,7 @@ namespace Business.Business
                     AND csdd.loai_chi_so                                            = 1 -- 1 la chieu cao
                     AND d.gioi_tinh                                                 = csdd.gioi_tinh)
                     WHERE d.is_active                                               = 0
-                    AND d.NGUNG_THEO_DOI                                           != 1
+                    AND NVL(d.NGUNG_THEO_DOI, 0)                                           != 1
                     AND sdct.is_active                                              = 0
                     ORDER BY d.doi_tuong_2_id
                     ) d2
@@ -1210,7 +1210,7 @@ namespace Business.Business
   
                         d.is_active                                               = 0
                         and d.CO_SO_ID IN (SELECT COSO_ID FROM cs_temp)
-                        AND d.NGUNG_THEO_DOI                                           != 1
+                        AND NVL(d.NGUNG_THEO_DOI, 0)                                           != 1
                         AND sdct.is_active                                              = 0
                         ORDER BY d.doi_tuong_2_id
                         ) d2
@@ -1327,7 +1327,7 @@ namespace Business.Business
   
   
                   WHERE dt.IS_ACTIVE               = 0
-                  AND dt.NGUNG_THEO_DOI           != 1
+                  AND NVL(dt.NGUNG_THEO_DOI, 0)           != 1
                   AND ADD_MONTHS(dt.NGAY_SINH, 13) > to_date(:P_NgayBaoCao1, 'dd/MM/yyyy')
                   AND dt.NGAY_SINH                 < to_date(:P_NgayBaoCao11, 'dd/MM/yyyy') + 1
                   UNION ALL
@@ -1397,7 +1397,7 @@ namespace Business.Business
                   LEFT JOIN SoTreThuaCan thuacan
                   ON dt.DOI_TUONG_2_ID             = thuacan.DoiTuongThuaCan
                   WHERE dt.IS_ACTIVE               = 0
-                  AND dt.NGUNG_THEO_DOI           != 1
+                  AND NVL(dt.NGUNG_THEO_DOI, 0)           != 1
                   AND ADD_MONTHS(dt.NGAY_SINH, 25) > to_date(:P_NgayBaoCao2, 'dd/MM/yyyy')
                   AND ADD_MONTHS(dt.NGAY_SINH, 13) <= to_date(:P_NgayBaoCao21, 'dd/MM/yyyy')
                   UNION ALL
@@ -1467,7 +1467,7 @@ namespace Business.Business
                   LEFT JOIN SoTreThuaCan thuacan
                   ON dt.DOI_TUONG_2_ID             = thuacan.DoiTuongThuaCan
                   WHERE dt.IS_ACTIVE               = 0
-                  AND dt.NGUNG_THEO_DOI           != 1
+                  AND NVL(dt.NGUNG_THEO_DOI, 0)           != 1
                   AND ADD_MONTHS(dt.NGAY_SINH, 61) > to_date(:P_NgayBaoCao3, 'dd/MM/yyyy')
                   AND ADD_MONTHS(dt.NGAY_SINH, 25) <= to_date(:P_NgayBaoCao31, 'dd/MM/yyyy')
                   )

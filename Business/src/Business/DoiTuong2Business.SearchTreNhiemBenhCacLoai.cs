@@ -33,7 +33,7 @@ namespace Business.Business
             if (doiTuong.THON_AP_DANG_KY_ID != null && doiTuong.THON_AP_DANG_KY_ID != 0)
             {
                 // Each level costs a separate lookup, so one child can mean up to four queries.
-                var thonAp = GetById(doiTuong.THON_AP_DANG_KY_ID);
+                var thonAp = new ThonApBusiness().GetById(doiTuong.THON_AP_DANG_KY_ID);
                 if (thonAp != null) diaChi += thonAp.THON_AP_NAME + ", ";
             }
 

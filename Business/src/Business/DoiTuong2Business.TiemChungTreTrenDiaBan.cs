@@ -299,9 +299,9 @@ namespace Business.Business
                                     tmp.RUBELLA_2 = item.NGAY_TIEM;
                                 }
                                 break;
-                            case (int)TYPE_OF_KHANG_NGUYEN.SOT_XUAT_HUYET:
-                                // This antigen fills the VNNB_1 to VNNB_3 fields, and doses above
-                                // the second all go to VNNB_3.
+                            case (int)TYPE_OF_KHANG_NGUYEN.VIEM_NAO_NHAT_BAN:
+                                // Japanese encephalitis fills the VNNB_1 to VNNB_3 fields, and doses
+                                // above the second all go to VNNB_3.
                                 if ((item.STT ?? 0) == (int)TYPE_OF_STT_MUI.Mui_1)
                                 {
                                     tmp.VNNB_1 = item.NGAY_TIEM;

@@ -139,7 +139,7 @@ namespace Business.Business
                                         LEFT JOIN thon_ap                     ta2 ON d.thon_ap_dang_ky_id = ta2.thon_ap_id
                                         LEFT JOIN dan_toc                     dtoc ON d.dan_toc_id = dtoc.dan_toc_id
                                     WHERE
-                                        d.is_active = 0 and d.ngung_theo_doi <> 1                                        
+                                        d.is_active = 0 and nvl(d.ngung_theo_doi, 0) <> 1                                        
                                         AND kn.ngay_tiem IS NOT NULL AND kn.khang_nguyen_id IN (5, 290,291,8,176,9)";
             // Dapper adds every parameter whether or not the query text refers to it; the date
             // strings must be in DD/MM/YYYY to pass to_date.

@@ -37,7 +37,6 @@ namespace Business.Business
         VGBSS_VIEM_GAN_B = 3,
         BACH_HAU = 5,
         SOI = 8,
-        SOT_XUAT_HUYET = 9,
         VIEM_NAO_NHAT_BAN = 9,
         HIB = 172,
         RUBELLA = 176,

@@ -172,7 +172,7 @@ namespace Business.CommonBusiness
                         cs_temp c
                       WHERE d.co_so_id = c.COSO_ID
                       AND d.IS_ACTIVE  = 0
-                      AND  d.NGUNG_THEO_DOI = 0 
+                      AND  NVL(d.NGUNG_THEO_DOI,0) = 0 
                       GROUP BY c.COSO_ID
                       ),";
 

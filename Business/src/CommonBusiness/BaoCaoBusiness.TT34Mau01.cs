@@ -133,11 +133,11 @@ namespace Business.CommonBusiness
                                 coso_id id,
                                 COUNT(DISTINCT
                                     CASE
-                                        WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) = :p_nam
+                                        WHEN nvl(d.ngung_theo_doi, 0) = 0 AND EXTRACT(YEAR FROM SYSDATE) = :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam - 1
                                              THEN
                                             d.doi_tuong_2_id
-                                        WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) != :p_nam
+                                        WHEN nvl(d.ngung_theo_doi, 0) = 0 AND EXTRACT(YEAR FROM SYSDATE) != :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam
                                               THEN
                                             d.doi_tuong_2_id
@@ -308,11 +308,11 @@ namespace Business.CommonBusiness
                                 
                                 COUNT(DISTINCT
                                     CASE
-                                        WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) = :p_nam
+                                        WHEN nvl(d.ngung_theo_doi, 0) = 0 AND EXTRACT(YEAR FROM SYSDATE) = :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam - 1
                                              THEN
                                             d.doi_tuong_2_id
-                                        WHEN d.ngung_theo_doi = 0 AND EXTRACT(YEAR FROM SYSDATE) != :p_nam
+                                        WHEN nvl(d.ngung_theo_doi, 0) = 0 AND EXTRACT(YEAR FROM SYSDATE) != :p_nam
                                              AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam
                                               THEN
                                             d.doi_tuong_2_id

@@ -114,7 +114,7 @@ namespace Business.CommonBusiness
                                 JOIN data_coso     c ON c.coso_id = d.co_so_id
                             WHERE
                                 d.is_active = 0
-                                AND d.ngung_theo_doi = 0
+                                AND nvl(d.ngung_theo_doi, 0) = 0
                             GROUP BY
                                 c.coso_id
                         ) 
@@ -278,7 +278,7 @@ namespace Business.CommonBusiness
                                 JOIN data_coso     c ON c.coso_id = d.co_so_id
                             WHERE
                                 d.is_active = 0
-                                AND d.ngung_theo_doi = 0
+                                AND nvl(d.ngung_theo_doi, 0) = 0
                         ) 
 
                         SELECT

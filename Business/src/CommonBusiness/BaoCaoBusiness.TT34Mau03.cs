@@ -125,7 +125,7 @@ namespace Business.CommonBusiness
         count(d.doi_tuong_2_id) as so_doi_tuong
     from doi_tuong_2 d
     join data_coso on d.co_so_id = data_coso.coso_id
-    where d.is_active = 0 and d.ngung_theo_doi = 0 
+    where d.is_active = 0 and nvl(d.ngung_theo_doi, 0) = 0 
     AND EXTRACT(YEAR FROM d.ngay_sinh) = :P_NAM - 1
     group by d.co_so_id
     )
@@ -339,7 +339,7 @@ namespace Business.CommonBusiness
                 count(d.doi_tuong_2_id) as so_doi_tuong
             from doi_tuong_2 d
             join data_coso on d.co_so_id = data_coso.coso_id
-            where d.is_active = 0 and d.ngung_theo_doi = 0 
+            where d.is_active = 0 and nvl(d.ngung_theo_doi, 0) = 0 
             AND EXTRACT(YEAR FROM d.ngay_sinh) = :p_nam - 1
             )
             , data_uv AS (
