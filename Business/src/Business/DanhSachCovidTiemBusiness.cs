@@ -964,9 +964,9 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// Counts history records of the booked person with a nonzero status that match the plan and
-        /// one of the vaccines on the booking's plan day. A result above zero means the person was already vaccinated
-        /// under this plan.
+        /// Counts history records of the booked person with a nonzero status that match the plan
+        /// and one of the vaccines on the booking's plan day. A result above zero means the person
+        /// was already vaccinated under this plan.
         /// </summary>
         public int CovidCheckDoiTuongDaTiemTheoKeHoach(decimal DanhSachTreTiemId, DateTime NgayDuDinhTiem)
         {

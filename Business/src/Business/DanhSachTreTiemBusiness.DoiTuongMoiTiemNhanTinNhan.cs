@@ -267,7 +267,8 @@ namespace Business.Business
 
             // The count is of vaccination-history rows, not of people. Each vaccine on the session
             // day that has a history row of this person for the same plan, with TRANG_THAI_MUI_TIEM
-            // other than 0, adds one. A person given two vaccines of that session can therefore return 2.
+            // other than 0, adds one. A person given two vaccines of that session can therefore
+            // return 2.
             // Callers should test for a value greater than 0.
             var sql = @"select count(lst.LICH_SU_TIEM_ID) from DANH_SACH_TRE_TIEM dstt 
                         join KE_HOACH_TIEM_CHI_TIET kct on kct.IS_ACTIVE = 0 and kct.KE_HOACH_TIEM_CHI_TIET_ID = dstt.KE_HOACH_TIEM_CHI_TIET_ID
