@@ -397,6 +397,20 @@ public class KhoVatTuJobsTests
     }
 
     [Fact]
+    public void XoaPhieuXuatSuDung_PutsBackBothLinesOfTheSameLot()
+    {
+        var k = NewKho();
+        var lot = Lot(k, 70, "L1", 60);
+        var xsd = Phieu(5, "XSD" + k.Site.Name, k, null, DateTime.Today);
+        Dong(xsd, k, 10, "L1", 60);
+        Dong(xsd, k, 20, "L1", 60);
+
+        Assert.Equal(100, k.Site.Post("kho_vat_tu/xuat_su_dung/" + xsd + "/xoa", null).Code);
+        Assert.Equal(100m, SoLuong(lot));
+        Assert.Empty(k.Site.Get("kho_vat_tu/xuat_su_dung/" + xsd).Data);
+    }
+
+    [Fact]
     public void XoaPhieuNhapCapPhat_TakesTheReceiptBackOut_UnlessItWasIssued()
     {
         var k = NewKho();

@@ -58,7 +58,7 @@ namespace Business.Business
         /// <returns> Model.TCMR.TON_DAU_KY</returns>
         public TON_DAU_KY GetByParams(decimal KhoID, int Thang, int Nam)
         {
-            return All.Where(o => o.KHO_ID == KhoID).FirstOrDefault();
+            return All.Where(o => o.KHO_ID == KhoID && o.NGAY_CHOT.Month == Thang && o.NGAY_CHOT.Year == Nam).FirstOrDefault();
         }
 
         /// <summary>
@@ -93,6 +93,7 @@ namespace Business.Business
                         {
                             td = new TON_DAU_KY();
                             td.KHO_ID = kho.KHO_ID;
+                            td.NGAY_CHOT = FromDate;
                             td.NGAY_TAO = DateTime.Now;
                             td.NGUOI_TAO = NguoiCapNhat > 0 ? (decimal?)NguoiCapNhat : null;
                         }
@@ -244,6 +245,7 @@ namespace Business.Business
                     {
                         td = new TON_DAU_KY();
                         td.KHO_ID = KhoID;
+                        td.NGAY_CHOT = FromDate;
                         td.NGAY_TAO = DateTime.Now;
                         td.NGUOI_TAO = NguoiCapNhat > 0 ? (decimal?)NguoiCapNhat : null;
                     }
@@ -409,6 +411,7 @@ namespace Business.Business
                 {
                     TON_DAU_KY td = new TON_DAU_KY();
                     td.KHO_ID = KhoID;
+                    td.NGAY_CHOT = FromDate;
                     td.NGAY_TAO = DateTime.Now;
                     td.NGUOI_TAO = NguoiCapNhat > 0 ? (decimal?)NguoiCapNhat : null;
                     // The range ends on the last day of the month before NgayGiaoDich.

@@ -29,10 +29,30 @@ namespace Business.CommonBusiness
             try
             {
                 string defaultIndex = "tc_gd";
-                var lst = this.GetElasticClient().Search<GIAODICH>(s => s
+                // Receipts (types 1 to 3) count when they enter a warehouse of dskho, and issues
+                // (types 4 to 8) when they leave one, dated from TU_NGAY (when given) to the end of
+                // TOI_NGAY. An empty dskho matches nothing. The hits are read in pages of 1000
+                // through a scroll until every matching document is read.
+                DateMath tuNgay = SearchParam.TU_NGAY == null ? null : (DateMath)DateTime.Parse(SearchParam.TU_NGAY);
+                DateTime denNgay = DateTime.Parse(SearchParam.TOI_NGAY).AddDays(1);
+                var res = this.GetElasticClient().Search<GIAODICH>(s => s
                 .Index(defaultIndex)
-
-                ).Documents;
+                .Size(1000)
+                .Scroll("1m")
+                .Query(q => q.DateRange(c => c.Field(f => f.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay).LessThan(denNgay))
+                    && (q.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(1, 2, 3)) && q.Terms(c => c.Verbatim().Field(f => f.KHO_NHAP_ID).Terms(dskho))
+                        || q.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(4, 5, 6, 7, 8)) && q.Terms(c => c.Verbatim().Field(f => f.KHO_XUAT_ID).Terms(dskho))))
+                );
+                List<GIAODICH> lst = new List<GIAODICH>(res.Documents);
+                while (res.Documents.Any())
+                {
+                    res = this.GetElasticClient().Scroll<GIAODICH>("1m", res.ScrollId);
+                    lst.AddRange(res.Documents);
+                }
+                if (!string.IsNullOrEmpty(res.ScrollId))
+                {
+                    this.GetElasticClient().ClearScroll(c => c.ScrollId(res.ScrollId));
+                }
                 var group = lst.GroupBy(g => g.KHO_NHAP_ID);
 
                 var dsdanhsach = lst.Select(l => new { DanhSach = l.DANH_SACH_GIAO_DICH_VAT_TU, LoaiGiaoDich = l.LOAI_GIAO_DICH });

@@ -66,7 +66,6 @@ namespace Business.CommonBusiness
                 List<GiaoDichVatTuBO> ds = new List<GiaoDichVatTuBO>();
                 foreach (var v in dar)
                 {
-                    VacxinNhapCapPhatTonBO OBJ = new VacxinNhapCapPhatTonBO();
                     // Each transaction line for this vaccine starts its own report row, and that
                     // row then runs eight searches. So the same lot seen in several transactions
                     // yields several rows, and the de-duplication at the end reduces them to one.
@@ -74,7 +73,7 @@ namespace Business.CommonBusiness
                     {
                         if (gdvt.VAT_TU_ID == vt.VAT_TU_ID)
                         {
-
+                            VacxinNhapCapPhatTonBO OBJ = new VacxinNhapCapPhatTonBO();
                             OBJ.VAT_TU_ID = vt.VAT_TU_ID;
                             OBJ.TEN_VAT_TU = vt.TEN_VAT_TU;
                             OBJ.SO_LO = gdvt.SO_LO;

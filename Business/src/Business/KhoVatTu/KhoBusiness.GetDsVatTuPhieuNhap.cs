@@ -61,7 +61,7 @@ namespace Business.Business.KhoVatTu
 
                     command.CommandText = @"UPDATE KHO_CHI_TIET kct
                                             SET kct.SO_LUONG = kct.SO_LUONG +
-                                              (SELECT gdvt.SO_LUONG
+                                              (SELECT SUM(gdvt.SO_LUONG)
                                               FROM GIAO_DICH_VAT_TU gdvt
                                               WHERE gdvt.VAT_TU_ID        = kct.VAT_TU_ID                                             
                                               AND NVL(kct.DON_GIA, 9999999999999) = NVL(gdvt.DON_GIA, 9999999999999)

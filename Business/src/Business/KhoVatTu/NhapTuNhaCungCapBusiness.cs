@@ -178,7 +178,7 @@ namespace Business.Business.KhoVatTu
                     // part of this match here.
                     string sqlKhoChiTiet = @"UPDATE KHO_CHI_TIET kct
                                             SET kct.SO_LUONG = kct.SO_LUONG -
-                                              (SELECT gdvt.SO_LUONG
+                                              (SELECT SUM(gdvt.SO_LUONG)
                                               FROM GIAO_DICH_VAT_TU gdvt
                                               WHERE gdvt.VAT_TU_ID        = kct.VAT_TU_ID
                                               AND NVL(kct.DON_GIA, 9999999999999) = NVL(gdvt.DON_GIA, 9999999999999)
@@ -216,9 +216,8 @@ namespace Business.Business.KhoVatTu
                     sqlParams.Add(new OracleParameter("nguoiSua", userId));
                     sqlParams.Add(new OracleParameter("giaoDichId2", giaoDichId));
                     sqlParams.Add(new OracleParameter("khoId", khoId));
-                    // The scalar subquery must return at most one line per stock row. If two live
-                    // lines of the receipt share the same item, price, lot, expiry and
-                    // manufacturer, Oracle raises ORA-01427 and the whole transaction rolls back.
+                    // If two live lines of the receipt share the same item, price, lot, expiry and
+                    // manufacturer, the subquery sums them, so the stock row loses both.
                     context.Database.ExecuteSqlCommand(sqlKhoChiTiet, sqlParams.ToArray());
 
                     string sqlGiaoDichVatTu = @"UPDATE GIAO_DICH_VAT_TU
@@ -276,7 +275,7 @@ namespace Business.Business.KhoVatTu
                 cnn.Open();
                 string sqlKhoChiTiet = @"SELECT 
                           kct.SO_LUONG -
-                          (SELECT gdvt.SO_LUONG
+                          (SELECT SUM(gdvt.SO_LUONG)
                           FROM GIAO_DICH_VAT_TU gdvt
                           WHERE gdvt.VAT_TU_ID                                       = kct.VAT_TU_ID
                           AND NVL(kct.DON_GIA, 9999999999999)                        = NVL(gdvt.DON_GIA, 9999999999999)
@@ -320,7 +319,7 @@ namespace Business.Business.KhoVatTu
             {
                 string sqlKhoChiTiet = @"UPDATE KHO_CHI_TIET kct
                                             SET kct.SO_LUONG = kct.SO_LUONG -
-                                              (SELECT gdvt.SO_LUONG
+                                              (SELECT SUM(gdvt.SO_LUONG)
                                               FROM GIAO_DICH_VAT_TU gdvt
                                               WHERE gdvt.VAT_TU_ID        = kct.VAT_TU_ID
                                               AND NVL(kct.DON_GIA, 9999999999999) = NVL(gdvt.DON_GIA, 9999999999999)
