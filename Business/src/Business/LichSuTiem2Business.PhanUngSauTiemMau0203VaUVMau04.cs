@@ -104,7 +104,7 @@ namespace Business.Business
             DateTime tuNgaySinh = new DateTime(tuNgay.Year - 1, 1, 1);
 
             queryContainer = queryContainer && query.DateRange(x => x
-                        .Field(fd => fd.DIA_PHUONG_ID)
+                        .Field(fd => fd.NGAY_SINH)
                         .GreaterThanOrEquals(tuNgaySinh)
                         .TimeZone("+07:00"));
 

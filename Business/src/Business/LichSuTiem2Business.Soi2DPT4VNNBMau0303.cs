@@ -17,7 +17,7 @@ namespace Business.Business
             // 00:00. ParseExact throws if either date is not in dd/MM/yyyy form, and the calling
             // methods pass that on.
             DateTime toiNgay = DateTime.ParseExact(searchBO.TOI_NGAY, "dd/MM/yyyy", null).AddDays(1);
-            Nest.QueryContainer result = query.DateRange(x => x.GreaterThanOrEquals(tuNgay).LessThanOrEquals(toiNgay));
+            Nest.QueryContainer result = query.DateRange(x => x.Field(fl => fl.NGAY_TIEM).GreaterThanOrEquals(tuNgay).LessThanOrEquals(toiNgay));
             if (congDon)
             {
                 // In cumulative mode, NGAY_CAP_NHAT must also fall inside the same date window.

@@ -132,8 +132,8 @@ namespace Business.Business
             // before any child rows are touched.
             string sql = @"UPDATE THEO_DOI_SAU_TIEM SET IS_ACTIVE =  " + ((short)1) + ", NGAY_SUA = sysdate, NGUOI_SUA = :nguoiSua WHERE THEO_DOI_SAU_TIEM_ID = :theoDoiSauTiemId ";
             List<OracleParameter> lstParams = new List<OracleParameter>();
-            lstParams.Add(new OracleParameter("theoDoiSauTiemId", theoDoiSauTiemId));
             lstParams.Add(new OracleParameter("nguoiSua", userId));
+            lstParams.Add(new OracleParameter("theoDoiSauTiemId", theoDoiSauTiemId));
 
             var rowAffected = await context.Database.ExecuteSqlCommandAsync(sql, lstParams.ToArray());
             // Zero affected rows means no row has this id. An already-deleted row still counts as

@@ -209,15 +209,14 @@ namespace Business.Business
 
             //THÊM CÁC THAM SỐ CHO CÂU QUERY
             List<Oracle.ManagedDataAccess.Client.OracleParameter> param = new List<Oracle.ManagedDataAccess.Client.OracleParameter>();
-            // Parameter order follows the first appearance of each placeholder in the SQL text
-            // only if the driver binds by position; pKhangNguyenUonVan appears first in the text,
-            // so reordering changes which value lands where.
-            param.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pDOI_TUONG_ID", DoiTuongID));
-            param.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pTRANG_THAI_MUI_TIEM", (short)2));
+            // The driver binds by position, so the parameters follow the order in which the
+            // placeholders appear in the SQL text; pKhangNguyenUonVan appears first.
             // Bound into the IN list as one value, so the second subquery looks at vaccines
             // carrying antigen 291 only, while the first uses vaccine 40's antigens written into
             // the SQL.
             param.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pKhangNguyenUonVan", (short)291));
+            param.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pDOI_TUONG_ID", DoiTuongID));
+            param.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pTRANG_THAI_MUI_TIEM", (short)2));
             //KẾT THÚC THÊM CÁC THAM SỐ CHO CÂU QUERY
 
             var list = context.Database.SqlQuery<VacXinTheoKeHoach>(_StringBuilder, param.ToArray()).ToList();
