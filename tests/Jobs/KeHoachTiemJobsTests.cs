@@ -209,6 +209,18 @@ public class KeHoachTiemJobsTests
     }
 
     [Fact]
+    public void LayDanhSachHenTiem_NamesTheChildsHamletAndEthnicity()
+    {
+        var p = NewPlan();
+        var thon = Insert("INSERT INTO THON_AP (TEN_THON_AP, XA_ID, IS_ACTIVE) VALUES (:a, :b, 0)", "Thon " + p.Site.Name, p.Site.XaId);
+        var danToc = Insert("INSERT INTO DAN_TOC (TEN_DAN_TOC, IS_ACTIVE) VALUES (:a, 0)", "Dan toc " + p.Site.Name);
+        Exec("UPDATE DOI_TUONG_2 SET THON_AP_ID = :a, DAN_TOC_ID = :b WHERE DOI_TUONG_2_ID = :c", thon, danToc, p.DoiTuongId);
+        var doiTuong = p.Site.Post(p.Url + "/danh_sach_hen_tiem", new { ngay_tiem = -1, buoi_tiem = 0, trang_thai_tiem = -1, page_size = 10, page_number = 1 }).Data.Single()["doi_tuong"];
+        Assert.Equal("Thon " + p.Site.Name, (string)doiTuong["ho_khau_ten_thon_ap"]);
+        Assert.Equal("Dan toc " + p.Site.Name, (string)doiTuong["ten_dan_toc"]);
+    }
+
+    [Fact]
     public void ThongTinHenTiemCuaDoiTuong_GivesTheChildsAppointment_AndRefusesAnUnknownOne()
     {
         var p = NewPlan();
@@ -387,6 +399,15 @@ public class KeHoachTiemJobsTests
         Assert.Equal(2, TrangThai(p));
         Assert.Equal("0 1 1 Di ung 8.5", Sql<string>(@"SELECT CAU_HOI_1 || ' ' || CAU_HOI_2 || ' ' || CAU_HOI_9 || ' ' || CAU_HOI_9_GHI_CHU || ' ' || TRIM(TRAILING '0' FROM CAN_NANG)
             FROM KHAM_SANG_LOC WHERE KE_HOACH_TIEM_ID = :a AND DOI_TUONG_ID = :b AND PHAN_LOAI = 5 AND IS_ACTIVE = 0", p.Id, p.DoiTuongId));
+    }
+
+    [Fact]
+    public void ThemThongTinKhamSangLoc_InHospital_RewritesTheChildsScreening_WhenSentAgain()
+    {
+        var p = NewPlan();
+        Assert.True((bool)p.Site.Post(p.Tre + "/kham_sang_loc", KhamSangLoc(p, 3)).Data);
+        Assert.True((bool)p.Site.Post(p.Tre + "/kham_sang_loc", KhamSangLoc(p, 3)).Data);
+        Assert.Equal(1, Sql<int>("SELECT COUNT(*) FROM KHAM_SANG_LOC WHERE KE_HOACH_TIEM_ID = :a AND IS_ACTIVE = 0", p.Id));
     }
 
     [Fact]

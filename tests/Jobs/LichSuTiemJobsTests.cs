@@ -162,6 +162,18 @@ public class LichSuTiemJobsTests
     }
 
     [Fact]
+    public void CapNhatLichSuTiem_SavesTheDose_WhenNoActiveRowHasTheId()
+    {
+        var s = Given();
+        var body = new { lich_su_tiem_id = s.Mui1 + 1000000, vacxin_id = s.Vacxin, trang_thai = 2, ngay_tiem = DateTime.Today.AddMonths(-9).ToString("07:15 dd/MM/yyyy"),
+            thu_tu_mui_tiem = 2, loai_co_so = 0, co_so_id = s.Site.CoSoId, lo_vacxin = "LO3" };
+        var r = s.Site.Put("lich_su_tiem/" + s.Ma + "/vacxin", body);
+        Assert.Equal(100, r.Code);
+        Assert.Equal(1, Sql<int>("SELECT COUNT(*) FROM LICH_SU_TIEM_2 WHERE DOI_TUONG_ID = :a AND LO_VACXIN = 'LO3' AND IS_ACTIVE = 0", s.Id));
+        Assert.Equal("LO3", (string)r.Data["lo_vacxin"]);
+    }
+
+    [Fact]
     public void CapNhatPhanUngSauTiem_RecordsTheReaction()
     {
         var s = Given();

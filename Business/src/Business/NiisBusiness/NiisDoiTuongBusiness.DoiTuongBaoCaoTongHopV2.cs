@@ -175,23 +175,29 @@ namespace Business.Business.NiisBusiness
                     .Filter(ngaySinhTuNgayFilter, ngaySinhToiNgayFilter)
             ) && q.Raw(CommonConstant.SEARCH_MIN_SHOULD_MATCH_QUERY_RAW1);
 
-            // PageIndex is 1-based. For example, PageSize 50 and PageIndex 3 give skip = 100 and
-            // take = 50.
-            int skip = searchBO.PageSize * (searchBO.PageIndex - 1);
-            int take = searchBO.PageSize;
-            // Only the documents of the requested page are returned. Every count built below is
-            // taken from this page alone.
+            // Every matching document is read, in scroll batches of 1000, so the counts built
+            // below cover the whole result and not one page of it.
             var searchResult = IElasticsearch.Search<DoiTuongBO>(x => x
-                .From(skip)
-                .Size(take)
+                .Size(1000)
+                .Scroll("1m")
                 .Query(q =>
                     querySelector(q)
                 )
             );
+            var documents = new List<DoiTuongBO>(searchResult.Documents);
+            while (searchResult.Documents.Any())
+            {
+                searchResult = IElasticsearch.Scroll<DoiTuongBO>("1m", searchResult.ScrollId);
+                documents.AddRange(searchResult.Documents);
+            }
+            if (!string.IsNullOrEmpty(searchResult.ScrollId))
+            {
+                IElasticsearch.ClearScroll(c => c.ScrollId(searchResult.ScrollId));
+            }
 
             // Keeps just the area, status and indication fields the counts need. The list is
             // materialised once and then scanned repeatedly by the nested loops.
-            var listResult = searchResult.Documents.Select(dt => new
+            var listResult = documents.Select(dt => new
             {
                 tinhId = dt.TINH_ID,
                 tinhDkId = dt.TINH_DANG_KY_ID,
@@ -212,7 +218,7 @@ namespace Business.Business.NiisBusiness
             }).ToList();
 
             var linqConns = listResult;
-            // Grand total of this result page. It must stay the first element of the returned
+            // Grand total of all matching people. It must stay the first element of the returned
             // list.
             model.Add(new DoiTuongReportExportModel()
             {

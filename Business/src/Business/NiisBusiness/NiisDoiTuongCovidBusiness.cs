@@ -252,8 +252,10 @@ namespace Business.Business.NiisBusiness
             var quocGiaBusiness = GetBusiness<QuocGiaBusiness>();
             UserInfoBO userInfo = dmNguoiDungBusiness.GetUserInfoNew(userName);
             // Requires HSSK_ID on the input. The record is found only among rows with IS_ACTIVE 0,
-            // so an inactive or unknown HSSK_ID yields null here.
+            // so an inactive or unknown HSSK_ID is refused here, before the audit and any change.
             var doiTuongCovid = GetDoiTuongByHsskID(doiTuongCovidBO.HSSK_ID.Value);
+            if (doiTuongCovid == null)
+                throw new Exceptions.UserFriendlyException("Đối tượng không tồn tại hoặc đã bị xóa");
 
             // The audit runs before any field below is overwritten, because it compares the stored
             // values with the incoming ones. If it ran after the assignments, every comparison

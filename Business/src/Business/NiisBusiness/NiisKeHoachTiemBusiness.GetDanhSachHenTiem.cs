@@ -148,6 +148,9 @@ namespace Business.Business.NiisBusiness
                                 t2.tentinh    AS tam_tru_ten_tinh,
                                 h2.tenhuyen   AS tam_tru_ten_huyen,
                                 x2.tenxa      AS tam_tru_ten_xa,
+                                ta1.ten_thon_ap AS ho_khau_ten_thon_ap,
+                                ta2.ten_thon_ap AS tam_tru_ten_thon_ap,
+                                dtoc.ten_dan_toc,
                                 vt.vacxin_id,
                                 vt.danh_sach_vacxin_tiem_id,
                                 vt.thu_tu_mui_tiem,
@@ -224,6 +227,7 @@ namespace Business.Business.NiisBusiness
                                 JOIN xa                      x2 ON d2.tam_tru_xa_id = x2.xa_id
                                 LEFT JOIN thon_ap                 ta1 ON d2.ho_khau_thon_ap_id = ta1.thon_ap_id
                                 LEFT JOIN thon_ap                 ta2 ON d2.tam_tru_thon_ap_id = ta2.thon_ap_id
+                                LEFT JOIN dan_toc                 dtoc ON d2.dan_toc_id = dtoc.dan_toc_id
                                 LEFT JOIN danh_sach_vacxin_tiem   vt ON d2.ke_hoach_tiem_chi_tiet_id = vt.ke_hoach_tiem_chi_tiet_id AND vt.is_active = 0
                                 LEFT JOIN vacxin_2                v ON vt.vacxin_id = v.vacxin_id  AND v.is_active = 0", sqlWhereDsTre.ToString(), sqlWhereSort.ToString());
 

@@ -28,15 +28,15 @@ namespace Business.Business.NiisBusiness
             }
 
             // Only rows with IS_ACTIVE = 0 count as an existing screening for this plan and
-            // subject. This lookup matches on input.DoiTuongId, while the saved record takes
-            // DOI_TUONG_ID from the list row.
+            // subject. The lookup matches on DOI_TUONG_ID of the list row, the value the saved
+            // record takes.
             var kqKhamSangLoc = context.KHAM_SANG_LOC
-                .Where(x => x.KE_HOACH_TIEM_ID == input.KeHoachTiemId && x.DOI_TUONG_ID == input.DoiTuongId && x.IS_ACTIVE == 0).FirstOrDefault();
-            // When a screening already exists, a further record is still built and saved. This
-            // branch never updates the list status, and it returns true whatever Save returns.
+                .Where(x => x.KE_HOACH_TIEM_ID == input.KeHoachTiemId && x.DOI_TUONG_ID == checkExitsTreTiem.DOI_TUONG_ID && x.IS_ACTIVE == 0).FirstOrDefault();
+            // When a screening already exists, it is overwritten in place rather than a second
+            // one being added. This branch never updates the list status, and it returns true
+            // whatever Save returns.
             if (kqKhamSangLoc != null)
             {
-                kqKhamSangLoc = new KHAM_SANG_LOC();
                 kqKhamSangLoc.KE_HOACH_TIEM_ID = input.KeHoachTiemId;
                 kqKhamSangLoc.DOI_TUONG_ID = checkExitsTreTiem.DOI_TUONG_ID;
                 kqKhamSangLoc.IS_ACTIVE = 0;

@@ -104,10 +104,10 @@ namespace Business.Business.NiisBusiness
                 }
                 else
                 {
-                    var nowStr = DateTime.UtcNow.ToString("yyyyMMddHHmm");
+                    // Id is left unset, like the event and history rows of this method, so the
+                    // key is generated on save and each new plan row gets its own.
                     var keHoachTiem = new KE_HOACH_TIEM
                     {
-                        Id = Convert.ToInt64($"{nowStr}{ke_hoach_tiem_id}"),
                         danhSachTreTiemId = danh_sach_tre_tiem_id,
                         thongTinTreId = danh_sach_tre_tiem_id,
                         determinationVaccine = determination,

@@ -321,8 +321,9 @@ namespace Business.Business.NiisBusiness
         }
 
         /// <summary>
-        /// This updates the record with the given LICH_SU_TIEM_ID, or creates it under that same id
-        /// if no active row exists. LICH_SU_TIEM_ID must have a value, otherwise .Value throws.
+        /// This updates the record with the given LICH_SU_TIEM_ID, or creates a new one if no active
+        /// row has that id; the database numbers the new row, and its id is written back to
+        /// LICH_SU_TIEM_ID. LICH_SU_TIEM_ID must have a value, otherwise .Value throws.
         /// </summary>
         public async Task<decimal> CapNhatLichSuTiem(LichSuTiemVacxinBO lichSuTiemVacxinBO, decimal userId)
         {
@@ -358,9 +359,9 @@ namespace Business.Business.NiisBusiness
 
             if (lichSuTiemAdd == null)
             {
-                // The new row reuses the id supplied by the caller and is always marked as
-                // administered (DA_TIEM), whatever TRANG_THAI the caller sent. Reaction details
-                // are not written on this path, only the follow-up row.
+                // The caller's id is set here, but the database numbers the row on insert. The
+                // row is always marked as administered (DA_TIEM), whatever TRANG_THAI the caller
+                // sent. Reaction details are not written on this path, only the follow-up row.
                 var lichSuTiemInsert = new LICH_SU_TIEM_2()
                 {
                     LICH_SU_TIEM_ID =  lichSuTiemVacxinBO.LICH_SU_TIEM_ID.Value,
@@ -395,9 +396,11 @@ namespace Business.Business.NiisBusiness
                     lichSuTiemInsert.THEO_DOI_SAU_TIEM_ID = theoDoiSauTiemEntity.THEO_DOI_SAU_TIEM_ID;
                 }
          
-                // The row is only added to the context here, so it is written by whatever next
-                // saves this context.
+                // The row is saved here, and the id the database gave it replaces the one
+                // supplied, so the caller reads back the new row.
                 context.LICH_SU_TIEM_2.Add(lichSuTiemInsert);
+                await context.SaveChangesAsync();
+                lichSuTiemVacxinBO.LICH_SU_TIEM_ID = lichSuTiemInsert.LICH_SU_TIEM_ID;
             }
             else
             {
@@ -590,8 +593,8 @@ namespace Business.Business.NiisBusiness
                 await context.SaveChangesAsync();
             }
 
-            // The returned value is the id the caller supplied, on both the insert path and the
-            // update path.
+            // The returned value is the id of the row written: the one supplied on the update
+            // path, the new one on the insert path.
             return lichSuTiemVacxinBO.LICH_SU_TIEM_ID.Value;
         }
 
