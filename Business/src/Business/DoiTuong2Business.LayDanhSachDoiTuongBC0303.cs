@@ -431,14 +431,14 @@ namespace Business.Business
             try
             {
                 // The command timeout is 360 seconds. Any failure, not only a timeout, is written
-                // to the console and returns an empty list.
+                // to the console and passed on to the caller.
                 listdoituong5 = Query<DanhSachDoiTuongBC0303>(sqlSelect, parameters, (System.Data.IDbTransaction)null, true, (System.Int32?)360, (System.Data.CommandType?)CommandType.Text).ToList();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<DanhSachDoiTuongBC0303>();
+                throw;
             }
             return listdoituong5;
         }

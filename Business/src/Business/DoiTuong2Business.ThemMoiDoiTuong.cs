@@ -231,9 +231,10 @@ namespace Business.Business
             }
             catch( Exception e)
             {
-                // Insert errors are logged here, and the audit entry and index refresh below still
-                // run for the same id.
+                // Insert errors are logged here and passed on to the caller, so no audit entry or
+                // index refresh runs for a row that was not saved.
                 GenericBussiness<Model.TCMR.DOI_TUONG_2>.log.Error(e);
+                throw;
             }
             var log = new DATA_AUDIT
             {

@@ -148,10 +148,11 @@ namespace Business.Business
             }
             catch (Exception e)
             {
-                // If the main query throws, the error only goes to the console. lst stays empty
-                // and the method returns an empty list.
+                // If the main query throws, the error is written to the console and passed on to
+                // the caller.
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
             foreach (var dp in lst)

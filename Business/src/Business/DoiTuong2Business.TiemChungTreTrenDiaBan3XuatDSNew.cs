@@ -20,8 +20,8 @@ namespace Business.Business
         
         /// <summary>
         /// Returns the export rows for children vaccinated in the chosen area and date range. These
-        /// are dose rows plus children who completed their polio or full course in the range. On
-        /// any query failure the result is an empty list, never null.
+        /// are dose rows plus children who completed their polio or full course in the range. A
+        /// query failure is passed on to the caller.
         /// </summary>
         public List<DanhSachDoiTuongBC0203> LayDanhSachTiemChungTreTrenDiaBan_3_XuatDS_new(BaoCaoSearchBO searchBO, UserInfoBO userInfo)
         {
@@ -455,7 +455,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
-                return new List<DanhSachDoiTuongBC0203>();
+                throw;
             }
             return result;
         }

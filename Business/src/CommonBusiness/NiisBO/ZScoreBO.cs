@@ -12,8 +12,8 @@ namespace Business.CommonBusiness.NiisBO
         [JsonProperty("loai_chi_so")]
         public short LOAI_CHI_SO { get; set; }
         /// <summary>
-        /// Every reference value, including median and l, m, s, is an int, so fractional values
-        /// cannot be stored here.
+        /// The age is a whole number of months. Every reference value, including median and l, m,
+        /// s, is a decimal, so fractional values are kept.
         /// </summary>
         [JsonProperty("thang")]
         public int THANG { get; set; }
