@@ -35,7 +35,8 @@ namespace Business.CommonBusiness
                 // through a scroll until every matching document is read.
                 DateMath tuNgay = SearchParam.TU_NGAY == null ? null : (DateMath)DateTime.Parse(SearchParam.TU_NGAY);
                 DateTime denNgay = DateTime.Parse(SearchParam.TOI_NGAY).AddDays(1);
-                var res = this.GetElasticClient().Search<GIAODICH>(s => s
+                var client = this.GetElasticClient();
+                var res = client.Search<GIAODICH>(s => s
                 .Index(defaultIndex)
                 .Size(1000)
                 .Scroll("1m")
@@ -46,12 +47,12 @@ namespace Business.CommonBusiness
                 List<GIAODICH> lst = new List<GIAODICH>(res.Documents);
                 while (res.Documents.Any())
                 {
-                    res = this.GetElasticClient().Scroll<GIAODICH>("1m", res.ScrollId);
+                    res = client.Scroll<GIAODICH>("1m", res.ScrollId);
                     lst.AddRange(res.Documents);
                 }
                 if (!string.IsNullOrEmpty(res.ScrollId))
                 {
-                    this.GetElasticClient().ClearScroll(c => c.ScrollId(res.ScrollId));
+                    client.ClearScroll(c => c.ScrollId(res.ScrollId));
                 }
                 var group = lst.GroupBy(g => g.KHO_NHAP_ID);
 
