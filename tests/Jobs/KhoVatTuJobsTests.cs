@@ -386,7 +386,9 @@ public class KhoVatTuJobsTests
         var k = NewKho();
         var lot = Lot(k, 70, "L1", 60);
         var xsd = Phieu(5, "XSD" + k.Site.Name, k, null, DateTime.Today);
-        Dong(xsd, k, 30, "L1", 60);
+        // two lines of one lot: both go back
+        Dong(xsd, k, 10, "L1", 60);
+        Dong(xsd, k, 20, "L1", 60);
 
         Assert.Equal(100, k.Site.Post("kho_vat_tu/xuat_su_dung/" + xsd + "/xoa", null).Code);
         Assert.Equal(100m, SoLuong(lot));
@@ -394,20 +396,6 @@ public class KhoVatTuJobsTests
         // a second delete finds no live line: the lot stays
         Assert.Equal(100, k.Site.Post("kho_vat_tu/xuat_su_dung/" + xsd + "/xoa", null).Code);
         Assert.Equal(100m, SoLuong(lot));
-    }
-
-    [Fact]
-    public void XoaPhieuXuatSuDung_PutsBackBothLinesOfTheSameLot()
-    {
-        var k = NewKho();
-        var lot = Lot(k, 70, "L1", 60);
-        var xsd = Phieu(5, "XSD" + k.Site.Name, k, null, DateTime.Today);
-        Dong(xsd, k, 10, "L1", 60);
-        Dong(xsd, k, 20, "L1", 60);
-
-        Assert.Equal(100, k.Site.Post("kho_vat_tu/xuat_su_dung/" + xsd + "/xoa", null).Code);
-        Assert.Equal(100m, SoLuong(lot));
-        Assert.Empty(k.Site.Get("kho_vat_tu/xuat_su_dung/" + xsd).Data);
     }
 
     [Fact]
