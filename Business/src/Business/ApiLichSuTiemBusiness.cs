@@ -745,9 +745,12 @@ namespace Business.Business
 
 
             // If the dose has several reaction groups, only the earliest row by NGAY_TIEM order is
-            // used. When no row matches, draft is null and the mapping below throws
-            // NullReferenceException.
+            // used. When no row matches, null is returned.
             LichSuTiemVacxinDraft draft = this.context.Database.SqlQuery<LichSuTiemVacxinDraft>(builder.ToString(), lstParams.ToArray()).FirstOrDefault();
+            if (draft == null)
+            {
+                return null;
+            }
 
             LichSuTiemVacxin model = new LichSuTiemVacxin();
             model.lich_su_tiem_id = draft.lich_su_tiem_id;

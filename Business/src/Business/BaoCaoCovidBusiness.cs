@@ -255,6 +255,7 @@ ELSE 'Nu'END GIOI_TINH
 ,LST.LO_VACXIN SO_LO
 ,TO_CHAR(gdvt.HAN_DUNG,'DD/MM/YYYY') HAN_DUNG
 ,lst.TRANG_THAI_MUI_TIEM TRANG_THAI,
+cs.COSO_ID,
                              { QuerySelectByLocations(SearchParam.CAP_ID)}
                            
                              FROM

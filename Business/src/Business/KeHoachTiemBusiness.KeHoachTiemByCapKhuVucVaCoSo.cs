@@ -44,6 +44,9 @@ namespace Business.Business
                                 AND ( :toiNgay1          IS NULL
                                 OR TRUNC(k.ngay_bat_dau) <= TRUNC (TO_DATE ( :toiNgay2, 'dd/mm/yyyy')))
                     ";
+            // The plans are numbered after DISTINCT, newest start first, and the page holds rows
+            // with fromRow < rn <= toRow.
+            string sql_paging = "select p.* from (select d.*, ROW_NUMBER() OVER (order by TO_DATE(d.ThoiGian, 'dd/mm/yyyy hh24:mi') DESC, d.KeHoachTiemId DESC) as rn from (" + sql + ") d) p where p.rn > :fromRow and p.rn <= :toRow order by p.rn ";
 
             // Each date is bound under two names, one for the IS NULL test and one for TO_DATE.
             // Both must always carry the same string, or the "no bound" branch and the comparison
@@ -65,13 +68,16 @@ namespace Business.Business
             {
                 parameters.Add("loaiCoSo", null);
             }
+            // Pages are 1-based, as in the other plan lists.
+            parameters.Add("fromRow", (pageNumber - 1) * pageSize);
+            parameters.Add("toRow", pageNumber * pageSize);
             // Column aliases in the SQL must match KeHoachTiemObject property names for Dapper to
             // map them; renaming either side leaves the property unset.
-            return Query<KeHoachTiemObject>(sql, parameters).ToList();
+            return Query<KeHoachTiemObject>(sql_paging, parameters).ToList();
         }
 
         /// <summary>
-        /// Counts the rows that GetListKeHoachTiemByCapKhuVuc returns for the same arguments. The
+        /// Counts the rows that GetListKeHoachTiemByCapKhuVuc pages through for the same arguments. The
         /// inner query must stay identical to that one, including DISTINCT, or totals and listed
         /// rows drift apart.
         /// </summary>

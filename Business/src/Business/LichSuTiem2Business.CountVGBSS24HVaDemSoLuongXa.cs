@@ -41,10 +41,10 @@ namespace Business.Business
             if (searchResults.Aggregations.Terms("VGBSS_24H") != null
               && searchResults.Aggregations.Terms("VGBSS_24H").Buckets.Count > 0)
             {
-                // Terms buckets come back ordered by document count, highest first, so this is the
-                // count of the most frequent VGBSS_24H value rather than of any particular value.
-                // The long DocCount is narrowed to int.
-                return (int)searchResults.Aggregations.Terms("VGBSS_24H").Buckets.First().DocCount;
+                // Key "0" is the dose given within 24 hours of birth and key "1" after 24 hours, so
+                // this is the count of the "0" bucket, or 0 when there is none. The long DocCount is
+                // narrowed to int.
+                return (int)(searchResults.Aggregations.Terms("VGBSS_24H").Buckets.FirstOrDefault(b => b.Key == "0")?.DocCount ?? 0);
             }
 
             return 0;

@@ -26,7 +26,8 @@ using Dapper;
 namespace Business.Business {
     public partial class LichSuTiem2Business : GenericBussiness<LICH_SU_TIEM_2> {
          /// <summary>
-         /// Only diaPhuongId is used. searchBO, loaiCoSo and congDon do not affect the query.
+         /// The query takes the date range, flags and scope from searchBO, diaPhuongId, loaiCoSo
+         /// and congDon; the aggregation filter keeps vaccine uses of this locality.
          /// </summary>
          public async Task<TCTEMau02TCMR> TimKiemDoiTuongLichSuTiemDPT_VGB_HIBTheoDiaPhuongMau0203Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, short? loaiCoSo, bool congDon = false) {
             string defaultIndex = string.Empty;
@@ -42,6 +43,7 @@ namespace Business.Business {
                 var result = connection.Search<DoiTuongLichSuTiemBo>(s => new SearchDescriptor<DoiTuongLichSuTiemBo>()
                 .Index(defaultIndex)
                 .Size(PageSize)
+                .Query(q => BuildQueryContainerLichSuTiemDPT_VGB_HIB(q, searchBO, diaPhuongId, loaiCoSo, congDon))
                 .Aggregations(a => a
                     .Nested("GroupNested", n => n
                         .Path(p => p.suDungVacxins)

@@ -105,6 +105,25 @@ namespace Business.Business
                 }
             }
 
+            // The area, on the child's registered address: in cumulative mode the id on searchBO
+            // at the level of CAP_ID, otherwise diaPhuongId at that level (CAP_ID 0 as a province).
+            if (searchBO.CAP_ID == DefineVungMien.CapXa)
+            {
+                result = result & query.Term(x => x.Field(fl => fl.XA_DANG_KY_ID).Value(congDon ? searchBO.XA_ID : diaPhuongId));
+            }
+            else if (searchBO.CAP_ID == DefineVungMien.CapHuyen)
+            {
+                result = result & query.Term(x => x.Field(fl => fl.HUYEN_DANG_KY_ID).Value(congDon ? searchBO.HUYEN_ID : diaPhuongId));
+            }
+            else if (searchBO.CAP_ID == DefineVungMien.CapTinh || (!congDon && searchBO.CAP_ID == DefineVungMien.CapXa_CapTinh))
+            {
+                result = result & query.Term(x => x.Field(fl => fl.TINH_DANG_KY_ID).Value(congDon ? searchBO.TINH_ID : diaPhuongId));
+            }
+            else if (searchBO.CAP_ID == DefineVungMien.CapKhuVuc)
+            {
+                result = result & query.Term(x => x.Field(fl => fl.VUNG_MIEN_DANG_KY_ID).Value(congDon ? searchBO.VUNG_MIEN_ID : diaPhuongId));
+            }
+
             return result;
         }
 

@@ -142,7 +142,7 @@ namespace Business.Business
                 var sResult = client.Search<DoiTuongLichSuTiemBo>(s => s
                                 .Index(defaultIndex)
                                 .Size(PageSize)
-                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 12))
+                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 2))
                                 .Aggregations(a => a
                                     .Terms("DOI_TUONG_ID", ts => ts
                                         .Field(p => p.DOI_TUONG_ID)
@@ -176,7 +176,7 @@ namespace Business.Business
                 var sResult = client.Search<DoiTuongLichSuTiemBo>(s => s
                                 .Index(defaultIndex)
                                 .Size(PageSize)
-                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 13, true))
+                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 3, true))
                                 .Aggregations(a => a
                                     .Terms("DOI_TUONG_ID", ts => ts
                                         .Field(p => p.DOI_TUONG_ID)
@@ -207,7 +207,7 @@ namespace Business.Business
                 var sResult = client.Search<DoiTuongLichSuTiemBo>(s => s
                                 .Index(defaultIndex)
                                 .Size(PageSize)
-                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 12, true))
+                                .Query(mt => BuildQuerySoMuiUVMau04(mt, searchBO, diaPhuongId, 5))
                                 .Aggregations(a => a
                                     .Terms("DOI_TUONG_ID", ts => ts
                                         .Field(p => p.DOI_TUONG_ID)

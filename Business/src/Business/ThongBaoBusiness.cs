@@ -341,16 +341,17 @@ namespace Business.Business
         }
 
         /// <summary>
-        /// The UPDATE has no WHERE clause, so IS_NEW changes on every THONG_BAO row of every
-        /// facility. Returns the rows changed, or 0 on any exception.
+        /// Sets IS_NEW on every notification received by the facility CoSoId, whatever its
+        /// state. Returns the rows changed, or 0 on any exception.
         /// </summary>
-        public int CapNhatTrangThaiIsNew(short IsNew)
+        public int CapNhatTrangThaiIsNew(decimal CoSoId, short IsNew)
         {
             try
             {
                 string sql = "UPDATE THONG_BAO" +
-                    " SET IS_NEW" + " = " + IsNew.ToString();
-                var result = context.Database.ExecuteSqlCommand(sql);
+                    " SET IS_NEW" + " = " + IsNew.ToString() +
+                    " WHERE CO_SO_NHAN = :CoSoId";
+                var result = context.Database.ExecuteSqlCommand(sql, new OracleParameter("CoSoId", CoSoId));
                 return result;
             }
             catch (Exception)

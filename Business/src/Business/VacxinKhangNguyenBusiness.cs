@@ -202,8 +202,8 @@ namespace Business.Business
                         and lst.DOI_TUONG_ID= :pDOI_TUONG_ID 
                         and lst.trang_thai_mui_tiem= :pTRANG_THAI_MUI_TIEM
                         and lst.IS_ACTIVE=0 and vx.IS_ACTIVE=0
-                        group by vx.vacxin_id,lst.THU_TU_MUI_TIEM
-                        order by lst.THU_TU_MUI_TIEM desc)
+                        group by vx.vacxin_id
+                        order by max_da_tiem desc)
                         tb2 on tb1.VACXIN_ID= tb2.vacxin_id";
             //KẾT THÚC KHỞI TẠO CÂU QUERY
 

@@ -21,12 +21,18 @@ namespace Business.CommonBusiness
             List<List<ResultLine>> result = new List<List<ResultLine>>();
             try
             {
-                // Reads only the first 1000 documents of index tc_gd in one request, so records
-                // beyond that are not counted.
+                // Reads only the first 1000 matching documents of index tc_gd in one request, so
+                // records beyond that are not counted. Only types 4 and 3 issued from KHO_ID count,
+                // dated from TU_NGAY to the end of TOI_NGAY (both dd/MM/yyyy).
+                DateTime tuNgay = DateTime.ParseExact(TU_NGAY, "dd/MM/yyyy", null);
+                DateTime denNgay = DateTime.ParseExact(TOI_NGAY, "dd/MM/yyyy", null).AddDays(1);
                 var res = GetElasticClient().Search<GIAODICHCAPPHAT>(s => s
                      .Index("tc_gd")
                      .From(0)
                      .Size(1000)
+                     .Query(q => q.DateRange(c => c.Field(f => f.NGAY_GIAO_DICH).GreaterThanOrEquals(tuNgay).LessThan(denNgay))
+                         && q.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(3, 4))
+                         && q.Term(f => f.KHO_XUAT_ID, KHO_ID))
                      .Source(so => so.Includes(i => i.Fields(
                          fs => fs.LOAI_GIAO_DICH,
                          fs => fs.KHO_NHAP_ID,

@@ -24,8 +24,8 @@ namespace Business.CommonBusiness
         /// <summary>
         /// Returns one row per vaccination site in scope: the number of children born in
         /// TuNgay..ToiNgay and the per-vaccine, per-dose counts of doses given to those children.
-        /// Any exception is swallowed and comes back as an empty list, so a caller cannot tell a
-        /// failed query from a period with no data.
+        /// Any exception is passed on to the caller, so a failed query is not mistaken for a
+        /// period with no data.
         /// </summary>
         public List<KetQuaTiemVGBBO> GetSoLieuBaoCaoKetQuaTiemVGBCapHuyenXa(GetKetQuaTiemVGBViewBO SearchParam)
         {
@@ -36,7 +36,7 @@ namespace Business.CommonBusiness
                 // Scope rule: XaId takes precedence over HuyenId. With XaId set, only the site
                 // CoSoId itself is reported. With HuyenId set, the reported sites are the ones
                 // whose coso_id_cha is CoSoId. If neither is above zero, coso stays empty, cs_temp
-                // has no body and the statement fails; that ends in the catch and an empty list.
+                // has no body and the statement fails; the catch passes that error on.
                 if (SearchParam.XaId > 0)
                 {
                     // Both scope queries must return the same six columns. The final SELECT reads
@@ -232,8 +232,7 @@ namespace Business.CommonBusiness
                 }
 
                 // The grouping key must be the same expression selected as coso_id above.
-                // Otherwise Oracle rejects the statement, and the catch turns that into an empty
-                // list.
+                // Otherwise Oracle rejects the statement, and the catch passes that error on.
                 if (SearchParam.LoaiDoiTuong == 1)
                 {
                     sql += @" group by nd.coso_id
@@ -279,9 +278,8 @@ namespace Business.CommonBusiness
             }
             catch (Exception e)
             {
-                // The exception is dropped without logging. Callers only ever get a list, possibly
-                // an empty one.
-                return new List<KetQuaTiemVGBBO>();
+                // The exception is passed on to the caller.
+                throw;
             }
         }
 
@@ -526,9 +524,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception e)
             {
-                // As above, any failure, including a missing scope id, comes back as an empty
-                // list.
-                return new List<KetQuaTiemVGBBO>();
+                // As above, any failure, including a missing scope id, is passed on to the
+                // caller.
+                throw;
             }
         }
         #endregion

@@ -285,9 +285,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                // Any failure while building or running the query gives an empty list. Callers
-                // cannot tell a failure apart from a scope with no facilities.
-                return new List<KetQuaTiemVGBBO>(); ;
+                // Any failure while building or running the query is passed on to the caller, so
+                // it is not mistaken for a scope with no facilities.
+                throw;
             }
 
 

@@ -26,7 +26,7 @@ namespace Business.CommonBusiness
                 // Every branch must produce a fragment that starts with FROM. It has to work both
                 // after "SELECT COSO_ID, 1 TUYEN" and after "SELECT coso_id". If CAP_ID is outside
                 // 0..3 and no facility is chosen, SELECT_C stays empty, the SQL fails, and the
-                // catch returns an empty list.
+                // catch passes the error on.
                 if (SearchParam.CO_SO_ID > 0)
                 {
                     // A chosen facility takes precedence over CAP_ID. Only COSO_ID and PHANLOAI
@@ -607,9 +607,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                // Any failure, such as a bad date string or invalid SQL, returns an empty list, so
-                // callers see the same result as when there is no data.
-                return new List<TinhHinhSuDungVacxinDungCuTiemChung>();
+                // Any failure, such as a bad date string or invalid SQL, is passed on to the
+                // caller, so it is not mistaken for a period with no data.
+                throw;
             }
         }
     }

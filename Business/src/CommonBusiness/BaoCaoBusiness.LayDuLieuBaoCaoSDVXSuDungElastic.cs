@@ -594,8 +594,7 @@ namespace Business.CommonBusiness
                             //lấy số từ nhập về
                             int ss = lstResult.FindIndex(s => s.VAT_TU_ID == f.VatTuID);
                             // FindIndex returns -1 for an item absent from the SQL rows. Indexing
-                            // with -1 throws, and the catch below then turns the whole report into
-                            // an empty list.
+                            // with -1 throws, and the catch below passes that on to the caller.
                             lstResult[ss].SoMoiNhap = f.Value;
                         }
                        
@@ -718,7 +717,7 @@ namespace Business.CommonBusiness
             }
             catch (Exception)
             {
-                return new List<TinhHinhSuDungVacxinDungCuTiemChung> { };
+                throw;
             }
         }
     }

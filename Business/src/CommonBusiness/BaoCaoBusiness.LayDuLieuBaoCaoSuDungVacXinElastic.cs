@@ -273,8 +273,11 @@ namespace Business.CommonBusiness
                     foreach (var itemvacxin in vacxin)
                     {
                         var ketquaitemvt = new DsVatTuBO();
-                        // Each search keeps only transactions whose NGAY_BAT_DAU lies within the
-                        // month and whose NGAY_GIAO_DICH is no later than the month's last day.
+                        // The first two searches (opening stock) keep transactions whose
+                        // NGAY_BAT_DAU is before the month, the others those whose NGAY_BAT_DAU lies
+                        // within the month; all need NGAY_GIAO_DICH no later than the month's last
+                        // day. Receipts (types 1 to 3) count when they enter the facility's
+                        // warehouse, and issues (types 4 to 8) when they leave it.
                         // Size caps how many documents come back, so hits beyond ElasticCountSize
                         // are not counted.
                         var searchResponse = client.Search<GiaoDichElasticBO>(s => s
@@ -282,7 +285,7 @@ namespace Business.CommonBusiness
                                  (q.Bool(b => b.Should(sh =>
                                         (sh.DateRange(dr => dr
                                        .Field(f => f.NGAY_BAT_DAU)
-                                       .GreaterThanOrEquals(thangNam)
+                                       .LessThan(thangNam)
                                       ))
                                      &&
                                           (sh.DateRange(dr => dr
@@ -303,14 +306,17 @@ namespace Business.CommonBusiness
                                         fq
                                          .DateRange(dr => dr
                                        .Field(f => f.NGAY_BAT_DAU)
-                                       .GreaterThanOrEquals(thangNam)
+                                       .LessThan(thangNam)
                                       )
                                       &&
                                         fq
                                          .DateRange(dr => dr
                                        .Field(f => f.NGAY_BAT_DAU)
                                        .LessThanOrEquals(toiNgay)
-                            )))))
+                                   )
+                                   && fq.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(1, 2, 3))
+                                   && fq.Term(f => f.KHO_NHAP_ID, itemkho.KHO_ID)
+                            ))))
                                 .Sort(sort => sort.Ascending(f =>f.NGAY_BAT_DAU))
                                 .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
                                 );
@@ -335,7 +341,7 @@ namespace Business.CommonBusiness
                         (q.Bool(b => b.Should(sh =>
                                (sh.DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
-                                  .GreaterThanOrEquals(thangNam)
+                                  .LessThan(thangNam)
                                  ))
                                 &&
                                      (sh.DateRange(dr => dr
@@ -356,14 +362,17 @@ namespace Business.CommonBusiness
                                    fq
                                     .DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
-                                  .GreaterThanOrEquals(thangNam)
+                                  .LessThan(thangNam)
                                  )
                                  &&
                                    fq
                                     .DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
                                   .LessThanOrEquals(toiNgay)
-                       )))))
+                              )
+                              && fq.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(4, 5, 6, 7, 8))
+                              && fq.Term(f => f.KHO_XUAT_ID, itemkho.KHO_ID)
+                       ))))
                            .Sort(sort => sort.Ascending(f => (f.NGAY_BAT_DAU)))
                            .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
                            );
@@ -416,7 +425,10 @@ namespace Business.CommonBusiness
                                     .DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
                                   .LessThanOrEquals(toiNgay)
-                       )))))
+                              )
+                              && fq.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(1, 2, 3))
+                              && fq.Term(f => f.KHO_NHAP_ID, itemkho.KHO_ID)
+                       ))))
                            .Sort(sort => sort.Ascending(f => (f.NGAY_BAT_DAU)))
                            .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
                            );
@@ -465,7 +477,10 @@ namespace Business.CommonBusiness
                                     .DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
                                   .LessThanOrEquals(toiNgay)
-                       )))))
+                              )
+                              && fq.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(5))
+                              && fq.Term(f => f.KHO_XUAT_ID, itemkho.KHO_ID)
+                       ))))
                            .Sort(sort => sort.Ascending(f => (f.NGAY_BAT_DAU)))
                            .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
                            );
@@ -514,7 +529,10 @@ namespace Business.CommonBusiness
                                     .DateRange(dr => dr
                                   .Field(f => f.NGAY_BAT_DAU)
                                   .LessThanOrEquals(toiNgay)
-                       )))))
+                              )
+                              && fq.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(6))
+                              && fq.Term(f => f.KHO_XUAT_ID, itemkho.KHO_ID)
+                       ))))
                            .Sort(sort => sort.Ascending(f => (f.NGAY_BAT_DAU)))
                            .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
                            );
@@ -543,9 +561,14 @@ namespace Business.CommonBusiness
                        .Index(index)
                        .Type(type)
                        .Query(  q => 
-                           ( q.Term(f => f.PHIEU_YEU_CAU_ID, 10))
-                    ));
-                        var lanhai = searchResponse4.Documents.ToList();
+                           ( q.Term(f => f.LOAI_GIAO_DICH, 4)
+                           && q.Term(f => f.KHO_XUAT_ID, itemkho.KHO_ID)
+                           && q.DateRange(dr => dr.Field(f => f.NGAY_BAT_DAU).GreaterThanOrEquals(thangNam).LessThanOrEquals(toiNgay))
+                           && q.DateRange(dr => dr.Field(f => f.NGAY_GIAO_DICH).LessThanOrEquals(toiNgay.Date)))
+                    )
+                           .Size(Helpers.Configculi.GetConfigCuLi.ElasticCountSize)
+                           );
+                        var lanhai = searchResponse6.Documents.ToList();
                         decimal valueCap = 0;
 
                         foreach (var itemcap in lanhai)

@@ -327,7 +327,7 @@ namespace Business.CommonBusiness
                           FROM BC_TCMR06_UVSS bc,
                             BC_TCMR06_UVSS_CHI_TIET bcct
                           WHERE bcct.BAO_CAO_ID = bc.BAO_CAO_ID
-                          AND TRUNC(bcct.NGAY_CHET) BETWEEN TRUNC(TO_DATE(:TU_NGAY,'DD/MM/YYYY'),'YEAR') AND TRUNC(TO_DATE(:TOI_NGAY,'DD/MM/YYYY'))
+                          AND TRUNC(bcct.NGAY_CHET) BETWEEN TRUNC(TO_DATE(:TU_NGAY,'DD/MM/YYYY')) AND TRUNC(TO_DATE(:TOI_NGAY,'DD/MM/YYYY'))
                           AND bc.TRANG_THAI  = 1
                           AND bc.IS_ACTIVE   = 0
                           AND bcct.IS_ACTIVE = 0
@@ -368,7 +368,7 @@ namespace Business.CommonBusiness
                           FROM BC_TCMR06_UVSS bc,
                             BC_TCMR06_UVSS_CHI_TIET bcct
                           WHERE bcct.BAO_CAO_ID = bc.BAO_CAO_ID
-                          AND TRUNC(bcct.NGAY_CHET) BETWEEN TRUNC(TO_DATE(:TU_NGAY,'DD/MM/YYYY')) AND TRUNC(TO_DATE(:TOI_NGAY,'DD/MM/YYYY'))
+                          AND TRUNC(bcct.NGAY_CHET) BETWEEN TRUNC(TO_DATE(:TU_NGAY,'DD/MM/YYYY'),'YEAR') AND TRUNC(TO_DATE(:TOI_NGAY,'DD/MM/YYYY'))
                           AND bc.TRANG_THAI  = 1
                           AND bc.IS_ACTIVE   = 0
                           AND bcct.IS_ACTIVE = 0

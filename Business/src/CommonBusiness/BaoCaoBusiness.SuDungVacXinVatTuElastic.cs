@@ -28,7 +28,7 @@ namespace Business.CommonBusiness
     {
         /// <summary>
         /// This returns six lists of per-item totals, one for each transaction bucket. Any
-        /// exception yields an empty outer list instead of being thrown to the caller.
+        /// exception is passed on to the caller instead of yielding an empty outer list.
         /// </summary>
         public List<List<ResultLine>> LayDuLieuBaoCaoSuDungVacXinVatTuElastic(BaoCaoSearchBO SearchParam)
         {
@@ -90,8 +90,7 @@ namespace Business.CommonBusiness
                     if (gd.LOAI_GIAO_DICH == 1 || gd.LOAI_GIAO_DICH == 2 || gd.LOAI_GIAO_DICH == 3)
                     {
                         // AddRange throws if a record's item list is null. The catch below then
-                        // returns the outer list while it is still empty, because the six lists
-                        // are only added at the end.
+                        // passes that on to the caller.
                         ketqua[0].DANH_SACH_GIAO_DICH_VAT_TU.AddRange(gd.DANH_SACH_GIAO_DICH_VAT_TU);
                     }
                     else if (gd.LOAI_GIAO_DICH == 4)
@@ -227,7 +226,7 @@ namespace Business.CommonBusiness
             catch (Exception ex)
             {
                 var message = ex.Message;
-                return result;
+                throw;
             }
         }
 

@@ -20,8 +20,7 @@ namespace Business.CommonBusiness
         /// <summary>
         /// Returns six lists in a fixed order: types 1–3, 4, 5, 6, 7 and 8. Callers read them by
         /// position, so the order of the Add calls at the end must match this. If anything throws,
-        /// the outer list comes back with no lists in it, because the Add calls run only after
-        /// every bucket has been built.
+        /// the exception is passed on to the caller.
         /// </summary>
         public List<List<ResultLine>> LayDuLieuBaoCaoSuDungVacXinVatTuElasticGop(BaoCaoSearchBO SearchParam, List<string> dskho)
         {
@@ -188,7 +187,7 @@ namespace Business.CommonBusiness
             {
 
                 var mes = ex.Message;
-               
+                throw;
             }
             return result;
         }

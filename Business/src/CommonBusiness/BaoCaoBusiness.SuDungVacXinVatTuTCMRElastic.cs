@@ -25,8 +25,8 @@ namespace Business.CommonBusiness
         public List<List<ResultLine>> LayDuLieuBaoCaoSuDungVacXinVatTuTCMRElastic(BaoCaoSearchBO SearchParam)
         {
             List<List<ResultLine>> re = new List<List<ResultLine>>();
-            // Any exception is caught and the method returns re. Adding to re happens only at the
-            // very end, so a failure gives the caller an empty outer list rather than six lists.
+            // Any exception is passed on to the caller, so callers that read positions 0 to 5
+            // never get an outer list without its six lists.
             try
             {
                 // The transactions are read from this index name. Every condition below sits in
@@ -593,10 +593,9 @@ namespace Business.CommonBusiness
             }
             catch (Exception ex)
             {
-                // The message is read but never logged or returned, so the caller sees no sign
-                // that anything went wrong.
+                // Any failure is passed on to the caller.
                 var t = ex.Message;
-                return re;
+                throw;
             }
         }
     }
