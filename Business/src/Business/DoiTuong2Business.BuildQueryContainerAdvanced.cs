@@ -295,10 +295,12 @@ namespace Business.Business
 
             else if (searchBO.TinhTrangMangThai == (int)EnumTinhTrangMangThai.LonHonBaThangDau)
             {
-                // Exact negation of the BaThangDau block, so the two options always split the
-                // record set with no overlap. Any change to one must be mirrored here.
-                queryContainer &= !(query.Term(x => x.Field(y => y.DoiTuong2.LaDangMangThai).Value(true))
-                    && query.Term(x => x.Field(y => y.DoiTuong2.LaThangTheoDoi).Value(false))
+                // A pregnant record with a follow-up date that does not meet the rest of the
+                // BaThangDau block, so the two options never overlap. Any change to one must be
+                // mirrored here.
+                queryContainer &= query.Term(x => x.Field(y => y.DoiTuong2.LaDangMangThai).Value(true))
+                    && query.Exists(x => x.Field(y => y.DoiTuong2.NgayThangTheoDoi))
+                    && !(query.Term(x => x.Field(y => y.DoiTuong2.LaThangTheoDoi).Value(false))
                     && query.DateRange(x => x.Field(y => y.DoiTuong2.NgayThangTheoDoi).GreaterThan(ago10month))
                     && (query.DateRange(x => x.Field(y => y.DoiTuong2.NgayThangTheoDoi).LessThanOrEquals(dateNow))
                     || !query.Exists(x => x.Field(y => y.DoiTuong2.NgayThangTheoDoi))));

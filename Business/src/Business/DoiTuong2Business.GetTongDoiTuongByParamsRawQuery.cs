@@ -167,10 +167,11 @@ namespace Business.Business
                             )))
                     && (+x.Bool(y =>
             y
-                        .Should(
+                        .Filter(
                    p => (TINH_ID.HasValue ? p.Term(t => t.TINH_ID, TINH_ID) : p.Term(t => t.TINH_ID, TINH_ID)),
                    p => (HUYEN_ID.HasValue ? p.Term(t => t.HUYEN_ID, HUYEN_ID) : p.Term(t => t.HUYEN_ID, HUYEN_ID)),
-                   p => (XA_ID.HasValue ? p.Term(t => t.XA_ID, XA_ID) : p.Term(t => t.XA_ID, XA_ID))
+                   p => (XA_ID.HasValue ? p.Term(t => t.XA_ID, XA_ID) : p.Term(t => t.XA_ID, XA_ID)),
+                   p => p.Term(t => t.THON_AP_ID, THON_ID)
 
                         )))
                         && (!string.IsNullOrEmpty(MA_TRE) ?

@@ -105,6 +105,7 @@ namespace Business.Business
         /// </summary>
         public async Task<DOI_TUONG_2> GopTrungDuLieuAsync(DOI_TUONG_DTO DoiTuongGopDTO, UserInfoBO user = null)
         {
+            System.Data.Entity.DbContextTransaction transaction = null;
             try
             {
                 LichSuTiem2Business lichsutiemBiz = GetBusiness<LichSuTiem2Business>();
@@ -122,7 +123,7 @@ namespace Business.Business
                 DOI_TUONG_2 doituong = mapper.Map<DOI_TUONG_DTO, DOI_TUONG_2>(DoiTuongGopDTO);
                 doituong.NGAY_TAO = DateTime.Now;
                 // The user parameter defaults to null, but it is dereferenced here without a
-                // check. A null user throws, and the outer catch turns that into a null result.
+                // check. A null user throws, and the outer catch logs it and passes it on.
                 doituong.NGUOI_TAO = user.UserID;
                 doituong.IS_ACTIVE = 0;
                 doituong.NGUNG_THEO_DOI = 0;
@@ -172,6 +173,12 @@ namespace Business.Business
                 {
                     await CapNhatLichSuTiemSauGopAsync(doituong, DoiTuongGopDTO.DANH_SACH_LICH_SU_TIEM_ID, user);
                 }
+                // The moves below and the retiring of the old records share one transaction on
+                // this context, so a failure that reaches the catch below rolls them all back and
+                // leaves the old records as they were. The new record, its audit row and its
+                // copied doses are saved before it, as the index sync and the dose renumbering
+                // read them over connections of their own.
+                transaction = context.Database.BeginTransaction();
                 //Cập nhật lại dinh dưỡng của đối tượng này
                 if (DoiTuongGopDTO.DANH_SACH_DINH_DUONG_ID != null && DoiTuongGopDTO.DANH_SACH_DINH_DUONG_ID.Trim() != "")
                 {
@@ -237,6 +244,7 @@ namespace Business.Business
                     }
                 }
                 context.SaveChanges();
+                transaction.Commit();
 
                 // Each retired record is re-indexed only after SaveChanges, so the search index
                 // reflects IS_ACTIVE = 1. An indexing failure is logged and the loop goes on with
@@ -260,7 +268,12 @@ namespace Business.Business
             catch (Exception ex)
             {
                 log.Error(ex);
-                return null;
+                transaction?.Rollback();
+                throw;
+            }
+            finally
+            {
+                transaction?.Dispose();
             }
         }
         /// <summary>

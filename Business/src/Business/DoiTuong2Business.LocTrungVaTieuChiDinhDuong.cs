@@ -211,13 +211,14 @@ namespace Business.Business
             try
             {
                 // This query has a 20-second command timeout; on any exception the error is
-                // written to the console and an empty list is returned.
+                // written to the console and passed on to the caller.
                 result = (Query<LocTrungDoiTuongBO>(sql, parameters, null, true, 20, System.Data.CommandType.Text)).ToList();
             }
             catch (Exception e)
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(e);
+                throw;
             }
 
             return result;

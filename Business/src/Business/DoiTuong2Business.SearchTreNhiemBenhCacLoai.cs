@@ -154,11 +154,24 @@ namespace Business.Business
                  .IndexName(CommonConstants.ElasticsearchIndex)
                  .TypeName(CommonConstants.ElasticsearchType));
             ElasticClient client = new ElasticClient(connectionSettings);
-            // No size is set, so Elasticsearch returns only its default page of hits.
-            // A hit with no birth date gets a null NGAY_SINH.
-            var rs = client.Search<DoiTuongBO>(s => s
+            // The hits are read in pages of 1000 through a scroll until every matching document
+            // is read. A hit with no birth date gets a null NGAY_SINH.
+            var res = client.Search<DoiTuongBO>(s => s
+                .Size(1000)
+                .Scroll("1m")
                 .Query(c => query)
-                ).Documents.Select(d => new DoiTuongNBSBO()
+                );
+            List<DoiTuongBO> lst = new List<DoiTuongBO>(res.Documents);
+            while (res.Documents.Any())
+            {
+                res = client.Scroll<DoiTuongBO>("1m", res.ScrollId);
+                lst.AddRange(res.Documents);
+            }
+            if (!string.IsNullOrEmpty(res.ScrollId))
+            {
+                client.ClearScroll(c => c.ScrollId(res.ScrollId));
+            }
+            var rs = lst.Select(d => new DoiTuongNBSBO()
                 {
                     DOI_TUONG_2_ID = d.DOI_TUONG_2_ID,
                     HO_TEN = d.HO_TEN,

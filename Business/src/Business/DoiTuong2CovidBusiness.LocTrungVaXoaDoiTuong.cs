@@ -284,8 +284,7 @@ namespace Business.Business
             try
             {
                 // The command is limited to 20 seconds. On any failure, including a timeout, the
-                // exception is written to the console and an empty list is returned instead of an
-                // error.
+                // exception is written to the console and passed on to the caller.
                 listData = this.Query<LocTrungDoiTuongBO>(QUERY_SUPPER_glu, parameters, commandTimeout: 20, commandType: System.Data.CommandType.Text).ToList();
                 #endregion
             }
@@ -293,6 +292,7 @@ namespace Business.Business
             {
                 Console.WriteLine("Got expected SqlException due to command timeout ");
                 Console.WriteLine(ex);
+                throw;
             }
 
             return listData;
