@@ -124,7 +124,7 @@ namespace Business.Business
             parameters.Add("P_DIEN_THOAI_MOI", so_dien_thoai_moi);
             parameters.Add("P_DOI_TUONG_ID", doi_tuong_id);
             parameters.Add("P_DIEN_THOAI_CU", so_dien_thoai_cu);
-            var result = Query(sql, parameters, commandType: CommandType.Text).Count();
+            var result = Execute(sql, parameters, commandType: CommandType.Text);
             if (result > 0)
             {
                 return true;
@@ -144,7 +144,7 @@ namespace Business.Business
             DynamicParameters parameters = new DynamicParameters();
             parameters.Add("P_DOI_TUONG_ID", doi_tuong_id);
             parameters.Add("P_DIEN_THOAI", so_dien_thoai);
-            var result = Query(sql, parameters, commandType: CommandType.Text).Count();
+            var result = Execute(sql, parameters, commandType: CommandType.Text);
             if (result > 0)
             {
                 return true;

@@ -255,7 +255,7 @@ namespace Business.Business
             var cap = str;
             // Rows arrive one per woman per dose (plus per pregnancy-history match), so the
             // grouping below folds them back to one row per woman.
-            var dtTemp = this.Query<SoTiemUonVanA23PhuNuBO>(cap, parameters, null, true, null, CommandType.Text).ToList();
+            var dtTemp = this.Query<SoTiemUonVanA23PhuNuBO>(cap, cnn.NIIS_VALUE, parameters, null, true, null, CommandType.Text).ToList();
             // QUAN_LY is part of the key, so a woman found both as managed (1) and as visiting (0)
             // yields two report rows; the UNION ALL in the SQL also repeats her dose rows, but
             // that only rewrites the same slot.

@@ -17,7 +17,9 @@ namespace Business.Business
             // figures, so a location with no matching injections still appears, with null figures.
             // The inner query keeps only transactions of type 2, Covid-19 vaccines, and injections
             // whose date falls in the inclusive TU_NGAY–DEN_NGAY range. Each injection is matched
-            // to its lot by vaccine and lot number.
+            // to its lot by vaccine and lot number. Each transaction line of the lot repeats once
+            // per joined injection and reaction row, so the quantity sum is scaled back to count
+            // each line once.
             string sql = @$"select * from ( select
                           { BuildQueryAllLocations(SearchParam.CAP_ID)}
                         ) dp 
@@ -31,7 +33,7 @@ namespace Business.Business
 	COUNT(DISTINCT (CASE WHEN PU.PHAN_UNG_ID IN ( 5, 6, 7) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_PU_THUONG,
 	COUNT(DISTINCT (CASE WHEN PU.PHAN_UNG_ID IN ( 8, 9, 10, 11, 12, 13, 14) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TB_NANG,
 	COUNT(DISTINCT (CASE LST.TRANG_THAI_MUI_TIEM WHEN 2 THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) TONG_LIEU_SD,
-	(SUM(GDVT.SO_LUONG)- COUNT(DISTINCT (CASE LST.TRANG_THAI_MUI_TIEM WHEN 2 THEN LST.LICH_SU_TIEM_ID ELSE NULL END))) SO_VACXIN_CONLAI ,
+	(SUM(GDVT.SO_LUONG) * COUNT(DISTINCT GDVT.GIAO_DICH_VAT_TU_ID) / COUNT(*)- COUNT(DISTINCT (CASE LST.TRANG_THAI_MUI_TIEM WHEN 2 THEN LST.LICH_SU_TIEM_ID ELSE NULL END))) SO_VACXIN_CONLAI ,
                              { QuerySelectByLocations(SearchParam.CAP_ID)}
                            
                              FROM
@@ -230,6 +232,8 @@ GROUP BY
             // Builds a paged list of vaccinated people. total_row is computed with count(*) over
             // () before any rownum filter, so every row carries the size of the whole unpaged
             // result. This lets the caller build a pager from a single page.
+            // The lot join gives one row per transaction line of the lot, so DISTINCT keeps one row
+            // per injection.
             string sql = @$"
 SELECT * FROM
 (
@@ -239,7 +243,7 @@ SELECT * FROM
 select count(*) over () as total_row, dp.*,a.* from ( select
                           { BuildQueryAllLocations(SearchParam.CAP_ID)}
                         ) dp 
-                         left join (SELECT dt.HO_TEN ,TO_CHAR(dt.NGAY_SINH,'dd/mm/yyyy') NGAY_SINH
+                         left join (SELECT DISTINCT dt.HO_TEN ,TO_CHAR(dt.NGAY_SINH,'dd/mm/yyyy') NGAY_SINH
 ,CASE WHEN dt.GIOI_TINH=1 THEN 'Nam'
 ELSE 'Nu'END GIOI_TINH
 ,dtoc.TEN_DAN_TOC DAN_TOC
@@ -413,7 +417,7 @@ LEFT JOIN COSOTIEMCHUNG cs ON { QueryOrderByLocations(SearchParam.CAP_ID, "cs")}
  JOIN ( SELECT
 		COUNT(DISTINCT(lst.DOI_TUONG_ID)) SO_DOITUONG ,
 		COUNT(DISTINCT(CASE WHEN LST.TRANG_THAI_MUI_TIEM = 5 THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_HOAN ,
-		COUNT(DISTINCT(CASE WHEN LPU.PHAN_UNG_ID IN(6, 7, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 26, 28, 29,30) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TT ,
+		COUNT(DISTINCT(CASE WHEN LPU.PHAN_UNG_ID IN(6, 7, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29,30) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TT ,
 		COUNT(DISTINCT(CASE WHEN pu.PHAN_UNG_CHA_ID = 3 THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TB ,
 		cs.COSO_ID ,
 		cs.TENCOSO TEN_CO_SO,{ QuerySelectByLocations(SearchParam.CAP_ID)}
@@ -602,7 +606,7 @@ GROUP BY{ QuerySelectByLocations(SearchParam.CAP_ID)} ,lst.LICH_SU_TIEM_ID,KSL.D
  JOIN ( SELECT
 		COUNT(DISTINCT(lst.DOI_TUONG_ID)) SO_DOITUONG ,
 		COUNT(DISTINCT(CASE WHEN LST.TRANG_THAI_MUI_TIEM = 5 THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_HOAN ,
-		COUNT(DISTINCT(CASE WHEN PU.PHAN_UNG_ID IN(6, 7, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 26, 28, 29,30) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TT ,
+		COUNT(DISTINCT(CASE WHEN PU.PHAN_UNG_ID IN(6, 7, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29,30) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TT ,
 		COUNT(DISTINCT(CASE WHEN PU.PHAN_UNG_ID IN(8, 9, 10, 11, 12, 13, 14) THEN LST.LICH_SU_TIEM_ID ELSE NULL END)) SO_TB ,
 		ksl.DON_VI,
 		Lst.LO_VACXIN ,

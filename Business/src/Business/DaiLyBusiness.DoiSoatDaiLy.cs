@@ -323,7 +323,7 @@ namespace Business.Business
             }
             else if (SearchParam.CAP_ID == 1)
             {
-                mybuildsql += " and c.VUNG_MIEN_ID = :PARENTID ";
+                mybuildsql += " and cstc.VUNG_MIEN_ID = :PARENTID ";
             }
             else if (SearchParam.CAP_ID == 2)
             {

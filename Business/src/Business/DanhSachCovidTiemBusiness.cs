@@ -1841,7 +1841,6 @@ namespace Business.Business
                 args.Add("CaNgay", (short) HenTiem.CANGAY);
                 args.Add("Gio", (short)HenTiem.GIO);
                 args.Add("DoiTuongId", DoiTuongId);
-                args.Add("DaMoiTiem", 1);
                 args.Add("TrangThaiChuaBatDau", (short)TrangThaiBuoiTiem.CHUA_BAT_DAU);
                 // Thực hiện và trả về kết quả
                 result = connection.Query<ThongTinDoiTuongMoiTiem>(strSql.ToString(), args).ToList();

@@ -187,14 +187,13 @@ namespace Business.Business
 
         /// <summary>
         /// Returns the doses due for one person in one session, along with any lot, diluent, date,
-        /// status and staff already recorded for that vaccine under the same plan. The history join
-        /// matches on vaccine and plan, not on dose number. A vaccine recorded twice in the plan
-        /// therefore gives one row per history record for every listed dose of it. KhangNguyenVGBSS
-        /// is above 0 only when three things hold: the vaccine has a live antigen link with ID 3,
-        /// the person is at most one month old by MONTHS_BETWEEN on truncated dates, and the
-        /// vaccine has exactly one VACXIN_KHANG_NGUYEN row. That count includes inactive rows. The
-        /// value is summed over the antigen join rows of each group. SO_MUI_UV does not enter the
-        /// query.
+        /// status and staff already recorded for that dose under the same plan. The history join
+        /// matches on vaccine, plan and dose number, so each listed dose takes its own record.
+        /// KhangNguyenVGBSS is above 0 only when three things hold: the vaccine has a live antigen
+        /// link with ID 3, the person is at most one month old by MONTHS_BETWEEN on truncated dates,
+        /// and the vaccine has exactly one VACXIN_KHANG_NGUYEN row. That count includes inactive
+        /// rows. The value is summed over the antigen join rows of each group. SO_MUI_UV does not
+        /// enter the query.
         /// </summary>
         public List<VacXinTiemBO> GetDanhSachVacXinKemSoLoDaTiem(decimal DOI_TUONG_ID, decimal KE_HOACH_TIEM_CHI_TIET_ID, int SO_MUI_UV)
         {
@@ -275,7 +274,8 @@ namespace Business.Business
                                         FROM LICH_SU_TIEM_2 lst
                                         WHERE lst.DOI_TUONG_ID = :pDOI_TUONG_ID AND lst.IS_ACTIVE = 0) tt
                                         ON     temp.VACXIN_ID = tt.VACXIN_ID
-                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID";
+                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID
+                                            AND tt.THU_TU_MUI_TIEM = temp.THU_TU_MUI_TIEM";
 
             // Dapper binds these names to the :pDOI_TUONG_ID and :pKHTCT_ID placeholders.
             // pDOI_TUONG_ID is used twice in the SQL and bound once.
@@ -377,7 +377,8 @@ namespace Business.Business
                                         FROM LICH_SU_TIEM_2 lst
                                         WHERE lst.DOI_TUONG_ID = :pDOI_TUONG_ID AND lst.IS_ACTIVE = 0) tt
                                         ON     temp.VACXIN_ID = tt.VACXIN_ID
-                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID";
+                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID
+                                            AND tt.THU_TU_MUI_TIEM = temp.THU_TU_MUI_TIEM";
 
             var parameters_hc = new DynamicParameters();
             parameters_hc.Add("pDOI_TUONG_ID", DOI_TUONG_ID);
@@ -477,7 +478,8 @@ namespace Business.Business
                                         FROM LICH_SU_TIEM_2 lst
                                         WHERE lst.DOI_TUONG_ID = :pDOI_TUONG_ID AND lst.IS_ACTIVE = 0) tt
                                         ON     temp.VACXIN_ID = tt.VACXIN_ID
-                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID";
+                                            AND tt.KE_HOACH_TIEM_ID = temp.KE_HOACH_TIEM_ID
+                                            AND tt.THU_TU_MUI_TIEM = temp.THU_TU_MUI_TIEM";
 
             var parameters_hc = new DynamicParameters();
             parameters_hc.Add("pDOI_TUONG_ID", DOI_TUONG_ID);

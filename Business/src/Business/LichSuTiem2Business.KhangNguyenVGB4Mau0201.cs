@@ -162,7 +162,8 @@ namespace Business.Business
 
         /// <summary>
         /// Counts the people who match the shared filter, as the number of distinct DOI_TUONG_ID
-        /// buckets, and stores that count in VGB4 only. Every other field stays 0.
+        /// values (exact up to 40000, an estimate above), and stores that count in VGB4 only.
+        /// Every other field stays 0.
         /// </summary>
         public async Task<TCTEVacXinCoBanTheoKhangNguyen> TimKiemDoiTuongLichSuTiemVGB4TheoDiaPhuongMau0201Elastic(BaoCaoSearchBO searchBO, int diaPhuongId, bool congDon = false)
         {
@@ -176,21 +177,13 @@ namespace Business.Business
                     .Query(query => BuildQueryContainerAdvancedNested(query, searchBO, diaPhuongId, congDon))
                     .Size(PageSize)
                     .Aggregations(a => a
-                        .Terms("DOI_TUONG_ID", f => f.Field(p => p.DOI_TUONG_ID).Size(10000)
-                            .Aggregations(aa => aa
-                                .TopHits("top", t => t
-                                    .Size(1)
-                                )
-                            )
-                        )
+                        .Cardinality("DOI_TUONG_ID", f => f.Field(p => p.DOI_TUONG_ID).PrecisionThreshold(40000))
                     )
                 );
                 TCTEVacXinCoBanTheoKhangNguyen tCTEVacXins = new TCTEVacXinCoBanTheoKhangNguyen();
-                var statistics = rs.Aggregations.Terms("DOI_TUONG_ID");
-                var hits = statistics.Buckets;
-                // Count() here counts the buckets, which is one per person, and not the number of
-                // documents.
-                tCTEVacXins.VGB4 = hits.Count();
+                var statistics = rs.Aggregations.Cardinality("DOI_TUONG_ID");
+                // The count is of distinct people, and not the number of documents.
+                tCTEVacXins.VGB4 = statistics.Value.HasValue ? (int)statistics.Value.Value : 0;
                 return tCTEVacXins;
             }
             catch (Exception)

@@ -320,7 +320,7 @@ namespace Business.Business
                     }
                     else if (searchBO.CAP_ID == (int)TuyenDoan.ToDan || searchBO.CAP_ID == (int)TuyenDoan.Tinh)
                     {
-                        container &= query.Term(m => m.Field(fld => fld.TODAN_ID).Value(diaPhuongId));
+                        container &= searchBO.CAP_ID == (int)TuyenDoan.Tinh ? query.Term(m => m.Field(fld => fld.TINH_ID).Value(diaPhuongId)) : query.Term(m => m.Field(fld => fld.TODAN_ID).Value(diaPhuongId));
                         if (searchBO.LOAI_TY_LE == (int)LoaiTiLeMau0201.MAU_0201_TONG_TY_LE)
                         {
                             container &= query.Term(m => m.Field(fld => fld.EXPORT_MAU_02_01_TONG_TODAN).Value(1));

@@ -174,8 +174,8 @@ namespace Business.Business
                 var elasticClient = GetElasticClient();
                 var pageSize = 0;
 
-                // Size 0 returns no documents, only the aggregation, because just the bucket count
-                // is used.
+                // Size 0 returns no documents, only the aggregation, because just the count of
+                // distinct children is used.
                 var response = elasticClient
                 .Search<DoiTuongLichSuTiemBo>(s => s
                     .Index(defaultIndex)
@@ -183,15 +183,16 @@ namespace Business.Business
                     .Query(query => BuildQueryContainerLichSuTiem(query, searchBO, diaPhuongId, congDon, OPV3: true)
                     )
                     .Aggregations(aggs => aggs
-                        .Terms("DOI_TUONG_ID", t => t.Field(f => f.DOI_TUONG_ID).Size(int.MaxValue))
+                        .Cardinality("DOI_TUONG_ID", t => t.Field(f => f.DOI_TUONG_ID).PrecisionThreshold(40000))
                         ));
 
-                var buckets = response.Aggregations.Terms("DOI_TUONG_ID").Buckets;
+                var soTre = response.Aggregations.Cardinality("DOI_TUONG_ID").Value;
 
                 var TCTEVacXinCoBanTheoKhangNguyen = new TCTEVacXinCoBanTheoKhangNguyen();
 
-                // OPV3_PLUS here is the number of distinct children, not the number of doses.
-                TCTEVacXinCoBanTheoKhangNguyen.OPV3_PLUS = buckets.Count();
+                // OPV3_PLUS here is the number of distinct children, not the number of doses; it is
+                // exact up to 40000 children and an estimate above that.
+                TCTEVacXinCoBanTheoKhangNguyen.OPV3_PLUS = soTre.HasValue ? (int)soTre.Value : 0;
 
                 return TCTEVacXinCoBanTheoKhangNguyen;
             }

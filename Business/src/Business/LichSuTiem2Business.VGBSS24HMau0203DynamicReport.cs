@@ -406,6 +406,13 @@ namespace Business.Business
             // and is excluded.
             var chiTieu_COL_6 = allTreHon24H.FindAll(row => row.THOI_GIAN_DUOC_THEO_DOI == null && row.QUOC_TICH_ID != 240 && new BusinessFactory().DanhMucQuocTich().FindOne(q => q.ID == row.QUOC_TICH_ID)?.MA_HC == "VNM");
 
+            //Số trẻ uống sau 7 ngày đến 1 tháng
+            var allTre7NgayDen1Thang = await this.GetListTreToiDaUong(tuNgay, toiNgay, searchBO, diaPhuongId, 24 * 7, 24 * 30);
+            // The 24 hour to 7 day and 7 day to 1 month rows apply the 0 to 3 hour checks to their
+            // own lists. A dose given 24 hours or more after birth is never on the day of birth.
+            var chiTieu_COL_1_of_24HDen7Ngay = allTreHon24H.FindAll(row => row.CO_KHANG_NGUYEN == true && row.KICH_THICH_CH == null && row.KICH_THICH_KH == null && row.DAT_TRE_BT != null && (int)row.DAT_TRE_BT >= (int)searchBO.SO_NGAY_THEO_DOI && row.DAT_TRE_DU == null);
+            var chiTieu_COL_1_of_7NgayDen1Thang = allTre7NgayDen1Thang.FindAll(row => row.CO_KHANG_NGUYEN == true && row.KICH_THICH_CH == null && row.KICH_THICH_KH == null && row.DAT_TRE_BT != null && (int)row.DAT_TRE_BT >= (int)searchBO.SO_NGAY_THEO_DOI && row.DAT_TRE_DU == null);
+
             //Số KT đã sổ khi có KN chưa uống => 3h10h
             var allKyThuat3h10 = await this.GetListTreToiDaUong(tuNgay, toiNgay, searchBO, diaPhuongId, 3, 10);
 
@@ -465,8 +472,8 @@ namespace Business.Business
                          CHI_TIEU = "Uống sau 24 giờ đến 7 ngày",
                          SO_TRE_BI = "X",
                          VACXIN_CHUA_UONG ="",
-                         SO_KT_DO_KH_UONG = $"{allTre3hDau.Count(row=>row.LOAI_VACOMEN == 3 && row.CO_KHANG_NGUYEN.HasValue && row.CO_KHANG_NGUYEN.Value == true)}",
-                         SO_TRE_DA_UONG = $"{chiTieu_COL_1_of_ENVGBSS_48HDau.Count(row=>row.LOAI_VACOMEN == 3)}",
+                         SO_KT_DO_KH_UONG = $"{allTreHon24H.Count(row=>row.LOAI_VACOMEN == 3 && row.CO_KHANG_NGUYEN.HasValue && row.CO_KHANG_NGUYEN.Value == true)}",
+                         SO_TRE_DA_UONG = $"{chiTieu_COL_1_of_24HDen7Ngay.Count(row=>row.LOAI_VACOMEN == 3)}",
                          OPACITY = "X",
                          TY_LE = "X",
                     },
@@ -476,8 +483,8 @@ namespace Business.Business
                          CHI_TIEU = "Uống sau 7 ngày đến 1 tháng",
                          SO_TRE_BI = "X",
                          VACXIN_CHUA_UONG = "",
-                         SO_KT_DO_KH_UONG = $"{allTre3hDau.Count(row=>row.LOAI_VACOMEN == 3 && row.CO_KHANG_NGUYEN.HasValue && row.CO_KHANG_NGUYEN.Value == true)}",
-                         SO_TRE_DA_UONG = $"{chiTieu_COL_1_of_ENVGBSS_48HDau.Count(row=>row.LOAI_VACOMEN == 3)}",
+                         SO_KT_DO_KH_UONG = $"{allTre7NgayDen1Thang.Count(row=>row.LOAI_VACOMEN == 3 && row.CO_KHANG_NGUYEN.HasValue && row.CO_KHANG_NGUYEN.Value == true)}",
+                         SO_TRE_DA_UONG = $"{chiTieu_COL_1_of_7NgayDen1Thang.Count(row=>row.LOAI_VACOMEN == 3)}",
                          OPACITY = "X",
                          TY_LE = "X",
                      },

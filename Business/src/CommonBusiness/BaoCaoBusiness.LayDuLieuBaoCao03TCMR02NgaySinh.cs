@@ -94,8 +94,8 @@ namespace Business.CommonBusiness
             string strSelect = "";
             // The extra cs_temp row with id 9999999999 and a NULL name carries the grand total.
             // The outer join always yields a row for it, and ORDER BY 1 puts it last because no
-            // real id is that large. Its target columns come from dt_temp, which is joined by
-            // coso_id, so they are only non-zero if some subject actually has that facility id.
+            // real id is that large. Its target columns come from the row that the final query
+            // adds to dt_temp under that id, summing every facility's targets.
             strSelect = @"WITH cs_temp AS -- Copy thay cac cau lenh tuy tung cap
                       (" + P_COSO + @"
                     UNION ALL
@@ -1193,7 +1193,9 @@ namespace Business.CommonBusiness
                       FROM data_temp
                       ) dt,
                       cs_temp c,
-                      dt_temp
+                      (SELECT coso_id, te18, VNNB12, te24 FROM dt_temp
+                      UNION ALL
+                      SELECT 9999999999, SUM(te18), SUM(VNNB12), SUM(te24) FROM dt_temp) dt_temp
                     WHERE dt.coso_id(+)    = c.coso_id
                     AND dt_temp.coso_id(+) = c.coso_id
                     GROUP BY c.id,

@@ -972,7 +972,9 @@ namespace Business.CommonBusiness
             // The outer GROUP BY ID, TEN_DIA_PHUONG is what turns the total into a single row. The
             // total branch of data groups l_s_t_2 by co_so_id and TENCOSO, so it emits one row per
             // facility, all with id 9999999999. Each of those rows joins to the sentinel and is
-            // summed here. Facility rows that share an ID and name are merged the same way.
+            // summed here, with one more row under that id that carries the target counts of
+            // every facility from dt_2. Facility rows that share an ID and name are merged the
+            // same way.
             CAU_LENH_SQL += @" select    ID, TEN_DIA_PHUONG,sum(SO_TRE_18_THANG) SO_TRE_18_THANG,sum(MR) MR, sum(MR_CS) MR_CS,
                                 sum(DPT4)  DPT4, sum( DPT4_CS)  DPT4_CS, sum(SO_DOI_TUONG_TIEM_VNNB_1_2) SO_DOI_TUONG_TIEM_VNNB_1_2,
                                 sum(VNNB1) VNNB1, sum(VNNB1_CS) VNNB1_CS, sum(VNNB2) VNNB2,
@@ -999,6 +1001,8 @@ namespace Business.CommonBusiness
                                   dt_2
                                 WHERE a.id(+)       = c.coso_id
                                 AND dt_2.coso_id(+) = c.coso_id
+                                UNION ALL
+                                SELECT 9999999999, NULL, SUM(SO_TRE_18_THANG), 0, 0, 0, 0, SUM(SO_DOI_TUONG_TIEM_VNNB_1_2), 0, 0, 0, 0, SUM(SO_DOI_TUONG_TIEM_VNNB_3), 0, 0 FROM dt_2
                                 ) GROUP BY  ID, TEN_DIA_PHUONG
                                 ORDER BY 1  
                       ";

@@ -322,9 +322,12 @@ namespace Business.CommonBusiness
             int vatTuID = Int32.Parse(SearchParam.VAT_TU_ID);
             // The Should holds a single bool clause, so a document must match it. This selects
             // every transaction from tuNgay through toiNgay that has at least one line for this vaccine,
-            // whatever warehouse it touches.
-            var giaoDichs = esClient.Search<GiaoDichElasticBO>(s => s
+            // whatever warehouse it touches. The hits are read in pages of 1000 through a scroll
+            // until every matching document is read.
+            var res = esClient.Search<GiaoDichElasticBO>(s => s
             .Index("tc_gd")
+            .Size(1000)
+            .Scroll("1m")
             .Query(q => q
                 .Bool(b => b
                     .Should(sh => sh.
@@ -337,7 +340,17 @@ namespace Business.CommonBusiness
                     )
                 )
             )
-            ).Documents.ToList();
+            );
+            List<GiaoDichElasticBO> giaoDichs = new List<GiaoDichElasticBO>(res.Documents);
+            while (res.Documents.Any())
+            {
+                res = esClient.Scroll<GiaoDichElasticBO>("1m", res.ScrollId);
+                giaoDichs.AddRange(res.Documents);
+            }
+            if (!string.IsNullOrEmpty(res.ScrollId))
+            {
+                esClient.ClearScroll(c => c.ScrollId(res.ScrollId));
+            }
             Console.WriteLine(giaoDichs);
             List<GiaoDichSoQuanLyBO> giaoDichSoQuanLyBOs = new List<GiaoDichSoQuanLyBO>();
             foreach (var gd in giaoDichs)
@@ -374,7 +387,7 @@ namespace Business.CommonBusiness
                             giaoDichSoQuanLyBO.TEN_KHO_XUAT = gd.KHO_XUAT.TEN_KHO;
                         // The quantity goes to a column only when the transaction type matches and
                         // the facility's warehouse is on the matching side: receiving for types 1
-                        // to 3, issuing for types 4 to 7. Any other combination leaves every
+                        // to 3, issuing for types 4 to 8. Any other combination leaves every
                         // quantity at zero, and the row is still added.
                         if (gd.LOAI_GIAO_DICH == 1 && gd.KHO_NHAP_ID != null && gd.KHO_NHAP_ID == kho.KHO_ID)
                         {
@@ -404,12 +417,18 @@ namespace Business.CommonBusiness
                         {
                             giaoDichSoQuanLyBO.SO_XUAT_TL = vt.SO_LUONG;
                         }
+                        else if (gd.LOAI_GIAO_DICH == 8 && gd.KHO_XUAT_ID != null && gd.KHO_XUAT_ID == kho.KHO_ID)
+                        {
+                            giaoDichSoQuanLyBO.SO_XUAT_KD = vt.SO_LUONG;
+                        }
                         // This adds up inflow. It covers every transaction up to toiNgay with this
                         // vaccine received by the facility's warehouse and not issued by it. The
                         // query does not depend on the current row, so each row gets the same
-                        // balance.
-                        var giaoDichsNhap = esClient.Search<GiaoDichElasticBO>(s => s
+                        // balance. Its hits are read through a scroll as above.
+                        var resNhap = esClient.Search<GiaoDichElasticBO>(s => s
                         .Index("tc_gd")
+                        .Size(1000)
+                        .Scroll("1m")
                         .Query(q => q
                             .Bool(b => b
                                 .Should(sh => sh.
@@ -425,7 +444,17 @@ namespace Business.CommonBusiness
                                 )
                              )
                          )
-                        ).Documents.ToList();
+                        );
+                        List<GiaoDichElasticBO> giaoDichsNhap = new List<GiaoDichElasticBO>(resNhap.Documents);
+                        while (resNhap.Documents.Any())
+                        {
+                            resNhap = esClient.Scroll<GiaoDichElasticBO>("1m", resNhap.ScrollId);
+                            giaoDichsNhap.AddRange(resNhap.Documents);
+                        }
+                        if (!string.IsNullOrEmpty(resNhap.ScrollId))
+                        {
+                            esClient.ClearScroll(c => c.ScrollId(resNhap.ScrollId));
+                        }
 
                         // default(decimal) is 0. It is the running total across all matching lines
                         // of all hits.
@@ -444,8 +473,10 @@ namespace Business.CommonBusiness
                         }
                         // This is the mirror query for outflow. It covers transactions whose
                         // issuing warehouse is the facility's warehouse and receiving warehouse is not.
-                        var giaoDichsXuat = esClient.Search<GiaoDichElasticBO>(s => s
+                        var resXuat = esClient.Search<GiaoDichElasticBO>(s => s
                         .Index("tc_gd")
+                        .Size(1000)
+                        .Scroll("1m")
                         .Query(q => q
                             .Bool(b => b
                                 .Should(sh => sh.
@@ -461,7 +492,17 @@ namespace Business.CommonBusiness
                                 )
                              )
                          )
-                        ).Documents.ToList();
+                        );
+                        List<GiaoDichElasticBO> giaoDichsXuat = new List<GiaoDichElasticBO>(resXuat.Documents);
+                        while (resXuat.Documents.Any())
+                        {
+                            resXuat = esClient.Scroll<GiaoDichElasticBO>("1m", resXuat.ScrollId);
+                            giaoDichsXuat.AddRange(resXuat.Documents);
+                        }
+                        if (!string.IsNullOrEmpty(resXuat.ScrollId))
+                        {
+                            esClient.ClearScroll(c => c.ScrollId(resXuat.ScrollId));
+                        }
 
                         // The outflow total starts from 0 in the same way and sums only this
                         // vaccine's lines.

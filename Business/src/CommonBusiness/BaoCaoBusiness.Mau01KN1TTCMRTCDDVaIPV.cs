@@ -347,10 +347,16 @@ namespace Business.CommonBusiness
 
             if (SearchParam.LOAI_BAO_CAO == 1)
             {
-                // Both birth-date bounds are always written into the text here. The matching
-                // parameters are added below only under the same LOAI_BAO_CAO == 1 condition.
-                cauTruyVan += " AND c.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') " +
-                    " AND c.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 ";
+                // An empty or null birth-date bound leaves that side of the range open. The
+                // matching parameters are added below under the same conditions.
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TU_NGAY))
+                {
+                    cauTruyVan += " AND c.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') ";
+                }
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TOI_NGAY))
+                {
+                    cauTruyVan += " AND c.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 ";
+                }
             }
             else
             {
@@ -379,8 +385,14 @@ namespace Business.CommonBusiness
 
             if (SearchParam.LOAI_BAO_CAO == 1)
             {
-                parameters.Add(new OracleParameter("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
-                parameters.Add(new OracleParameter("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY));
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TU_NGAY))
+                {
+                    parameters.Add(new OracleParameter("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY));
+                }
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TOI_NGAY))
+                {
+                    parameters.Add(new OracleParameter("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY));
+                }
             }
             else
             {
@@ -437,8 +449,14 @@ namespace Business.CommonBusiness
 
             if (SearchParam.LOAI_BAO_CAO == 1)
             {
-                cauTruyVan += " AND c.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') " +
-                    " AND c.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 ";
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TU_NGAY))
+                {
+                    cauTruyVan += " AND c.NGAY_SINH >= TO_DATE(:P_NGAYSINH_TU_NGAY, 'dd/MM/yyyy') ";
+                }
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TOI_NGAY))
+                {
+                    cauTruyVan += " AND c.NGAY_SINH < TO_DATE(:P_NGAYSINH_TOI_NGAY, 'dd/MM/yyyy') + 1 ";
+                }
             }
             else
             {
@@ -466,8 +484,14 @@ namespace Business.CommonBusiness
 
             if (SearchParam.LOAI_BAO_CAO == 1)
             {
-                parameters.Add("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY);
-                parameters.Add("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY);
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TU_NGAY))
+                {
+                    parameters.Add("P_NGAYSINH_TU_NGAY", SearchParam.NGAYSINH_TU_NGAY);
+                }
+                if (!string.IsNullOrEmpty(SearchParam.NGAYSINH_TOI_NGAY))
+                {
+                    parameters.Add("P_NGAYSINH_TOI_NGAY", SearchParam.NGAYSINH_TOI_NGAY);
+                }
             }
 
             #endregion

@@ -315,7 +315,7 @@ namespace Business.CommonBusiness
             try
             {
                 // The 20-second limit applies to this command only.
-                return Query<TCTETren1Tuoi>(strQuery, dyParam, commandTimeout: 20).ToList(); ;
+                return Query<TCTETren1Tuoi>(strQuery, cnn.NIIS_VALUE, dyParam, commandTimeout: 20).ToList(); ;
             }
             catch (Exception timeoutEx)
             {

@@ -357,8 +357,8 @@ namespace Business.CommonBusiness
             p.Add("P_TINH_ID", SearchParam.TINH_ID);
             p.Add("P_HUYEN_ID", SearchParam.HUYEN_ID);
             p.Add("P_VUNG_MIEN_ID", SearchParam.VUNG_MIEN_ID);
-            // If the query throws, this default instance is returned with its default values, and
-            // the caller still appends it as the totals row.
+            // If the query throws, the exception is rethrown below, so the caller never appends a
+            // default totals row.
             BaoCaoTT34BOMau1 resultQuery = new BaoCaoTT34BOMau1();
             try
             {

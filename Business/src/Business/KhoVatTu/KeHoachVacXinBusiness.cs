@@ -646,10 +646,10 @@ namespace Business.Business.KhoVatTu
                 param.Add("P_TRANG_THAI", trangthai);
                 if (!String.IsNullOrEmpty(TenTuyenDuoi))
                 {
-                    // The name is uppercased and stripped of diacritics before matching. The
-                    // search still runs against the stored TEN_DIA_PHUONG, uppercased.
+                    // The name is uppercased and matched, diacritics kept, against the stored
+                    // TEN_DIA_PHUONG, uppercased.
                     sql = sql + " AND UPPER(dp.TEN_DIA_PHUONG) LIKE :P_TEN_DIA_PHUONG ";
-                    param.Add("P_TEN_DIA_PHUONG", String.Format("%{0}%", CommonConvert.ConvertToUnSign(TenTuyenDuoi.ToUpper())));
+                    param.Add("P_TEN_DIA_PHUONG", String.Format("%{0}%", TenTuyenDuoi.ToUpper()));
                 }
                 var item_count_str = string.Format(sql, @" SELECT COUNT(*) FROM ( ") + " )";
                 var totalRow = SqlMapper.QueryFirst<int>(_cnn, item_count_str, param: param);

@@ -131,15 +131,17 @@ namespace Business.Business.NiisBusiness
                 if (theoDoiSauTiemDto.TINH_TRANG_LC == 1)
                 {
                     // A history row owned by another facility keeps its symptom rows, but the new
-                    // rows below are still added.
-                    bool lichSuThuocCoSo = await lichSuPhanUngTiemBusiness.Query.AnyAsync(o => o.ID == theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID && o.CO_SO_ID == coSoId);
+                    // rows below are still added. With no history ID the rows hang under
+                    // SOLOSAUTIEM, and those are cleared.
+                    bool lichSuThuocCoSo = theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID <= 0 || await lichSuPhanUngTiemBusiness.Query.AnyAsync(o => o.ID == theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID && o.CO_SO_ID == coSoId);
                     if (lichSuThuocCoSo)
                     {
                         // This Z.EntityFramework.Plus batch delete goes straight to the database
-                        // rather than through the change tracker. It clears the old symptom rows
-                        // so the ones added below replace them. It runs only when the history ID
-                        // belongs to this facility, and that check does not filter on DELETED.
-                        lichSuPhanUngTiemBusiness.DBContext.LS_DANH_SACH_TRE_PHAN_UNG.Where(o => o.LICH_SU_PHAN_UNG_ID == theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID).Delete();
+                        // rather than through the change tracker. It clears the old symptom rows,
+                        // under the same link as the rows added below, so those replace them. With
+                        // a history ID it runs only when that ID belongs to this facility, and that
+                        // check does not filter on DELETED.
+                        lichSuPhanUngTiemBusiness.DBContext.LS_DANH_SACH_TRE_PHAN_UNG.Where(o => o.LICH_SU_PHAN_UNG_ID == (theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID > 0 ? theoDoiSauTiemDto.LICH_SU_PHAN_UNG_TIEM_ID : theoDoiSauTiemDto.SOLOSAUTIEM)).Delete();
                     }
                     if (theoDoiSauTiemDto.SAU_TIEM_VACXIN != null)
                     {
