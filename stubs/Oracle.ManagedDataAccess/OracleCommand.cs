@@ -69,7 +69,7 @@ namespace Oracle.ManagedDataAccess.Client
                 return "@__b" + (bound.Count - 1);
             });
             if (!BindByName && bound.Count < _params.Count) throw new InvalidOperationException("ORA-01036: illegal variable name/number");
-            if (CommandType == CommandType.Text) sql = OracleSql.Translate(sql, Batch);
+            if (CommandType == CommandType.Text) sql = OracleSql.Translate(sql, Batch, Connection.Inner);
             var c = new MySqlCommand(sql, Connection.Inner) { CommandTimeout = CommandTimeout, CommandType = CommandType };
             for (int i = 0; i < bound.Count; i++) c.Parameters.Add(bound[i].ToMySql("@__b" + i, row));
             return c;

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using MySqlConnector;
 
 [assembly: InternalsVisibleTo("Oracle.ManagedDataAccess.EntityFramework")]
 
@@ -32,15 +33,27 @@ namespace Oracle.ManagedDataAccess.Client
         };
         static readonly HashSet<string> DateFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "TO_DATE", "ADD_MONTHS", "LAST_DAY", "NEXT_DAY", "TO_TIMESTAMP" };
 
+        /// <summary>The schema's column names that are a DATE in every table holding them; Oracle adds days to those.</summary>
+        static HashSet<string> DateColumns;
+
         /// <summary>batch: the caller's own ';'-separated statements (EF); Oracle refuses them in one command.</summary>
-        public static string Translate(string sql, bool batch)
+        public static string Translate(string sql, bool batch, MySqlConnection cnn)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
+            if (DateColumns == null) DateColumns = LoadDateColumns(cnn);
             int i = 0;
             var l = Parse(sql, ref i, false);
             if (!batch) CheckEnd(l);
             Rewrite(l, true);
             return string.Concat(l);
+        }
+
+        static HashSet<string> LoadDateColumns(MySqlConnection cnn)
+        {
+            var r = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            using (var c = new MySqlCommand("SELECT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE() GROUP BY COLUMN_NAME HAVING MIN(DATA_TYPE IN ('date', 'datetime', 'timestamp')) = 1", cnn))
+            using (var rd = c.ExecuteReader()) while (rd.Read()) r.Add(rd.GetString(0));
+            return r;
         }
 
         static List<Node> Parse(string s, ref int i, bool nested)
@@ -108,11 +121,12 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = 0; i < l.Count; i++)
             {
                 var w = l[i];
-                if (w.Kind != 'w' || IsP(At(l, Prev(l, i)), ".")) continue;
+                if (w.Kind != 'w') continue;
+                if (IsP(At(l, Prev(l, i)), ".")) { w.Date = DateColumns.Contains(w.Text); continue; }
                 if (!IsCall(l, i))
                 {
                     if (Is(w, "SYSTIMESTAMP")) l[i] = new Node { Kind = 'x', Text = "CURRENT_TIMESTAMP(6)", Date = true };
-                    else w.Date = Is(w, "SYSDATE") || Is(w, "CURRENT_DATE") || Is(w, "CURRENT_TIMESTAMP");
+                    else w.Date = Is(w, "SYSDATE") || Is(w, "CURRENT_DATE") || Is(w, "CURRENT_TIMESTAMP") || DateColumns.Contains(w.Text);
                     continue;
                 }
                 int gi = Next(l, i);

@@ -27,7 +27,7 @@ class Program
         Log = args.Length > 2 ? args[2] : null;
         var smtp = new TcpListener(IPAddress.Loopback, args.Length > 1 ? int.Parse(args[1]) : 2525);
         smtp.Start();
-        new Thread(() => { while (true) { var c = smtp.AcceptTcpClient(); new Thread(() => Smtp(c)).Start(); } }) { IsBackground = true }.Start();
+        new Thread(() => { while (true) { var c = smtp.AcceptTcpClient(); new Thread(() => { try { Smtp(c); } catch (IOException e) { Console.WriteLine(e); } }).Start(); } }) { IsBackground = true }.Start();
 
         var listener = new HttpListener();
         listener.Prefixes.Add(args.Length > 0 ? args[0] : "http://127.0.0.1:8093/");
