@@ -161,16 +161,7 @@ namespace Business.Business
                 .Scroll("1m")
                 .Query(c => query)
                 );
-            List<DoiTuongBO> lst = new List<DoiTuongBO>(res.Documents);
-            while (res.Documents.Any())
-            {
-                res = client.Scroll<DoiTuongBO>("1m", res.ScrollId);
-                lst.AddRange(res.Documents);
-            }
-            if (!string.IsNullOrEmpty(res.ScrollId))
-            {
-                client.ClearScroll(c => c.ScrollId(res.ScrollId));
-            }
+            List<DoiTuongBO> lst = ReadScroll(client, res);
             var rs = lst.Select(d => new DoiTuongNBSBO()
                 {
                     DOI_TUONG_2_ID = d.DOI_TUONG_2_ID,

@@ -248,5 +248,24 @@ namespace Business.Business
                 .DefaultFieldNameInferrer(x => x);
             return new ElasticClient(settings);
         }
+
+        /// <summary>
+        /// Every hit of a search opened with Scroll("1m"): its first page, then each scroll page
+        /// until one comes back empty. The scroll is cleared at the end.
+        /// </summary>
+        public List<TDocument> ReadScroll<TDocument>(IElasticClient client, ISearchResponse<TDocument> res) where TDocument : class
+        {
+            var documents = new List<TDocument>(res.Documents);
+            while (res.Documents.Any())
+            {
+                res = client.Scroll<TDocument>("1m", res.ScrollId);
+                documents.AddRange(res.Documents);
+            }
+            if (!string.IsNullOrEmpty(res.ScrollId))
+            {
+                client.ClearScroll(c => c.ScrollId(res.ScrollId));
+            }
+            return documents;
+        }
     }
 }

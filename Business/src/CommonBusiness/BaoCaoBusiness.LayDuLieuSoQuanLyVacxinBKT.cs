@@ -341,16 +341,7 @@ namespace Business.CommonBusiness
                 )
             )
             );
-            List<GiaoDichElasticBO> giaoDichs = new List<GiaoDichElasticBO>(res.Documents);
-            while (res.Documents.Any())
-            {
-                res = esClient.Scroll<GiaoDichElasticBO>("1m", res.ScrollId);
-                giaoDichs.AddRange(res.Documents);
-            }
-            if (!string.IsNullOrEmpty(res.ScrollId))
-            {
-                esClient.ClearScroll(c => c.ScrollId(res.ScrollId));
-            }
+            List<GiaoDichElasticBO> giaoDichs = ReadScroll(esClient, res);
             Console.WriteLine(giaoDichs);
             List<GiaoDichSoQuanLyBO> giaoDichSoQuanLyBOs = new List<GiaoDichSoQuanLyBO>();
             foreach (var gd in giaoDichs)
@@ -445,16 +436,7 @@ namespace Business.CommonBusiness
                              )
                          )
                         );
-                        List<GiaoDichElasticBO> giaoDichsNhap = new List<GiaoDichElasticBO>(resNhap.Documents);
-                        while (resNhap.Documents.Any())
-                        {
-                            resNhap = esClient.Scroll<GiaoDichElasticBO>("1m", resNhap.ScrollId);
-                            giaoDichsNhap.AddRange(resNhap.Documents);
-                        }
-                        if (!string.IsNullOrEmpty(resNhap.ScrollId))
-                        {
-                            esClient.ClearScroll(c => c.ScrollId(resNhap.ScrollId));
-                        }
+                        List<GiaoDichElasticBO> giaoDichsNhap = ReadScroll(esClient, resNhap);
 
                         // default(decimal) is 0. It is the running total across all matching lines
                         // of all hits.
@@ -493,16 +475,7 @@ namespace Business.CommonBusiness
                              )
                          )
                         );
-                        List<GiaoDichElasticBO> giaoDichsXuat = new List<GiaoDichElasticBO>(resXuat.Documents);
-                        while (resXuat.Documents.Any())
-                        {
-                            resXuat = esClient.Scroll<GiaoDichElasticBO>("1m", resXuat.ScrollId);
-                            giaoDichsXuat.AddRange(resXuat.Documents);
-                        }
-                        if (!string.IsNullOrEmpty(resXuat.ScrollId))
-                        {
-                            esClient.ClearScroll(c => c.ScrollId(resXuat.ScrollId));
-                        }
+                        List<GiaoDichElasticBO> giaoDichsXuat = ReadScroll(esClient, resXuat);
 
                         // The outflow total starts from 0 in the same way and sums only this
                         // vaccine's lines.

@@ -43,16 +43,7 @@ namespace Business.CommonBusiness
                     && (q.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(1, 2, 3)) && q.Terms(c => c.Verbatim().Field(f => f.KHO_NHAP_ID).Terms(dskho))
                         || q.Terms(c => c.Field(f => f.LOAI_GIAO_DICH).Terms(4, 5, 6, 7, 8)) && q.Terms(c => c.Verbatim().Field(f => f.KHO_XUAT_ID).Terms(dskho))))
                 );
-                List<GIAODICH> lst = new List<GIAODICH>(res.Documents);
-                while (res.Documents.Any())
-                {
-                    res = client.Scroll<GIAODICH>("1m", res.ScrollId);
-                    lst.AddRange(res.Documents);
-                }
-                if (!string.IsNullOrEmpty(res.ScrollId))
-                {
-                    client.ClearScroll(c => c.ScrollId(res.ScrollId));
-                }
+                List<GIAODICH> lst = ReadScroll(client, res);
                 var group = lst.GroupBy(g => g.KHO_NHAP_ID);
 
                 var dsdanhsach = lst.Select(l => new { DanhSach = l.DANH_SACH_GIAO_DICH_VAT_TU, LoaiGiaoDich = l.LOAI_GIAO_DICH });

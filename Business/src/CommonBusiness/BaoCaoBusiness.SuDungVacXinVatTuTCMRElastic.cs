@@ -67,16 +67,7 @@ namespace Business.CommonBusiness
                             )
                         )
                     );
-                List<GIAODICH> giaodich = new List<GIAODICH>(res.Documents);
-                while (res.Documents.Any())
-                {
-                    res = GetElasticClient().Scroll<GIAODICH>("1m", res.ScrollId);
-                    giaodich.AddRange(res.Documents);
-                }
-                if (!string.IsNullOrEmpty(res.ScrollId))
-                {
-                    GetElasticClient().ClearScroll(c => c.ScrollId(res.ScrollId));
-                }
+                List<GIAODICH> giaodich = ReadScroll(GetElasticClient(), res);
                 // Only the transaction kind and its item rows are kept. Every other field of the
                 // indexed document is not needed below.
                 IEnumerable<DANHSACHGIAODICH> DSGD = giaodich.Select(l => new DANHSACHGIAODICH

@@ -184,16 +184,7 @@ namespace Business.Business.NiisBusiness
                     querySelector(q)
                 )
             );
-            var documents = new List<DoiTuongBO>(searchResult.Documents);
-            while (searchResult.Documents.Any())
-            {
-                searchResult = IElasticsearch.Scroll<DoiTuongBO>("1m", searchResult.ScrollId);
-                documents.AddRange(searchResult.Documents);
-            }
-            if (!string.IsNullOrEmpty(searchResult.ScrollId))
-            {
-                IElasticsearch.ClearScroll(c => c.ScrollId(searchResult.ScrollId));
-            }
+            var documents = ReadScroll(IElasticsearch, searchResult);
 
             // Keeps just the area, status and indication fields the counts need. The list is
             // materialised once and then scanned repeatedly by the nested loops.
